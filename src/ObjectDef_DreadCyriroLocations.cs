@@ -1,0 +1,14 @@
+namespace DungeonMans
+{
+    /// <summary>
+    /// Marker type only; behavior comes from dmLocationOnlyActor.
+    /// </summary>
+    public class dmDreadCyriroLocation_TeleportPlayer : dmLocationOnlyActor
+    {
+       
+    }
+
+    public class dmDreadCyriroLocation_SpawnMonster : dmLocationOnlyActor
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace DungeonMans
+{
+    /// <summary>
+    /// Slot type only; all behaviour comes from dmArmor.
+    /// </summary>
+    public class dmBoots : dmArmor
+    {
+
+    }
+}
