@@ -241,7 +241,7 @@ namespace DungeonMans
         /// elemental resist. Resist is a percentage, so it scales whatever damage is left after
         /// armor.
         /// </summary>
-        public virtual int CalculateCombatDamage(dmUpdateActor.DamageData dd, dmActor attacker, int iAttackerDefeatArmor, ref int absorbedDamage, ref int reducedDamage)
+        public virtual int CalculateCombatDamage(DamageData dd, dmActor attacker, int iAttackerDefeatArmor, ref int absorbedDamage, ref int reducedDamage)
         {
             int dmgAmt = dd.iAmountOfDamage;
 
@@ -528,7 +528,7 @@ namespace DungeonMans
         /// Damage that actually landed and is elemental re-arms the light-armor reaction for 2
         /// rounds. This only happens while the full light armor set is worn.
         /// </summary>
-        public override int TakeDamage(dmUpdateActor.DamageData incomingDamage, dmActor theAttacker)
+        public override int TakeDamage(DamageData incomingDamage, dmActor theAttacker)
         {
             int result =  TakeDamage(incomingDamage.iAmountOfDamage, theAttacker);
                 

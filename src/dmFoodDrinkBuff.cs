@@ -1,4 +1,3 @@
-using RalnoDor;
 using Microsoft.Xna.Framework;
 
 namespace DungeonMans

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using static System.String;
-using static DungeonMans.dmScript;
-using static DungeonMans.Studio.dmCharacterStudio;
 using static Steamworks.SteamAPI;
 using static Steamworks.SteamUtils;
 using static Steamworks.SteamClient;

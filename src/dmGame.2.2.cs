@@ -231,6 +231,14 @@ namespace DungeonMans
                                 dmVSMode.SetArena(kvp.Value);
                                 break;
 
+                            case "vs_server":
+                                dmVSMode.SetServer(kvp.Value);
+                                break;
+
+                            case "vs_port":
+                                dmVSMode.SetPort(kvp.Value);
+                                break;
+
                             // Any value for this key unlocks the mode, because only the key's
                             // presence is checked.
                             case "ironmans":
@@ -428,6 +436,8 @@ namespace DungeonMans
                 }
             }
 
+            writer.WriteLine("vs_server=" + dmVSMode.ServerAddress);
+            writer.WriteLine("vs_port=" + dmVSMode.ServerPort.ToString());
             if (dmVSMode.IsEnabled == true)
             {
                 writer.WriteLine("vs_name=" + dmVSMode.PlayerName);

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 using System.Linq;
-using DungeonMans.Core;
 using DungeonMans.VSMode;
 
 namespace DungeonMans

@@ -749,18 +749,6 @@ namespace DungeonMans
         }
 
 
-        /// <summary>
-        /// Callers use this to tell apart a finished equip, a pending hand choice (no equip yet),
-        /// an item that was rejected, and an item that was not equippable at all.
-        /// </summary>
-        public enum EQuickEquipResult
-        {
-            idk_what_this_is,
-			already_equipped,
-			spawned_dialog_so_indecisive,
-			successful_equip,
-			cant_equip
-        }
 
 
         public EQuickEquipResult EquipHeroItem(dmItem equipItem, bool bAltSlot)

@@ -9,8 +9,6 @@ using Steamworks;
 using System.Windows.Forms;
 using System.Media;
 using System.Linq.Expressions;
-using DungeonMans.Gui;
-using DungeonMans.Main;
 
 namespace DungeonMans
 {

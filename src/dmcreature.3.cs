@@ -11,7 +11,7 @@ namespace DungeonMans
 	/// A creature's per-turn behaviour: ticking status effects, AI actions and casting, copying
 	/// from a template, and reading and writing its save-game block.
 	/// </summary>
-	public class dmCreature : dmUpdateActor
+	public partial class dmCreature : dmUpdateActor
 	{
 		/// <summary>
 		/// Runs once per turn. It rebuilds the invisibility flag and the condition text from the

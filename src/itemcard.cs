@@ -1,4 +1,3 @@
-using GaltaRa.Core;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

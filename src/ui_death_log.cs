@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using GaltaRa.Core;
-using GaltaRa.Menus;
-using GaltaRa.Objects;
-using GaltaRa.Serialize;
 
 namespace DungeonMans
 {

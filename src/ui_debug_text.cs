@@ -1,8 +1,4 @@
 using Microsoft.Xna.Framework;
-using GaltaRa.Core;
-using GaltaRa.Menus;
-using GaltaRa.Objects;
-using GaltaRa.Serialize;
 
 
 namespace DungeonMans

@@ -10,12 +10,11 @@ using Microsoft.Xna.Framework.Media;
 using Steamworks;
 
 using dm2DRenderer = DungeonMans.wg2DRenderer;
-using dmCharacter = DungeonMans.Character;
 using dmGame = DungeonMans.dmGame;
-using dmPlayerSaveGame = DungeonMans.dmPlayerSaveGame;
 using dmUtilities = DungeonMans.dmUtilities;
 using wgWorldData = DungeonMans.wgWorldData;
 using LocValue = DungeonMans.LocValue;
+using dmSprite = DungeonMans.dmSprite;
 
 public delegate void SpriteCallBack(dmSprite theSprite);
 

@@ -1,0 +1,8 @@
+// Stand-in for XNA 4 (Microsoft.Xna.Framework.GamerServices): see README.md
+namespace Microsoft.Xna.Framework.GamerServices
+{
+	// src/ only names this namespace in using lines; a namespace needs one type to exist for them.
+	internal static class GamerServicesNamespace
+	{
+	}
+}
