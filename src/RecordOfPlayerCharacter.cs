@@ -124,12 +124,12 @@ namespace DungeonMans
 
             // Older saves lack these elements, and the fields keep their defaults. The flag is
             // read from v10_Rival on and the career status from v15_Retirement on.
-            if ( theGame.Global_GazetteerVersionInSaveFile >= GazetteerVersion.v10_Rival )
+            if ( theGame.Global_GazetteerVersionInSaveFile >= DungeonmansGazetteerVersions.v10_Rival )
             {
                 bRetired = reader.ReadElementContentAsBoolean();
             }
 
-            if ( theGame.Global_GazetteerVersionInSaveFile >= GazetteerVersion.v15_Retirement )
+            if ( theGame.Global_GazetteerVersionInSaveFile >= DungeonmansGazetteerVersions.v15_Retirement )
             {
                 careerStatus = (HeroCareerStatus)reader.ReadElementContentAsInt();
             }

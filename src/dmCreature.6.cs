@@ -100,9 +100,9 @@ namespace DungeonMans {
 			battleDataCache.iMagicFind = 0;
 			battleDataCache.fHealingBonus = 0;
 			// The damage types are single bit flags, so shifting left steps through each one up
-			// to, but not including, DMG_NULL. Every slot is set to zero here so the += on the
+			// to, but not including, DMG_MaxTypes. Every slot is set to zero here so the += on the
 			// wizard staff below always has a key to add to.
-			for(DamageTypes d = DamageTypes.DMG_TYPELESS; d < DamageTypes.DMG_NULL; d = (DamageTypes)((int)d << 1)) {
+			for(DamageTypes d = DamageTypes.DMG_TYPELESS; d < DamageTypes.DMG_MaxTypes; d = (DamageTypes)((int)d << 1)) {
 				battleDataCache.fOutgoingDamageMultipliers[(int)d] = 0;
 			}
 			battleDataCache.strAdditionalLookInfo = "";
@@ -273,7 +273,7 @@ namespace DungeonMans {
 					battleDataCache.powerModifiers.Add((dmPowerModifier)dmUtilities.theGame.GetGameSystemDataArchetype(modifier));
 				}
 				foreach(dmDamageModifier modifier in perk.DamageDealtModifiers) {
-					for(DamageTypes d = DamageTypes.DMG_TYPELESS; d < DamageTypes.DMG_NULL; d = (DamageTypes)((int)d << 1)) {
+					for(DamageTypes d = DamageTypes.DMG_TYPELESS; d < DamageTypes.DMG_MaxTypes; d = (DamageTypes)((int)d << 1)) {
 						if((modifier.damageTypeFlag & d) != 0) {
 							float currentMod;
 							battleDataCache.fOutgoingDamageMultipliers.TryGetValue((int)d, out currentMod);

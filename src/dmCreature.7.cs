@@ -56,7 +56,7 @@ namespace DungeonMans
 
         public virtual int GetRangedAttackRange()
         {
-            dmWeapon i = (dmWeapon)equippedItems[(int)WornSlots.WS_Ranged];
+            dmWeapon i = (dmWeapon)equippedItems[(int)ESlot.ES_Ranged];
             if (i != null)
             {
                 return i.iRange;
@@ -154,7 +154,7 @@ namespace DungeonMans
 
         public bool HasItemEquipped(string strItemArc)
         {
-            for (int i = 0; i < (int)WornSlots.WS_MaxSlots; i++)
+            for (int i = 0; i < (int)ESlot.ES_MAX; i++)
             {
                 if (equippedItems[i] != null && equippedItems[i].ArchetypeName == strItemArc)
                 {

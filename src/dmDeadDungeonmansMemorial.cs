@@ -98,7 +98,7 @@ namespace DungeonMans
                 }
                 // Version gate: saves written before version 3 have no "rank" element, and reading
                 // one would consume the parent's data.
-                if ( dmUtilities.theGame.Global_ActorVersionInSaveFile >= 3 )
+                if ( (int)dmUtilities.theGame.Global_ActorVersionInSaveFile >= 3 )
                 {
                     iMemorialRank = reader.ReadElementContentAsInt();
                 }

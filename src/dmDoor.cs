@@ -576,7 +576,7 @@ namespace DungeonMans
                 }
                 // Files with actor version below 6 have no spiked element, so reading it would
                 // consume the base class's data.
-                if(theGame.Global_ActorVersionInSaveFile >= 6)
+                if((int)theGame.Global_ActorVersionInSaveFile >= 6)
                 {
                     bSpiked = dmUtilities.ParseBoolean(reader.ReadElementContentAsString());
                 }

@@ -399,7 +399,7 @@ namespace DungeonMans
 
 			if (this.floorNum == 1)
 			{
-				if (stairwell.direction != EGatewayDirection.gateway_direction_up)
+				if (stairwell.direction != GatewayDirection.up)
 				{
 					return this.startLocation;
 				}

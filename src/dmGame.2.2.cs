@@ -823,7 +823,7 @@ namespace DungeonMans
 
             // Saves from before the gold world version get five extra rumored dungeons around tile
             // 40,40.
-            if ((int)Global_WorldVersionInSaveFile < (int)GameWorldVersion.Version_1_0_0_gold)
+            if ((int)Global_WorldVersionInSaveFile < (int)DungeonmansWorldVersions.Version_1_0_0_gold)
             {
                 if (theWorld != null)
                 {

@@ -56,7 +56,7 @@ namespace DungeonMans
                     this.iHero_KnowledgeRank = reader.ReadElementContentAsInt();
                     // Saves from older versions lack the name and sort rank, so these are skipped
                     // and keep their current values.
-                    if (theGame.Global_GazetteerVersionInSaveFile >= Gazetteer.Version_0_968_Final)
+                    if (theGame.Global_GazetteerVersionInSaveFile >= DungeonmansGazetteerVersions.Version_0_968_Final)
                     {
                         this.strFriendlyName = reader.ReadElementContentAsString();
                         iSortingRank = reader.ReadElementContentAsInt();

@@ -84,7 +84,7 @@ namespace DungeonMans
 				}
 			}
 
-			sliders = optionBlocks.Select(b => new ui_slider(Rectangle.Empty, b.iMinValue, b.iMaxValue, b.iGranularity, 0, b.bOnlyCheckbox || (b.iMinValue <= 1 && b.iMaxValue == 1))).ToList();
+			sliders = optionBlocks.Select(b => new ui_slider(new Rectangle(), b.iMinValue, b.iMaxValue, b.iGranularity, 0, b.bOnlyCheckbox || (b.iMinValue <= 1 && b.iMaxValue == 1))).ToList();
 			ZeroOutAllModifiers();
 		}
 

@@ -144,7 +144,7 @@ namespace DungeonMans
 			foreach (string strPower in info.powersUnlockedArchetypes)
 			{
 				dmSpecialPower power = dmUtilities.theGame.Debug_GetGenerationDataArchetype(strPower) as dmSpecialPower;
-				string strPowerName = (power != null && !string.IsNullOrEmpty(power.Name)) ? power.Name : strPower;
+				string strPowerName = (power != null && !string.IsNullOrEmpty(power.GetHotbarableName())) ? power.GetHotbarableName() : strPower;
 				tr.DrawString("- " + strPowerName, vText, Color.White);
 				vText.Y += 20;
 			}

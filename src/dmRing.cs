@@ -195,7 +195,7 @@ namespace DungeonMans
         public override void ReadItemFromSaveGame(XmlReader reader, dmGame theGame)
         {
             // Older saves have no dmRing block, so it is read only from the rings item version on.
-            if (itemVersion >= ItemVersions.itemVersion_rings && reader.NodeType == XmlNodeType.Element && reader.Name == ("dmRing"))
+            if (itemVersion >= DungeonmansItemVersions.itemVersion_rings && reader.NodeType == XmlNodeType.Element && reader.Name == ("dmRing"))
             {
                 reader.Read();
                 // Reads by element name until the closing tag; unknown elements are skipped, so

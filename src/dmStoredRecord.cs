@@ -15,8 +15,8 @@ namespace DungeonMans
 		public long[] stepsTakenPerLevel;
 		public String strPlayerName;
 
-		public Dictionary<string,List<AttackRecord>>[] heroAttackMonsterCollection;
-		public Dictionary<string,List<AttackRecord>>[] monsterAttackHeroCollection;
+		public Dictionary<string,List<dmAttackRecord>>[] heroAttackMonsterCollection;
+		public Dictionary<string,List<dmAttackRecord>>[] monsterAttackHeroCollection;
 		public Dictionary<string,int>[] monsterKills;
 		public int iTotalMoneyEarned;
 		public int[] iMoneyPerLevel;
@@ -35,8 +35,8 @@ namespace DungeonMans
 			// index past the end.
 			stepsTakenPerLevel = new long[30];
 
-			heroAttackMonsterCollection = new Dictionary<string,List<AttackRecord>>[30];
-			monsterAttackHeroCollection = new Dictionary<string,List<AttackRecord>>[30];
+			heroAttackMonsterCollection = new Dictionary<string,List<dmAttackRecord>>[30];
+			monsterAttackHeroCollection = new Dictionary<string,List<dmAttackRecord>>[30];
 			monsterKills = new Dictionary<string,int>[30];
 			iMoneyPerLevel = new int[30];
 
@@ -47,8 +47,8 @@ namespace DungeonMans
 			// without null checks.
 			for ( int i = 0; i < 30; ++i )
 			{
-				heroAttackMonsterCollection[i] = new Dictionary<string,List<AttackRecord>>();
-				monsterAttackHeroCollection[i] = new Dictionary<string,List<AttackRecord>>();
+				heroAttackMonsterCollection[i] = new Dictionary<string,List<dmAttackRecord>>();
+				monsterAttackHeroCollection[i] = new Dictionary<string,List<dmAttackRecord>>();
 				monsterKills[i] = new Dictionary<string,int>();
 			}
 		}

@@ -243,7 +243,7 @@ namespace DungeonMans
                 WorldTile checkTile = GetTile(i);
                 if (checkTile != null && checkTile.iTerrain == TerrainType.TT_FLOOR2)
                 {
-                    for (dmWorldEncounter.CompassDirection d = CompassDirection.CD_N; (int)d < (int)CompassDirection.CD_COUNT; d++)
+                    for (CompassDirection d = CompassDirection.CD_N; (int)d < (int)CompassDirection.CD_COUNT; d++)
                     {
                         WorldTile adjacentTile = GetTileNeighbor(checkTile, d);
                         if (adjacentTile != null)

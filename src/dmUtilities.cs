@@ -901,7 +901,7 @@ namespace DungeonMans
 			return worldGenRandom.NextDouble();
 		}
 
-		public static dmUtilities.DamageTypes RandomElement()
+		public static DamageTypes RandomElement()
 		{
 			// Next() never returns a negative value, so the modulo is always 0 to 4. The default
 			// label only gives the compiler a return on every path and maps to fire.

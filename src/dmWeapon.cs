@@ -468,7 +468,7 @@ namespace DungeonMans
         {
             // Only saves from this version on contain a dmWeapon element; older saves go straight
             // to the base reader.
-            if( itemVersion >= dmSaveVersion.SAVE_VERSION_4_0_0_ALPHA_48 )
+            if( itemVersion >= DungeonmansItemVersions.SAVE_VERSION_4_0_0_ALPHA_48 )
             {
                 if( reader.NodeType == XmlNodeType.Element && reader.Name == "dmWeapon" )
                 {

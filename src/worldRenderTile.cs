@@ -20,7 +20,7 @@ namespace DungeonMans
                 return;
             }
 
-            if (tile.pathTerrain != PathType.PT_None)
+            if (tile.pathTerrain != TerrainType.TT_NONE)
             {
                 terrainScores[(int)tile.pathTerrain] |= value;
             }

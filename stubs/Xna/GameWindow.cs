@@ -50,7 +50,15 @@ namespace Microsoft.Xna.Framework
 			set
 			{
 				allowUserResizing = value;
-				ApplyBorder();
+				sizingFromCode = true;
+				try
+				{
+					ApplyBorder();
+				}
+				finally
+				{
+					sizingFromCode = false;
+				}
 			}
 		}
 
@@ -61,9 +69,10 @@ namespace Microsoft.Xna.Framework
 			get { return form; }
 		}
 
+		// Activated and Deactivate need a window manager; without one (bare Xvfb) the keyboard focus tells.
 		internal bool IsActive
 		{
-			get { return isActive && !isClosed; }
+			get { return !IsClosed && (isActive || form.ContainsFocus); }
 		}
 
 		internal bool IsClosed

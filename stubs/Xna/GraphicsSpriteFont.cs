@@ -1,8 +1,9 @@
 // Stand-in for XNA 4 (Microsoft.Xna.Framework.Graphics.SpriteFont): see README.md
 // A placeholder font: the system's sans-serif face, its pixel size the number in the asset name ("nyala18" is
-// 18 px, a name without a number 18 px). Each character takes a cell as wide as its glyph plus 5 px on either
-// side (as glyphs with a baked-in outline or shadow margin do); MeasureString adds up the cells and
-// SpriteBatch.DrawString draws each glyph in its cell, so measuring and drawing agree.
+// 18 px, a name without a number 18 px). Each character takes a cell as big as its glyph plus 5 px on every
+// side (as glyphs with a baked-in outline or shadow margin do), and a line is one cell high (LineSpacing);
+// MeasureString adds up the cells and SpriteBatch.DrawString draws each glyph in its cell, so measuring and
+// drawing agree.
 // The characters are printable ASCII and Latin-1 (32-126, 160-255); any other character is drawn and measured
 // as DefaultCharacter, or throws ArgumentException while it is null, as in XNA.
 using System;
@@ -38,7 +39,7 @@ namespace Microsoft.Xna.Framework.Graphics
 			if (digits.Success)
 				size = Math.Max(6, int.Parse(digits.Value));
 			font = new Font(FontFamily.GenericSansSerif, size, GraphicsUnit.Pixel);
-			lineSpacing = (int)Math.Ceiling(font.GetHeight());
+			lineSpacing = (int)Math.Ceiling(font.GetHeight()) + 2 * CellMargin;
 		}
 
 		public ReadOnlyCollection<char> Characters
@@ -137,7 +138,7 @@ namespace Microsoft.Xna.Framework.Graphics
 			using (SolidBrush brush = new SolidBrush(color))
 			{
 				g.TextRenderingHint = TextRenderingHint.AntiAlias;
-				g.DrawString(c.ToString(), font, brush, CellMargin, 0, format);
+				g.DrawString(c.ToString(), font, brush, CellMargin, CellMargin, format);
 			}
 			glyphs[key] = glyph;
 			return glyph;
