@@ -1073,7 +1073,7 @@ namespace DungeonMans
         {
             // For example, level 6 with Toughness 12 gives "4d3". With Toughness under 4 the die
             // is d0.
-            string strDamageBonus = ((iLevel / 2) + 1).ToString() + "d" + (currentStats[(int)EStatType.StatType_Toughness] / 4).ToString();
+            string strDamageBonus = ((iLevel / 2) + 1).ToString() + "d" + (currentStats[(int)CharacterStat.STAT_Stremf] / 4).ToString();
             return strDamageBonus;
         }
 

@@ -236,7 +236,7 @@ namespace DungeonMans
                 dmWeapon weaponToUse = null;
                 if (opener is dmHero)
                 {
-                    weaponToUse = ((opener as dmHero).equippedItems[(int)EdmItemEquippedSlots.weapon] as dmWeapon);
+                    weaponToUse = ((opener as dmHero).equippedItems[(int)ESlot.ES_RightHand] as dmWeapon);
                 }
                 else if(creatureOpener != null) // opener is a enemy.
                 {

@@ -162,7 +162,7 @@ namespace DungeonMans
                 if (mod.bWargear)
                     return true;
             }
-            if (itemSet != ItemSetUniques.unknown)
+            if (itemSet != eItemSet.none)
                 return true;
             return false;
         }

@@ -596,7 +596,7 @@ namespace DungeonMans
                         #region Hero Platform Is PLAY!
                         // Everything below acts in the world, so it only runs during the player's
                         // turn and after the hero has finished sliding to its tile.
-                        if (gamePhase != GamePhase.PlayerUpdate || !dungeonMans.DoneSmoothMoving())
+                        if (gamePhase != GameTurnPhase.WaitForHeroAction || !dungeonMans.DoneSmoothMoving())
                         {
                             return;
                         }

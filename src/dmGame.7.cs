@@ -468,7 +468,7 @@ namespace DungeonMans
             if (iTargetRange < 1)
             {
                 // we can assume that we're using DM's range
-                dmRangedWeapon theBow = dungeonMans.equippedItems[(int)EquipmentSlot.ES_Range] as dmRangedWeapon;
+                dmRangedWeapon theBow = dungeonMans.equippedItems[(int)ESlot.ES_Ranged] as dmRangedWeapon;
                 // A range below 1 means the caller gave none. With no ranged weapon it stays below
                 // 1, and the search then finds nothing.
                 if (theBow != null)
@@ -585,10 +585,10 @@ namespace DungeonMans
                     // how to draw the ray - Full Body Sweep
                     PrepareTargetingIconRayCreation(iMaximumRange);
                 }
-                else if (dungeonMans.equippedItems[(int)EquipmentSlot.ES_Range] != null)
+                else if (dungeonMans.equippedItems[(int)ESlot.ES_Ranged] != null)
                 {
                     // otherwise its your equipped range
-                    iMaximumRange = ((dmWeapon)dungeonMans.equippedItems[(int)EquipmentSlot.ES_Range]).iRange;
+                    iMaximumRange = ((dmWeapon)dungeonMans.equippedItems[(int)ESlot.ES_Ranged]).iRange;
 
                 }
 

@@ -1423,7 +1423,7 @@ namespace DungeonMans
             }
             else
             {
-                if (theGame.bDelayingUpdate || (theGame.gamePhase != ETurnPhase.PhaseCreaturesActing))
+                if (theGame.bDelayingUpdate || (theGame.gamePhase != GameTurnPhase.MonsterAction))
                 {
                     return;
                 }
@@ -2755,7 +2755,7 @@ namespace DungeonMans
         /// </summary>
         protected override int GetBaseCritChance()
         {
-            return (int)(currentStats[(int)EPrimaryStat.STAT_Fortitude] / 5.0f) + 2;
+            return (int)(currentStats[(int)CharacterStat.STAT_Skills] / 5.0f) + 2;
         }
 
         /// <summary>
@@ -2787,23 +2787,23 @@ namespace DungeonMans
             {
                 if ((rw.itemInfoFlags & kIF_MeleeOnlyOneHand) > 0)
                 {
-                    iMeleeHit += currentStats[(int)EPrimaryStat.STAT_Might] / 6;
-                    iMeleeHit += currentStats[(int)EPrimaryStat.STAT_Fortitude] / 3;
+                    iMeleeHit += currentStats[(int)CharacterStat.STAT_Stremf] / 6;
+                    iMeleeHit += currentStats[(int)CharacterStat.STAT_Skills] / 3;
                 }
                 else if ((rw.itemInfoFlags & kIF_MeleeNotOneHand) > 0)
                 {
-                    iMeleeHit += currentStats[(int)EPrimaryStat.STAT_Might] / 3;
-                    iMeleeHit += currentStats[(int)EPrimaryStat.STAT_Fortitude] / 6;
+                    iMeleeHit += currentStats[(int)CharacterStat.STAT_Stremf] / 3;
+                    iMeleeHit += currentStats[(int)CharacterStat.STAT_Skills] / 6;
                 }
                 else
                 {
-                    iMeleeHit += currentStats[(int)EPrimaryStat.STAT_Might] / 5;
-                    iMeleeHit += currentStats[(int)EPrimaryStat.STAT_Fortitude] / 5;
+                    iMeleeHit += currentStats[(int)CharacterStat.STAT_Stremf] / 5;
+                    iMeleeHit += currentStats[(int)CharacterStat.STAT_Skills] / 5;
                 }
             }
 
             iRangedHit += currentStats[3] / 4;
-            iRangedHit += currentStats[(int)EPrimaryStat.STAT_Fortitude] / 4;
+            iRangedHit += currentStats[(int)CharacterStat.STAT_Skills] / 4;
 
             int iGeneralBonusForLevel = 48 + (9 * iLevel);
             iMeleeHit += iGeneralBonusForLevel;
@@ -2833,7 +2833,7 @@ namespace DungeonMans
         public int GetSightValue()
         {
             int iBaseValue = 0;
-            iBaseValue += currentStats[(int)EPrimaryStat.STAT_Fortitude] / 4;
+            iBaseValue += currentStats[(int)CharacterStat.STAT_Skills] / 4;
 
             List<dmPerk> perkList = GetPerks();
             foreach (dmPerk eP in perkList)
@@ -2853,7 +2853,7 @@ namespace DungeonMans
         public int GetGadgetValue()
         {
             int iBaseValue = 0;
-            iBaseValue += currentStats[(int)EPrimaryStat.STAT_Smarts] / 4;
+            iBaseValue += currentStats[(int)CharacterStat.STAT_Science] / 4;
             iBaseValue *= 3;
 
             float fGadgetMultiplier = 0.0f;

@@ -2173,7 +2173,7 @@ namespace DungeonMans
                 }
                 else
                 {
-                    if (gameInstance.gamePhase != GamePhase.GP_RequestHeroInput)
+                    if (gameInstance.gamePhase != GameTurnPhase.WaitForHeroAction)
                     {
                         dmAudio.PlayUIFX("ui_failure");
                     }

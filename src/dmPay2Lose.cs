@@ -738,8 +738,11 @@ namespace DungeonMans
 					}
 					rowY += 30;
 				}
+			}
 
-				// Closing rows
+			// Closing rows
+			{
+				List<int> options = GetOptionsOnPage();
 				rowY = Math.Max(rowY + 16, y + height - 150);
 				tr.SetActiveFont(tr.fontNyala24);
 				tr.DrawString("Brutality: " + GetMenuBrutality(), new Vector2(x + 48, rowY), Color.OrangeRed);

@@ -1058,6 +1058,11 @@ namespace DungeonMans
 			}
 		}
 
+		static readonly DamageTypes[] namedDamageTypes = { DamageTypes.DMG_MELEE, DamageTypes.DMG_RANGED, DamageTypes.DMG_SPELL,
+			DamageTypes.DMG_FIRE, DamageTypes.DMG_ICE, DamageTypes.DMG_POISON, DamageTypes.DMG_STARLIGHT, DamageTypes.DMG_PURPLE,
+			DamageTypes.DMG_BLEED, DamageTypes.DMG_RANDOMELEMENT };
+		static readonly string[] damageTypeNames = { "Melee", "Ranged", "Spell", "Fire", "Ice", "Poison", "Starlight", "Dark", "Bleed", "Random Element" };
+
 		/// <summary>
 		/// "Fire Ice " for a fire and ice flag; "" for typeless or no flag. Ends with a space when
 		/// not empty, so it reads as a prefix.
@@ -1065,21 +1070,11 @@ namespace DungeonMans
 		static string DamageTypeNames(DamageTypes flags)
 		{
 			string names = "";
-			foreach (DamageTypes dt in Enum.GetValues(typeof(DamageTypes)))
+			for (int i = 0; i < namedDamageTypes.Length; i++)
 			{
-				int bit = (int)dt;
-				if (bit == 0 || (bit & (bit - 1)) != 0 || dt == DamageTypes.DMG_TYPELESS || dt == DamageTypes.DMG_NULL)
+				if ((flags & namedDamageTypes[i]) != 0)
 				{
-					continue;
-				}
-				if ((flags & dt) != 0)
-				{
-					string n = dt.ToString();
-					if (n.StartsWith("DMG_"))
-					{
-						n = n.Substring(4);
-					}
-					names += n.Substring(0, 1) + n.Substring(1).ToLowerInvariant() + " ";
+					names += damageTypeNames[i] + " ";
 				}
 			}
 			return names;

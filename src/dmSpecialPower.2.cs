@@ -469,7 +469,7 @@ namespace DungeonMans
                 faldoRecord.attackerActor = attacker;
                 faldoRecord.defenderActor = dude;
 
-                dmUtilities.CreatureVsCreatureAttack(attacker, dude, faldoRecord, false, (dmWeapon)attacker.equippedItems[(int)ItemSlot.slot_primary_attack], this, DamageTypes.DMG_RANGED,null);
+                dmUtilities.CreatureVsCreatureAttack(attacker, dude, faldoRecord, false, (dmWeapon)attacker.equippedItems[(int)ESlot.ES_RightHand], this, DamageTypes.DMG_RANGED,null);
             }
 
             return true;
@@ -489,7 +489,7 @@ namespace DungeonMans
             dmAttackRecord realHateOfOceansRecord = new dmAttackRecord();
             realHateOfOceansRecord.attackerActor = attacker;
             realHateOfOceansRecord.defenderActor = defender;
-            dmWeapon MeleeWeapon = attacker.equippedItems[(int)ItemSlot.slot_primary_attack] as dmWeapon;
+            dmWeapon MeleeWeapon = attacker.equippedItems[(int)ESlot.ES_RightHand] as dmWeapon;
 
             if (MeleeWeapon == null) return false;
 
@@ -953,7 +953,7 @@ namespace DungeonMans
                 attacker.SetScriptVar_Old("kod_sequence", "0");
                 return true;
             }
-            if (payload == null || payload.hitResult != AttackResultEnum.hit)
+            if (payload == null || payload.hitResult != PayloadHitResult.hit)
             {
                 return true;
             }
@@ -1004,7 +1004,7 @@ namespace DungeonMans
             {
                 return true;
             }
-            if (payload == null || payload.hitResult != AttackResultEnum.hit)
+            if (payload == null || payload.hitResult != PayloadHitResult.hit)
             {
                 return true;
             }
@@ -1051,7 +1051,7 @@ namespace DungeonMans
             {
                 return true;
             }
-            if (payload == null || payload.hitResult != AttackResultEnum.hit)
+            if (payload == null || payload.hitResult != PayloadHitResult.hit)
             {
                 return true;
             }

@@ -980,9 +980,9 @@ namespace DungeonMans
                     //its guaranteed to be a weapon for dashing charge
                     dmWeapon weapon = null;
                     // The cast assumes the melee slot holds a weapon.
-                    if (caster.equippedItems[ESlot.ES_Melee] != null)
+                    if (caster.equippedItems[(int)ESlot.ES_Melee] != null)
                     {
-                        weapon = (dmWeapon)caster.equippedItems[ESlot.ES_Melee];
+                        weapon = (dmWeapon)caster.equippedItems[(int)ESlot.ES_Melee];
                     }
 
                     if (creatureActor != null)

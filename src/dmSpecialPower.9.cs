@@ -301,8 +301,8 @@ namespace DungeonMans
             {
                 dmWeapon weapon = null;
 
-                if (creature.equippedItems[(int)SlotNames.SLOT_WIELD] != null)
-                    weapon = (dmWeapon)creature.equippedItems[(int)SlotNames.SLOT_WIELD];
+                if (creature.equippedItems[(int)ESlot.ES_RightHand] != null)
+                    weapon = (dmWeapon)creature.equippedItems[(int)ESlot.ES_RightHand];
 
                 List<dmCreature> listVictims = dmUtilities.GetAllCreaturesInLOSAndRange(endLoc, 1);
                 if (listVictims != null)

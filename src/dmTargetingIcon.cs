@@ -137,7 +137,7 @@ namespace DungeonMans
             }
             else if (theHero.targetReason == TargetingReason.TR_AttackPrimary)
             {
-                dmWeapon weap = (dmWeapon)theHero.equippedItems[(int)MountPointTypes.LHR];
+                dmWeapon weap = (dmWeapon)theHero.equippedItems[(int)ESlot.ES_RightHand];
                 if (weap != null)
                 {
                     maxRange = weap.iRange;

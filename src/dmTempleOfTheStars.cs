@@ -287,7 +287,7 @@ namespace DungeonMans
 
         public override bool CheckPotentialHeroPosition(int iXLoc, int iYLoc, dmGame theGame)
         {
-            dmItem itemWepon = theGame.dungeonMans.equippedItems[(int)ItemSlots.IS_WEAPON];
+            dmItem itemWepon = theGame.dungeonMans.equippedItems[(int)ESlot.ES_RightHand];
             if (itemWepon != null && itemWepon.ArchetypeName == "weapon_vedar_gal")
             {
                 // Only fires when that specific weapon is equipped, and then on a dice result

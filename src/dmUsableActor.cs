@@ -128,9 +128,9 @@ namespace DungeonMans
                 // there is one, and unarmed otherwise; other blocking actors are used instead.
                 if (bCanBeTargetedByPlayerPowers)
                 {
-                    if (heroEncroacher.equippedItems[(int)AvatarSlot.RIGHT_HAND] != null && heroEncroacher.equippedItems[(int)AvatarSlot.RIGHT_HAND] is dmWeapon)
+                    if (heroEncroacher.equippedItems[(int)ESlot.ES_RightHand] != null && heroEncroacher.equippedItems[(int)ESlot.ES_RightHand] is dmWeapon)
                     {
-                        dmUtilities.MeleeAttack(heroEncroacher, this, theGame, null, (dmWeapon)heroEncroacher.equippedItems[(int)AvatarSlot.RIGHT_HAND]);
+                        dmUtilities.MeleeAttack(heroEncroacher, this, theGame, null, (dmWeapon)heroEncroacher.equippedItems[(int)ESlot.ES_RightHand]);
                     }
                     else
                     {

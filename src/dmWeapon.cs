@@ -250,9 +250,9 @@ namespace DungeonMans
                 // ranged weapons use dexterity.
                 if( this is dmRangedWeapon )
                 {
-                    float extraDamage = wielder.currentStats[(int)StatTypes.STAT_DEX] * 0.18f;
-                    extraDamage += wielder.currentStats[(int)StatTypes.STAT_STR] * 0.12f;
-                    extraDamage += wielder.currentStats[(int)StatTypes.STAT_INTEL] * 0.15f;
+                    float extraDamage = wielder.currentStats[(int)CharacterStat.STAT_Skills] * 0.18f;
+                    extraDamage += wielder.currentStats[(int)CharacterStat.STAT_Stremf] * 0.12f;
+                    extraDamage += wielder.currentStats[(int)CharacterStat.STAT_Cyriro] * 0.15f;
 
                     // higher level creatures are stronger.
                     extraDamage += extraDamage * 0.3f * ( wielder.iLevel - 1 );
@@ -266,15 +266,15 @@ namespace DungeonMans
                         // level.
                         if( wielder.iRangerFocusRounds == 0 )
                         {
-                            value += wielder.currentStats[(int)StatTypes.STAT_DEX] / 4 + wielder.iLevel;
+                            value += wielder.currentStats[(int)CharacterStat.STAT_Skills] / 4 + wielder.iLevel;
                         }
                     }
                 }
                     // magic staffs and wands use intelligence.
                 else if( this is dmWizardStaff )
                 {
-                    float extraDamage = wielder.currentStats[(int)StatTypes.STAT_INTEL] * 0.3f;
-                    extraDamage += wielder.currentStats[(int)StatTypes.STAT_STR] * 0.1f;
+                    float extraDamage = wielder.currentStats[(int)CharacterStat.STAT_Cyriro] * 0.3f;
+                    extraDamage += wielder.currentStats[(int)CharacterStat.STAT_Stremf] * 0.1f;
 
                     // higher level creatures are stronger.
                     extraDamage += extraDamage * 0.2f * ( wielder.iLevel - 1 );
@@ -283,7 +283,7 @@ namespace DungeonMans
                 }
                 else
                 {
-                    float extraDamage = wielder.currentStats[(int)StatTypes.STAT_STR] * 0.25f;
+                    float extraDamage = wielder.currentStats[(int)CharacterStat.STAT_Stremf] * 0.25f;
 
                     // higher level creatures are stronger.
                     extraDamage += extraDamage * 0.3f * ( wielder.iLevel - 1 );
@@ -331,7 +331,7 @@ namespace DungeonMans
                 {
                     // A one-handed weapon appears in this slot only for a creature with polearm
                     // proficiency.
-                    if( ( checkCreature.proficientEquippableTypes & (ulong)ProficiencyFlags.PROF_POLEARM ) == 0 )
+                    if( ( checkCreature.proficientEquippableTypes & (ulong)ItemInformation.INFO_POLEARM ) == 0 )
                         return true;
                 }
             }

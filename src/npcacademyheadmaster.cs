@@ -255,7 +255,7 @@ namespace DungeonMans
       dmDialogBox essenceDialog = null;
       // Any essence type other than none is added to the cartography desk before the repeat check.
       // As with metal, the shortcut only skips the dialog.
-      if (aitem.essenceType != EssenceType.none)
+      if (aitem.essenceType != DamageTypes.DMG_NONE)
       {
         bAnyEssenceWasCollected = true;
         dmCartographyDesk.AddEssence(aitem.essenceType);

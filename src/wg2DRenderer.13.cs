@@ -879,7 +879,7 @@ namespace DungeonMans
                                     fowColorArray[index].A = (byte)((255f) * factor);
 
                                     // take it from vedar gal w guns blazing
-                                    dmItem item = theGame.dungeonMans.equippedItems[(int)EItemSlot.ES_FIGHT0];
+                                    dmItem item = theGame.dungeonMans.equippedItems[(int)ESlot.ES_RightHand];
                                     if (item != null && item.ArchetypeName == "weapon_vedar_gal")
                                     {
                                         fowColorArray[index].R = (byte)(((75) + Math.Sin(theGame.dTotalGameSeconds * 6.28 * (2 * factor)) * 64 * factor));

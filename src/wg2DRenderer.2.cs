@@ -846,11 +846,11 @@ namespace DungeonMans
             Texture2D leftTerrainTexture = info.Texture;
             Texture2D rightTerrainTexture = info.Texture;
 
-            if (t.leftWallTerrain != Library.TERRAIN_TYPE.NA)
+            if (t.leftWallTerrain != TerrainType.TT_NONE)
             {
                 leftTerrainTexture = texturesByID[world.genData.terrainTextureIDs[(int)t.leftWallTerrain]].Texture;
             }
-            if (t.rightWallTerrain != Library.TERRAIN_TYPE.NA)
+            if (t.rightWallTerrain != TerrainType.TT_NONE)
             {
                 rightTerrainTexture = texturesByID[world.genData.terrainTextureIDs[(int)t.rightWallTerrain]].Texture;
             }

@@ -108,11 +108,11 @@ namespace DungeonMans
             SetActiveFont(fontStatsText);
             cymero_ui_DrawFancyBarAroundString(vStatStringStart, new Vector2(vStatStringStart.X + (vb.spriteStatbarEmpty.Width - 32) / 2, vStatStringStart.Y), "STATS", Color.Black);
             vDrawLoc.Y += 42; vDrawLocB.Y += 42;
-            cymero_ui_DrawSingleStatOnBackpackBar("Stremf", target.currentStats[(int)EWisdomStat.WSTAT_STREMPHIS], vDrawLoc, Color.RoyalBlue, false);
-            cymero_ui_DrawSingleStatOnBackpackBar("Cyriro", target.currentStats[(int)EWisdomStat.WSTAT_CYRIRO], vDrawLocB, Color.RoyalBlue, false);
+            cymero_ui_DrawSingleStatOnBackpackBar("Stremf", target.currentStats[(int)CharacterStat.STAT_Stremf], vDrawLoc, Color.RoyalBlue, false);
+            cymero_ui_DrawSingleStatOnBackpackBar("Cyriro", target.currentStats[(int)CharacterStat.STAT_Cyriro], vDrawLocB, Color.RoyalBlue, false);
             vDrawLoc.Y += 20; vDrawLocB.Y += 20;
-            cymero_ui_DrawSingleStatOnBackpackBar("Skills", target.currentStats[(int)EWisdomStat.WSTAT_SKILLZ], vDrawLoc, Color.RoyalBlue, false);
-            cymero_ui_DrawSingleStatOnBackpackBar("Science", target.currentStats[(int)EWisdomStat.WSTAT_SCIENCE], vDrawLocB, Color.RoyalBlue, false);
+            cymero_ui_DrawSingleStatOnBackpackBar("Skills", target.currentStats[(int)CharacterStat.STAT_Skills], vDrawLoc, Color.RoyalBlue, false);
+            cymero_ui_DrawSingleStatOnBackpackBar("Science", target.currentStats[(int)CharacterStat.STAT_Science], vDrawLocB, Color.RoyalBlue, false);
         }
 
         private void cymero_ui_DrawCreatureVitals(dmCreature target, Vector2 bottomLeft)
