@@ -36,7 +36,7 @@ namespace DungeonMans
 	///   script_evaluatetakeaction, script_evaluatetakehit, script_onequipthisitem,
 	///   script_onremovethisitem.
 	/// </summary>
-	public class dmPerk : dmObject
+	public class dmPerk : dmObject, ITooltippable
 	{
 		// Texts
 		public string strDescription;
@@ -995,7 +995,7 @@ namespace DungeonMans
 			foreach (string strPower in strGrantedPowers)
 			{
 				dmSpecialPower power = dmUtilities.theGame.ReadUniqueGenerationDataArchetype<dmSpecialPower>(strPower);
-				strData[index++] = "^5Grants " + (power != null ? power.strPowerName : strPower) + "^7";
+				strData[index++] = "^5Grants " + (power != null ? power.GetHotbarableName() : strPower) + "^7";
 			}
 			foreach (Proc proc in procsOnSuccessfulHit)
 			{
@@ -1078,6 +1078,65 @@ namespace DungeonMans
 				}
 			}
 			return names;
+		}
+
+		#endregion
+
+		#region ITooltippable implement
+
+		dmSprite tooltipSprite;
+		bool bTooltipSpriteMade;
+
+		/// <summary>
+		/// The perk's icon from the power icon sheet, as the mastery panel draws it.
+		/// </summary>
+		public dmSprite GetTooltipSprite()
+		{
+			if (!bTooltipSpriteMade)
+			{
+				bTooltipSpriteMade = true;
+				tooltipSprite = new dmSprite();
+				tooltipSprite.TextureName = "textures/power_icons";
+				tooltipSprite.iTextureID = dmUtilities.theGame.theRenderer.GetIDFromTexturePath(tooltipSprite.TextureName);
+				tooltipSprite.xLoc = 1 + (int)vPowerIconIndex.X * 150;
+				tooltipSprite.yLoc = 1 + (int)vPowerIconIndex.Y * 50;
+				tooltipSprite.Width = 48;
+				tooltipSprite.Height = 48;
+			}
+			return tooltipSprite;
+		}
+
+		public string GetTooltipTitle()
+		{
+			return Name;
+		}
+
+		public string GetTooltipMainText()
+		{
+			return GetDescriptionString();
+		}
+
+		public string GetTooltipFlavorText()
+		{
+			return strPerkFlavor;
+		}
+
+		/// <summary>
+		/// A perk's tooltip shows the perk itself, not a power.
+		/// </summary>
+		public dmSpecialPower GetSpecialPowerFromData()
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Why the hero can't take this perk yet, or "" when they can.
+		/// </summary>
+		public string GetErrorStringForUseByHero()
+		{
+			string strNotMet = "";
+			PrerequisitesMet(dmUtilities.theGame.dungeonMans, ref strNotMet);
+			return strNotMet;
 		}
 
 		#endregion

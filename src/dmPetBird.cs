@@ -31,13 +31,13 @@ namespace DungeonMans
 		}
 
 		/// <summary>
-		/// Takes on the egg's stats and the powers they grant.
+		/// Takes on the egg's stats and the powers they grant. The stat leanings take effect when
+		/// the bird is next scaled to its level, which the egg does right after.
 		/// </summary>
 		public void BuildFromInfo(BirdStatInfo info)
 		{
 			myStatInfo.CopyFrom(info);
 			LoadUpSpecialPowers(dmUtilities.theGame);
-			ApplyBirdStatLeanings();
 		}
 
 		public override void ScaleMonsterToThreatLevel(int iThreatLevel, bool bForceScaling = false)
@@ -150,7 +150,7 @@ namespace DungeonMans
 			if (!bSilent)
 			{
 				dmSpecialPower power = theGame.ReadUniqueGenerationDataArchetype<dmSpecialPower>(strPower);
-				theGame.AddStringToLog("^3" + Name + "^7 learned ^3" + (power != null ? power.strPowerName : strPower) + "^7!");
+				theGame.AddStringToLog("^3" + Name + "^7 learned ^3" + (power != null ? power.GetHotbarableName() : strPower) + "^7!");
 			}
 		}
 
