@@ -235,7 +235,7 @@ namespace DungeonMans
 
             else
             {
-                foreach(var obj in checkTile.ContainedObjects())
+                foreach(dmActor obj in checkTile.ContainedObjects())
                 {
                     if (obj.bBlockLOS || obj.bBlockTileEntry)
                         return true;

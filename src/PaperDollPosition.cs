@@ -10,6 +10,7 @@ namespace DungeonMans
     /// </summary>
     public class PaperDollPosition
     {
+        public const int NumPositions = (int)ESlot.ES_MAX;
         public List<Type> itemType;
         public List<Type> disallowedItemType;
 	    public ESlot positionName;

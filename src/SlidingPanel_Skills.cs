@@ -958,7 +958,7 @@ namespace DungeonMans
                                 // Just use Coldnado for a "no data" error
                                 perk_potential_power_icon = "sp_coldnado";
                             dmSpecialPower perk_potential_power =
-                                (dmSpecialPower)game.ReadGenerationDataArchetype_DontChangeTheseReturnValuesJim(perk_potential_power_icon);
+                                (dmSpecialPower)game.ReadGenerationDataArchetype_DontChangeTheseReturnValuesAlviria(perk_potential_power_icon);
 
                             ui_mouseFrame_DragAndDrop currFrame =
                                 uiFrames.AddSkillSheetButton(startX, yPos, frameWidth, frameWidth, 2, perk_potential_power);

@@ -1082,7 +1082,7 @@ namespace DungeonMans
             }
         }
 
-        public virtual void PrepareSpecialAttack(dmGame theGame, string specialAttackArc, dmItem fromThisItem, bool bBreakOutTheGotosAndJustDoThePowerAnyway = false)
+        public virtual void PrepareSpecialAttack(dmGame theGame, string specialAttackArc, dmItem fromThisItem = null, bool bBreakOutTheGotosAndJustDoThePowerAnyway = false)
         { }
 
         public override void Update(dmGame theGame)

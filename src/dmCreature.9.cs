@@ -29,7 +29,7 @@ namespace DungeonMans
 
             return movedItems;
         }
-        public dmItem RemoveItemFromInventory(string strArchetypeName, bool bAndDestroy)
+        public dmItem RemoveItemFromInventory(string strArchetypeName, bool bAndDestroy = false)
         {
             dmItem searchItem = null;
             if (lookupByArchetype.Contains(strArchetypeName))
@@ -54,7 +54,7 @@ namespace DungeonMans
             // without changing anything.
             return RemoveItemFromInventory(searchItem, bAndDestroy);
         }
-        public virtual dmItem RemoveItemFromInventory(dmItem targetItem, bool bAndDestroy)
+        public virtual dmItem RemoveItemFromInventory(dmItem targetItem, bool bAndDestroy = false)
         {
             // nothing references this directly - however, lots of stuff calls Level.RemoveItemFromInventory
             // which calls this

@@ -133,7 +133,7 @@ namespace DungeonMans
 			treeArchStamp = newTree;
 		}
 
-		public void BeginChangeArenas(float fStartDelay, bool bGoodAnswer, string strForceArena = "")
+		public void BeginChangeArenas(float fStartDelay, bool bGoodAnswer = true, string strForceArena = "")
 		{
 			// The arena index cycles between 0 and iMaxArenas-1, and the file suffix is index+1.
 			// With two arenas the maps go 01, 02, 01, and so on.

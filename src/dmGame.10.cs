@@ -145,7 +145,7 @@ namespace DungeonMans
                 client.Headers.Add("Content-Type", "binary/octet-stream");
                 // The file is uploaded under its type name. It is deleted afterwards only if the
                 // upload returns without throwing.
-                client.UploadFile("http://feedback.example/upload_feedback.php", "POST", feedbackType);
+                client.UploadFile(dmRecordBook.GetServerUrl("upload_feedback.php"), "POST", feedbackType);
 
                 // delete the file
                 System.IO.File.Delete(feedbackType);

@@ -1245,9 +1245,9 @@ namespace DungeonMans
 				foreach(string str in myos)
 				{
 					AddStringToLog("^oAdding 3 points to: " + str);
-					dungeonMans.AddPointToMastery(str);
-					dungeonMans.AddPointToMastery(str);
-					dungeonMans.AddPointToMastery(str);
+					dungeonMans.AddPointToMastery(str, true);
+					dungeonMans.AddPointToMastery(str, true);
+					dungeonMans.AddPointToMastery(str, true);
 				}
 				break;
 				case "testboxes":
@@ -1491,7 +1491,7 @@ namespace DungeonMans
 				
 				var client = new WebClient();
 				client.Headers.Add("Content-Type", "binary/octet-stream");
-				client.UploadFile("http://feedback.example/upload_feedback.php", "POST", filePath);
+				client.UploadFile(dmRecordBook.GetServerUrl("upload_feedback.php"), "POST", filePath);
 
 				break;
 				case "setarmoryupgrade":

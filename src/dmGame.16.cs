@@ -458,7 +458,7 @@ namespace DungeonMans
             theRenderer.SetActiveFont(theRenderer.fontNyala30);
             if (sad_ri_DisplayString != null)
             {
-                theRenderer.DrawStringCentered(sad_ri_DisplayString, new Vector2((int)((theRenderer.fWindowXSize) / 2), ((int)(theRenderer.fWindowYSize / 2)) - 64));
+                theRenderer.DrawStringCentered(sad_ri_DisplayString, new Vector2((int)((theRenderer.fWindowXSize) / 2), ((int)(theRenderer.fWindowYSize / 2)) - 64), Color.White);
             }
             // The font is set back to the 18 pt face after the 30 pt title.
             theRenderer.SetActiveFont(theRenderer.fontNyala18);
@@ -595,7 +595,7 @@ namespace DungeonMans
                 }
 
 
-                theGame.FillInventoryListWithItems(overridenTypesToAlwaysInc,null, !theGame.bShouldShowEquippedItemsInInventoryList, bWJ_off: false, false, dmUtilities.theGame.funcCheckItemValidityForAddToInventoryList);
+                theGame.FillInventoryListWithItems(overridenTypesToAlwaysInc,null, !theGame.bShouldShowEquippedItemsInInventoryList, false, false, dmUtilities.theGame.funcCheckItemValidityForAddToInventoryList);
 
 
                 if (theGame.bOnlyShowUnidItemsInInventoryList == true)
@@ -652,12 +652,12 @@ namespace DungeonMans
                 if (iEquipmentFlags == 0x7FFFFFFF)
                 {
                     //we're loading 'all'. Include potions and scrolls.
-                    FillInventoryListWithItems(iEquipmentFlags, bWJ_off: true, true);
+                    FillInventoryListWithItems(iEquipmentFlags, true, true);
                 }
 
                 else
                 {
-                    FillInventoryListWithItems(iEquipmentFlags, bWJ_off: true);
+                    FillInventoryListWithItems(iEquipmentFlags, true);
                 }
 
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Microsoft.Xna.Framework;
-using DungeonMans.Core;
 using DungeonMans.VSMode;
 using Steamworks;
 
@@ -239,6 +238,10 @@ namespace DungeonMans
                                 dmVSMode.SetPort(kvp.Value);
                                 break;
 
+                            case "game_server":
+                                dmRecordBook.strGameServerAddress = kvp.Value;
+                                break;
+
                             // Any value for this key unlocks the mode, because only the key's
                             // presence is checked.
                             case "ironmans":
@@ -438,6 +441,7 @@ namespace DungeonMans
 
             writer.WriteLine("vs_server=" + dmVSMode.ServerAddress);
             writer.WriteLine("vs_port=" + dmVSMode.ServerPort.ToString());
+            writer.WriteLine("game_server=" + dmRecordBook.strGameServerAddress);
             if (dmVSMode.IsEnabled == true)
             {
                 writer.WriteLine("vs_name=" + dmVSMode.PlayerName);

@@ -517,7 +517,7 @@ namespace DungeonMans
                 {
                     this.vCameraAnchor = focus.Location;
 
-                    if (focus.smoothMovement.vCurrentPosition != focus.Location)
+                    if (focus.smoothMovement.vCurrentPosition != (Vector2)focus.Location)
                     {
                     }
                 }
@@ -751,7 +751,7 @@ namespace DungeonMans
 
 
 
-        public EQuickEquipResult EquipHeroItem(dmItem equipItem, bool bAltSlot)
+        public EQuickEquipResult EquipHeroItem(dmItem equipItem, bool bAltSlot = false)
         {
             dmEquippable testEquippable = equipItem as dmEquippable;
 
@@ -775,23 +775,23 @@ namespace DungeonMans
                 testDia.strDialogText = "Equip " + testEquippable.GetName() + " in which hand?";
 
                 string dialogResponsePicker = "";
-                if (dungeonMans.equippedItems[ES_Ring11] == null)
+                if (dungeonMans.equippedItems[(int)ESlot.ES_RingRight] == null)
                 {
                     dialogResponsePicker = "Right hand";
                 }
                 else
                 {
-                    dialogResponsePicker = "Replace " + dungeonMans.equippedItems[ES_Ring11].GetName();
+                    dialogResponsePicker = "Replace " + dungeonMans.equippedItems[(int)ESlot.ES_RingRight].GetName();
                 }
                 testDia.dialogResponses[0] = dialogResponsePicker;
 
-                if (dungeonMans.equippedItems[ES_Ring10] == null)
+                if (dungeonMans.equippedItems[(int)ESlot.ES_RingLeft] == null)
                 {
                     dialogResponsePicker = "Left hand";
                 }
                 else
                 {
-                    dialogResponsePicker = "Replace " + dungeonMans.equippedItems[ES_Ring10].GetName();
+                    dialogResponsePicker = "Replace " + dungeonMans.equippedItems[(int)ESlot.ES_RingLeft].GetName();
                 }
                 testDia.dialogResponses[1] = dialogResponsePicker;
 

@@ -955,7 +955,7 @@ namespace DungeonMans
 				return false;
 			}
 
-			dmArchetype thisArc = GetNewGenerationDataArchetype(strPowerArc);
+			dmGeneratorData thisArc = GetNewGenerationDataArchetype(strPowerArc);
 			// The archetype is cast as a special power, and the hero's own version then replaces
 			// the default when there is one.
 			dmSpecialPower power1 = (dmSpecialPower)thisArc;

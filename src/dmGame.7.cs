@@ -1264,7 +1264,7 @@ namespace DungeonMans
         // 
         // Returns: (nothing)
         //--------------------------------------------------------
-        public void FillInventoryListWithFavoritedItems(bool bDontShowEquipped)
+        public void FillInventoryListWithFavoritedItems(bool bDontShowEquipped = true)
         {
             // The selected index is not clamped here, unlike the type-based fills.
             displayInventoryList.Clear();
@@ -1288,7 +1288,7 @@ namespace DungeonMans
         // 
         // Returns: 
         //--------------------------------------------------------
-        public void FillInventoryListWithItems(Type itemType, bool bDontShowEquipped)
+        public void FillInventoryListWithItems(Type itemType, bool bDontShowEquipped = true)
         {
             List<Type> tempList = new List<Type>();
             tempList.Add(itemType);
@@ -1394,7 +1394,7 @@ namespace DungeonMans
         /// Any shared bit between the allowed flags and the item's flags is a match.
         /// bEverythingEvar lists every item and ignores the flags.
         /// </summary>
-        public void FillInventoryListWithItems(int allowedItemFlags, bool bDontShowEquipped, bool bEverythingEvar)
+        public void FillInventoryListWithItems(int allowedItemFlags, bool bDontShowEquipped, bool bEverythingEvar = false)
         {
             displayInventoryList.Clear();
 
@@ -1561,7 +1561,7 @@ namespace DungeonMans
         //--------------------------------------------------------
         // Description: Sets the screen to fade from black... unless we're already fading in from black
         //--------------------------------------------------------
-        public void StartFadeUpFromBlack(float fFadeUpTime, bool bForceStartAtBlack)
+        public void StartFadeUpFromBlack(float fFadeUpTime, bool bForceStartAtBlack = false)
         {
             // only do this if we're not already fading up (because that might be naughty)
             if (!bForceStartAtBlack)

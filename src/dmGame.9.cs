@@ -781,7 +781,7 @@ namespace DungeonMans
 
             WebClient client = new WebClient();
             client.Headers.Add("Content-Type", "binary/octet-stream");
-            byte[] result = client.UploadData("http://www.options-server.example/upload_options.php",
+            byte[] result = client.UploadData(dmRecordBook.GetServerUrl("upload_options.php"),
                 "POST",
                 System.Text.Encoding.Default.GetBytes(optionsAsString));
 
@@ -802,7 +802,7 @@ namespace DungeonMans
             byte[] result = null;
             try
             {
-                result = client.UploadData("http://www.options-server.example/request_p2l_options.php",
+                result = client.UploadData(dmRecordBook.GetServerUrl("request_p2l_options.php"),
                "POST",
                System.Text.Encoding.Default.GetBytes(strKey));
             }

@@ -1611,7 +1611,7 @@ namespace DungeonMans {
 			return iForcedDungeonID;
 		}
 
-		public static GazetteerDungeonEntry GenerateRumoredDungeonBasedOnLocation(LocValue centralLocation, string strForcedDungeonArc ) {
+		public static GazetteerDungeonEntry GenerateRumoredDungeonBasedOnLocation(LocValue centralLocation, string strForcedDungeonArc = null ) {
 			const int kLoopMax = 10000;
 			const int kMinBufferRange = 10;
 			const int kMaxBufferRange = 40;

@@ -2511,7 +2511,7 @@ namespace DungeonMans
         /// power) and checks it can be paid for and used. Then it either fires it at once, opens
         /// item selection or enters targeting.
         /// </summary>
-        public override void PrepareSpecialAttack(dmGame theGame, string specialAttackArc, dmItem fromThisItem, bool bBreakOutTheGotosAndJustDoThePowerAnyway = false)
+        public override void PrepareSpecialAttack(dmGame theGame, string specialAttackArc, dmItem fromThisItem = null, bool bBreakOutTheGotosAndJustDoThePowerAnyway = false)
         {
             if( specialAttackArc == null || specialAttackArc == "" )
 	        {
@@ -3071,7 +3071,7 @@ namespace DungeonMans
             }
         }
 
-        public bool StartPathingToNearestStairwell( bool bStairsDown )
+        public bool StartPathingToNearestStairwell( bool bStairsDown = false )
         {
             dmGame theGame = dmUtilities.theGame;
 
@@ -3226,7 +3226,7 @@ namespace DungeonMans
         /// enemies in the tile and using objects. An action is charged only when something
         /// happened.
         /// </summary>
-        public void UpdatePositionBasedOnPlayerInput(int iXDelta, int iYDelta, dmGame theGame, bool bAttackOnlyNoMove, bool bAllowCheckForMouseBasedObstacleAvoidance)
+        public void UpdatePositionBasedOnPlayerInput(int iXDelta, int iYDelta, dmGame theGame, bool bAttackOnlyNoMove, bool bAllowCheckForMouseBasedObstacleAvoidance = true)
         {
             if (bDontDrawMe)
             {
@@ -4388,7 +4388,7 @@ namespace DungeonMans
             return retVal;
         }
 
-        public override dmItem RemoveItemFromInventory(dmItem targetItem, bool bAndDestroy )
+        public override dmItem RemoveItemFromInventory(dmItem targetItem, bool bAndDestroy = false )
         {
             dmItem retVal = base.RemoveItemFromInventory(targetItem, bAndDestroy);
             dmUtilities.theGame.theUIFrames.OnInventoryItemRemoved(targetItem);

@@ -131,13 +131,13 @@ namespace DungeonMans
 
 		/// <summary>
 		/// Teaches the bird a power at once, unless it has been sealed away. Unless silent, the log
-		/// says so.
+		/// says so. Returns whether the bird now knows the power.
 		/// </summary>
-		public void GrantPowerImmediately(string strPower, bool bSilent)
+		public bool GrantPowerImmediately(string strPower, bool bSilent)
 		{
 			if (string.IsNullOrEmpty(strPower) || myStatInfo.powersSealedArchetypes.Contains(strPower))
 			{
-				return;
+				return false;
 			}
 
 			dmGame theGame = dmUtilities.theGame;
@@ -152,6 +152,7 @@ namespace DungeonMans
 				dmSpecialPower power = theGame.ReadUniqueGenerationDataArchetype<dmSpecialPower>(strPower);
 				theGame.AddStringToLog("^3" + Name + "^7 learned ^3" + (power != null ? power.GetHotbarableName() : strPower) + "^7!");
 			}
+			return specialPowers.Exists(p => p != null && p.ArchetypeName == strPower);
 		}
 
 		/// <summary>

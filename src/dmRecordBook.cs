@@ -54,9 +54,10 @@ namespace DungeonMans
 		}
 
 		/// <summary>
-		/// The game server that phone-home data and error reports go to.
+		/// The game server that phone-home data, error reports, feedback and Pay2Lose options go to
+		/// (host:port, settings.ini key game_server).
 		/// </summary>
-		public static string strGameServerAddress = "127.0.0.1";
+		public static string strGameServerAddress = "127.0.0.1:47801";
 
 		const int kMaxLevels = 31;
 		const int kDeadliestCount = 20;
@@ -482,7 +483,7 @@ namespace DungeonMans
 		#endregion
 
 		#region Phoning home
-		static string GetServerUrl(string strPage)
+		public static string GetServerUrl(string strPage)
 		{
 			return "http://" + strGameServerAddress + "/" + strPage;
 		}

@@ -656,11 +656,11 @@ namespace DungeonMans
 			// whether the dialog accepted the change.
 			if(dmUtilities.theGame.spendProofsDialog.TryIncrease(iStatToChange))
 			{
-				return dmAudio.PlayUIFX("ui_increase_02");
+				dmAudio.PlayUIFX("ui_increase_02"); return null;
 			}
 			else
 			{
-				return dmAudio.PlayUIFX("ui_back_02");
+				dmAudio.PlayUIFX("ui_back_02"); return null;
 			}
 		}
 
@@ -669,11 +669,11 @@ namespace DungeonMans
 			var iStatToChange = dmUtilities.GetIntValue(frame.var1);
 			if(dmUtilities.theGame.spendProofsDialog.TryDecrease(iStatToChange))
 			{
-				return dmAudio.PlayUIFX("ui_decrease_02");
+				dmAudio.PlayUIFX("ui_decrease_02"); return null;
 			}
 			else
 			{
-				return dmAudio.PlayUIFX("ui_back_02");
+				dmAudio.PlayUIFX("ui_back_02"); return null;
 			}
 		}
 

@@ -197,7 +197,7 @@ namespace DungeonMans
             return vCenter;
         }
 
-        public Vector2 DrawStringCenteredMultiLine(String str, Vector2 vCenter, Color drawColor, int forcedAlpha, float fMaxLineLength)
+        public Vector2 DrawStringCenteredMultiLine(String str, Vector2 vCenter, Color drawColor, int forcedAlpha = -1, float fMaxLineLength = 400)
         {
             // Splits on spaces only. A word that holds "\n" ends the current line and is itself
             // dropped, not drawn.
@@ -449,7 +449,7 @@ namespace DungeonMans
             DrawString(str, loc, drawColor, false, -1);
         }
 
-        public void DrawString(string str, Vector2 loc, Color drawColor, bool bRightJustified, int forcedAlphaValue)
+        public void DrawString(string str, Vector2 loc, Color drawColor, bool bRightJustified, int forcedAlphaValue = -1)
         {
             if (str == null)
                 return;

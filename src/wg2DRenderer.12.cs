@@ -312,9 +312,11 @@ namespace DungeonMans
         }
 
         #region objectPos --> ObjectPos
-        public void DrawSpriteToScreenCoordinates(dmSprite sprite, int xLoc, int yLoc, int width, int height, bool bReversed)
+        public void DrawSpriteToScreenCoordinates(dmSprite sprite, int xLoc, int yLoc, int width, int height, bool bReversed = false, bool drawBorder = false)
         {
             DrawSpriteToScreenCoordinates(sprite, xLoc, yLoc, width, height, bReversed, Color.White, 0);
+            if (drawBorder)
+                DrawRectangle(new Rectangle(xLoc, yLoc, width, height), Color.White, 2);
         }
 
         public void DrawSpriteToScreenCoordinates(dmSprite sprite, int xLoc, int yLoc, int width, int height, bool bReversed, Color drawColor)

@@ -261,7 +261,7 @@ namespace DungeonMans
             return yPos + officialPaperSprite.Height;
         }
 
-        public int DrawItemWithInfo(int xScreenPos, int yScreenPos, dmItem currentItem, bool bDrawForVendor, dmItem compareAgainstItem)
+        public int DrawItemWithInfo(int xScreenPos, int yScreenPos, dmItem currentItem, bool bDrawForVendor = false, dmItem compareAgainstItem = null)
         {
             if (currentItem is dmBirdEgg)
                 return DrawBirdEggItem(xScreenPos, yScreenPos, currentItem as dmBirdEgg);

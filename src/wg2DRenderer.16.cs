@@ -226,7 +226,7 @@ namespace DungeonMans {
         /// <summary>
         /// Augh bad coupling
         /// </summary>
-        public void DrawPowerIconToScreen(Rectangle destRect, dmSpecialPower power, bool bDrawActive, bool bDrawPurchaseable) {
+        public void DrawPowerIconToScreen(Rectangle destRect, dmSpecialPower power, bool bDrawActive = true, bool bDrawPurchaseable = false) {
             // A null power or perk shows the icon at cell (7, 0) with no state offset.
             if (power == null) {
                 DrawPowerIconToScreen(destRect, 7, 0, 0);
@@ -245,7 +245,7 @@ namespace DungeonMans {
 
         }
 
-        public void DrawPowerIconToScreen(Rectangle destRect, dmPerk perk, bool bDrawActive, bool bDrawPurchaseable) {
+        public void DrawPowerIconToScreen(Rectangle destRect, dmPerk perk, bool bDrawActive = true, bool bDrawPurchaseable = false) {
             if (perk == null) {
                 DrawPowerIconToScreen(destRect, 7, 0, 0);
                 return;

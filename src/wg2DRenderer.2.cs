@@ -823,7 +823,7 @@ namespace DungeonMans
             
             // Tiles with a bottom style or special texture use a single source rectangle and skip
             // the split halves.
-            if(t.bottomWallStyle != Library.WALL_ART_BOTTOMWALLTYPE.NA || t.iSpecialSnowflakeTexture != 0)
+            if(t.bottomWallStyle != WorldTile.cymeroBottomWallStyle.none || t.iSpecialSnowflakeTexture != 0)
             {
                 sourceRect = t.rectCymeroWall;
 

@@ -655,7 +655,7 @@ namespace DungeonMans
                 strInputLine += "|";
             }
 
-            DrawLine(400, 450, 880, 450, 2);
+            DrawLine(400, 450, 880, 450, 2, Color.White);
 
             SetActiveFont(fontNyala48);
             theGame.theRenderer.DrawString(strInputLine, new Vector2(400, 410), EvlatroColor.Cyan);

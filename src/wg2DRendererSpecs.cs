@@ -755,7 +755,7 @@ namespace DungeonMans
                 }
 
                 var gameOption = this.optionsList[i];
-                if (gameOption.OptionType == EOPT_TYPE.EOPT_BOOL)
+                if (gameOption.OptionType == EGameOptionType.boolean)
                 {
                     // Entries in optionsList are offset by 2 in bMouseHits because the two volume
                     // rows come first.

@@ -248,7 +248,7 @@ namespace DungeonMans
             // Only set this if we are going to draw a sprite at that bottom
             // otherwise, the nothing rect is already set from the above 
             // assignment in this method
-            if (wallTile.bottomWallStyle != WorldTile.cymeroBottomWallStyle.nothing)
+            if (wallTile.bottomWallStyle != WorldTile.cymeroBottomWallStyle.none)
             {
                 // fences can be special
                 if (wallTile.IsFence() && (int)wallTile.bottomWallStyle > 2 && (int)wallTile.bottomWallStyle <= 7)
@@ -348,7 +348,7 @@ namespace DungeonMans
 
         private void DeterminePathRenderRectangles(WorldTile pathFloorTile)
         {
-            if (pathFloorTile.bottomWallStyle != WorldTile.cymeroBottomWallStyle.nothing)
+            if (pathFloorTile.bottomWallStyle != WorldTile.cymeroBottomWallStyle.none)
             {
                 switch (pathFloorTile.bottomWallStyle)
                 {
@@ -1422,7 +1422,7 @@ namespace DungeonMans
         
         public virtual bool enforceLOS() { return true; }
        
-        public virtual LocValue GetStartLocation(dmGateway gateway) { return startLocation; }
+        public virtual LocValue GetStartLocation(dmGateway gateway = null) { return startLocation; }
 
         public virtual string GetNameOfPreviousFloor() { return null; }
         public virtual string GetNameOfNextFloor() { return null; }

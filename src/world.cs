@@ -17,7 +17,7 @@ namespace DungeonMans
 
             genData = (dmTownData)theGame.GetNewGenerationDataArchetype(strGenData);
             // Just to keep the niceties of our inheritance.
-            dunData = genData;
+            dunData = (dmDungeonData)genData;
             iOverworldThreatAtThisLocation = iBaseThreat;
             strTownName = strAreaName;
 
@@ -738,7 +738,7 @@ namespace DungeonMans
                 worldTileData[i].bIsInOverworld = true;
             }
 
-            genData = theGame.GetNewGenerationDataArchetype("base_overworld");
+            genData = (dmAreaData)theGame.GetNewGenerationDataArchetype("base_overworld");
         }
 
         //--------------------------------------------------------------------
