@@ -917,7 +917,7 @@ namespace DungeonMans
             bChangeMapThisFrame = true;
 
 
-            if(dungeonMans != null && (dungeonMans.enabledClassFeatures & HeroClassFeatures.remote_scouting) > 0)
+            if(dungeonMans != null && (dungeonMans.enabledClassFeatures & (ulong)ClassFeatures.remote_scouting) > 0)
             {
                 dungeonMans.AddNewStatusEffect("overworld_scouting_effect", dungeonMans);
             }

@@ -751,7 +751,7 @@ namespace DungeonMans
                 iLevel += 3;
             }
             int iDeadpulseCount = wizardSelf.GetDeadpulses();
-            int iWisdom = wizardSelf.currentStats[StatTypes.STAT_WISDOM];
+            int iWisdom = wizardSelf.currentStats[(int)CharacterStat.STAT_Science];
 
             // The roster is filled in summon order. The stronger undead sit in the later slots, so
             // only casters with more deadpulses reach them.

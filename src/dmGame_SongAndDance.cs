@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+
+namespace DungeonMans
+{
+    /// <summary>
+    /// The short scripted sequences run by UpdateSongAndDance, each driven by dSongAndDanceTimer in
+    /// seconds. Every one sets itself up on its first frame and clears its state when it ends.
+    /// </summary>
+    public partial class dmGame : Microsoft.Xna.Framework.Game
+    {
+        private bool bHighlightSongAndDanceStarted = false;
+
+        /// <summary>
+        /// Ends the current sequence; a level-up or death held back while it ran starts next.
+        /// </summary>
+        private void FinishSongAndDance()
+        {
+            bSongAndDanceMode = false;
+            if (nextQueuedSongAndDance != SongAndDanceType.none)
+            {
+                SongAndDanceType queued = nextQueuedSongAndDance;
+                nextQueuedSongAndDance = SongAndDanceType.none;
+                StartSongAndDance(queued);
+            }
+        }
+
+        /// <summary>
+        /// Credits: the lines of the "credits" table scroll up from the bottom of a dark screen,
+        /// one every 0.6 s. From the title screen only the credits part is shown (the lines from
+        /// sad_start_marker_only_credits on); after the final victory the whole text rolls, and
+        /// the game fades back in when the last line has left the screen.
+        /// </summary>
+        private void SongAndDance_EndingSequence()
+        {
+            // Leaving the credits screen of the title menu stops them, so they don't carry on
+            // into the next game.
+            if (bShowMainMenu && mainMenu.eMainMenuState != dmMainMenuInterface.MainMenuState.MMS_Credits)
+            {
+                bEndingSequenceStarted = false;
+                creditObjects = null;
+                FinishSongAndDance();
+                return;
+            }
+
+            dmTable creditsTable = dmUtilities.GetTableIfExists("credits");
+            string[] creditLines = creditsTable != null ? creditsTable.GetAllEntriesAsArray() : new string[0];
+
+            if (!bEndingSequenceStarted)
+            {
+                bEndingSequenceStarted = true;
+                creditObjects = new List<CreditScrollObject>();
+                sad_credits_background = theRenderer.GetSpriteByName("academy_background");
+                sad_credits_min = (bShowMainMenu && creditLines.Length > sad_start_marker_only_credits) ? sad_start_marker_only_credits : 0;
+                sad_credits_idx = sad_credits_min;
+                sad_fTickToNextCredit = 0f;
+                if (!bShowMainMenu)
+                {
+                    gamePhase = GameTurnPhase.PauseGamePhase;
+                }
+            }
+
+            float fDelta = (float)GameUpdateFrameDeltaTime;
+
+            // The next line enters at the bottom edge each time the tick runs out.
+            sad_fTickToNextCredit -= fDelta;
+            if (sad_fTickToNextCredit <= 0f && sad_credits_idx < creditLines.Length)
+            {
+                sad_fTickToNextCredit = 0.6f;
+                CreditScrollObject credit = new CreditScrollObject();
+                credit.strText = creditLines[sad_credits_idx];
+                // The first line of each block is a heading, written in the large face.
+                credit.font = (sad_credits_idx == sad_credits_min || creditLines[sad_credits_idx - 1].Length == 0) ? theRenderer.fontNyala30 : theRenderer.fontNyala24;
+                credit.vScreenPos = new Vector2(theRenderer.fWindowXSize / 2f, theRenderer.fWindowYSize);
+                credit.vMoveSpeed = new Vector2(0f, -60f);
+                creditObjects.Add(credit);
+                sad_credits_idx++;
+            }
+
+            theRenderer.BeginSpriteBatch();
+            theRenderer.DrawSpriteToScreenCoordinates(sad_credits_background, 0, 0, (int)theRenderer.fWindowXSize, (int)theRenderer.fWindowYSize, false, new Color(64, 64, 64, 255));
+            foreach (CreditScrollObject credit in creditObjects)
+            {
+                credit.vScreenPos += credit.vMoveSpeed * fDelta;
+                theRenderer.SetActiveFont(credit.font);
+                if (!string.IsNullOrEmpty(credit.strText))
+                {
+                    theRenderer.DrawStringCentered(credit.strText, credit.vScreenPos, Color.White);
+                }
+            }
+            theRenderer.SetActiveFont(theRenderer.fontNyala18);
+            theRenderer.EndSpriteBatch();
+
+            creditObjects.RemoveAll(c => c.vScreenPos.Y < -64f);
+
+            if (sad_credits_idx >= creditLines.Length && creditObjects.Count == 0)
+            {
+                bEndingSequenceStarted = false;
+                creditObjects = null;
+                if (bShowMainMenu)
+                {
+                    mainMenu.eMainMenuState = dmMainMenuInterface.MainMenuState.MMS_MainTitle;
+                }
+                else
+                {
+                    // The credits took the place of the fade-up after the final map change.
+                    if (dungeonMans != null)
+                    {
+                        dungeonMans.bRollCreditsNow = false;
+                    }
+                    StartFadeUpFromBlack(2.0f, true);
+                    eventOnFade = FadeEvents.resume_game;
+                }
+                FinishSongAndDance();
+            }
+        }
+
+        /// <summary>
+        /// The fortress gate crashes down: the ground shakes and the game holds still for two
+        /// seconds before play carries on.
+        /// </summary>
+        private void SongAndDance_CastleGateDown()
+        {
+            if (!bCastleGateDownSongAndDanceStarted)
+            {
+                bCastleGateDownSongAndDanceStarted = true;
+                InterruptAndEndAllCreaturesTurn();
+                gamePhase = GameTurnPhase.PauseGamePhase;
+                fTileShake = 1500f;
+                dmAudio.PlayFX("meteor_drop");
+                AddStringToLog("^3The castle gate comes crashing down!^7");
+            }
+
+            theInput.ClearQueuedMovement();
+
+            if (dSongAndDanceTimer > 2.0)
+            {
+                bCastleGateDownSongAndDanceStarted = false;
+                gamePhase = GameTurnPhase.RecoverAP;
+                FinishSongAndDance();
+            }
+        }
+
+        /// <summary>
+        /// Calls attention to the hero and the hero's pet: their names float up over them while
+        /// the game holds still for two seconds.
+        /// </summary>
+        private void SongAndDance_HighlightCharacters()
+        {
+            if (dSongAndDanceTimer > 2.0)
+            {
+                bHighlightSongAndDanceStarted = false;
+                gamePhase = GameTurnPhase.RecoverAP;
+                FinishSongAndDance();
+                return;
+            }
+            if (!bHighlightSongAndDanceStarted)
+            {
+                bHighlightSongAndDanceStarted = true;
+                gamePhase = GameTurnPhase.PauseGamePhase;
+                CreateFloatingText(dungeonMans.Name, false, Color.Gold, (Vector2)dungeonMans.Location, 2.0, 32);
+                dmPetBird pet = dungeonMans.GetActivePet();
+                if (pet != null)
+                {
+                    CreateFloatingText(pet.Name, false, Color.Gold, (Vector2)pet.Location, 2.0, 32);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A burst of blue light: rays spin out from the hero for three seconds while the game
+        /// holds still.
+        /// </summary>
+        private void SongAndDance_BlueLightExplosion()
+        {
+            Vector2 vOrigin = new Vector2(dungeonMans.Location.X + 0.5f, dungeonMans.Location.Y);
+
+            if (!bBlueLightSongAndDanceStarted)
+            {
+                bBlueLightSongAndDanceStarted = true;
+                blueBeams = new List<dmVertex_QuadBeam>();
+                gamePhase = GameTurnPhase.PauseGamePhase;
+                dmAudio.PlayFX("cosmic_upgrade");
+            }
+
+            // A new ray joins every tenth of a second for the first two seconds.
+            if (dSongAndDanceTimer < 2.0 && blueBeams.Count < (int)(dSongAndDanceTimer * 10) + 1)
+            {
+                dmVertex_QuadBeam beam = GenerateRandomBossDeathBeam(vOrigin);
+                beam.beamColor = new Color(64, 128, 255, 255);
+                beam.fRotRadsPerSecond = 0.05f * (dmUtilities.RandomDouble() > 0.5 ? 1 : -1);
+                blueBeams.Add(beam);
+            }
+
+            if (dSongAndDanceTimer > 3.0)
+            {
+                bBlueLightSongAndDanceStarted = false;
+                blueBeams = null;
+                gamePhase = GameTurnPhase.RecoverAP;
+                FinishSongAndDance();
+            }
+        }
+
+        /// <summary>
+        /// The countering creature (sad_counter_Attacker) swells for a moment with "Counter!"
+        /// over its head; when it is over, the pair is cleared so a new counter can show.
+        /// </summary>
+        private void SongAndDance_CounterAttack()
+        {
+            if (!bCounterSongAndDanceStarted)
+            {
+                bCounterSongAndDanceStarted = true;
+                if (sad_counter_Attacker != null)
+                {
+                    CreateFloatingText("Counter!", true, Color.Orange, (Vector2)sad_counter_Attacker.Location, 1.0, 48);
+                }
+            }
+
+            if (dSongAndDanceTimer > 0.75 || sad_counter_Attacker == null)
+            {
+                if (sad_counter_Attacker != null)
+                {
+                    sad_counter_Attacker.fActorDrawScale = 0f;
+                }
+                sad_counter_Attacker = null;
+                sad_counter_Defender = null;
+                bCounterSongAndDanceStarted = false;
+                FinishSongAndDance();
+                return;
+            }
+
+            // Grows to a third larger and back down again over the 0.75 s.
+            sad_counter_Attacker.fActorDrawScale = (float)Math.Sin(dSongAndDanceTimer / 0.75 * Math.PI) * 0.33f;
+        }
+
+        /// <summary>
+        /// Refreshments are served: the server (sad_counter_Attacker) and the guest
+        /// (sad_counter_Defender) both swell for a moment; then the pair is cleared.
+        /// </summary>
+        private void SongAndDance_RefreshmentsCounter()
+        {
+            if (!bRefreshmentsSongAndDanceStarted)
+            {
+                bRefreshmentsSongAndDanceStarted = true;
+                if (sad_counter_Attacker != null)
+                {
+                    CreateFloatingText("Refreshments!", false, Color.LightGreen, (Vector2)sad_counter_Attacker.Location, 1.0, 48);
+                }
+            }
+
+            float fScale = (float)Math.Sin(Math.Min(dSongAndDanceTimer, 1.0) * Math.PI) * 0.25f;
+            bool bDone = dSongAndDanceTimer > 1.0;
+            foreach (dmCreature guest in new dmCreature[] { sad_counter_Attacker, sad_counter_Defender })
+            {
+                if (guest != null)
+                {
+                    guest.fActorDrawScale = bDone ? 0f : fScale;
+                }
+            }
+
+            if (bDone)
+            {
+                sad_counter_Attacker = null;
+                sad_counter_Defender = null;
+                bRefreshmentsSongAndDanceStarted = false;
+                FinishSongAndDance();
+            }
+        }
+
+        /// <summary>
+        /// An actor (the hero's "sad_absorbsprite_actor") draws a sprite into itself: the game
+        /// holds still and the absorber shakes for its "sad_absorbsprite_duration" seconds.
+        /// </summary>
+        private void SongAndDance_AbsorbSprite()
+        {
+            dmActor absorber = dungeonMans.GetScriptVar_Object("sad_absorbsprite_actor") as dmActor;
+            float fDuration = absorber != null ? absorber.GetScriptVar_Float("sad_absorbsprite_duration") : 0f;
+
+            if (absorber == null || dSongAndDanceTimer > fDuration)
+            {
+                if (absorber != null)
+                {
+                    absorber.fActorShake = 0f;
+                }
+                dungeonMans.SetScriptVar_Object_WillNotSerialize("sad_absorbsprite_actor", null);
+                gamePhase = GameTurnPhase.RecoverAP;
+                FinishSongAndDance();
+                return;
+            }
+
+            gamePhase = GameTurnPhase.PauseGamePhase;
+            theInput.ClearQueuedMovement();
+            absorber.fActorShake = 0.1f;
+        }
+
+        /// <summary>
+        /// The world shatters in three waves: every seventh tile flies apart, then every third,
+        /// then all of them. After seven seconds the tiles settle back in place.
+        /// </summary>
+        private void SongAndDance_ShatterWorld()
+        {
+            sad_ShatterWorldTimer = (float)dSongAndDanceTimer;
+
+            if (dSongAndDanceTimer > 7.0)
+            {
+                theRenderer.bShatterWorldMode = false;
+                sad_iTileModNumberToShatter = 0;
+                sad_ShatterWorldTimer = 0f;
+                // The renderer keeps each tile's flight time in fExtraFlavorCost; it is put back.
+                for (int i = 0; i < theCurrentLevel.WorldSizeX * theCurrentLevel.WorldSizeY; i++)
+                {
+                    theCurrentLevel.GetTile(i).fExtraFlavorCost = 0f;
+                }
+                gamePhase = GameTurnPhase.RecoverAP;
+                FinishSongAndDance();
+                return;
+            }
+
+            if (!theRenderer.bShatterWorldMode)
+            {
+                theRenderer.bShatterWorldMode = true;
+                gamePhase = GameTurnPhase.PauseGamePhase;
+                fTileShake = 1000f;
+                dmAudio.PlayFX("big_woosh");
+            }
+
+            sad_iTileModNumberToShatter = dSongAndDanceTimer < 2.0 ? 7 : (dSongAndDanceTimer < 4.0 ? 3 : 1);
+        }
+
+        /// <summary>
+        /// True when the tile with this number is one of those flying apart in the current wave
+        /// of the shatter sequence.
+        /// </summary>
+        public bool ShatterWorldSad_ShouldTileShatter(int iTileNum)
+        {
+            return sad_iTileModNumberToShatter > 0 && iTileNum % sad_iTileModNumberToShatter == 0;
+        }
+
+        /// <summary>
+        /// A night at the inn: the screen fades to black, the hero sleeps back to full health,
+        /// mana and stamina, and wakes up well rested (the wake_up_inn fade event).
+        /// </summary>
+        private void SongAndDance_RestAtInn()
+        {
+            if (!bSAD_RestAtInnStarted)
+            {
+                bSAD_RestAtInnStarted = true;
+                gamePhase = GameTurnPhase.PauseGamePhase;
+                dmAudio.FadeOut(2.0f);
+                StartFadeToBlack(2.0f);
+                eventOnFade = FadeEvents.wake_up_inn;
+            }
+
+            theInput.ClearQueuedMovement();
+
+            if (dSongAndDanceTimer > 2.0)
+            {
+                dungeonMans.GiveHealth(dungeonMans.maxHealth, false);
+                dungeonMans.GiveMana(dungeonMans.maxMana);
+                dungeonMans.GiveStamina(dungeonMans.maxStamina);
+                bSAD_RestAtInnStarted = false;
+                FinishSongAndDance();
+            }
+        }
+    }
+}
