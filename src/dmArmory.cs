@@ -1600,17 +1600,17 @@ namespace DungeonMans
                 dmEquippable equippable = (dmEquippable)newItem;
                 // The armor flags are checked in order, so if an item carries several, the last
                 // match (heavy over medium over light) sets the plus.
-                if ((newItem.itemInfoFlags & dmItem.ItemInfoFlag.LightArmor) != 0)
+                if ((newItem.itemInfoFlags & (ulong)ItemInformation.IT_LIGHTARMOR) != 0)
                 {
                     equippable.iMagicPlusToItem =
                         upgradeRanks[(int)ArmoryUpgradeItems.starting_light_armor];
                 }
-                if ((newItem.itemInfoFlags & dmItem.ItemInfoFlag.MedArmor) != 0)
+                if ((newItem.itemInfoFlags & (ulong)ItemInformation.IT_MEDARMOR) != 0)
                 {
                     equippable.iMagicPlusToItem =
                         upgradeRanks[(int)ArmoryUpgradeItems.starting_med_armor];
                 }
-                if ((newItem.itemInfoFlags & dmItem.ItemInfoFlag.HeavyArmor) != 0)
+                if ((newItem.itemInfoFlags & (ulong)ItemInformation.IT_HEAVYARMOR) != 0)
                 {
                     equippable.iMagicPlusToItem =
                         upgradeRanks[(int)ArmoryUpgradeItems.starting_heavy_armor];
@@ -1702,28 +1702,28 @@ namespace DungeonMans
                 }
                 dmItem baseGear = bpd.GetBaseItemArchetype();
                 if ((blueprintFilterFlags & (int) ArmorBlueprintFilterFlags._1H) != 0 &&
-                    ((baseGear.itemInfoFlags & dmItem.ItemInfoFlag.OneHandedWeapon) != 0))
+                    ((baseGear.itemInfoFlags & (ulong)ItemInformation.INFO_1H) != 0))
                 {
                     filteredBlueprints.Add(bpd);
                 }
                 else if ((blueprintFilterFlags & (int) ArmorBlueprintFilterFlags._2H) != 0 &&
-                         ((baseGear.itemInfoFlags & dmItem.ItemInfoFlag.TwoHandedWeapon) != 0 &&
-                          (baseGear.itemInfoFlags & dmItem.ItemInfoFlag.MeleeWeapon) != 0))
+                         ((baseGear.itemInfoFlags & (ulong)ItemInformation.INFO_2H) != 0 &&
+                          (baseGear.itemInfoFlags & (ulong)ItemInformation.IT_MELEE) != 0))
                 {
                     filteredBlueprints.Add(bpd);
                 }
                 else if ((blueprintFilterFlags & (int) ArmorBlueprintFilterFlags._Bow) != 0 &&
-                         ((baseGear.itemInfoFlags & dmItem.ItemInfoFlag.BowItem) != 0))
+                         ((baseGear.itemInfoFlags & (ulong)ItemInformation.INFO_BOW) != 0))
                 {
                     filteredBlueprints.Add(bpd);
                 }
                 else if ((blueprintFilterFlags & (int) ArmorBlueprintFilterFlags._Polearm) != 0 &&
-                         ((baseGear.itemInfoFlags & dmItem.ItemInfoFlag.Polearm) != 0))
+                         ((baseGear.itemInfoFlags & (ulong)ItemInformation.INFO_POLEARM) != 0))
                 {
                     filteredBlueprints.Add(bpd);
                 }
                 else if ((blueprintFilterFlags & (int) ArmorBlueprintFilterFlags._Staff) != 0 &&
-                         ((baseGear.itemInfoFlags & dmItem.ItemInfoFlag.StaffItem) != 0))
+                         ((baseGear.itemInfoFlags & (ulong)ItemInformation.INFO_MAGIC_STAFF) != 0))
                 {
                     filteredBlueprints.Add(bpd);
                 }

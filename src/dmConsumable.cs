@@ -553,7 +553,7 @@ namespace DungeonMans
 
                 // With the puzzles class feature on, this text replaces every book message set
                 // above.
-                if (theGame.dungeonMans != null && (theGame.dungeonMans.enabledClassFeatures.HasFlag(dmEnabledClassFeatures.puzzles) == true))
+                if (theGame.dungeonMans != null && ((theGame.dungeonMans.enabledClassFeatures & (ulong)ClassFeatures.bookworm) != 0))
                     bookComment = "Eating this delicious book will restore your health and resources.";
                 
                 strData = bookComment;

@@ -642,7 +642,7 @@ namespace DungeonMans
             int manaBefore = mana;
 
             // MADNESS_MODE
-            if ((enabledClassFeatures & (int)DungeonMans.MyClassFeatures.MadmanEnabled) > 0)
+            if ((enabledClassFeatures & (ulong)ClassFeatures.madman) > 0)
             {
                 // The Madman bonus is a fifth of the gain, at least 1. For example, 12 becomes 14
                 // and 3 becomes 4. For a negative amount it still adds 1.
@@ -908,7 +908,7 @@ namespace DungeonMans
                         if (useMe.strMasteryToImprove != null && (iCurrentAP >= 100 || bDontChargeAP == true))
                         {
                             // MOD
-                            if (useMe.itemType == "book" && ((enabledClassFeatures & (int)DungeonMans.MyClassFeatures.BookwormEnabled) != 0))
+                            if (useMe.itemType == "book" && ((enabledClassFeatures & (ulong)ClassFeatures.bookworm) != 0))
                             {
                                 dmAudio.PlayFX("monster_attack_bite");
 
@@ -960,7 +960,7 @@ namespace DungeonMans
                         if (!bDontChargeAP)
                         {
                             // ADDICT_MODE
-                            if (((enabledClassFeatures & (int)DungeonMans.MyClassFeatures.AddictEnabled) != 0) && useMe.itemType == "potion" && iMadThirstyCharges > 0)
+                            if (((enabledClassFeatures & (ulong)ClassFeatures.mad_thirsty) != 0) && useMe.itemType == "potion" && iMadThirstyCharges > 0)
                             {
                                 string giveMeText = "^5" + Name + "^7 can chug down one more.";
 
@@ -984,7 +984,7 @@ namespace DungeonMans
                     else {
                         if (!bDontChargeAP)  {
                             // ADDICT_MODE
-                            if (((enabledClassFeatures & (int)DungeonMans.MyClassFeatures.AddictEnabled) != 0) && useMe.itemType == "potion" && iMadThirstyCharges > 0)
+                            if (((enabledClassFeatures & (ulong)ClassFeatures.mad_thirsty) != 0) && useMe.itemType == "potion" && iMadThirstyCharges > 0)
                             {
                                 string giveMeText = "^5" + Name + "^7 can chug down one more.";
 
@@ -1125,7 +1125,7 @@ namespace DungeonMans
             // with shields.
             if (!(e is dmShield) && slot == ESlot.ES_LeftHand)
             {
-                if ((proficientEquippableTypes & (int)dmEquippable.ItemInfoFlags.IsShield) == 0)
+                if ((proficientEquippableTypes & (ulong)ItemInformation.IT_SHIELD) == 0)
                 {
                     return false;
                 }

@@ -525,7 +525,7 @@ namespace DungeonMans
 
             #region Build Encounter Level for Finite Dungeon
             dmHero hero = theGame.dungeonMans;
-            bool bDefenseMechanism = hero != null && (hero.enabledClassFeatures & (uint)dmClassSpecialFeatures.defensemans_mechanism) != 0;
+            bool bDefenseMechanism = hero != null && (hero.enabledClassFeatures & (ulong)ClassFeatures.defensemans_mechanism) != 0;
             if (floorNum != 1 || bDefenseMechanism)
             {
                 int scroTreasureChanceChance = 40;
@@ -813,7 +813,7 @@ namespace DungeonMans
                                 {
                                     dmContainer spawnedUrn = (dmContainer)SpawnActorProp(twentieth[i].iTileID, "breakable_brown_urn");
                                     int iChanceForAdditionalBarrel = 40;
-                                    if (theGame.dungeonMans != null && (theGame.dungeonMans.enabledClassFeatures & (uint)dmClassSpecialFeatures.master_of_fiscal_organization) != 0)
+                                    if (theGame.dungeonMans != null && (theGame.dungeonMans.enabledClassFeatures & (ulong)ClassFeatures.master_of_fiscal_organization) != 0)
                                     {
                                         iChanceForAdditionalBarrel += 25;
                                     }

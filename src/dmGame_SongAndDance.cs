@@ -211,27 +211,18 @@ namespace DungeonMans
             if (!bCounterSongAndDanceStarted)
             {
                 bCounterSongAndDanceStarted = true;
+                BeginCounterPairSwell();
                 if (sad_counter_Attacker != null)
                 {
                     CreateFloatingText("Counter!", true, Color.Orange, (Vector2)sad_counter_Attacker.Location, 1.0, 48);
                 }
             }
 
-            if (dSongAndDanceTimer > 0.75 || sad_counter_Attacker == null)
+            if (UpdateCounterPairSwell(0.75, 0.33f, false))
             {
-                if (sad_counter_Attacker != null)
-                {
-                    sad_counter_Attacker.fActorDrawScale = 0f;
-                }
-                sad_counter_Attacker = null;
-                sad_counter_Defender = null;
                 bCounterSongAndDanceStarted = false;
                 FinishSongAndDance();
-                return;
             }
-
-            // Grows to a third larger and back down again over the 0.75 s.
-            sad_counter_Attacker.fActorDrawScale = (float)Math.Sin(dSongAndDanceTimer / 0.75 * Math.PI) * 0.33f;
         }
 
         /// <summary>
@@ -243,29 +234,52 @@ namespace DungeonMans
             if (!bRefreshmentsSongAndDanceStarted)
             {
                 bRefreshmentsSongAndDanceStarted = true;
+                BeginCounterPairSwell();
                 if (sad_counter_Attacker != null)
                 {
                     CreateFloatingText("Refreshments!", false, Color.LightGreen, (Vector2)sad_counter_Attacker.Location, 1.0, 48);
                 }
             }
 
-            float fScale = (float)Math.Sin(Math.Min(dSongAndDanceTimer, 1.0) * Math.PI) * 0.25f;
-            bool bDone = dSongAndDanceTimer > 1.0;
-            foreach (dmCreature guest in new dmCreature[] { sad_counter_Attacker, sad_counter_Defender })
+            if (UpdateCounterPairSwell(1.0, 0.25f, true))
             {
-                if (guest != null)
-                {
-                    guest.fActorDrawScale = bDone ? 0f : fScale;
-                }
+                bRefreshmentsSongAndDanceStarted = false;
+                FinishSongAndDance();
             }
+        }
 
+        private float sad_counter_fAttackerScale;
+        private float sad_counter_fDefenderScale;
+
+        private void BeginCounterPairSwell()
+        {
+            sad_counter_fAttackerScale = sad_counter_Attacker != null ? sad_counter_Attacker.fActorDrawScale : 0f;
+            sad_counter_fDefenderScale = sad_counter_Defender != null ? sad_counter_Defender.fActorDrawScale : 0f;
+        }
+
+        /// <summary>
+        /// Swells the attacker (with bBoth the defender too) up by fSwell and back over dDuration
+        /// seconds, on top of its own draw scale. At the end the scales are put back, the pair is
+        /// cleared and true is returned.
+        /// </summary>
+        private bool UpdateCounterPairSwell(double dDuration, float fSwell, bool bBoth)
+        {
+            bool bDone = dSongAndDanceTimer > dDuration || sad_counter_Attacker == null;
+            float fExtra = bDone ? 0f : (float)Math.Sin(dSongAndDanceTimer / dDuration * Math.PI) * fSwell;
+            if (sad_counter_Attacker != null)
+            {
+                sad_counter_Attacker.fActorDrawScale = sad_counter_fAttackerScale + fExtra;
+            }
+            if (bBoth && sad_counter_Defender != null)
+            {
+                sad_counter_Defender.fActorDrawScale = sad_counter_fDefenderScale + fExtra;
+            }
             if (bDone)
             {
                 sad_counter_Attacker = null;
                 sad_counter_Defender = null;
-                bRefreshmentsSongAndDanceStarted = false;
-                FinishSongAndDance();
             }
+            return bDone;
         }
 
         /// <summary>

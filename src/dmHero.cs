@@ -1091,7 +1091,7 @@ namespace DungeonMans
             }
 
             // This class feature refills one charge every turn.
-            if ((enabledClassFeatures & kCF_MadT_M_Thirsty) != 0)
+            if ((enabledClassFeatures & (ulong)ClassFeatures.mad_thirsty) != 0)
             {
                 iMadThirstyCharges = 1;
             }
@@ -2367,10 +2367,10 @@ namespace DungeonMans
             }
 
             dmGame theGame = dmUtilities.theGame;
-            // Without a polearm, anything in either hand blocks ranged attacks.
-            if ((currentEquipped & kSLOT_Polearm) == 0)
+            // Without a polearm, a shield blocks ranged attacks.
+            if ((currentEquipped & (ulong)ItemInformation.INFO_POLEARM) == 0)
             {
-                if ((currentEquipped & kSLOT_LeftHand) > 0 || (currentEquipped & kSLOT_RightHand) > 0)
+                if ((currentEquipped & (ulong)ItemInformation.IT_SHIELD) > 0)
                 {
                     dmDialogBox noPoleDB = new dmDialogBox(this, "You can't fire a ranged weapon with a Shield equipped.");
                     noPoleDB.iNumResponses = 1;
@@ -2785,12 +2785,12 @@ namespace DungeonMans
             dmWeapon rw = (dmWeapon)GetItemForSlot(ESlot.ES_RightHand);
             if (rw != null)
             {
-                if ((rw.itemInfoFlags & kIF_MeleeOnlyOneHand) > 0)
+                if ((rw.itemInfoFlags & (ulong)ItemInformation.INFO_1H) > 0)
                 {
                     iMeleeHit += currentStats[(int)CharacterStat.STAT_Stremf] / 6;
                     iMeleeHit += currentStats[(int)CharacterStat.STAT_Skills] / 3;
                 }
-                else if ((rw.itemInfoFlags & kIF_MeleeNotOneHand) > 0)
+                else if ((rw.itemInfoFlags & (ulong)ItemInformation.INFO_2H) > 0)
                 {
                     iMeleeHit += currentStats[(int)CharacterStat.STAT_Stremf] / 3;
                     iMeleeHit += currentStats[(int)CharacterStat.STAT_Skills] / 6;
@@ -3398,7 +3398,7 @@ namespace DungeonMans
                                 // swing with the martial proficiency.
                                 if (equippedItems[(int)ESlot.ES_LeftHand] != null
                                     && equippedItems[(int)ESlot.ES_LeftHand] is dmWeapon
-                                    && (proficientEquippableTypes & dmWeapon.kITEM_WEAP_PROF_ALT_WEAPON) == dmWeapon.kITEM_WEAP_PROF_ALT_WEAPON
+                                    && (proficientEquippableTypes & 4096ul) == 4096ul
                                     && equippedItems[(int)ESlot.ES_LeftHand].IsItemType(ItemInformation.II_1H) )
                                 {
                                     oldAttack = GetScriptVar_Int("atr");
@@ -3407,7 +3407,7 @@ namespace DungeonMans
                                     dmUtilities.MeleeAttack(us, tileEntry, theGame, null, equippedItems[(int)ESlot.ES_LeftHand] as dmWeapon);
                                     bCausedDungeonmansHarm = true;
                                 }
-                                else if (equippedItems[8] is dmFist && (proficientEquippableTypes & (uint)dmWeapon.kEQUIPTYPE_Martial) != 0)
+                                else if (equippedItems[8] is dmFist && (proficientEquippableTypes & 1048576ul) != 0)
                                 {
                                     oldAttack = GetScriptVar_Int("atr");
                                     SetScriptVar_Int("atr", oldAttack + 1, dmScriptVar.EVarFlags_Action.action_clearatendofturn);
@@ -3660,7 +3660,7 @@ namespace DungeonMans
                     // ROLL TO ESCAPE!
 
                     if ((bDoTheEncounter == false) &&
-                        ( (enabledClassFeatures & kCF_Rng_R_E_Niche) == 0) 
+                        ( (enabledClassFeatures & (ulong)ClassFeatures.scouting) == 0) 
                         )
                     {
                         // Without the escape feature, fleeing fails on rolls 1..49, a 49% chance.
@@ -4317,7 +4317,7 @@ namespace DungeonMans
 
         public void AssignDebugStats()
         {
-            for (int i = 0; i < dmCreature.kNumPrimaryStats; ++i)
+            for (int i = 0; i < (int)CharacterStat.LAST; ++i)
             {
                 baseStats[i] = 30;
             }
@@ -4524,7 +4524,7 @@ namespace DungeonMans
             {
                 iWhichHandsToCheck = ESlot.ES_BirdEggPocket;
             }
-            return GetItemForSlot(iWhichHandsToCheck);
+            return (dmEquippable)GetItemForSlot(iWhichHandsToCheck);
         }
 
         public override void PlayFootstep(bool bForce)

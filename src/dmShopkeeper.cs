@@ -793,7 +793,7 @@ namespace DungeonMans
             responses[4] = "Nothing, I'll be leaving now.";
             string confirmThatPersonIsAPlayer = "What can I do for ya?";
             // Aristocrat heroes only get a different greeting; the prices are unchanged.
-            if ((hero.enabledClassFeatures & (ulong)ECharacterClassFeatures.aristocrat) != 0)
+            if ((hero.enabledClassFeatures & (ulong)ClassFeatures.aristocrat) != 0)
             {
                 confirmThatPersonIsAPlayer = "Oh my! Look at this discerning customer. Only the best goods for you my friend!";
             }

@@ -871,7 +871,7 @@ namespace DungeonMans
 			if (!Enum.IsDefined(typeof(ClassFeatures), feature))
 				return;
 
-			ulong ulBit = Convert.ToUInt64(feature);
+			ulong ulBit = (ulong)feature;
 			description = SplitNameIntoWords(feature.ToString());
 
 			if (theGame == null || theGame.dungeonMans == null)
@@ -894,28 +894,17 @@ namespace DungeonMans
 		}
 
 		/// <summary>
-		/// "MadmanEnabled" or "madman_enabled" becomes "Madman".
+		/// A feature name as words: "read_the_sky" gives "Read The Sky", "CAN_GAIN_DEADPULSES"
+		/// gives "Can Gain Deadpulses".
 		/// </summary>
 		private static string SplitNameIntoWords(string strName)
 		{
-			StringBuilder sb = new StringBuilder();
-			for (int i = 0; i < strName.Length; i++)
+			string[] words = strName.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
+			for (int i = 0; i < words.Length; i++)
 			{
-				char c = strName[i];
-				if (c == '_')
-				{
-					sb.Append(' ');
-					continue;
-				}
-				if (i > 0 && char.IsUpper(c) && !char.IsUpper(strName[i - 1]) && strName[i - 1] != '_')
-					sb.Append(' ');
-				sb.Append(sb.Length == 0 || sb[sb.Length - 1] == ' ' ? char.ToUpperInvariant(c) : c);
+				words[i] = char.ToUpperInvariant(words[i][0]) + words[i].Substring(1).ToLowerInvariant();
 			}
-
-			string strWords = sb.ToString().Trim();
-			if (strWords.EndsWith(" Enabled"))
-				strWords = strWords.Substring(0, strWords.Length - " Enabled".Length);
-			return strWords;
+			return string.Join(" ", words);
 		}
 
 		/// <summary>

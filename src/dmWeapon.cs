@@ -260,7 +260,7 @@ namespace DungeonMans
                     value += (int)extraDamage;
 
                     // if this bro is a ranger, consider how the focusing stuff works.
-                    if( ( wielder.enabledClassFeatures & (ulong)CommonClassFlags.CCF_RANGER ) > 0 )
+                    if( ( wielder.enabledClassFeatures & (ulong)ClassFeatures.ranger_focus ) > 0 )
                     {
                         // Only when iRangerFocusRounds is 0 does a ranger add DEX/4 plus their
                         // level.

@@ -177,7 +177,7 @@ namespace Microsoft.Xna.Framework
 		private readonly TimeSpan totalGameTime;
 		private readonly TimeSpan elapsedGameTime;
 
-		internal GameTime(TimeSpan totalGameTime, TimeSpan elapsedGameTime)
+		public GameTime(TimeSpan totalGameTime, TimeSpan elapsedGameTime)
 		{
 			this.totalGameTime = totalGameTime;
 			this.elapsedGameTime = elapsedGameTime;
