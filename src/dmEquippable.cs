@@ -8,7 +8,7 @@ namespace DungeonMans
     /// Base for wearable and wieldable items: stats read from definitions, level and proficiency
     /// checks, durability, renown ranks and save data.
     /// </summary>
-    public class dmEquippable : dmItem
+    public partial class dmEquippable : dmItem
 	{
 		public int requiredEquipHands; // one, two, or full.
 

@@ -105,7 +105,7 @@ namespace DungeonMans
         {
             // The return value counts the lines added here, and the caller must size strData for
             // the two extra lines.
-            if (this.itemInfoFlags.HasFlag(dmArmorInfoFlags.large_shield) == true)
+            if ((this.itemInfoFlags & 8192ul) != 0)
             {
                 strData[index] = "Max Stamina reduced by 20%";
                 index++;
@@ -119,11 +119,11 @@ namespace DungeonMans
         public override string GetItemDataString()
         {
             string strType = "";
-            if (this.itemInfoFlags.HasFlag(dmArmorInfoFlags.large_shield) == true)
+            if ((this.itemInfoFlags & 8192ul) != 0)
             {
                 strType = strType + "Large Shield \n ";
             }
-            else if (this.itemInfoFlags.HasFlag(dmArmorInfoFlags.shield) == true)
+            else if ((this.itemInfoFlags & (ulong)ItemInformation.IT_SHIELD) != 0)
             {
                 strType = strType + "Shield \n ";
             }

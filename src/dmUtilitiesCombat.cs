@@ -1274,7 +1274,7 @@ namespace DungeonMans
 		/// </summary>
 		public static void TKFunction_ThrowObjectAtTarget(dmSprite sprite, dmActor victim, dmCreature thrower, Vector2 vStart, dmItem item)
 		{
-			if (victim == null || thrower == null || sprite == null)
+			if (victim == null || thrower == null)
 				return;
 
 			dmParticleEffect thrown = theGame.SpawnParticle(sprite, vStart, 1.5f, -1f, true, 1f, ParticleEndCondition.PEC_ReachDestination);
@@ -1633,9 +1633,7 @@ namespace DungeonMans
 				strSprite = attacker.GetRangedAttackSpriteName();
 			if (!string.IsNullOrEmpty(strSprite))
 			{
-				dmSprite sprite = theGame.theRenderer.GetSpriteByName(strSprite);
-				if (sprite != null)
-					shot.AssignSprite(sprite);
+				shot.AssignSprite(theGame.theRenderer.GetSpriteByName(strSprite));
 			}
 
 			shot.Location = attacker.Location;
