@@ -233,7 +233,7 @@ namespace DungeonMans
                 }
 
                 var bi = listsByType[searchType].FindAll(delegate(dmTownBuildingInfo amt) { 
-                    return amt.GetAreaLinkStatus(tba.directionOfProperty) != AreaLinkStatus.ALS_NotAllowed; 
+                    return amt.GetAreaLinkStatus(tba.directionOfProperty) != 0; 
                 });
 
                 // FindAll may return an empty list, and then the modulo throws; the pick itself is
@@ -335,7 +335,7 @@ namespace DungeonMans
                 }
 
                 var bi = listsByType[listType].FindAll(delegate(dmTownBuildingInfo amt) {
-                    return amt.GetAreaLinkStatus(tba.directionOfProperty) != AreaLinkStatus.ALS_NotAllowed;
+                    return amt.GetAreaLinkStatus(tba.directionOfProperty) != 0;
                 });
 
 
@@ -1575,7 +1575,7 @@ namespace DungeonMans
                     {
                         if (IsExteriorFloorTile(checkTile))
                         {
-                            if (checkTile.floorShadowStyle != FloorShadowStyle.FSS_Plain)
+                            if (checkTile.floorShadowStyle != WorldTile.cymeroTileShadow.none)
                             {
                                 ConvertTileFloorTextureDataToExteriorFloor(checkTile);
                             }

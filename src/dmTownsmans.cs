@@ -320,10 +320,10 @@ namespace DungeonMans {
 
         public override void RecalculateStats() {
             // Townsmans are boring - no stats
-            baseStats[(int)StatType.STAT_STRENGTH] = 0;
-            baseStats[(int)StatType.STAT_MAGIC] = 0;
-            baseStats[(int)StatType.STAT_COURAGE] = 12;
-            baseStats[(int)StatType.STAT_STEALTH] = 16;
+            baseStats[(int)CharacterStat.STAT_Stremf] = 0;
+            baseStats[(int)CharacterStat.STAT_Cyriro] = 0;
+            baseStats[(int)CharacterStat.STAT_Science] = 12;
+            baseStats[(int)CharacterStat.STAT_Skills] = 16;
 
             RecalculateAndCacheCombatStats();
 
