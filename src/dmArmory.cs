@@ -767,7 +767,7 @@ namespace DungeonMans
 
             bHaveCheckedPlayerForVaultGear = true;
             bPlayerHasVaultGear = false;
-            List<dmItem> theInventory = theGame.dungeonMans.GetInventoryList();
+            IList<dmItem> theInventory = theGame.dungeonMans.GetInventoryList();
             foreach (dmItem item in theInventory)
             {
                 if (item.CanBeStoredAsWargear())

@@ -150,11 +150,13 @@ namespace DungeonMans
 		}
 
 		/// <summary>
-		/// A sound in the world. fPitch is -1 (an octave down) to 1 (an octave up).
+		/// A sound in the world. fPitch is -1 (an octave down) to 1 (an octave up). False when
+		/// there is no sound of that name, so the caller can fall back to another.
 		/// </summary>
-		public static void PlayFX(string strName, float fPitch = 0.0f)
+		public static bool PlayFX(string strName, float fPitch = 0.0f)
 		{
 			StartSound(strName, fPitch);
+			return bInitialized && !string.IsNullOrEmpty(strName) && GetSound(strName.ToLowerInvariant()) != null;
 		}
 
 		/// <summary>

@@ -469,7 +469,7 @@ namespace DungeonMans {
 				List<string> newPowers = new List<string>();
 				foreach(string newPowerName in battleDataCache.strGrantedPowers) {
 					if(!oldGrantedPowerNames.Contains(newPowerName))
-						newPowers.Add(((dmSpecialPower)dmUtilities.theGame.ReadGenerationDataArchetype_DontChangeTheseReturnValuesJim(newPowerName)).strPowerName);
+						newPowers.Add(((dmSpecialPower)dmUtilities.theGame.ReadGenerationDataArchetype_DontChangeTheseReturnValuesAlviria(newPowerName)).strPowerName);
 				}
 				if(newPowers.Count > 0) {
 					dmUtilities.AddStringToLog("^lNew Powers^7: Your gear or status change has given you access to new skills, check them out from the ^5(S)kills and Powers menu^7.");

@@ -1085,7 +1085,7 @@ namespace DungeonMans
             {
                 if (equippedItem != null && equippedItem.RenownRank > 0 && !(equippedItem is dmFist) && !modded.Contains(equippedItem))
                 {
-                    equippedItem?.ChangeRenownXP(amt: delta, bAllowToLevel: true, bFireEvents: true);
+                    equippedItem?.ChangeRenownXP(delta, true, true);
                     modded.Add(equippedItem);
                 }
             }

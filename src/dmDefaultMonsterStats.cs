@@ -86,7 +86,7 @@ namespace DungeonMans
             output.WriteLine(strbuild.ToString());
 
             // foreach monster archetype, write:
-            List<dmMonster> allmonstertypes = dmUtilities.theGame.EnumerateAllActorArchetypes<dmMonster>();
+            IEnumerable<dmMonster> allmonstertypes = dmUtilities.theGame.EnumerateAllActorArchetypes<dmMonster>();
             foreach (dmMonster monster in allmonstertypes)
             {
                 StringBuilder datalines = new StringBuilder();

@@ -1621,7 +1621,7 @@ namespace DungeonMans
                 newShopkeeper.Name = creatureToModelShopkeeperOfOff.Name;
                 newShopkeeper.PrepareShopInventory(theGame, creatureToModelShopkeeperOfOff.iLevel);
 
-                List<dmItem> copiedInventory = creatureToModelShopkeeperOfOff.GetInventoryList();
+                IList<dmItem> copiedInventory = creatureToModelShopkeeperOfOff.GetInventoryList();
 
                 foreach (dmItem itm in copiedInventory)
                 {

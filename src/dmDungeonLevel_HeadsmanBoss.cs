@@ -403,7 +403,7 @@ namespace DungeonMans
 					if (archTile != 'w')
 					{
 						// Default case, free tile:
-						List<dmActor> contained = thisTile.CopyContainedObjects();
+						List<dmActor> contained = thisTile.CopyContainedObjects().ConvertAll(o => (dmActor)o);
 						foreach (dmActor dm in contained)
 						{
 							if (dm == thePlayer || dm == ghost)
@@ -478,7 +478,7 @@ namespace DungeonMans
 
 
 
-						List<dmActor> contained = thisTile.CopyContainedObjects();
+						List<dmActor> contained = thisTile.CopyContainedObjects().ConvertAll(o => (dmActor)o);
 						foreach (dmActor dm in contained)
 						{
 							if (dm == thePlayer || dm == ghost)

@@ -35,7 +35,7 @@ namespace DungeonMans
 			dmUtilities.SeedWorldGenerator( WorldGenSeed );
 			theGame = dmUtilities.theGame;
 
-			genData = theGame.GetNewGenerationDataArchetype( strGenData );
+			genData = (dmAreaData)theGame.GetNewGenerationDataArchetype( strGenData );
 			dunData = (dmDungeonData)(object)genData;
 
 			theGame = _theGame;

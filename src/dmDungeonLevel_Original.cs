@@ -31,7 +31,7 @@ namespace DungeonMans
             // Everything that follows draws from this generator, so the same seed and settings
             // rebuild the same floor.
             dmUtilities.SeedWorldGenerator( WorldGenSeed );
-            genData = theGame.GetNewGenerationDataArchetype( strGenData );
+            genData = (dmAreaData)theGame.GetNewGenerationDataArchetype( strGenData );
             dunData = (dmDungeonData)genData;
             floorNum = _floorNum;
 

@@ -486,7 +486,7 @@ public class dmDungeonLevel_Temple : dmDungeonLevel_Structured
                 if (myGDE.bDungeonHasBeenModdedByAdventureMap == true)
                 {
                     string tempTableName = dmUtilities.RollOnTable(myGDE.GetDungeonModifier().strTableToReplaceEncountersWith, 0);
-                    dmEncounterData tempEncData = theGame.ReadGenerationDataArchetype_DontChangeTheseReturnValuesJim(tempTableName) as dmEncounterData;
+                    dmEncounterData tempEncData = theGame.ReadGenerationDataArchetype_DontChangeTheseReturnValuesAlviria(tempTableName) as dmEncounterData;
                     roomBoss = SpawnCreature(tempRoom.roomCenter, tempEncData.encounterElements[0].monster, -1);
 
                     int roll = dmUtilities.RollDice("1d100");

@@ -71,7 +71,7 @@ namespace DungeonMans
                 // count eggs
             tradeableEggs.Clear();
 
-            List<dmItem> invList = dmUtilities.theGame.dungeonMans.GetInventoryList();
+            IList<dmItem> invList = dmUtilities.theGame.dungeonMans.GetInventoryList();
             foreach ( dmItem invItem in invList )
             {
                 dmBirdEgg thisEgg = invItem as dmBirdEgg;

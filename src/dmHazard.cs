@@ -631,7 +631,7 @@ namespace DungeonMans
 			{
 				return false;
 			}
-			dmObject[] arrObjects = tile.ContainedObjects();
+			dmObject[] arrObjects = tile.ContainedObjects().ToArray();
 			foreach (dmObject theObject in arrObjects)
 			{
 				if (theObject.bBlockTileEntry)

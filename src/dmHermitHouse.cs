@@ -56,7 +56,7 @@ namespace DungeonMans
         public override void GenerateWorld(int WorldGenSeed, dmGame theGame, string strAreaName, int floorNum, string strGenData, int iBaseThreat)
         {
             dmUtilities.SeedWorldGenerator(WorldGenSeed);
-            genData = theGame.GetNewGenerationDataArchetype(strGenData);
+            genData = (dmAreaData)theGame.GetNewGenerationDataArchetype(strGenData);
 
             InitializeFromData(theGame);
 

@@ -2027,7 +2027,7 @@ namespace DungeonMans
                 WorldTile tileStandingOn = dmUtilities.theGame.theCurrentLevel.GetTile(Location);
                 if ( tileStandingOn != null)
                 {
-                    List<dmActor> actorsOnMyTile = tileStandingOn.CopyContainedObjects();
+                    List<dmActor> actorsOnMyTile = tileStandingOn.CopyContainedObjects().ConvertAll(o => (dmActor)o);
                     foreach (dmActor actorOnTile in actorsOnMyTile)
                     {
                         if (actorOnTile is dmTreasure)
@@ -3290,7 +3290,7 @@ namespace DungeonMans
                     {
                         bWillNeverFitOnTile = true;
 
-                        List<dmActor> actorList = currTile.CopyContainedObjects();
+                        List<dmActor> actorList = currTile.CopyContainedObjects().ConvertAll(o => (dmActor)o);
                         foreach (dmActor eachActor in actorList)
                         {
                             if (eachActor is dmUsableActor || eachActor is dmTouchGateway)
@@ -3316,7 +3316,7 @@ namespace DungeonMans
 
 
                 bool bCausedDungeonmansHarm = false;
-                List<dmActor> actorYieldList = currTile.CopyContainedObjects();
+                List<dmActor> actorYieldList = currTile.CopyContainedObjects().ConvertAll(o => (dmActor)o);
 
                 foreach (dmActor eachActor in actorYieldList)
                 {
@@ -4610,7 +4610,7 @@ namespace DungeonMans
                 WorldTile tileStandingOn = dmUtilities.theGame.theCurrentLevel.GetTile(Location);
                 if (tileStandingOn != null)
                 {
-                    List<dmActor> actorsOnMyTile = tileStandingOn.CopyContainedObjects();
+                    List<dmActor> actorsOnMyTile = tileStandingOn.CopyContainedObjects().ConvertAll(o => (dmActor)o);
                     foreach (dmActor actorOnTile in actorsOnMyTile)
                     {
                         if (actorOnTile != this)

@@ -389,7 +389,7 @@ namespace DungeonMans
                             if (iNose > 90)
                             {
                                 theLevel.AddDungeonSenseMessage(theHero.Name + " detects a hidden portal!");
-                                theGame.CreateFloatingText("!!", false, EvlatroColor.Orange, Location);
+                                theGame.CreateFloatingText("!!", false, EvlatroColor.Orange, Location, 3.0, 64);
                                 bHiddenUntilUsed = false;
                                 bDontDrawMe = false;
                             }

@@ -206,6 +206,8 @@ namespace DungeonMans
 					string strDamage = CombatDescribeDamage(damages);
 					if (result == PayloadHitResult.block && !bSpell)
 						record.AddDisplayString(strDefender + " blocks " + strAttacker + "'s attack.");
+					else if (strDamage == "" && iAbsorbed > 0)
+						record.AddDisplayString(strDefender + " absorbs " + strAttacker + "'s attack ^3(Absorbed: " + iAbsorbed + ")^7.");
 					else if (strDamage == "")
 						record.AddDisplayString(strAttacker + "'s attack glances off " + strDefender + ".");
 					else

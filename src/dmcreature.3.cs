@@ -68,7 +68,7 @@ namespace DungeonMans
 							text = text + " ^3(Absorbed: " + absorbed + ")^7";
 						}
 						text += ".";
-						theGame.AddStringToLog(text, this, addToGazette: false);
+						theGame.AddStringToLog(text, this, false);
 						// A creature already dead, or pending its death event, takes no further
 						// damage. The first tick that kills it records the effect's inflictor as
 						// the killer.
@@ -82,7 +82,7 @@ namespace DungeonMans
 						}
 						// Floating text shows even when the damage was fully resisted, so it can
 						// display 0.
-						theGame.CreateFloatingText(finalDamage.ToString(), bRandomOffset: false, EvlatroColor.Yellow, (Vector2)Location, 1.2000000476837158, 64);
+						theGame.CreateFloatingText(finalDamage.ToString(), false, EvlatroColor.Yellow, (Vector2)Location, 1.2000000476837158, 64);
 					}
 				}
 				int healing = effect.GetHealingPerTurn();
@@ -115,7 +115,7 @@ namespace DungeonMans
 					if (manaDrain > 0)
 					{
 						GiveMana(manaDrain * -1);
-						theGame.AddStringToLog("^3" + Name + "^7 burns off " + manaDrain + " mana!", null, addToGazette: false);
+						theGame.AddStringToLog("^3" + Name + "^7 burns off " + manaDrain + " mana!", null, false);
 						theGame.SpawnEmitterFromArchetype("burn_mana_emitter").Location = Location;
 					}
 				}
@@ -136,7 +136,7 @@ namespace DungeonMans
 					if (staminaDrain > 0)
 					{
 						GiveStamina(staminaDrain * -1);
-						theGame.AddStringToLog("^3" + Name + "^7 loses " + staminaDrain + " Stamina!", null, addToGazette: false);
+						theGame.AddStringToLog("^3" + Name + "^7 loses " + staminaDrain + " Stamina!", null, false);
 						theGame.SpawnEmitterFromArchetype("burn_stamina_emitter").Location = Location;
 					}
 				}
@@ -144,7 +144,7 @@ namespace DungeonMans
 				// every effect.
 				if (effect.strEffectContinuingText.Length > 0)
 				{
-					theGame.AddStringToLog("^3" + Name + effect.strEffectContinuingText, null, addToGazette: false);
+					theGame.AddStringToLog("^3" + Name + effect.strEffectContinuingText, null, false);
 				}
 				// Powers are only collected here. They launch after all effects have ticked and
 				// the expired ones have been removed.
@@ -333,11 +333,11 @@ namespace DungeonMans
 						string text = powerImCasting.strChannelingString;
 						text = text.Replace("[attacker]", "^3" + Name + "^7");
 						text = text.Replace("[power]", "^3" + powerImCasting.strPowerName + "^7");
-						theGame.AddStringToLog(text, this, addToGazette: false);
+						theGame.AddStringToLog(text, this, false);
 					}
 					else
 					{
-						theGame.AddStringToLog("^3" + Name + "^7 is casting ^3" + powerImCasting.strPowerName + "^7.", null, addToGazette: false);
+						theGame.AddStringToLog("^3" + Name + "^7 is casting ^3" + powerImCasting.strPowerName + "^7.", null, false);
 					}
 					powerImCasting.iRoundsSpentCasting++;
 				}
@@ -690,7 +690,7 @@ namespace DungeonMans
 							mana = reader.ReadElementContentAsInt();
 							continue;
 						case "deadpulses":
-							SetDeadpulses(reader.ReadElementContentAsInt(), bForce: true);
+							SetDeadpulses(reader.ReadElementContentAsInt(), true);
 							continue;
 						case "verve":
 							verve = reader.ReadElementContentAsInt();
@@ -968,10 +968,10 @@ namespace DungeonMans
 					specialPower.iCooldownRounds = iPushbackRound;
 				}
 			}
-			dmUtilities.theGame.AddStringToLog("^3" + Name + "^7 is addled for ^3" + iPushbackRound + " rounds!^7", null, addToGazette: false);
+			dmUtilities.theGame.AddStringToLog("^3" + Name + "^7 is addled for ^3" + iPushbackRound + " rounds!^7", null, false);
 			if (powerImCasting != null)
 			{
-				dmUtilities.theGame.AddStringToLog("^3" + Name + "^7's casting of ^3" + powerImCasting.strPowerName + "^7 is disrupted! ", null, addToGazette: false);
+				dmUtilities.theGame.AddStringToLog("^3" + Name + "^7's casting of ^3" + powerImCasting.strPowerName + "^7 is disrupted! ", null, false);
 				powerImCasting.iRoundsSpentCasting = 0;
 				powerImCasting = null;
 			}
