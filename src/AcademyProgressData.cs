@@ -132,7 +132,7 @@ namespace DungeonMans
             }
         }
 
-        public int AddUnlock(AcademyUnlocksEnum e, dmAcademyItem item)
+        public int AddUnlock(AcademyUnlocksEnum e, dmAcademyItem item = null)
         {
             int iLookupIndex = (int)e;
             // Every unlock also raises the UPGRADES total.

@@ -81,7 +81,7 @@ namespace DungeonMans
             rayBlockingInfo = other.rayBlockingInfo;
         }
 
-        public List<int> CalculateTilesInRay(LocValue origin, LocValue dest, int maxDistance, int _iMaxBounces, bool bOnlyStopForWalls, bool drawGuideTarget, List<List<int>> optional_listsOfTilesSortedByBounce)
+        public List<int> CalculateTilesInRay(LocValue origin, LocValue dest, int maxDistance, int _iMaxBounces, bool bOnlyStopForWalls, bool drawGuideTarget, List<List<int>> optional_listsOfTilesSortedByBounce = null)
         {
             if (origin == rayOrigin && dest == rayDest)
                 return tilesInRay;

@@ -340,7 +340,7 @@ namespace DungeonMans
                     {
                         if (strPower.friendlyFireType != PowerFriendlyFireType.enemies_only)
                         {
-                            strPower.UsePowerOnTarget(bannerOwner, c);
+                            strPower.UsePowerOnTarget(bannerOwner, c, null);
                             bUsedPowerOnTarget = true;
                         }
 
@@ -357,7 +357,7 @@ namespace DungeonMans
                     {
                         if (strPower.friendlyFireType != PowerFriendlyFireType.enemies_only)
                         {
-                            strPower.UsePowerOnTarget(bannerOwner, c);
+                            strPower.UsePowerOnTarget(bannerOwner, c, null);
                             bUsedPowerOnTarget = true;
                         }
                     }
@@ -376,7 +376,7 @@ namespace DungeonMans
                     {
                         if (strPower.friendlyFireType == PowerFriendlyFireType.target_anyone)
                         {
-                            strPower.UsePowerOnTarget(bannerOwner, c);
+                            strPower.UsePowerOnTarget(bannerOwner, c, null);
                         }
                     }
                 }

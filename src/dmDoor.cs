@@ -385,7 +385,7 @@ namespace DungeonMans
                 {
                     if (actor is dmParticleEffect)
                     {
-                        if((((dmParticleEffect)actor).drawLoc - Location).LengthSquared() < 1)
+                        if((((dmParticleEffect)actor).drawLoc - (Vector2)Location).LengthSquared() < 1)
                         {
                             CrushDoor();
                             break;
@@ -423,7 +423,7 @@ namespace DungeonMans
             bSpiked = false;
             bMarkedForCrushing = false;
             dmAudio.PlayFX("wooden_break", 0f);
-            dmParticleEffectEmitter emitter = game.SpawnEmitterFromArchetype("crypt_dust_emitter");
+            dmEmitter emitter = game.SpawnEmitterFromArchetype("crypt_dust_emitter");
             emitter.Location = Location;
 
             RemoveMeFromGame(game);

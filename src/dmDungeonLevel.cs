@@ -309,7 +309,7 @@ namespace DungeonMans
             myGDE.downStairwaysOnFloor[floorNum - 1] = stairsDown.Count;
         }
 
-        public virtual dmContainer CreateTreasureChestInRoom(dmDungeonRoom TargetRoom, string strOptionalChestArc, string strOptionalNumItemsDieRoll)
+        public virtual dmContainer CreateTreasureChestInRoom(dmDungeonRoom TargetRoom, string strOptionalChestArc = null, string strOptionalNumItemsDieRoll = null)
         {
             if (TargetRoom == null)
                 return null;
@@ -321,7 +321,7 @@ namespace DungeonMans
 
             return CreateTreasureChestAtLocation(chestLoc, strOptionalChestArc, strOptionalNumItemsDieRoll);
         }
-        public dmContainer CreateTreasureChestAtLocation(LocValue chestLoc, string strOptionalChestArc, string strOptionalNumItemsDieRoll)
+        public dmContainer CreateTreasureChestAtLocation(LocValue chestLoc, string strOptionalChestArc, string strOptionalNumItemsDieRoll = null)
         {
             string chestArchetype = strOptionalChestArc == null ? dunData.chestType : strOptionalChestArc;
 
@@ -1094,7 +1094,7 @@ namespace DungeonMans
             }
         }
 
-        public virtual dmCreature SpawnCreature(LocValue location, string arch, int anchorRange)
+        public virtual dmCreature SpawnCreature(LocValue location, string arch, int anchorRange = -1)
         {
             dmCreature ret = (dmCreature)theGame.SpawnActorFromArchetype(arch);
             WorldTile checkTile = GetTile(location);

@@ -144,7 +144,7 @@ namespace DungeonMans
 			{
 
 				// fill every tile with wall
-				worldTileData[i] = theGame.CreateTileFromArchetype((ENQUEUE_TILE)genData.terrainTileTypes[(int)TerrainType.TT_WALL]);
+				worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[(int)TerrainType.TT_WALL]);
 
 				worldTileData[i].iTileID = i;
 				worldTileData[i].Location.X = i % iWorldSizeX;

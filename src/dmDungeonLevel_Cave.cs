@@ -58,7 +58,7 @@ namespace DungeonMans
 
 			for (int i = 0; i < iMaxTiles; i++)
 			{
-				worldTileData[i] = theGame.CreateTileFromArchetype((ENQUEUE_TILE)genData.terrainTileTypes[(int)TerrainType.TT_MOUNTAINS]);
+				worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[(int)TerrainType.TT_MOUNTAINS]);
 
 				worldTileData[i].iTileID = i;
 				worldTileData[i].Location.X = i % iWorldSizeX;

@@ -48,7 +48,7 @@ namespace DungeonMans
 
 
 			// Base Floor Texture
-			dmTerrainTileData dungeonFloorTerrain = dunData.terrainTileTypes[(int)TerrainTileTypes.Floor];
+			string dungeonFloorTerrain = dunData.terrainTileTypes[(int)TerrainType.TT_FLOOR];
 			GenerateClearDungeonBaseMap(dungeonFloorTerrain, false);
 
 			startLocation = new LocValue(20, 20);
@@ -675,7 +675,7 @@ namespace DungeonMans
 					if (iFinalBattle_FireColumn > 35)
 					{
 						// Insta-kill hero
-						theGame.dungeonMans.TakeDamage(new DamageData(theGame.dungeonMans.maxHealth * 5), boss);
+						theGame.dungeonMans.TakeDamage(new DamageData(theGame.dungeonMans.maxHealth * 5, DamageTypes.DMG_TYPELESS), boss);
 						iFinalBattle_FireColumn = 35;
 					}
 				}

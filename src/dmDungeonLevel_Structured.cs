@@ -807,7 +807,7 @@ namespace DungeonMans
 		// Utility function for looking up a dungeon room and creating/populating the bank
 		// of treasure chests.
 
-		public override dmContainer CreateTreasureChestInRoom(dmDungeonRoom TargetRoom, string strOptionalChestArc, string strOptionalNumItemsDieRoll)
+		public override dmContainer CreateTreasureChestInRoom(dmDungeonRoom TargetRoom, string strOptionalChestArc = null, string strOptionalNumItemsDieRoll = null)
 		{
 			if (TargetRoom == null) return null;
 

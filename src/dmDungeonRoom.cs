@@ -171,7 +171,7 @@ namespace DungeonMans
         /// Random search for a tile with no live blocker or door on it and no wall or door on any
         /// side. Gives an invalid location after 10000 misses.
         /// </summary>
-        public LocValue GetFreeSpaceThatDoesntTouchWallsOrBlockExit(wgWorldData currentMap, bool bTotallyUnoccupied)
+        public LocValue GetFreeSpaceThatDoesntTouchWallsOrBlockExit(wgWorldData currentMap, bool bTotallyUnoccupied = false)
         {
             bool bFoundUsableSpace = false;
             LocValue result;
@@ -253,7 +253,7 @@ namespace DungeonMans
         /// Like the search above, but wants one or two wall sides, so it suits spots along walls.
         /// Corners have two; open floor and dead ends are refused.
         /// </summary>
-        public LocValue GetFreeSpaceNextToWallInRoom(wgWorldData currentMap, bool bTotallyUnoccupied)
+        public LocValue GetFreeSpaceNextToWallInRoom(wgWorldData currentMap, bool bTotallyUnoccupied = false)
         {
             bool bFoundUsableSpace = false;
             LocValue result;

@@ -120,7 +120,7 @@ namespace DungeonMans
 		{
 		}
 
-		public dmParticleEffect SpawnParticle(dmSprite spriteArch, Vector2 worldLocation, float maxLife, float fadeAfter, bool bSuspendGame, float sortLayer, ParticleEndCondition endCondition)
+		public dmParticleEffect SpawnParticle(dmSprite spriteArch, Vector2 worldLocation, float maxLife = 0f, float fadeAfter = -1f, bool bSuspendGame = false, float sortLayer = 0f, ParticleEndCondition endCondition = ParticleEndCondition.PEC_Lifespan)
 		{
 			dmParticleEffect newParticle = new dmParticleEffect();
 			newParticle.Create(spriteArch, worldLocation, maxLife, fadeAfter, bSuspendGame, endCondition);

@@ -2127,7 +2127,7 @@ namespace DungeonMans {
 			return unused[index];
 		}
 
-		public static List<RecordOfPlayerCharacter> GetUncollectedDungeonmansWhoDiedHere(GazetteerDungeonEntry gde, int iFloorNum) {
+		public static List<RecordOfPlayerCharacter> GetUncollectedDungeonmansWhoDiedHere(GazetteerDungeonEntry gde, int iFloorNum = -1) {
 			List<RecordOfPlayerCharacter> retVal = new List<RecordOfPlayerCharacter>();
 			if (dmFiniteDungeon.bInfiniteDungeonMode) {
 				return retVal;

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using DungeonMans;
-using DungeonMans.Factories;
 
 namespace DungeonMans
 {

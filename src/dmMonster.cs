@@ -3010,7 +3010,7 @@ namespace DungeonMans
             ScaleMonsterToThreatLevel(threatLevel);
             P2LScaleStats(true);
         }
-        public override void P2LScaleStats(bool bDuringCreate)
+        public override void P2LScaleStats(bool bDuringCreate = false)
         {
 
             // Only enemies of the hero's allegiance get these modifiers. A null allegiance still

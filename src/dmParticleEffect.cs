@@ -338,7 +338,7 @@ namespace DungeonMans
             fDestinationTolerance = destinationTolerance;
         }
 
-        public void SetLockRotation(bool bDoLockRotation, double rotToLockTo, bool bMirrored)
+        public void SetLockRotation(bool bDoLockRotation, double rotToLockTo = 0, bool bMirrored = false)
         {
             bLockRotation = bDoLockRotation;
             spriteRotation = rotToLockTo;
@@ -1108,7 +1108,7 @@ namespace DungeonMans
             bNotReadyToDraw = false;
         }
 
-        public void SetStartDelay(float fSeconds, bool bDrawEvenWhenDelayed)
+        public void SetStartDelay(float fSeconds, bool bDrawEvenWhenDelayed = false)
         {
             // This pushes lifespan below zero so the effect waits before launching. For example, a
             // 0.5 second delay gives a lifespan of -500, and the effect launches once 500 ms of

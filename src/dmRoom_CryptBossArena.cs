@@ -32,7 +32,7 @@ namespace DungeonMans {
 
         public override void CreateSpecialRoomType(int iWorldSizeX, int iWorldSizeY, dmDungeonLevel owningLevel) {
             dmDungeonLevel_Crypt level = (dmDungeonLevel_Crypt)owningLevel;
-            dmGameDataEntry data = level.dunData;
+            dmDungeonData data = level.dunData;
 
             // The arena is a 14x14 floor square with the crypt level's stored corner as its NW
             // tile.

@@ -453,7 +453,7 @@ namespace DungeonMans
         /// Sets prestige directly. When resupply is forced, the old stock is discarded before the
         /// new stock is rolled.
         /// </summary>
-        public void ForceShopToPrestige(int newPrestige, bool bAndForceResupply)
+        public void ForceShopToPrestige(int newPrestige, bool bAndForceResupply = true)
         {
             iShopPrestige = newPrestige;
             if(bAndForceResupply)

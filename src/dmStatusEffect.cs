@@ -388,7 +388,7 @@ namespace DungeonMans
             if (strMasteryToIncrease != null && _owner is dmHero)
             {
                 dmHero hero = (dmHero)_owner;
-                hero.AddPointToMastery(strMasteryToIncrease);
+                hero.AddPointToMastery(strMasteryToIncrease, true);
             }
 
 

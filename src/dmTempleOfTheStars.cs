@@ -124,7 +124,7 @@ namespace DungeonMans
             }
 
             //clear blocking objects from the column leading out the bottom
-            dmPathBuilder pathBuilder = new dmRoadBuilder();
+            dmRoadBuilder pathBuilder = new dmRoadBuilder();
             // Trees can block the way north to the anvil. If a path from the start is found, only
             // the column from two rows above the start down to the bottom edge is cleared.
             // Otherwise the column is cleared from the anvil's row down.

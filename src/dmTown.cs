@@ -1517,7 +1517,7 @@ namespace DungeonMans
             return false;
         }
 
-        public virtual dmTownsmans SpawnTownsmans(LocValue location, string arch, int anchorRange)
+        public virtual dmTownsmans SpawnTownsmans(LocValue location, string arch, int anchorRange = -1)
         {
             dmTownsmans tS = (dmTownsmans)theGame.SpawnActorFromArchetype(arch);
             WorldTile tile= GetTile(location);

@@ -386,7 +386,7 @@ namespace DungeonMans
 			pEffect.pullSpeed = pEffect.speed * 0.75f; //elastic effect unfortunately removes a lot of power from the speed modifier
 
 			Vector2 destBetter = new Vector2(pEffect.destination.X, pEffect.destination.Y - 3.5f); //this is where it should converge into the sprite
-			Vector2 vTowards = destBetter - pEffect.Location;
+			Vector2 vTowards = destBetter - (Vector2)pEffect.Location;
 			vTowards.Normalize();
 			pEffect.moveDir = vTowards;
 
@@ -576,7 +576,7 @@ namespace DungeonMans
 			// the rewind plays out.
 			theGame.InterruptAndEndAllCreaturesTurn();
 
-			dmGameStateDelay delay = theGame.StartCoroutine(CoroutineDarkenScreen(fPauseTime));
+			Coroutine delay = theGame.StartCoroutine(CoroutineDarkenScreen(fPauseTime));
 			delay.bDelayGameplayUntilFinished = true;
 
 			//this does delete the time rift
@@ -613,7 +613,7 @@ namespace DungeonMans
 			if (attacker == null)
 				return;
 
-			var actorsToTarget = dmSpecialPower.GatherTargetListInBurst(attacker, center, iRadius);
+			var actorsToTarget = dmSpecialPower.GatherTargetListInBurst(attacker, center, iRadius, false, false);
 
 			// The modifier adds poison damage, while the attack itself is made as a spell.
 			dmDamageModifier dmg = new dmDamageModifier(DamageTypes.DMG_POISON); //the source already does necropoisons damage, plus it can't crit!

@@ -977,7 +977,7 @@ namespace DungeonMans
 			}
 		}
 
-		public virtual void P2LScaleStats(bool bDuringCreate)
+		public virtual void P2LScaleStats(bool bDuringCreate = false)
 		{
 		}
 

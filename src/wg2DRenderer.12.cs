@@ -282,7 +282,7 @@ namespace DungeonMans
         #endregion
 
         #region map/WorldCoordinates --> ObjectPos
-        public void DrawSpriteToGameCoordinates(dmSprite sprite, int xLocation, int yLocation, int width, int height, bool bReversed, Color drawColor, int xOffset, int yOffset)
+        public void DrawSpriteToGameCoordinates(dmSprite sprite, int xLocation, int yLocation, int width, int height, bool bReversed, Color drawColor, int xOffset = 0, int yOffset = 0)
         {
             int xPos = (int)((xLocation - fXScreenPosThisFrame) * fTileSizeThisFrame) + xOffset;
             int yPos = (int)((yLocation - fYScreenPosThisFrame) * fTileSizeThisFrame) + yOffset;
@@ -294,7 +294,7 @@ namespace DungeonMans
         /// Float overload for positions between cells, such as moving objects. Truncation happens
         /// only after scaling to pixels.
         /// </summary>
-        public void DrawSpriteToGameCoordinates(dmSprite sprite, float xLocation, float yLocation, int width, int height, bool bReversed, Color drawColor, int xOffset, int yOffset)
+        public void DrawSpriteToGameCoordinates(dmSprite sprite, float xLocation, float yLocation, int width, int height, bool bReversed, Color drawColor, int xOffset = 0, int yOffset = 0)
         {
             int xPos = (int)((xLocation - fXScreenPosThisFrame) * fTileSizeThisFrame) + xOffset;
             int yPos = (int)((yLocation - fYScreenPosThisFrame) * fTileSizeThisFrame) + yOffset;

@@ -469,7 +469,7 @@ namespace DungeonMans
         /// Spawns a "quad_beam" actor and sets it up as a straight beam of even width between two
         /// world points.
         /// </summary>
-        public dmVertex_QuadBeam CreateVFXBeam(Vector2 originWorldLoc, Vector2 destWorldLoc, float fLifeTime, int iWidthPX, Color beamColor, bool bSuspendWhileNotFading)
+        public dmVertex_QuadBeam CreateVFXBeam(Vector2 originWorldLoc, Vector2 destWorldLoc, float fLifeTime, int iWidthPX, Color beamColor, bool bSuspendWhileNotFading = false)
         {
             dmVertex_QuadBeam vfx_beam = (dmVertex_QuadBeam)theGame.SpawnActorFromArchetype("quad_beam");
 

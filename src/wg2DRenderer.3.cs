@@ -151,7 +151,7 @@ namespace DungeonMans
             Vector2 textureOrigin = new Vector2(0.0f, 0.0f);
             // A tile with a bottom wall uses one full 64x64 wall cell in the path texture and
             // skips the split halves.
-            if (tile.bottomWallStyle != CompassStyle.CS_NONE)
+            if (tile.bottomWallStyle != WorldTile.cymeroBottomWallStyle.none)
             {
                 rectSourceSubset = tile.rectCymeroWall;
                 // Depth 0.9999 sits just under the floor's 1.0. Under back-to-front sorting, that
@@ -196,7 +196,7 @@ namespace DungeonMans
         {
             var world= theGame.theCurrentLevel;
             WorldTile tile = world.GetTile(iTileNum);
-            if (tile == null || tile.hangingWallEdgeStyle == CompassStyle.CS_NONE)
+            if (tile == null || tile.hangingWallEdgeStyle == WorldTile.cymeroTopWallStyle.none)
             {
                 return false;
             }

@@ -186,7 +186,7 @@ namespace DungeonMans
                 vHealthPos.Y += kLineSpacing;
             }
 
-            if (( hero.enabledClassFeatures & (ulong)ClassFlags.DEADPULSE) != 0)
+            if (( hero.enabledClassFeatures & (ulong)ClassFeatures.CAN_GAIN_DEADPULSES) != 0)
             {
                 strHealth = "^pDeadpulses:^7 " + hero.GetDeadpulses().ToString() + " / " + hero.GetMaxDeadpulses().ToString();
                 DrawString(strHealth, vHealthPos, Color.White);
@@ -248,11 +248,11 @@ namespace DungeonMans
             // An offhand hit line is shown only for melee-proficient heroes. The shield slot must
             // hold a weapon that is not the main-hand item and not a wizard staff. The same item
             // in both slots is treated as one weapon.
-            if ((hero.proficientEquippableTypes & (ulong)EquippableType.Melee) !=0 ||
-                (hero.proficientEquippableTypes & (ulong)EquippableType.OneOrTwoHandedMelee) != 0 )
+            if ((hero.proficientEquippableTypes & (ulong)ItemInformation.IT_MELEE) !=0 ||
+                (hero.proficientEquippableTypes & (ulong)(ItemInformation.INFO_1H | ItemInformation.INFO_2H)) != 0 )
             {
-                dmItem offhand = hero.equippedItems[(int)EquippableType.Shield];
-                dmItem weapon = hero.equippedItems[(int)EquippableType.OneOrTwoHandedMelee];
+                dmItem offhand = hero.equippedItems[(int)ESlot.ES_LeftHand];
+                dmItem weapon = hero.equippedItems[(int)ESlot.ES_RightHand];
                 if( offhand != null && offhand != weapon && offhand is dmWeapon && (offhand is dmWizardStaff) == false )
                 {
                     bSupportsOffhand = true;
@@ -261,7 +261,7 @@ namespace DungeonMans
 
             bSupportsRanged = false;
             // Ranged hit is shown only while something sits in the two-handed ranged slot.
-            if (hero.equippedItems[(int)EquippableType.TwoHandedRanged] != null)
+            if (hero.equippedItems[(int)ESlot.ES_Ranged] != null)
             {
                 bSupportsRanged = true;
             }
@@ -294,7 +294,7 @@ namespace DungeonMans
                 pos.Y += kLineSpacing;
             }
 
-            if ((hero.enabledClassFeatures & (ulong)ClassFlags.DEADPULSE) != 0)
+            if ((hero.enabledClassFeatures & (ulong)ClassFeatures.CAN_GAIN_DEADPULSES) != 0)
             {
                 str = "^pDeadpulses:^7 " + hero.GetDeadpulses().ToString() + " / " + hero.GetMaxDeadpulses().ToString();
                 DrawString(str, pos, Color.White);

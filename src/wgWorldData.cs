@@ -943,7 +943,7 @@ namespace DungeonMans
             return entrance;
         }
 
-        public void AddDungeonSenseMessage(string strMessage, int iRounds)
+        public void AddDungeonSenseMessage(string strMessage, int iRounds = 0)
         {
             if (strDungeonSenseMessages == null)
                 strDungeonSenseMessages = new List<DungeonSenseMessage>();
@@ -1740,7 +1740,7 @@ namespace DungeonMans
         /// sourceLocation itself when none does. Contained objects are cast to dmActor when
         /// blocking actors are not allowed.
         /// </summary>
-        public LocValue FindClearSpaceAdjacentTo(LocValue sourceLocation, bool bOKIfSpaceHasBlockingActors, bool bOKIfSpaceHasAnyActors)
+        public LocValue FindClearSpaceAdjacentTo(LocValue sourceLocation, bool bOKIfSpaceHasBlockingActors = false, bool bOKIfSpaceHasAnyActors = true)
         {            
             CompassDirection dir = (CompassDirection)dmUtilities.RollDice("1d8-1");
             WorldTile sourceTile = GetTile(sourceLocation);
@@ -2222,7 +2222,7 @@ namespace DungeonMans
             TurnTileToRoad(ref tToTurn, theGame);
         }
 
-        public WorldTile ChangeTileToArchetype(int x, int y, TerrainType ttype, bool bCarryActors)
+        public WorldTile ChangeTileToArchetype(int x, int y, TerrainType ttype, bool bCarryActors = false)
         {
             WorldTile tToTurn = GetTile(x, y);
 
@@ -2232,7 +2232,7 @@ namespace DungeonMans
             return tToTurn;
         }
 
-        public WorldTile ChangeTileToArchetype(int iNum, TerrainType ttype, bool bCarryActors)
+        public WorldTile ChangeTileToArchetype(int iNum, TerrainType ttype, bool bCarryActors = false)
         {
             WorldTile tToTurn = GetTile(iNum);
 
@@ -2249,7 +2249,7 @@ namespace DungeonMans
         /// terrain on plains, so the tile underneath stays plains for walkability while the path is
         /// drawn on top.
         /// </summary>
-        public WorldTile ChangeTileToArchetype(ref WorldTile changeTile, TerrainType ttype, bool bCarryActors)
+        public WorldTile ChangeTileToArchetype(ref WorldTile changeTile, TerrainType ttype, bool bCarryActors = false)
         {
             string strArchetype = genData.terrainTileTypes[(int)ttype];
 
@@ -3264,7 +3264,7 @@ namespace DungeonMans
         /// per radius. Each axis offset is drawn uniformly in [-r, r], so the tile found can be
         /// nearer than iMinimumDistance. Falls back to the origin tile itself.
         /// </summary>
-        public WorldTile GetEmptyTileSortOfNearHere(LocValue origin, int iMinimumDistance)
+        public WorldTile GetEmptyTileSortOfNearHere(LocValue origin, int iMinimumDistance = 1)
         {
             for (int r = iMinimumDistance; r < 10; r++)
             {
