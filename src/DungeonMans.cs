@@ -81,7 +81,7 @@ namespace DungeonMans
             rayBlockingInfo = other.rayBlockingInfo;
         }
 
-        public List<int> CalculateTilesInRay(LocValue origin, LocValue dest, int maxDistance, int _iMaxBounces, bool bOnlyStopForWalls, bool drawGuideTarget, List<List<int>> optional_listsOfTilesSortedByBounce = null)
+        public List<int> CalculateTilesInRay(LocValue origin, LocValue dest, int maxDistance, int _iMaxBounces, bool bOnlyStopForWalls = false, bool drawGuideTarget = false, List<List<int>> optional_listsOfTilesSortedByBounce = null)
         {
             if (origin == rayOrigin && dest == rayDest)
                 return tilesInRay;
@@ -195,7 +195,7 @@ namespace DungeonMans
         }
 
         // Returns the list of beam locations for the next space on the beam path, so an ability can create whatever effects it wants at each beam part.
-        public List<Vector2> CreateQuadsAlongRay(int iMinWidthPX, int iMaxWidthPX, float fLifetime, float fFadeAfter, QuadBeamUpdateType _type, float fPulseTime, Color color, Vector2 vWorldSpaceOffset, bool bBindToThisRay, bool bSuspendGame)
+        public List<Vector2> CreateQuadsAlongRay(int iMinWidthPX, int iMaxWidthPX, float fLifetime, float fFadeAfter, QuadBeamUpdateType _type, float fPulseTime, Color color, Vector2 vWorldSpaceOffset, bool bBindToThisRay = false, bool bSuspendGame = false)
         {
             if (targetingDrawPoints == null)
                 return null;

@@ -263,7 +263,7 @@ namespace DungeonMans
 
         }
 
-        public dmActor GetBlockingActorFromContainedObjects(bool bShouldCrushBreakables) {
+        public dmActor GetBlockingActorFromContainedObjects(bool bShouldCrushBreakables = false) {
 
             if (containedObjects == null) {
                 return null;

@@ -163,7 +163,7 @@ namespace DungeonMans
         /// <summary>
         /// Like GetMaxDamage, this covers only the added dice, not the base damage.
         /// </summary>
-        public DamageData GetAverageDamage(int iBaseDamage)
+        public DamageData GetAverageDamage(int iBaseDamage = 0)
         {
             int totalDamage = 0;
 

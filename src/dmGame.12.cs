@@ -173,7 +173,7 @@ namespace DungeonMans
             return spawnEvent;
         }
 
-        public DelayedGameEvent PrepareDelayedAttack(dmCreature attacker, dmCreature defender, bool bIsMelee, bool bIsRanged, dmAttackRecord optionalPayload, string optionalStrEmitter, dmStatusEffect optionalStatusEffect, float fDelayInSeconds)
+        public DelayedGameEvent PrepareDelayedAttack(dmCreature attacker, dmCreature defender, bool bIsMelee, bool bIsRanged, dmAttackRecord optionalPayload = null, string optionalStrEmitter = null, dmStatusEffect optionalStatusEffect = null, float fDelayInSeconds = 0f)
         {
             // A juggle impetus of zero means the defender is not juggled when the attack lands.
             return PrepareDelayedAttack(attacker, defender, bIsMelee, bIsRanged, optionalPayload, optionalStrEmitter, optionalStatusEffect, 0.0f, fDelayInSeconds);

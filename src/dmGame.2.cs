@@ -117,7 +117,7 @@ namespace DungeonMans
             dangerTiles?.RemoveAll(d => d.tile == wt);
         }
 
-        public dmFloatingText CreateFloatingText(string message, bool bUseCritSplash, Color color, Vector2 location, double lifeTime, int floatAwaySpeed)
+        public dmFloatingText CreateFloatingText(string message, bool bUseCritSplash, Color color, Vector2 location, double lifeTime, int floatAwaySpeed = 64)
         {
             return CreateFloatingText( message, bUseCritSplash, color, location, lifeTime, floatAwaySpeed, false );
         }

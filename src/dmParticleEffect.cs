@@ -248,7 +248,7 @@ namespace DungeonMans
             AddEmitterOnEnd("catch_monster_poof", null, 0);
         }
 
-        public void AddEmitterOnEnd(string strEmitterName, dmActor optionalActorTarget, int iOptionalSlotNumber)
+        public void AddEmitterOnEnd(string strEmitterName, dmActor optionalActorTarget, int iOptionalSlotNumber = 0)
         {
             // A slot of zero or less means the next free slot. That counter only grows while
             // definitions are read. A slot index at or past the array size is ignored without any

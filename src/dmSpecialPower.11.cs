@@ -15,7 +15,7 @@ namespace DungeonMans
             }
             // With no inflictor, the hero is treated as the killer for the poison burst and the
             // summon's level.
-            dmUtilities.AttackAreaWithNecropoisons((dmActor)inflictor, victim.Location, 1, 0);
+            dmUtilities.AttackAreaWithNecropoisons((dmCreature)inflictor, victim.Location, 1, 0);
             dmCreature newMostly = theGame.SpawnActorFromArchetype("undead_mostly") as dmCreature;
             dmUtilities.AdjustMonsterStatsForLevel(newMostly as dmMonster, inflictor.iLevel);
             newMostly.Location = victim.Location;
@@ -48,7 +48,7 @@ namespace DungeonMans
                 return (object)true;
             }
             dmGame dmGame = dmUtilities.theGame;
-            dmUtilities.AttackAreaWithNecropoisons((dmActor)dmGame.dungeonMans, victim.Location, 1, 0);
+            dmUtilities.AttackAreaWithNecropoisons((dmCreature)dmGame.dungeonMans, victim.Location, 1, 0);
             dmEmitter dmEmitter = dmGame.SpawnEmitterFromArchetype("emitter_poison_ring_burst");
             dmAudio.PlayFX("magic_poison_impact", 0.0f);
             dmEmitter.Location = victim.Location;
@@ -65,7 +65,7 @@ namespace DungeonMans
             dmGame dmGame = dmUtilities.theGame;
             if (!(dmGame.theCurrentLevel is dmDungeonLevel))
             {
-                dmGame.AddStringToLog("^1You can't conjure a Mostly here.", (object)null, false);
+                dmGame.AddStringToLog("^1You can't conjure a Mostly here.", (dmCreature)null, false);
                 dmAudio.PlayUIFX("ui_failure");
                 return (object)false;
             }
@@ -85,7 +85,7 @@ namespace DungeonMans
             dmMonster mostly = ((dmMonster)((dmDungeonLevel)dmGame.theCurrentLevel).SpawnCreature(endLoc, "undead_mostly", 2));
             dmUtilities.AdjustMonsterStatsForLevel(mostly as dmMonster, (invoker as dmCreature).iLevel);
             // The Mostly is anchored to the invoker with a range of 2.
-            mostly.SetAnchorLocation((dmObject)invoker, 2);
+            mostly.SetAnchorLocation((dmActor)invoker, 2);
             mostly.AddNewStatusEffect("mostly_battle_effect", (dmCreature)mostly);
             dmGame.SpawnEmitterFromArchetype("necro_poof_emitter").Location = mostly.Location;
             Vector2 GibLoc = (Vector2)mostly.Location;
@@ -144,7 +144,7 @@ namespace DungeonMans
             // A Mighty Banner covering the chosen tile blocks the summon.
             if (mightyBannerTiles.Contains(tile))
             {
-                dmGame.AddStringToLog("^1" + invoker.Name + "^7's summoning is prevented by the power of a ^3Mighty Banner^7", (object)null, false);
+                dmGame.AddStringToLog("^1" + invoker.Name + "^7's summoning is prevented by the power of a ^3Mighty Banner^7", (dmCreature)null, false);
                 return (object)false;
             }
             dmCreature dmCreature = invoker as dmCreature;

@@ -197,7 +197,7 @@ namespace DungeonMans
 			if ( !tileWeWillEnd.IsWall() )
 			{
 				dmActor theMover = null;
-				List<dmActor> tileOccupants = tileWeWillEnd.ContainedObjects();
+				List<dmActor> tileOccupants = tileWeWillEnd.ContainedObjects().ConvertAll(o => (dmActor)o);
 				// The first occupant that blocks entry is remembered, and among creatures a later
 				// one replaces the current pick only while the current pick is an enemy of the
 				// rusher.
@@ -248,7 +248,7 @@ namespace DungeonMans
 							hitEmit.endLocation = ( Vector2 )targetCreature.Location;
 							if ( hitEmit.bShouldAnchorToConsumedActor )
 							{
-								hitEmit.SetAnchorActor( targetCreature.objectConsumingMe );
+								hitEmit.SetAnchorActor( (dmActor)targetCreature.objectConsumingMe );
 							}
 							else if ( hitEmit.bShouldAnchorEffects )
 							{

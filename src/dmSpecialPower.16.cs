@@ -112,7 +112,7 @@ namespace DungeonMans
                     launchEmitter.endLocation = victim.Location;
                     if (launchEmitter.bShouldAnchorToConsumedActor)
                     {
-                        launchEmitter.SetAnchorActor(attacker.objectConsumingMe);
+                        launchEmitter.SetAnchorActor((dmActor)attacker.objectConsumingMe);
                     }
                     else if (launchEmitter.bShouldAnchorEffects)
                     {
@@ -347,7 +347,7 @@ namespace DungeonMans
                 startEmitter.endLocation = victim.Location;
                 if (startEmitter.bShouldAnchorToConsumedActor)
                 {
-                    startEmitter.SetAnchorActor(victim.objectConsumingMe);
+                    startEmitter.SetAnchorActor((dmActor)victim.objectConsumingMe);
                 }
                 else if (startEmitter.bShouldAnchorEffects)
                 {

@@ -198,7 +198,7 @@ namespace DungeonMans
             {
                 string strTableToUseInstead = theLevel.myGDE.GetDungeonModifier().strTableToReplaceEncountersWith;
                 string strEncounterRolled = dmUtilities.RollOnTable(strTableToUseInstead, 0);
-                dmEncounterData encounterAlternate = calGames.ReadGenerationDataArchetype_DontChangeTheseReturnValuesJim(strEncounterRolled) as dmEncounterData;
+                dmEncounterData encounterAlternate = calGames.ReadGenerationDataArchetype_DontChangeTheseReturnValuesAlviria(strEncounterRolled) as dmEncounterData;
                 strMonsterName = encounterAlternate.encounterElements[0].monster;
             }
 

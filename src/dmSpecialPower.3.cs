@@ -1003,7 +1003,7 @@ namespace DungeonMans
                             hitTargetEmitter.endLocation = creatureActor.Location;
                             if (hitTargetEmitter.bShouldAnchorToConsumedActor)
                             {
-                                hitTargetEmitter.SetAnchorActor(creatureActor.objectConsumingMe);
+                                hitTargetEmitter.SetAnchorActor((dmActor)creatureActor.objectConsumingMe);
                             }
                             else if (hitTargetEmitter.bShouldAnchorEffects)
                             {

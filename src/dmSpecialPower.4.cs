@@ -798,7 +798,7 @@ namespace DungeonMans
                 // attack
                 else
                 {
-                    dmUtilities.AttackFunction(0, attacker, victim, dmUtilities.theGame, this, rapier, attacker.Location.ToVector2());
+                    dmUtilities.AttackFunction(0, attacker, victim, dmUtilities.theGame, this, rapier, (Vector2)attacker.Location);
                     if (victim is dmCreature)
                     {
                         dmCreature victimCreature = (dmCreature)victim;

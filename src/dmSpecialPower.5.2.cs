@@ -57,11 +57,11 @@ namespace DungeonMans
             }
 
             // craft the barricade there
-            dmParticleEffect eEnd = null;
+            dmEmitter eEnd = null;
             eEnd = theGame.SpawnEmitterFromArchetype("summoning_poof");
             eEnd.Location = jLoc;
 
-            dmParticleEffect e = null;
+            dmEmitter e = null;
             e = theGame.SpawnEmitterFromArchetype("jumping_dust_emitter");
             e.Location = invoker.Location; 
 

@@ -461,7 +461,7 @@ namespace DungeonMans
 			List<List<int>> listsOfTiles = new List<List<int>>();
 			dmRay scienceRay = game.GetRay("science_ray_ray");
 			scienceRay.ClearCache();
-			scienceRay.CalculateTilesInRay(startLoc, endLoc, 36, 3, listsOfTiles:listsOfTiles);
+			scienceRay.CalculateTilesInRay(startLoc, endLoc, 36, 3, optional_listsOfTilesSortedByBounce:listsOfTiles);
 
 			float fTimeOffsetPerBounce = 0f;
 

@@ -160,7 +160,7 @@ namespace DungeonMans
             {
                 // A copy is iterated because an attack may remove or add actors on the tile while
                 // this loop runs.
-                List<dmActor> theTileActors = theLevel.GetTile(iTile).CopyContainedObjects();
+                List<dmActor> theTileActors = theLevel.GetTile(iTile).CopyContainedObjects().ConvertAll(o => (dmActor)o);
                 foreach (dmActor a in theTileActors)
                 {
                     // Everything on the ray except the caster is hit, including allies of the
