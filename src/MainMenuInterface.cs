@@ -684,8 +684,8 @@ namespace DungeonMans
                         bNewGame = true;
                         eMainMenuState = MainMenuState.MMS_EnterName;
                         theGame.bBuildDebugWorld = false;
-                        theGame.LoadGazetteerData();
                         theGame.strActiveWorldName = selected.strWorldName;
+                        theGame.LoadGazetteerData();
                     }
                     else
                     {
@@ -1160,9 +1160,9 @@ namespace DungeonMans
             theGame.theRenderer.DrawMainMenu_WaitForWorld();
 
 
-            // A value of 100 marks world generation as finished. Only then can the player
-            // continue.
-            if (theGame.iThreadCompleteNumber == 100)
+            // A value of 100 marks world generation as finished; the thread still saves the map
+            // after it, so the player continues only once the thread has ended.
+            if (theGame.iThreadCompleteNumber == 100 && !theGame.WorldGenThread.IsAlive)
             {
                 if (theGame.theInput.ExecutedActions.Contains(ActionButton.Enter) || theGame.theInput.ExecutedActions.Contains(ActionButton.Select))
                 {
@@ -2069,6 +2069,9 @@ namespace DungeonMans
                 dmAudio.StopEverything();
                 dmAudio.PlayTitleTrack();
                 eMainMenuState = MainMenuState.MMS_MainTitle;
+                // One more step lets the credits see the title is back and stop, so they start
+                // afresh next time.
+                theGame.UpdateSongAndDance();
             }
         }
 

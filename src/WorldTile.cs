@@ -105,7 +105,7 @@ namespace DungeonMans
         public int iFancyFloorSealIDX = -1;
 
 
-        public int iSpecialSnowflakeTexture = -1;
+        public int iSpecialSnowflakeTexture = 0;
 
 
         public int cymeroAcademyLawnValue = 0;

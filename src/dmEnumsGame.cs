@@ -3,13 +3,15 @@ using System;
 namespace DungeonMans
 {
     // Indexes a blueprint's metalRequired[]; saved by position, so the order is fixed. The tiers
-    // follow the threat of the blueprint, Quensteel lowest.
+    // follow the threat of the blueprint, Quensteel lowest. Slot i is paid in armory metal tier
+    // i + 1, so there is one slot per dmUtilities.ElementTier; no blueprint asks for the fifth.
     public enum MetalType
     {
         MT_Quensteel,
         MT_Seraphium,
         MT_Dreadmail,
         MT_Pulsemetal,
+        MT_Starmetal,
         MT_NumMetals
     }
 

@@ -56,10 +56,19 @@ namespace DungeonMans
 
         void AddConsoleText( string str )
         {
+            consoleOutputText.AppendText( "\n" + str );
+            consoleOutputText.ScrollToCaret();
         }
 
+        // A warning is written in red.
         void AddConsoleWarning( string str )
         {
+            int iStart = consoleOutputText.TextLength;
+            consoleOutputText.AppendText( "\n" + str );
+            consoleOutputText.Select( iStart, consoleOutputText.TextLength - iStart );
+            consoleOutputText.SelectionColor = System.Drawing.Color.Red;
+            consoleOutputText.Select( consoleOutputText.TextLength, 0 );
+            consoleOutputText.ScrollToCaret();
         }
 
         void UpdateConsoleTextColors()

@@ -189,7 +189,15 @@ namespace DungeonMans
 
         public void ConsoleWarning(string s)
         {
-            this.AddStringToConsole(s);
+            // With the external console open the warning goes there, in red.
+            if (externalConsole != null && !externalConsole.IsDisposed)
+            {
+                externalConsole.PrintWarning(s);
+            }
+            else
+            {
+                this.AddStringToConsole(s);
+            }
         }
 
         /// <summary>

@@ -481,6 +481,7 @@ namespace DungeonMans
                     if (theInput.ExecutedActions.Contains(ActionButton.Debug))
                     {
                         dungeonMans.bDebugMode = !dungeonMans.bDebugMode;
+                        ShowExternalConsole(dungeonMans.bDebugMode);
                     }
                     // We are checking for console mode HERE so the hotkey doesn't input "`" into the text box.
                     if (theInput.ExecutedActions.Contains(ActionButton.Console))

@@ -12,6 +12,27 @@ namespace DungeonMans
     {
         #region Console
 
+        dmExternalConsoleForm externalConsole;
+
+        /// <summary>
+        /// Debug mode brings up the external console window beside the game: it types into the
+        /// same parser and shows what the console prints. Leaving debug mode closes it.
+        /// </summary>
+        void ShowExternalConsole(bool bShow)
+        {
+            if (bShow && (externalConsole == null || externalConsole.IsDisposed))
+            {
+                externalConsole = new dmExternalConsoleForm();
+                externalConsole.SetGame(this);
+                externalConsole.Show();
+            }
+            else if (!bShow && externalConsole != null)
+            {
+                externalConsole.Close();
+                externalConsole = null;
+            }
+        }
+
         private void HandleConsoleInput()
         {
             // Either the console toggle or the close action leaves console mode before any input
@@ -123,9 +144,8 @@ namespace DungeonMans
 
                 {
                     dmAreaData mountainData = theCurrentLevel.GetAreaDungeonData();
-                    // With no archetypes listed, this default list of four is used, but
-                    // editmode_ListOfNamesTerrains is not rebuilt here, so name lookups use
-                    // whatever that array already holds.
+                    // With no archetypes listed, this default list of four is used, each shown
+                    // by its type name.
                     if(mountainData.strEditorTileArchetypes == null || mountainData.strEditorTileArchetypes.Count == 0)
                     {
                         editmode_iMaxTerrains = 4;
@@ -134,6 +154,7 @@ namespace DungeonMans
                         editmode_ListOfTerrains[1] = TerrainType.TT_FENCE;
                         editmode_ListOfTerrains[2] = TerrainType.TT_HALLWAY;
                         editmode_ListOfTerrains[3] = TerrainType.TT_NODRAW;
+                        editmode_ListOfNamesTerrains = editmode_ListOfTerrains.Select(t => t.ToString()).ToArray();
                     }
                     else
                     {
@@ -168,6 +189,7 @@ namespace DungeonMans
                         editmode_iMaxEditorObjects = 1;
                         editmode_ListOfEditorObjects = new string[editmode_iMaxEditorObjects];
                         editmode_ListOfEditorObjects[0] = "edit_spawner_scrobold";
+                        editmode_ListOfNamesEditorObjects = editmode_ListOfEditorObjects;
                     }
                     else
                     {
@@ -775,10 +797,9 @@ namespace DungeonMans
                 return;
             }
 
-            string saveName = levelDirectory + "\\" + strSaveName + ".dmans";
-            // The whole path is lowercased, and the loader lowercases its path as well, so names
-            // differing only in case map to the same file.
-            saveName = saveName.ToLowerInvariant();
+            // The level name is lowercased, and the loader lowercases it as well, so names
+            // differing only in case map to the same file. The folder keeps its case.
+            string saveName = levelDirectory + "\\" + strSaveName.ToLowerInvariant() + ".dmans";
 
             FileStream fs = new FileStream(saveName, FileMode.Create);
             BinaryWriter writer = new BinaryWriter(fs);
@@ -878,22 +899,21 @@ namespace DungeonMans
             
             try
             {
-                saveName = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + "DungeonmansLevelEdit" + "\\" + strLoadName + ".dmans";
+                saveName = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + "DungeonmansLevelEdit" + "\\" + strLoadName.ToLowerInvariant() + ".dmans";
             }
             catch
             {
-                saveName = "/Content/CraftedMaps" + "/" + strLoadName + ".dmans";
+                saveName = "/Content/CraftedMaps" + "/" + strLoadName.ToLowerInvariant() + ".dmans";
             }
 
-            saveName = saveName.ToLowerInvariant();
             // The user's level folder is tried first, then the shipped Content/CraftedMaps folder
-            // relative to the working directory; false is returned only when neither exists.
+            // relative to the working directory; false is returned only when neither exists. Only
+            // the level name is lowercased, as the save does.
             if(!System.IO.File.Exists(saveName))
             {
                 AddStringToConsole("No " + strLoadName + " in DungeonmansLevelEdit...");
-                saveName = "Content/CraftedMaps" + "/" + strLoadName + ".dmans";
+                saveName = "Content/CraftedMaps" + "/" + strLoadName.ToLowerInvariant() + ".dmans";
 
-                saveName = saveName.ToLowerInvariant();
                 if(!System.IO.File.Exists(saveName))
                 {
                     AddStringToConsole("and no " + strLoadName + " in Content/CraftedMaps");

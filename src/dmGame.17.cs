@@ -684,7 +684,7 @@ namespace DungeonMans
 
             string _strSaveDirectory = dmUtilities.GetSaveDirectory(iSaveSlot);
             _strSaveDirectory += "worlds" + wgUtilities.strFileLocationSeperator + strActiveWorldName + wgUtilities.strFileLocationSeperator;
-            _strSaveDirectory += strActiveWorldName + "_gazetteer.xml";
+            _strSaveDirectory += (strActiveWorldName + "_gazetteer.xml").ToLowerInvariant();
             bool bSuccess = false;
             
             try
@@ -729,7 +729,7 @@ namespace DungeonMans
             {
                 _strSaveDirectory = dmUtilities.GetSaveDirectory(iSaveSlot);
                 _strSaveDirectory += "worlds" + wgUtilities.strFileLocationSeperator + strActiveWorldName + wgUtilities.strFileLocationSeperator;
-                _strSaveDirectory += strActiveWorldName + "_gazetteer.xml";
+                _strSaveDirectory += (strActiveWorldName + "_gazetteer.xml").ToLowerInvariant();
                 // The gazetteer is cleared again before the last attempt so data partly read by a
                 // failed load does not mix with the backup's contents.
                 dmGazetteer.ClearGazetteer(this);

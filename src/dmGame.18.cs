@@ -482,11 +482,10 @@ namespace DungeonMans
             // 8/20/14 dungeon modifiers
             string modifierPath = dmUtilities.GetSaveDirectory(iSaveSlot);
 
-            // The save lower-cases this path; the lookup here keeps the world name's case and
-            // relies on the Windows file system matching names without regard to case.
+            // The save lower-cases the file name only, as it does here.
             modifierPath = modifierPath + "worlds\\" + strActiveWorldName + "\\";
 
-            modifierPath = modifierPath + strActiveWorldName + "_dungeonmods.xml";
+            modifierPath = modifierPath + (strActiveWorldName + "_dungeonmods.xml").ToLowerInvariant();
 
             if (File.Exists(modifierPath))
             {
@@ -550,7 +549,7 @@ namespace DungeonMans
             //
             // Save the overworld locations
             //
-            string directory = dmUtilities.GetSaveDirectory(iSaveSlot) + "worlds\\" + strActiveWorldName.ToLowerInvariant();
+            string directory = dmUtilities.GetSaveDirectory(iSaveSlot) + "worlds\\" + strActiveWorldName;
 
             if (!Directory.Exists(directory))
             {
@@ -560,7 +559,6 @@ namespace DungeonMans
             fileName = directory;
 
             fileName = fileName + "\\" + strActiveWorldName.ToLowerInvariant() + "_gazetteer.tempsave";
-            fileName = fileName.ToLowerInvariant();
 
             // Everything is written to a .tempsave file first and only moved to the .xml name by
             // TryToCopyAndSave after the writer has closed.
@@ -662,7 +660,7 @@ namespace DungeonMans
                         dmGazetteer.itemsInAwardChest[a].WriteToSaveGame(theWriter);
                     }
 
-                    theWriter.WriteElementString("monsterknowledge", 16.ToString());
+                    theWriter.WriteElementString("monsterknowledge", dmGazetteer.academyMonsterKnowledge.Length.ToString());
                     for (int a = 0; a < dmGazetteer.academyMonsterKnowledge.Length; a++)
                     {
                         dmGazetteer.academyMonsterKnowledge[a].WriteToSaveGame(theWriter);
@@ -789,7 +787,6 @@ namespace DungeonMans
                 fileName = directory;
 
                 fileName = fileName + "\\" + strActiveWorldName.ToLowerInvariant() + "_dungeonmods.tempsave";
-                fileName = fileName.ToLowerInvariant();
 
                 finalFileName = fileName.Replace(".tempsave", ".xml");
 

@@ -99,11 +99,12 @@ namespace DungeonMans
             {
                 System.IO.FileStream file = new System.IO.FileStream(strTagsFileName, System.IO.FileMode.Open);
                 System.IO.StreamReader reader = new System.IO.StreamReader(file);
-                // Splitting on both "=" and CRLF, with empty entries removed, gives a flat key,
-                // value, key, value list. A value with "=" inside it, LF-only line endings or an
-                // empty value breaks the pairing. Any exception that follows, such as a duplicate
-                // key or an odd count, goes to the catch below, which writes default settings.
-                string[] separators = new string[] { "=", "\r\n" };
+                // Splitting on "=" and on CRLF or LF (WriteLine ends lines with LF on Linux), with
+                // empty entries removed, gives a flat key, value, key, value list. A value with "="
+                // inside it or an empty value breaks the pairing. Any exception that follows, such
+                // as a duplicate key or an odd count, goes to the catch below, which writes default
+                // settings.
+                string[] separators = new string[] { "=", "\r\n", "\n" };
 
                 try
                 {

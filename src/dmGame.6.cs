@@ -29,7 +29,7 @@ namespace DungeonMans
 			}
 
 			// The rows run as follows: 0 is music volume, 1 is SFX volume, 2 to 2+Count-1 are the
-			// entries of optionsList, and maxOptionIndex, +1 and +2 are the three closing buttons.
+			// entries of optionsList, and maxOptionIndex (Help), +1 and +2 are the three closing buttons.
 			// For example, with 5 entries the list uses rows 2..6 and the buttons sit at rows 7, 8
 			// and 9.
 			int maxOptionIndex = 2 + theRenderer.optionsList.Count;
@@ -83,6 +83,7 @@ namespace DungeonMans
 					ToggleOptionsMode(false);
 					WriteSettingsToDisk();
 					Window_ClientSizeChanged(null, null);
+					ShowHelpFromOptions();
 					return;
 				}
 				else if(theRenderer.ui_Options_SelectedOption == maxOptionIndex + 1)
@@ -140,6 +141,7 @@ namespace DungeonMans
 					ToggleOptionsMode(false);
 					WriteSettingsToDisk();
 					Window_ClientSizeChanged(null, null);
+					ShowHelpFromOptions();
 					return;
 				}
 				else if (theRenderer.ui_Options_SelectedOption == maxOptionIndex + 1)
@@ -169,6 +171,22 @@ namespace DungeonMans
 					ToggleOptionsMode(false);
 					WriteSettingsToDisk();
 				}
+			}
+		}
+
+		/// <summary>
+		/// The options' Help row: in a game it opens the help page with the read-me; on the title
+		/// menu, where there is no hero to draw it with, the mansual window.
+		/// </summary>
+		void ShowHelpFromOptions()
+		{
+			if (bShowMainMenu)
+			{
+				ShowMansual();
+			}
+			else
+			{
+				bHelpMode = true;
 			}
 		}
 

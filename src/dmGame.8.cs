@@ -666,11 +666,10 @@ namespace DungeonMans
             filePath += "worlds\\";
             filePath += strActiveWorldName;
             filePath += "\\";
-            filePath += theCurrentLevel.saveName;
+            // The file name is lower-cased so it matches however the map's save name was cased
+            // when it is loaded again; the folders keep their case.
+            filePath += theCurrentLevel.saveName.ToLowerInvariant();
             filePath += "_actors.tempsave";
-            // Lower-cased so the path matches however the map's save name was cased when it is
-            // loaded again.
-            filePath = filePath.ToLowerInvariant();
 
             // Example: "..\\cave_actors.tempsave" becomes "..\\cave_actors.xml".
             string realSaveFilePath = filePath.Replace(".tempsave","") + ".xml";
@@ -1033,7 +1032,6 @@ namespace DungeonMans
             }
 
             string filePath = saveDirectory + "\\overworld.map";
-            filePath = filePath.ToLowerInvariant();
 
             theCurrentLevel.overworldName = saveName;
 
@@ -1076,9 +1074,8 @@ namespace DungeonMans
                 filePath += "worlds\\";
                 filePath += strActiveWorldName;
                 filePath += "\\";
-                filePath += theCurrentLevel.saveName;
+                filePath += theCurrentLevel.saveName.ToLowerInvariant();
                 filePath += ".map";
-                filePath = filePath.ToLowerInvariant();
             }
             else
             {
@@ -1088,17 +1085,16 @@ namespace DungeonMans
                 filePath += "\\";
                 filePath += strPlayerName;
                 filePath += "\\";
-                filePath += theCurrentLevel.saveName;
+                filePath += theCurrentLevel.saveName.ToLowerInvariant();
                 filePath += ".map";
-                filePath = filePath.ToLowerInvariant();
             }
 
             AddStringToConsole("Saving " + filePath);
 
             // Make sure the directory is there.
-            if (!Directory.Exists(dmUtilities.GetSaveDirectory(iSaveSlot) + "worlds\\" + strActiveWorldName.ToLowerInvariant()))
+            if (!Directory.Exists(dmUtilities.GetSaveDirectory(iSaveSlot) + "worlds\\" + strActiveWorldName))
             {
-                Directory.CreateDirectory(dmUtilities.GetSaveDirectory(iSaveSlot) + "worlds\\" + strActiveWorldName.ToLowerInvariant());
+                Directory.CreateDirectory(dmUtilities.GetSaveDirectory(iSaveSlot) + "worlds\\" + strActiveWorldName);
             }
 
             System.IO.FileStream fs = new System.IO.FileStream(filePath, System.IO.FileMode.Create);
@@ -1182,9 +1178,8 @@ namespace DungeonMans
             filePath += "worlds\\";
             filePath += strActiveWorldName;
             filePath += "\\";
-            filePath += mapName;
+            filePath += mapName.ToLowerInvariant();
             filePath += ".map";
-            filePath = filePath.ToLowerInvariant();
 
             // Shared world maps are looked for first, then the hero's own folder, the same split
             // SaveCurrentMap uses.
@@ -1196,9 +1191,8 @@ namespace DungeonMans
                 filePath += "\\";
                 filePath += strPlayerName;
                 filePath += "\\";
-                filePath += mapName;
+                filePath += mapName.ToLowerInvariant();
                 filePath += ".map";
-                filePath = filePath.ToLowerInvariant();
 
                 if (!File.Exists(filePath))
                 {

@@ -40,16 +40,15 @@ namespace DungeonMans
                 return true;
             }
 
-            // Spaces become underscores and the whole path is lower-cased, which matches the
+            // Spaces become underscores and the file name is lower-cased, which matches the
             // naming used when the actors file is written. Example: the map name "Dark Hollow"
             // gives "dark_hollow_actors.xml".
-            string strCurrentMapName = mapName.Replace(' ', '_');
+            string strCurrentMapName = mapName.Replace(' ', '_').ToLowerInvariant();
             string fileName = dmUtilities.GetSaveDirectory(iSaveSlot)
                 + @"worlds\"
                 + strActiveWorldName
                 + @"\"
                 + strCurrentMapName + "_actors.xml";
-            fileName = fileName.ToLowerInvariant();
 
             // A missing actors file is not an error. The level simply starts with no saved actors,
             // and the method still returns true.

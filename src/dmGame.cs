@@ -1076,6 +1076,7 @@ namespace DungeonMans
 
         /// <summary>
         /// Works the same way as the log shift, but it has no duplicate check and no verbose flag.
+        /// The line is also written to the external console while it is open.
         /// </summary>
         public void AddStringToConsole(string addMe)
         {
@@ -1088,6 +1089,11 @@ namespace DungeonMans
             this.consoleMessages[0].strMessage = addMe;
             this.consoleMessages[0].msgTime = currentGameTime.TotalGameTime;
             gameLogCurrentRoundStartTime = currentGameTime.TotalGameTime;    // second stupid log timer hack
+
+            if (externalConsole != null && !externalConsole.IsDisposed)
+            {
+                externalConsole.Print(addMe);
+            }
         }
 
         /// <summary>

@@ -401,11 +401,12 @@ namespace DungeonMans
         }
 
         /// <summary>
-        /// Gets all the entries 
+        /// Gets all the entries; a non-random table gives them in its order.
         /// </summary>
         /// <returns></returns>
         public string[] GetAllEntriesAsArray()
         {
+            SortNonRandomList(false);
             return members.Select(m => m.value).ToArray();
         }
 

@@ -545,14 +545,21 @@ namespace DungeonMans
 		public static object ClickZirconShill(ui_mouseFrame frame, int iButton)
 		{
 			// Opens the store page in the overlay when it is available. Otherwise it falls back to
-			// the system's default handler for the URL.
+			// the system's default handler for the URL; with no handler (no browser) nothing opens.
 			if(SteamUtils.IsOverlayEnabled())
 			{
 				SteamFriends.ActivateGameOverlayToStore(dmPay2Lose.steamID_P2LDLC, EOverlayToStoreFlag.k_EOverlayToStoreFlag_None);
 			}
 			else
 			{
-				System.Diagnostics.Process.Start("http://store.steampowered.com/app/636410/");	
+				try
+				{
+					System.Diagnostics.Process.Start("http://store.steampowered.com/app/636410/");	
+				}
+				catch (Exception)
+				{
+					dmAudio.PlayUIFX("ui_failure");
+				}
 			}
 
 			return null;

@@ -40,7 +40,7 @@ namespace DungeonMans.Tests
 
             Press(game, ActionButton.Enter);
             Stopwatch watch = Stopwatch.StartNew();
-            while (game.iThreadCompleteNumber != 100 && watch.Elapsed.TotalSeconds < 120)
+            while ((game.iThreadCompleteNumber != 100 || game.WorldGenThread.IsAlive) && watch.Elapsed.TotalSeconds < 120)
             {
                 Thread.Sleep(20);
                 game.Frames(1);
@@ -114,9 +114,9 @@ namespace DungeonMans.Tests
                 try
                 {
                     NewGame.FoundAcademyAndMakeHero(game, slot, "Testmans");
-
                     Assert.False(game.bShowMainMenu);
                     Assert.Equal("Testmans", game.dungeonMans.Name);
+                    Assert.IsType<dmAcademy>(game.theCurrentLevel);
                     Assert.NotEmpty(Directory.GetFiles(dmUtilities.GetSaveDirectory(slot), "Testmans_hero.xml", SearchOption.AllDirectories));
                 }
                 finally
