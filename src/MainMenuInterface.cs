@@ -1194,6 +1194,8 @@ namespace DungeonMans
             {
                 strErrorText = "";
                 theGame.mainMenu.eMainMenuState = MainMenuState.MMS_MainTitle;
+                // The slots are read again, so the academy just founded shows as occupied.
+                bStartDataHasBeenLoaded = false;
                 return;
             }
 
@@ -1538,6 +1540,7 @@ namespace DungeonMans
                 bAboutToRejectCandidate = false;
                 strCurrentInputText = "";
                 eMainMenuState = MainMenuState.MMS_MainTitle;
+                bStartDataHasBeenLoaded = false;
                 return;
             }
 

@@ -234,7 +234,12 @@ namespace DungeonMans
         }
         public IEnumerable<T> GetItemsByType<T>()
         {
-            // This indexes lookupByType directly, with no check that the type has an entry.
+            // A hero made this session has no lookup yet; it is built lazily on first use.
+            if (lookupByType == null)
+            {
+                UpdateItemLookups();
+            }
+
             return lookupByType[typeof(T)].OfType<T>();
         }
 

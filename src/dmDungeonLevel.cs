@@ -118,7 +118,8 @@ namespace DungeonMans
 
         public override void GenerateHandmadeMap(dmGateway originGateway)
         {
-            dmGame theGame = dmUtilities.theGame;
+            // The level's own theGame is set, since the base map below is made through it.
+            theGame = dmUtilities.theGame;
 
             genData = (dmDungeonData)theGame.GetNewGenerationDataArchetype(originGateway.areaGenerationData);
 

@@ -526,7 +526,8 @@ namespace DungeonMans
             #region Build Encounter Level for Finite Dungeon
             dmHero hero = theGame.dungeonMans;
             bool bDefenseMechanism = hero != null && (hero.enabledClassFeatures & (ulong)ClassFeatures.defensemans_mechanism) != 0;
-            if (floorNum != 1 || bDefenseMechanism)
+            // Only a level whose monsters were recorded while spawning has one to promote.
+            if ((floorNum != 1 || bDefenseMechanism) && listOfCreaturesDuringSpawning.Count > 0)
             {
                 int scroTreasureChanceChance = 40;
                 if (bDefenseMechanism)

@@ -1809,7 +1809,7 @@ namespace DungeonMans
                             iCurrentXP = reader.ReadElementContentAsInt();
                         }
                         break;
-                    case "inxptonextlevel":
+                    case "ixptonextlevel":
                         {
                             iXPToNextLevel = reader.ReadElementContentAsInt();
                         }

@@ -142,6 +142,14 @@ namespace DungeonMans
 			base.Update(theGame);
 		}
 
+		/// <summary>
+		/// Keeps the stats copied from the hero instead of a monster's defaults.
+		/// </summary>
+		public override void RecalculateStats()
+		{
+			RecalculateAndCacheCombatStats();
+		}
+
 		#region Save Game
 
 		public override void WriteToSaveGame(EvlatroWriter_XML writer)

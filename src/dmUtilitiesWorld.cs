@@ -284,6 +284,8 @@ namespace DungeonMans
 			}
 
 			level.AddObjectToTile(creature, tile);
+			// Recorded so the generator can promote some of them to champions afterwards.
+			level.listOfCreaturesDuringSpawning.Add(creature);
 
 			dmMonster monster = creature as dmMonster;
 			if (monster != null)

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Microsoft.Xna.Framework;
 using Xunit;
@@ -8,8 +9,9 @@ using Xunit;
 namespace DungeonMans.Tests
 {
     /// <summary>
-    /// Founds an academy and makes a hero through the title menu's own screens: each step puts the action
-    /// the input code would report into ExecutedActions and runs one main menu update.
+    /// Founds an academy and makes a hero through the title menu's own screens: each step puts the actions
+    /// the input code reports for a key into ExecutedActions and runs one main menu update. The Enter key
+    /// reports both Enter and Select (default keybinds).
     /// </summary>
     public static class NewGame
     {
@@ -26,26 +28,26 @@ namespace DungeonMans.Tests
             game.Frames(2);
             game.bNeedToShowWizardsHollowNotes = false;
             game.theRenderer.ui_SelectedStartMenuOption = (int)MainMenuOption.new_academy;
-            Press(game, ActionButton.Enter);
+            Enter(game);
 
             menu.iMainMenuSelect = slot;
-            Press(game, ActionButton.Enter);
+            Enter(game);
             if (menu.bAboutToEraseAcademy)
             {
                 menu.iMainMenuSelect = 1;
-                Press(game, ActionButton.Enter);
+                Enter(game);
                 menu.iMainMenuSelect = slot;
-                Press(game, ActionButton.Enter);
+                Enter(game);
             }
 
-            Press(game, ActionButton.Enter);
+            Enter(game);
             Stopwatch watch = Stopwatch.StartNew();
             while ((game.iThreadCompleteNumber != 100 || game.WorldGenThread.IsAlive) && watch.Elapsed.TotalSeconds < 120)
             {
                 Thread.Sleep(20);
                 game.Frames(1);
             }
-            Press(game, ActionButton.Enter);
+            Enter(game);
         }
 
         /// <summary>Name → first stat row → first class → two perks → sprite → confirm → BeginGameplay(true).</summary>
@@ -54,21 +56,27 @@ namespace DungeonMans.Tests
             dmMainMenuInterface menu = game.mainMenu;
             menu.iMainMenuSelect = 0;
             menu.strCurrentInputText = heroName;
-            Press(game, ActionButton.Select);
-            Press(game, ActionButton.Enter);
-            Press(game, ActionButton.Enter);
-            Press(game, ActionButton.Enter);
-            Press(game, ActionButton.Enter);
-            Press(game, ActionButton.Enter);
+            Enter(game);
+            Enter(game);
+            menu.iMainMenuSelect = 0;
+            Enter(game);
+            Enter(game);
+            Enter(game);
+            Enter(game);
             menu.fReadyToGoTimer = 0;
-            Press(game, ActionButton.Wait);
+            Press(game);
         }
 
-        public static void Press(TestGame game, ActionButton action)
+        public static void Enter(TestGame game)
+        {
+            Press(game, ActionButton.Enter, ActionButton.Select);
+        }
+
+        public static void Press(TestGame game, params ActionButton[] actions)
         {
             game.theInput.ExecutedActions.Clear();
-            game.theInput.ExecutedActions.Add(action);
-            game.bEnterForRenderFrame = action == ActionButton.Enter || action == ActionButton.Select;
+            game.theInput.ExecutedActions.AddRange(actions);
+            game.bEnterForRenderFrame = actions.Contains(ActionButton.Enter) || actions.Contains(ActionButton.Select);
             game.mainMenu.UpdateMainMenu(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)), game);
             game.theInput.ExecutedActions.Clear();
             game.bEnterForRenderFrame = false;
@@ -107,6 +115,35 @@ namespace DungeonMans.Tests
         }
 
         [Fact]
+        public void FoundingOverAnOccupiedSlotAsksBeforeErasingIt()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    NewGame.FoundAcademy(game, slot);
+                    string worlds = Path.Combine(dmUtilities.GetSaveDirectory(slot), "worlds");
+                    NewGame.Press(game, ActionButton.Close);
+                    NewGame.Enter(game);
+                    game.mainMenu.iMainMenuSelect = slot;
+                    NewGame.Enter(game);
+
+                    Assert.True(game.mainMenu.bAboutToEraseAcademy);
+                    Assert.NotEmpty(Directory.GetDirectories(worlds));
+
+                    game.mainMenu.iMainMenuSelect = 1;
+                    NewGame.Enter(game);
+
+                    Assert.False(Directory.Exists(worlds));
+                }
+                finally
+                {
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
+
+        [Fact]
         public void AHeroMadeInANewAcademyIsSavedAndStandsInIt()
         {
             using (TestGame game = TestGame.Start())
@@ -114,6 +151,7 @@ namespace DungeonMans.Tests
                 try
                 {
                     NewGame.FoundAcademyAndMakeHero(game, slot, "Testmans");
+
                     Assert.False(game.bShowMainMenu);
                     Assert.Equal("Testmans", game.dungeonMans.Name);
                     Assert.IsType<dmAcademy>(game.theCurrentLevel);
@@ -123,6 +161,44 @@ namespace DungeonMans.Tests
                 {
                     NewGame.DeleteSlot(slot);
                 }
+            }
+        }
+
+        [Fact]
+        public void ANameOfOnlySpacesIsRefused()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                game.Frames(2);
+                game.mainMenu.eMainMenuState = dmMainMenuInterface.MainMenuState.MMS_EnterName;
+                game.mainMenu.iMainMenuSelect = 0;
+                game.mainMenu.strCurrentInputText = "   ";
+                NewGame.Enter(game);
+
+                Assert.Equal(dmMainMenuInterface.MainMenuState.MMS_EnterName, game.mainMenu.eMainMenuState);
+                Assert.Equal("Names must be at least one character long", game.mainMenu.strErrorText);
+            }
+        }
+
+        [Fact]
+        public void StatsAreRolledAsFourDiceDroppingTheLowest()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                game.Frames(2);
+                game.mainMenu.eMainMenuState = dmMainMenuInterface.MainMenuState.MMS_RollStats;
+                int[] rolls = new int[0];
+                for (int i = 0; i < 50; i++)
+                {
+                    game.mainMenu.statRolls = null;
+                    NewGame.Press(game);
+                    Assert.Equal(20, game.mainMenu.statRolls.Length);
+                    rolls = rolls.Concat(game.mainMenu.statRolls).ToArray();
+                }
+
+                Assert.All(rolls, r => Assert.InRange(r, 7, 18));
+                // The best three of 4d6, rerolled under 7, average 12.44 (3d6 would give 11.04).
+                Assert.InRange(rolls.Average(), 12.04, 12.84);
             }
         }
     }
