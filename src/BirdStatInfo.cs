@@ -65,6 +65,38 @@ namespace DungeonMans
 		}
 
 		/// <summary>
+		/// The bird eats: each stat axis moves by the food's adjustment (kept within -100..100),
+		/// the food's champion points add to the bird's, and its power gene is counted. Every gene
+		/// eaten of a power adds that power's chance (birdpowerdata) to learn it; the power learned
+		/// is returned, else null.
+		/// </summary>
+		public string EatFood(IBirdFood food)
+		{
+			foreach (EBirdStatAxis axis in new EBirdStatAxis[] { EBirdStatAxis.toughspeedy, EBirdStatAxis.rangedmelee })
+			{
+				birdStats[(int)axis] = Math.Max(-100, Math.Min(100, birdStats[(int)axis] + food.GetAdjustmentForBirdStat(axis)));
+			}
+			championPointsEarned += food.GetChampionPoints();
+
+			string strGene = food.GetPowerGene();
+			if (string.IsNullOrEmpty(strGene) || strGene == "none" || powersSealedArchetypes.Contains(strGene) || powersUnlockedArchetypes.Contains(strGene))
+			{
+				return null;
+			}
+			int iGenes;
+			powerGenesCollected.TryGetValue(strGene, out iGenes);
+			powerGenesCollected[strGene] = ++iGenes;
+
+			PowerInfoForBirdStruct powerInfo;
+			if (dmPoultryGuide.BirdPowerInformation != null && dmPoultryGuide.BirdPowerInformation.TryGetValue(strGene, out powerInfo)
+				&& dmUtilities.RollDice("1d100") <= powerInfo.chanceToLearnPerGene * iGenes)
+			{
+				return strGene;
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// All of it as one line of "key=value" pairs joined by ';'. Lists are joined by '|', and
 		/// genes are "power:count".
 		/// </summary>

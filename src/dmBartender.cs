@@ -237,10 +237,10 @@ namespace DungeonMans {
                 case 31: // inn dialog                    
                     switch (iResponseNum) {
                         case 0:
-                            // Money is deducted without a CanAfford check, unlike the rumour
-                            // purchase.
-                            theGame.dungeonMans.ChangeMoney(-((threat * 10 * (threat * 10)) + 1500));
-                            theGame.StartHeroRestAtInn();
+                            // A hero who can't pay the price gets no room.
+                            if (theGame.TransactionBetween(theGame.dungeonMans, this, (threat * 10 * (threat * 10)) + 1500, "a room for the night")) {
+                                theGame.StartHeroRestAtInn();
+                            }
                             break;
                         case 1:
                             StartBartenderDialog();

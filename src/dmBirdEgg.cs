@@ -216,7 +216,14 @@ namespace DungeonMans {
             theGame.dialogTextBox.Activate(strDialog, this.BirdName);
             // The callback runs when the text box is submitted, and it takes over the rename.
             theGame.dialogTextBox.funcOnSubmit = func_SubmitNameForPet;
+            // Cancelling keeps the name the bird has.
+            theGame.dialogTextBox.funcOnCancel = func_CancelNameForPet;
 
+        }
+
+        bool func_CancelNameForPet(string newName)
+        {
+            return true;
         }
 
         bool func_SubmitNameForPet(string newName)

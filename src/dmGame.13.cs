@@ -666,6 +666,18 @@ namespace DungeonMans
                 {
                     theDeathLog.Draw();
                 }
+                else if (bQuestLogMode == true)
+                {
+                    theRenderer.DrawQuestLog();
+                }
+                else if (bQuestAcceptDialogMode == true)
+                {
+                    theRenderer.DrawQuestAcceptDialog(this);
+                }
+                else if (bQuestTurnInDialogMode == true)
+                {
+                    theRenderer.DrawQuestTurninDialog(this);
+                }
 
 
                 if (bShopMode == false)

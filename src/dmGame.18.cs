@@ -860,11 +860,12 @@ namespace DungeonMans
             bQuestAcceptDialogMode = false;
             bQuestTurnInDialogMode = false;
 
-            // A quest whose giver reports it complete is turned in instead of accepted: XP is
-            // awarded, the giver stops offering it, and it leaves the hero's list.
+            // A quest whose giver reports it complete is turned in instead of accepted: XP and coin
+            // are awarded, the giver stops offering it, and it leaves the hero's list.
             if (questInDialog.giverState == QuestGiverState.QGS_QuestComplete)
             {
                 dungeonMans.AwardXP(questInDialog.iXPAward, true);
+                dungeonMans.ChangeMoney(questInDialog.iCoinAward);
                 questInDialog.bQuestCompleted = true;
 
                 // The cast throws if the dialog was opened by an actor that is not a dmTownsmans.

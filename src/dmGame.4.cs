@@ -39,6 +39,7 @@ namespace DungeonMans
 			LoadHeroSpriteData();
 			dmDefaultMonsterStats.LoadDefaultMonsterStats();
 			dmPoultryGuide.LoadMonsterSteakData();
+			dmPoultryGuide.LoadPowerInfoForBirds();
 			// All loaders record problems into the list instead of throwing. Errors are written
 			// out together to content_errors.txt and then raised once, so a single run reports
 			// every broken asset.

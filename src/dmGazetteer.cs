@@ -604,6 +604,13 @@ namespace DungeonMans {
 				AddItemToAcademyAwardChest("mountain_destroy_item", 5);
 			}
 
+			// Professor Hatch's first gifts: the whistle that hatches and calls a bird, and an
+			// egg to hatch.
+			if (unlockType == AcademyProgressData.AcademyUnlocksEnum.POULTRY) {
+				AddItemToAcademyAwardChest("bird_battle_pipes", 1);
+				AddItemToAcademyAwardChest("default_bird_egg", 1);
+			}
+
 			if ( unlockType == AcademyProgressData.AcademyUnlocksEnum.ALCHEMIST ) {
 				int iCount = academyProgress.GetUnlockCount(unlockType);
 				// Grants rewards only for tiers from iStartingValue up to the current count, so

@@ -2638,6 +2638,11 @@ namespace DungeonMans
             if (iBossTreasureRank > 0)
                 DropSpecialTreasure();
 
+            // The hero's kill quests count this death; an item quest hands back its item to drop.
+            dmTreasure questTreasure = dmGazetteer.UpdateQuestsBasedOnDeathOf(this);
+            if (questTreasure != null)
+                dmUtilities.theGame.theCurrentLevel.AddObjectToTile(questTreasure, Location.X, Location.Y);
+
 
             // A monster returning as a champion is marked no drop, so killing it again gives no
             // second round of loot or XP.

@@ -457,6 +457,46 @@ namespace DungeonMans
         }
 
         /// <summary>
+        /// Bird food used on an egg picked from the list: the bird of that egg eats it, the bird
+        /// out in the world if it is, else the egg keeps what it ate. (egg, hero, food)
+        /// </summary>
+        public object dmscript_feed_bird(dmItem targetItem, dmHero user, dmItem invokingItem)
+        {
+            bScriptSucceeded = false;
+            dmBirdEgg egg = targetItem as dmBirdEgg;
+            IBirdFood food = invokingItem as IBirdFood;
+            if (egg == null || food == null || user == null)
+            {
+                return null;
+            }
+
+            dmPetBird pet = user.GetItemForSlot(ESlot.ES_BirdEggPocket) == egg ? user.GetActivePet() : null;
+            BirdStatInfo info = pet != null ? pet.GetStatInfo() : egg.GetStatInfo();
+            string strLearned = info.EatFood(food);
+            string strBirdName = string.IsNullOrEmpty(egg.BirdName) ? egg.GetName() : egg.BirdName;
+            dmUtilities.theGame.AddStringToLog("^3" + strBirdName + "^7 gobbles up the ^3" + invokingItem.GetName() + "^7!");
+
+            if (pet != null)
+            {
+                pet.ScaleMonsterToThreatLevel(pet.iLevel, true);
+                pet.sprite = dmPetBird.DetermineSpriteForBirdStats(info);
+                if (strLearned != null)
+                {
+                    pet.GrantPowerImmediately(strLearned, false);
+                }
+                user.UpdateActiveEggStatsWithCurrentPet();
+            }
+            else if (strLearned != null)
+            {
+                info.powersUnlockedArchetypes.Add(strLearned);
+                dmUtilities.theGame.AddStringToLog("^3" + strBirdName + "^7 will know a new power when it hatches!");
+            }
+            dmAudio.PlayFX("poultry_excite");
+            bScriptSucceeded = true;
+            return null;
+        }
+
+        /// <summary>
         /// True while the hero's bird is not out in the world.
         /// </summary>
         public static bool CheckBirdActuallyBanished()

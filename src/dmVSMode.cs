@@ -479,7 +479,7 @@ namespace DungeonMans.VSMode
 
         public static void Draw(wg2DRenderer tr)
         {
-            int width = 640;
+            int width = 800;
             int height = 352;
             int x = (int)(tr.fWindowXSize / 2) - width / 2;
             int y = (int)(tr.fWindowYSize / 2) - height / 2;

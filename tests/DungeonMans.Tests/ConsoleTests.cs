@@ -129,6 +129,7 @@ namespace DungeonMans.Tests
         {
             string settings = dmUtilities.GetBaseDirectory() + "settings.ini";
             byte[] before = null;
+            bool shown;
             try
             {
                 using (TestGame game = TestGame.Start())
@@ -141,18 +142,18 @@ namespace DungeonMans.Tests
                     Assert.Equal(dmMainMenuInterface.MainMenuState.MMS_Options, game.mainMenu.eMainMenuState);
 
                     // Row 2 is the first option, "Show Enemy Health".
-                    bool shown = game.option_showEnemyHealthBars;
+                    shown = game.option_showEnemyHealthBars;
                     game.theRenderer.ui_Options_SelectedOption = 2;
                     NewGame.Press(game, ActionButton.Right);
                     NewGame.Press(game, ActionButton.Close);
 
                     Assert.Equal(dmMainMenuInterface.MainMenuState.MMS_MainTitle, game.mainMenu.eMainMenuState);
                     Assert.Contains("showenemyhealth=" + (shown ? "0" : "1"), File.ReadAllLines(settings));
+                }
 
-                    using (TestGame restarted = TestGame.Start())
-                    {
-                        Assert.Equal(!shown, restarted.option_showEnemyHealthBars);
-                    }
+                using (TestGame restarted = TestGame.Start())
+                {
+                    Assert.Equal(!shown, restarted.option_showEnemyHealthBars);
                 }
             }
             finally

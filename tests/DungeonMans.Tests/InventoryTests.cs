@@ -62,8 +62,9 @@ namespace DungeonMans.Tests
                     {
                         W("pre dlg=" + game.bDialogBoxMode + " " + game.currentDialogBox?.strDialogText + " wait=" + game.bWaitingForPlayerToPressEnterOrSpace + " phase " + game.gamePhase + " menu=" + game.bGameMenuIsOpen);
                         game.TurnOffAllDialogModes();
-                        game.Frames(100);
+                        for (int f = 0; f < 1000 && game.gamePhase != GameTurnPhase.WaitForHeroAction; f++) game.Frames(1);
                         W("pre2 dlg=" + game.bDialogBoxMode + " " + game.currentDialogBox?.strDialogText + " wait=" + game.bWaitingForPlayerToPressEnterOrSpace + " phase " + game.gamePhase + " menu=" + game.bGameMenuIsOpen);
+                        game.TurnOffAllDialogModes();
                         for (int i = 0; i < 10; i++) W("hotbar " + i + " " + game.theUIFrames.GetHotbarableFromHotbar(i)?.GetHotbarableName());
                         W("ap " + hero.iCurrentAP + " phase " + game.gamePhase + " usable " + string.Join(",", hero.GetUsablePowers().Select(x => x.ArchetypeName)));
                         Route(ActionButton.ShowUsablePowers);
@@ -80,6 +81,31 @@ namespace DungeonMans.Tests
                         game.Frames(3);
                     }
                     catch (Exception ex) { W("hotbar EX " + ex); }
+                    try
+                    {
+                        game.TurnOffAllDialogModes();
+                        dmItem mystery = game.SpawnItemFromArchetype("weapon_dagger");
+                        mystery.AddEnchantment("mm_sharp");
+                        mystery.bIsIdentified = false;
+                        hero.AddItemToInventoryList(mystery);
+                        dmItem scroll = game.SpawnItemFromArchetype("scroll_identify");
+                        hero.AddItemToInventoryList(scroll);
+                        W("mystery name " + mystery.GetName() + " unid " + mystery.unidName + " scroll id " + scroll.bIsIdentified + " qty " + hero.GetItemQuantity("scroll_identify"));
+                        game.OpenInventoryPanel();
+                        game.Frames(2);
+                        game.iCymeroInvItemIdx = game.displayInventoryList.FindIndex(h => h.myItem == mystery);
+                        game.Frames(2);
+                        W("selected " + game.cymeroCurrentSelectedInventoryItem?.GetName() + " idx " + game.iCymeroInvItemIdx);
+                        game.SetCurrentSelectedInventoryItem(mystery, 400, 400);
+                        Key(game, ActionButton.ContextMenu_ViaGamepad);
+                        W("ctx open " + game.bContextMenuOpen);
+                        game.Frames(2);
+                        Route(ActionButton.Enter);
+                        game.Frames(2);
+                        W("after: id " + mystery.bIsIdentified + " name " + mystery.GetName() + " scrolls " + hero.GetItemQuantity("scroll_identify") + " ctx " + game.bContextMenuOpen);
+                        for (int i = 3; i >= 0; i--) W("log " + game.logMessages[i]?.strMessage);
+                    }
+                    catch (Exception ex) { W("ident EX " + ex); }
                     System.Reflection.MethodInfo menuInput = typeof(dmGame).GetMethod("HandleMainGameMenuInput", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                     for (int row = 0; row < 9; row++)
                     {

@@ -1,140 +1,81 @@
 using System;
-using System.IO;
 using System.Linq;
-using Microsoft.Xna.Framework;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace DungeonMans.Tests
 {
     public class SaveLoadTests
     {
-        const int slot = 8;
-        readonly ITestOutputHelper output;
-        public SaveLoadTests(ITestOutputHelper o) { output = o; }
+        const int slot = 6;
 
-        void Dump(TestGame game, string tag)
+        static void Run(TestGame game, Func<bool> until)
         {
-            output.WriteLine(tag + ": menu " + game.bShowMainMenu + " state " + game.mainMenu.eMainMenuState + " phase " + game.gamePhase
-                + " hero " + (game.dungeonMans == null ? "null" : game.dungeonMans.Name + " at " + game.dungeonMans.Location.X + "," + game.dungeonMans.Location.Y + " inv " + game.dungeonMans.GetInventoryList().Count)
-                + " level " + (game.theCurrentLevel == null ? "null" : game.theCurrentLevel.saveName + " " + game.theCurrentLevel.GetType().Name) + " err " + game.mainMenu.strErrorText + " world " + game.strActiveWorldName + " ow " + (game.theWorld == null ? "" : game.theWorld.overworldName));
+            for (int i = 0; i < 600 && !until(); i++)
+                game.Frames(1);
         }
 
-        void Copy(string tag)
+        /// <summary>Steps the hero by (dx, dy) as the movement keys do and waits for the step to end.</summary>
+        static void Step(TestGame game, int dx, int dy)
         {
-            string src = dmUtilities.GetSaveDirectory(slot);
-            string dst = "/tmp/saveload/scratch/" + tag + "/";
-            if (Directory.Exists(dst)) Directory.Delete(dst, true);
-            foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-            {
-                string t = dst + f.Substring(src.Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(t));
-                File.Copy(f, t);
-            }
+            game.dungeonMans.UpdatePositionBasedOnPlayerInput(dx, dy, game, false);
+            Run(game, () => game.dungeonMans.DoneSmoothMoving());
+            game.Frames(2);
         }
 
         [Fact]
-        public void Explore()
+        public void AHeroSavedInADungeonIsContinuedAfterARestartWhereItStoodWithTheItemItPickedUp()
         {
+            LocValue where;
+            string level;
+            int xpToNextLevel;
+            int swords;
             try
             {
-                LocValue where; string level; int inv;
                 using (TestGame game = TestGame.Start())
                 {
                     NewGame.FoundAcademyAndMakeHero(game, slot, "Savemans");
-                    Dump(game, "made");
                     game.theCurrentLevel.LeaveArea(game);
-                    for (int i = 0; i < 600 && !(game.theCurrentLevel == game.theWorld && !game.theRenderer.bFadeMode); i++) game.Frames(1);
-                    Dump(game, "overworld");
+                    Run(game, () => game.theCurrentLevel == game.theWorld && !game.theRenderer.bFadeMode);
+
                     dmGateway dungeon = game.allActors.OfType<dmGateway>().First(g => g.areaGenerationData == "standard_dungeon_a");
                     game.TeleportHeroToLocation(new LocValue(dungeon.Location.X - 1, dungeon.Location.Y));
-                    game.dungeonMans.UpdatePositionBasedOnPlayerInput(1, 0, game, false);
-                    for (int i = 0; i < 100 && !game.dungeonMans.DoneSmoothMoving(); i++) game.Frames(1);
+                    Step(game, 1, 0);
                     game.bFakeUsingEnterAreaNextFrame = true;
-                    wgWorldData old = game.theCurrentLevel;
-                    for (int i = 0; i < 600 && !(game.theCurrentLevel != old && !game.theRenderer.bFadeMode); i++) game.Frames(1);
-                    Dump(game, "dungeon");
+                    Run(game, () => game.theCurrentLevel is dmDungeonLevel && !game.theRenderer.bFadeMode);
+
                     LocValue next = game.theCurrentLevel.FindClearSpaceAdjacentTo(game.dungeonMans.Location);
                     dmTreasure pile = (dmTreasure)game.SpawnActorFromArchetype("standard_treasure");
                     pile.AssignItem(game.SpawnItemFromArchetype("weapon_longsword"), next);
                     game.theCurrentLevel.AddObjectToTile(pile, next.X, next.Y);
-                    game.dungeonMans.UpdatePositionBasedOnPlayerInput(next.X - game.dungeonMans.Location.X, next.Y - game.dungeonMans.Location.Y, game, false);
-                    for (int i = 0; i < 100 && !game.dungeonMans.DoneSmoothMoving(); i++) game.Frames(1);
-                    game.Frames(5);
-                    Dump(game, "moved to " + next.X + "," + next.Y);
+                    swords = game.dungeonMans.GetInventoryList().Count(i => i.ArchetypeName == "weapon_longsword");
+                    Step(game, next.X - game.dungeonMans.Location.X, next.Y - game.dungeonMans.Location.Y);
+                    Assert.Equal(swords + 1, game.dungeonMans.GetInventoryList().Count(i => i.ArchetypeName == "weapon_longsword"));
+
                     game.SaveAllGameData();
-                    Copy("A");
-                    where = game.dungeonMans.Location; level = game.theCurrentLevel.saveName; inv = game.dungeonMans.GetInventoryList().Count;
-                    foreach (string f in Directory.GetFiles(dmUtilities.GetSaveDirectory(slot), "*", SearchOption.AllDirectories))
-                        output.WriteLine(f);
+                    where = game.dungeonMans.Location;
+                    level = game.theCurrentLevel.saveName;
+                    xpToNextLevel = game.dungeonMans.iXPToNextLevel;
                 }
+
                 using (TestGame game = TestGame.Start())
                 {
                     game.Frames(2);
                     game.bNeedToShowWizardsHollowNotes = false;
                     game.theRenderer.ui_SelectedStartMenuOption = (int)MainMenuOption.load_game;
-                    NewGame.Press(game, ActionButton.Enter);
-                    Dump(game, "load menu");
+                    NewGame.Enter(game);
                     game.mainMenu.iMainMenuSelect = slot;
-                    NewGame.Press(game, ActionButton.Enter);
+                    NewGame.Enter(game);
                     game.mainMenu.fReadyToGoTimer = 0;
-                    NewGame.Press(game, ActionButton.Wait);
-                    Dump(game, "loaded");
-                    Copy("B");
+                    NewGame.Press(game);
 
-                    output.WriteLine("expected " + where.X + "," + where.Y + " " + level + " inv " + inv);
-                }
-            }
-            finally
-            {
-                NewGame.DeleteSlot(slot);
-            }
-        }
-
-        [Fact]
-        public void ExploreDeath()
-        {
-            try
-            {
-                using (TestGame game = TestGame.Start())
-                {
-                    NewGame.FoundAcademyAndMakeHero(game, slot, "Deadmans");
-                    Dump(game, "made");
-                    Copy("D0");
-                    dmActor killer = game.SpawnActorFromArchetype("scrobold");
-                    game.dungeonMans.Died(killer);
-                    Dump(game, "died");
-                    Copy("D1");
-                    foreach (string f in Directory.GetFiles(dmUtilities.GetSaveDirectory(slot), "*", SearchOption.AllDirectories))
-                        output.WriteLine(f);
-                    RecordOfPlayerCharacter rec = dmGazetteer.GetRecordOfPlayerCharacter("Deadmans", false);
-                    output.WriteLine("deaths " + dmGazetteer.numberOfHeroDeaths + " rec " + (rec == null ? "null" : rec.bIsAlive + " " + rec.careerStatus + " " + rec.strEnemyRival + " " + rec.strDeathLocation));
-                }
-            }
-            finally
-            {
-                NewGame.DeleteSlot(slot);
-            }
-        }
-
-        [Fact]
-        public void ExploreRetire()
-        {
-            try
-            {
-                using (TestGame game = TestGame.Start())
-                {
-                    NewGame.FoundAcademyAndMakeHero(game, slot, "Oldmans");
-                    game.RetireCurrentHeroToBeAdventurer();
-                    foreach (string f in Directory.GetFiles(dmUtilities.GetSaveDirectory(slot), "*", SearchOption.AllDirectories))
-                        output.WriteLine(f);
-                    Copy("R1");
-                    RecordOfPlayerCharacter rec = dmGazetteer.GetRecordOfPlayerCharacter("Oldmans", false);
-                    output.WriteLine("deaths " + dmGazetteer.numberOfHeroDeaths + " rec " + (rec == null ? "null" : rec.bIsAlive + " " + rec.careerStatus));
-                    dmRetiredDungeonmansMonster back = game.ReadRetiredDungeonmansAdventurerActor("Oldmans");
-                    output.WriteLine("back " + (back == null ? "null" : back.Name + " " + back.GetType().Name + " hp " + back.health + "/" + back.maxHealth));
-                    typeof(dmGame).GetMethod("SaveRetiredDungeonmansAdventurerActor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(game, new object[] { back });
-                    Copy("R2");
+                    Assert.False(game.bShowMainMenu, game.mainMenu.strErrorText);
+                    Assert.Equal("Savemans", game.dungeonMans.Name);
+                    Assert.Equal(level, game.theCurrentLevel.saveName);
+                    Assert.IsAssignableFrom<dmDungeonLevel>(game.theCurrentLevel);
+                    Assert.Equal(where, game.dungeonMans.Location);
+                    Assert.Equal(xpToNextLevel, game.dungeonMans.iXPToNextLevel);
+                    Assert.Equal(swords + 1, game.dungeonMans.GetInventoryList().Count(i => i.ArchetypeName == "weapon_longsword"));
+                    game.Frames(3);
                 }
             }
             finally

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using DungeonMans.VSMode;
 using Steamworks;
@@ -68,6 +67,7 @@ namespace DungeonMans.Tests
                 try
                 {
                     NewGame.FoundAcademyAndMakeHero(game, slot, "Chievomans");
+                    Assert.DoesNotContain(game.usableHeroSpriteData, hero => hero.strLockedUnlessThisStringIsInOptions == "chemistress");
 
                     // Three Alchemy Lab upgrades, as the headmaster records turned-in notes.
                     for (int i = 0; i < 3; i++)
@@ -220,7 +220,8 @@ namespace DungeonMans.Tests
                         }
                         Assert.Equal("green_slime", sent().ArchetypeName);
 
-                        // A monster this hero kills reaches the rival.
+                        // A monster this hero kills reaches the rival; a sent one is not sent back.
+                        sent().Died(game.dungeonMans);
                         dmMonster victim = (dmMonster)level.SpawnCreature(level.GetFreeSpaceInLevel(), "scrobold", -1);
                         victim.Died(game.dungeonMans);
                         rival.ReceiveTimeout = 5000;

@@ -43,6 +43,24 @@ namespace DungeonMans.Tests
             game.theInput.ExecutedActions.Clear();
         }
 
+        static void Pace(TestGame game, int steps)
+        {
+            game.TeleportHeroToLocation(new LocValue(3, game.theCurrentLevel.WorldSizeY / 2));
+            for (int i = 0; i < steps; i++)
+            {
+                game.dungeonMans.UpdatePositionBasedOnPlayerInput(i % 2 == 0 ? 1 : -1, 0, game, false);
+                Run(game, () => game.dungeonMans.DoneSmoothMoving() && game.gamePhase == GameTurnPhase.WaitForHeroAction, 60);
+            }
+        }
+
+        static void Dialog(TestGame game, ActionButton a)
+        {
+            game.theInput.ExecutedActions.Clear();
+            game.theInput.ExecutedActions.Add(a);
+            typeof(dmGame).GetMethod("HandleQuestDialogInput", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game, null);
+            game.theInput.ExecutedActions.Clear();
+        }
+
         [Fact]
         public void Scratch()
         {
@@ -100,9 +118,55 @@ namespace DungeonMans.Tests
                         Run(game, () => hero.HasStatusEffect("buff_well_rested") && !game.theRenderer.bFadeMode, 1000);
                         output.WriteLine("rested " + hero.HasStatusEffect("buff_well_rested") + " hp " + hero.health + "/" + hero.maxHealth);
                     }
+                    foreach (string arc in new[] { "npc_pig_farmer", "npc_doomtalker", "npc_weaponsmith", "npc_shopkeeper_female" })
+                    {
+                        game.TurnOffAllDialogModes();
+                        dmShopkeeper sk = (dmShopkeeper)game.SpawnActorFromArchetype(arc);
+                        game.theCurrentLevel.AddObjectToTile(sk, 6, game.theCurrentLevel.WorldSizeY / 2);
+                        Bump(game, sk);
+                        output.WriteLine(arc + " dialog " + game.bDialogBoxMode + " " + (game.currentDialogBox == null ? "" : game.currentDialogBox.strDialogText + " / " + string.Join(" | ", game.currentDialogBox.dialogResponses.Take(game.currentDialogBox.iNumResponses))));
+                        if (game.currentDialogBox != null) game.currentDialogBox.ProcessDialogResponse(0, game);
+                        output.WriteLine("  shop " + game.bShopMode + " items " + (game.displayInventoryList == null ? -1 : game.displayInventoryList.Count) + " dialog " + game.bDialogBoxMode);
+                        if (game.bShopMode && game.displayInventoryList.Count > 0)
+                        {
+                            int c0 = Coin(hero); dmItem it = game.displayInventoryList[0].myItem;
+                            ShopEnter(game, 0);
+                            output.WriteLine("  buy? " + (game.currentDialogBox == null ? "none" : game.currentDialogBox.strDialogText));
+                            if (game.currentDialogBox != null) game.currentDialogBox.ProcessDialogResponse(0, game);
+                            output.WriteLine("  coin " + c0 + "->" + Coin(hero) + " has " + hero.GetInventoryList().Any(x => x.ArchetypeName == it.ArchetypeName));
+                        }
+                        game.Frames(2);
+                        sk.RemoveMeFromGame(game);
+                    }
                     var mayor = game.allActors.OfType<NPCTownMayor>().First();
+                    game.TurnOffAllDialogModes();
+                    Pace(game, 4);
+                    output.WriteLine("hero " + hero.Location.X + "," + hero.Location.Y + " phase " + game.gamePhase + " mayorInUpdate " + game.allUpdateActors.Contains(mayor) + " turn " + game.iTurnCounter + " dialog " + game.bDialogBoxMode + " sad " + game.bSongAndDanceMode);
+                    foreach (string tn in new[] { "credits", "table_metal_drop_05", "quest_name_item", "quest_kill_name", "shopkeeper_sale_banter_end", "friendly_names_male" }) output.WriteLine("table " + tn + " " + (dmUtilities.GetTableIfExists(tn) != null));
+                    output.WriteLine("tables " + dmUtilities.allTables.Count + " " + string.Join(",", dmUtilities.allTables.Keys.Where(k => k.Contains("quest"))));
+                    output.WriteLine("questList " + dmGazetteer.questList.Count + " " + string.Join("|", dmGazetteer.questList.Select(q => q.questName + "@" + q.questGiverAreaName + " giver " + q.questGiver)) + " town " + mayor.strTownName + " cangive " + mayor.bCanGiveQuest);
+                    output.WriteLine("mayor quest=" + mayor.questToGive + " state=" + mayor.questGiverStatus);
                     Bump(game, mayor);
                     output.WriteLine("mayor: dialog=" + game.bDialogBoxMode + " questaccept=" + game.bQuestAcceptDialogMode);
+                    game.Frames(2);
+                    Dialog(game, ActionButton.DialogYes);
+                    output.WriteLine("accepted: " + dmGazetteer.heroCurrentQuestList.Count + " " + (dmGazetteer.heroCurrentQuestList.Count > 0 ? dmGazetteer.heroCurrentQuestList[0].questName + " / " + dmGazetteer.heroCurrentQuestList[0].questPetition : ""));
+                    var quest = dmGazetteer.heroCurrentQuestList[0];
+                    for (int k = 0; k < quest.iGoalQuantity; k++)
+                    {
+                        dmMonster m = (dmMonster)game.SpawnActorFromArchetype("scrobold");
+                        game.theCurrentLevel.AddObjectToTile(m, 2, 2);
+                        m.Died(hero);
+                    }
+                    output.WriteLine("kills " + quest.iKillsMade + "/" + quest.iGoalQuantity + " ready=" + quest.bReadyToTurnIn);
+                    game.bQuestLogMode = true; game.Frames(2); game.TurnOffAllDialogModes();
+                    Pace(game, 4);
+                    int coinBefore = Coin(hero); int xpBefore = hero.iCurrentXP;
+                    Bump(game, mayor);
+                    output.WriteLine("turnin=" + game.bQuestTurnInDialogMode);
+                    game.Frames(2);
+                    Dialog(game, ActionButton.DialogYes);
+                    output.WriteLine("after turnin coin " + coinBefore + "->" + Coin(hero) + " xp " + xpBefore + "->" + hero.iCurrentXP + " quests " + dmGazetteer.heroCurrentQuestList.Count + " completed=" + quest.bQuestCompleted + " mayorquest=" + mayor.questToGive);
                 }
                 finally
                 {
