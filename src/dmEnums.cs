@@ -431,7 +431,8 @@ namespace DungeonMans
     }
 
     // Parsed from the data (Content/MonsterKnowledge/knowledgedata.txt holds one line per value
-    // below num_monster_knowledge_enums); MAX marks "not set".
+    // below num_monster_knowledge_enums); MAX marks "not set". There are sixteen kinds: the
+    // museum stands one statue per kind in a 4 by 4 grid.
     public enum MonsterKnowledgeEnum
     {
         none,
@@ -439,6 +440,17 @@ namespace DungeonMans
         greater_beasts,
         bees,
         scrobolds,
+        slimes,
+        brigands,
+        undead,
+        purpleonians,
+        snakes,
+        scorpions,
+        elementals,
+        birds,
+        dungeonmens,
+        wildlife,
+        constructs,
         num_monster_knowledge_enums,
         MAX = num_monster_knowledge_enums
     }

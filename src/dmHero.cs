@@ -1423,7 +1423,7 @@ namespace DungeonMans
             }
             else
             {
-                if (theGame.bDelayingUpdate || (theGame.gamePhase != GameTurnPhase.MonsterAction))
+                if (theGame.bDelayingUpdate || (theGame.gamePhase != GameTurnPhase.WaitForHeroAction))
                 {
                     return;
                 }

@@ -32,6 +32,7 @@ namespace Microsoft.Xna.Framework.Input
 			target.KeyDown += OnKeyDown;
 			target.KeyUp += OnKeyUp;
 			target.Deactivate += OnDeactivate;
+			target.LostFocus += OnDeactivate;
 			HookMouse(target);
 		}
 
@@ -100,7 +101,8 @@ namespace Microsoft.Xna.Framework.Input
 			}
 		}
 
-		// Keys and buttons released outside the window would never report their release.
+		// Keys and buttons released outside the window would never report their release. Without a window
+		// manager no form is ever activated, so losing the keyboard focus counts too.
 		private static void OnDeactivate(object sender, EventArgs e)
 		{
 			lock (sync)

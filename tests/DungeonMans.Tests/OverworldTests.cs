@@ -1,92 +1,112 @@
 using System;
 using System.Linq;
+using System.Reflection;
+using Microsoft.Xna.Framework;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace DungeonMans.Tests
 {
+    /// <summary>
+    /// Walking the overworld as the hero does: the academy's exit, a step onto a gateway and the enter key,
+    /// each through the input handler the game's update calls.
+    /// </summary>
+    public static class Overworld
+    {
+        /// <summary>Leaves the academy as its exit dialog's "yes" does and waits until the overworld is up.</summary>
+        public static void LeaveAcademy(TestGame game)
+        {
+            game.theCurrentLevel.LeaveArea(game);
+            FramesUntil(game, () => game.theCurrentLevel == game.theWorld);
+        }
+
+        static readonly ActionButton[,] steps = {
+            { ActionButton.UpLeft, ActionButton.Left, ActionButton.DownLeft },
+            { ActionButton.Up, ActionButton.Wait, ActionButton.Down },
+            { ActionButton.UpRight, ActionButton.Right, ActionButton.DownRight } };
+
+        /// <summary>Steps onto the gateway from a free tile beside it, presses the enter key and waits for the new area.</summary>
+        public static void EnterGateway(TestGame game, dmGateway gateway)
+        {
+            WorldTile beside = null;
+            int dx = 0, dy = 0;
+            for (int i = 0; i < 9 && beside == null; i++)
+            {
+                dx = i % 3 - 1;
+                dy = i / 3 - 1;
+                WorldTile tile = game.theCurrentLevel.GetTile(gateway.Location.X - dx, gateway.Location.Y - dy);
+                if ((dx != 0 || dy != 0) && tile != null && !tile.IsWall() && !tile.bClipped && !tile.ContainedObjects().Any(o => o.bBlockTileEntry)
+                    && game.theCurrentLevel.CheckPotentialHeroPosition(tile.Location.X, tile.Location.Y, game))
+                {
+                    beside = tile;
+                }
+            }
+            Assert.NotNull(beside);
+            game.TeleportHeroToLocation(beside.Location);
+            Press(game, steps[dx + 1, dy + 1]);
+            Console.WriteLine("DBG after press hero " + game.dungeonMans.Location.X + "," + game.dungeonMans.Location.Y + " gate " + gateway.Location.X + "," + gateway.Location.Y + " phase " + game.gamePhase + " queue " + game.theInput.MovementQueue.Count + " ap " + game.dungeonMans.iCurrentAP + " dialog " + game.bDialogBoxMode + " delaying " + game.bDelayingUpdate);
+            game.Frames(20);
+            Console.WriteLine("DBG after frames hero " + game.dungeonMans.Location.X + "," + game.dungeonMans.Location.Y + " phase " + game.gamePhase + " queue " + game.theInput.MovementQueue.Count + " dialog " + game.bDialogBoxMode + " moving " + !game.dungeonMans.DoneSmoothMoving() + " ticks " + game.dungeonMans.smoothMovement.iMoveTicks + " inlist " + game.allSmoothMovingActors.Contains(game.dungeonMans) + " cur " + game.dungeonMans.smoothMovement.vCurrentPosition + " dest " + game.dungeonMans.smoothMovement.vDestinationPosition + " notloaded " + game.bGameNotLoadedYet + " sad " + game.bSongAndDanceMode + " fade " + game.theRenderer.bFadeMode);
+            FramesUntil(game, () => game.dungeonMans.Location == gateway.Location && game.dungeonMans.DoneSmoothMoving());
+            wgWorldData from = game.theCurrentLevel;
+            Console.WriteLine("DBG before enter gate " + (game.currentActivatedGateway == null ? "null" : game.currentActivatedGateway.levelName) + " ap " + game.dungeonMans.iCurrentAP + " delaying " + game.bDelayingUpdate + " phase " + game.gamePhase + " targeting " + game.bTargetingMode + " menu " + game.bDrawMainInGameMenu + " dialog " + game.bDialogBoxMode);
+            Press(game, ActionButton.EnterArea);
+            Console.WriteLine("DBG after enter change " + game.bChangeMapThisFrame + " dialog " + game.bDialogBoxMode + (game.currentDialogBox != null ? game.currentDialogBox.strDialogText : ""));
+            FramesUntil(game, () => game.theCurrentLevel != from);
+        }
+
+        /// <summary>Runs the game's input handler for one frame with this action executed.</summary>
+        public static void Press(TestGame game, ActionButton action)
+        {
+            game.theInput.ExecutedActions.Clear();
+            game.theInput.ExecutedActions.Add(action);
+            typeof(dmGame).GetMethod("CheckControllerInputForGame", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(game, new object[] { PlayerIndex.One, new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)) });
+            game.theInput.ExecutedActions.Clear();
+        }
+
+        /// <summary>Steps frames until the condition holds and no fade is running.</summary>
+        public static void FramesUntil(TestGame game, Func<bool> done)
+        {
+            for (int i = 0; i < 1000 && !(done() && !game.theRenderer.bFadeMode); i++)
+            {
+                game.Frames(1);
+            }
+            Assert.True(done());
+        }
+    }
+
     public class OverworldTests
     {
         const int slot = 4;
-        readonly ITestOutputHelper output;
-        public OverworldTests(ITestOutputHelper o) { output = o; }
-
-        void Run(TestGame game, Func<bool> until, int max = 600)
-        {
-            for (int i = 0; i < max && !until(); i++) game.Frames(1);
-        }
-
-        void Info(TestGame game)
-        {
-            output.WriteLine("level " + game.theCurrentLevel.GetType() + " name=" + game.theCurrentLevel.levelName + " save=" + game.theCurrentLevel.saveName + " at " + game.dungeonMans.Location.X + "," + game.dungeonMans.Location.Y + " overworld=" + game.dungeonMans.bIsInOverworld);
-        }
-
-        void Enter(TestGame game, dmGateway g)
-        {
-            game.TeleportHeroToLocation(new LocValue(g.Location.X - 1, g.Location.Y));
-            game.dungeonMans.UpdatePositionBasedOnPlayerInput(1, 0, game, false);
-            output.WriteLine("at " + game.dungeonMans.Location.X + "," + game.dungeonMans.Location.Y + " gateway=" + (game.currentActivatedGateway == null ? "null" : game.currentActivatedGateway.levelName));
-            Run(game, () => game.dungeonMans.DoneSmoothMoving(), 100);
-            game.bFakeUsingEnterAreaNextFrame = true;
-            wgWorldData old = game.theCurrentLevel;
-            Run(game, () => game.theCurrentLevel != old && !game.theRenderer.bFadeMode);
-            Info(game);
-        }
 
         [Fact]
-        public void Scratch()
+        public void AHeroWalksIntoADungeonThatTheGazetteerRecordsAndBackOut()
         {
             using (TestGame game = TestGame.Start())
             {
                 try
                 {
                     NewGame.FoundAcademyAndMakeHero(game, slot, "Walkmans");
-                    Info(game);
-                    game.theCurrentLevel.LeaveArea(game);
-                    Run(game, () => game.theCurrentLevel == game.theWorld && !game.theRenderer.bFadeMode);
-                    Info(game);
+                    Overworld.LeaveAcademy(game);
                     dmGateway dungeon = game.allActors.OfType<dmGateway>().First(g => g.areaGenerationData == "standard_dungeon_a");
-                    int id = dungeon.locationDataID;
-                    Enter(game, dungeon);
-                    var e = dmGazetteer.GetLocationEntry(id);
-                    output.WriteLine("entry " + e.strLocationName + " " + e.status + " visited=" + e.bVisitedByHero);
-                    foreach (dmGateway g in game.allActors.OfType<dmGateway>())
-                        output.WriteLine("gate " + g.GetType().Name + " " + g.ArchetypeName + " " + g.worldArchetypeToLoad + " dir=" + g.direction + " toOW=" + g.bSendToOverworld + " gen=" + g.areaGenerationData + " save=" + g.saveName + " at " + g.Location.X + "," + g.Location.Y);
-                    Enter(game, game.allActors.OfType<dmGateway>().First(g => g.bSendToOverworld));
-                    Info(game);
-                    dmGateway town = game.allActors.OfType<dmGateway>().Where(g => g.worldArchetypeToLoad == "dmTown").OrderBy(g => Math.Abs(g.Location.X - game.dungeonMans.Location.X) + Math.Abs(g.Location.Y - game.dungeonMans.Location.Y)).First();
-                    id = town.locationDataID;
-                    Enter(game, town);
-                    output.WriteLine("town npcs: " + string.Join(", ", game.allActors.OfType<dmTownsmans>().Select(t => t.GetType().Name + ":" + t.Name + "@" + t.Location.X + "," + t.Location.Y)));
-                    game.theCurrentLevel.LeaveArea(game);
-                    Run(game, () => game.theCurrentLevel == game.theWorld && !game.theRenderer.bFadeMode);
-                    Info(game);
-                    game.theOverworldMap.ActivateMap(); game.bAreaMapMode = true; game.bGameMenuIsOpen = true;
-                    game.Frames(5);
-                    output.WriteLine("map ok");
-                    game.TurnOffAllDialogModes();
-                    var ow = (dmVoronoiOverworld)game.theWorld;
-                    for (int k = 0; k < 40 && !game.bDialogBoxMode; k++) ow.SpawnRandomEncounterAtLocation(ow.GetTile(game.dungeonMans.Location));
-                    output.WriteLine("dialog " + game.bDialogBoxMode + " reason " + game.dungeonMans.dialogReason + " arc " + game.dungeonMans.strOverworldEncounterArc);
-                    game.currentDialogBox.ProcessDialogResponse(0, game);
-                    Run(game, () => game.theCurrentLevel != game.theWorld && !game.theRenderer.bFadeMode);
-                    Info(game);
-                    game.bAreaMapMode = true; game.Frames(3); game.TurnOffAllDialogModes();
-                    output.WriteLine("area map ok");
-                    game.theCurrentLevel.LeaveArea(game);
-                    Run(game, () => game.theCurrentLevel == game.theWorld && !game.theRenderer.bFadeMode);
-                    Info(game);
-                    foreach (string arc in new[] { "outdoor_camp_bandits", "outdoor_roadblock_bandits" })
-                    {
-                        dmGateway og = game.allActors.OfType<dmGateway>().First(g => g.areaGenerationData == arc);
-                        Enter(game, og);
-                        output.WriteLine("outdoor npcs: " + game.allActors.OfType<dmCreature>().Count());
-                        game.theCurrentLevel.LeaveArea(game);
-                        Run(game, () => game.theCurrentLevel == game.theWorld && !game.theRenderer.bFadeMode);
-                        Info(game);
-                    }
-                    foreach (var g in dmGazetteer.locationDictionary.Values.Where(v => v.bVisitedByHero || v.status != LocationStatus.unvisited))
-                        output.WriteLine("gaz " + g.GetType().Name + " " + g.strLocationName + " " + g.status + " " + g.bVisitedByHero);
+                    LocValue door = dungeon.Location;
+                    GazetteerLocationEntry entry = dmGazetteer.GetLocationEntry(dungeon.locationDataID);
+
+                    Overworld.EnterGateway(game, dungeon);
+
+                    Assert.IsAssignableFrom<dmDungeonLevel>(game.theCurrentLevel);
+                    Assert.Equal(entry.strLocationName, game.theCurrentLevel.levelName);
+                    Assert.Equal(LocationStatus.visited, entry.status);
+                    // Only the place walked into is recorded: leaving the academy marks nothing.
+                    Assert.Equal(new[] { entry }, dmGazetteer.locationDictionary.Values.Where(e => e.bVisitedByHero));
+
+                    foreach (dmGateway g in game.allActors.OfType<dmGateway>()) Console.WriteLine("DBG gate " + g.ArchetypeName + " " + g.direction + " " + g.bSendToOverworld + " " + g.Location);
+                    Console.WriteLine("DBG level " + game.theCurrentLevel.GetType() + " " + game.theCurrentLevel.levelName + " hero " + game.dungeonMans.Location + " actors " + game.allActors.Count);
+                    Overworld.EnterGateway(game, game.allActors.OfType<dmGateway>().First(g => g.bSendToOverworld));
+
+                    Assert.Same(game.theWorld, game.theCurrentLevel);
+                    Assert.Equal(door, game.dungeonMans.Location);
+                    Assert.Contains(entry, dmGazetteer.GetKnownLocationsOnOverworldMap(door.X - 5, door.Y - 5, 10, 10, door));
                 }
                 finally
                 {

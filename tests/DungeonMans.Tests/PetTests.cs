@@ -1,87 +1,97 @@
-using System;
-using System.Linq;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 namespace DungeonMans.Tests
 {
+    /// <summary>
+    /// Hatching, naming and feeding a battlebird through the inventory's poultry tab, the name dialog
+    /// and the pet menu key.
+    /// </summary>
     public class PetTests
     {
         const int slot = 7;
-        static void W(string s) { System.IO.File.AppendAllText("/tmp/inventory/pet.txt", s + "\n"); }
 
-        static void Route(TestGame game, ActionButton? a, params Keys[] keys)
+        /// <summary>A hero with an egg in the egg pocket who has blown the whistle from the poultry tab.</summary>
+        static dmHero HatchABird(TestGame game, string heroName)
         {
-            game.theInput.ExecutedActions.Clear();
-            if (a != null) game.theInput.ExecutedActions.Add(a.Value);
-            game.theInput.KeyPressedList.Clear();
-            game.theInput.KeyPressedList.AddRange(keys);
-            typeof(dmGame).GetMethod("CheckControllerInputForGame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(game, new object[] { PlayerIndex.One, new GameTime(TimeSpan.FromSeconds(100), TimeSpan.FromMilliseconds(16)) });
-            game.theInput.ExecutedActions.Clear();
-            game.theInput.KeyPressedList.Clear();
+            dmHero hero = Play.StartPlaying(game, slot, heroName);
+            dmItem egg = game.SpawnItemFromArchetype("default_bird_egg");
+            dmItem whistle = game.SpawnItemFromArchetype("bird_battle_pipes");
+            hero.AddItemToInventoryList(egg);
+            hero.AddItemToInventoryList(whistle);
+            Assert.Equal(dmGame.EQuickEquipResult.successful_equip, game.EquipHeroItem(egg));
+
+            game.OpenInventoryPanel();
+            game.iCymeroInvCurrentTab = 0;
+            game.FillAndSortCurrentInventoryTab();
+            Play.EnterOnItem(game, whistle);
+            for (int f = 0; f < 10 && hero.GetActivePet() == null; f++)
+                game.Frames(1);
+            Assert.NotNull(hero.GetActivePet());
+            Assert.True(game.dialogTextBox.IsActive());
+            return hero;
         }
 
         [Fact]
-        public void Probe()
+        public void AHatchedBirdIsNamedAndASteakMakesItSwifterAndRanged()
         {
             using (TestGame game = TestGame.Start())
             {
                 try
                 {
-                    NewGame.FoundAcademyAndMakeHero(game, slot, "Birdmans");
-                    for (int f = 0; f < 1000 && game.gamePhase != GameTurnPhase.WaitForHeroAction; f++) game.Frames(1);
-                    game.TurnOffAllDialogModes();
-                    dmHero hero = game.dungeonMans;
-                    dmBirdEgg egg = (dmBirdEgg)game.SpawnItemFromArchetype("default_bird_egg");
-                    hero.AddItemToInventoryList(egg);
-                    hero.AddItemToInventoryList(game.SpawnItemFromArchetype("bird_battle_pipes"));
-                    W("equip " + game.EquipHeroItem(egg) + " pocket " + hero.GetItemForSlot(ESlot.ES_BirdEggPocket)?.GetName());
-                    Route(game, ActionButton.OpenPetMenu);
-                    dmPetBird pet = hero.GetActivePet();
-                    W("pet " + pet + " textbox " + game.dialogTextBox.IsActive() + " ap " + hero.iCurrentAP);
-                    Route(game, null, Keys.P);
-                    Route(game, null, Keys.I);
-                    Route(game, null, Keys.P);
-                    Route(game, ActionButton.Enter);
-                    pet = hero.GetActivePet();
-                    W("named pet " + pet?.Name + " egg " + egg.GetName() + " textbox " + game.dialogTextBox.IsActive());
-                    game.Frames(3);
-                    Route(game, ActionButton.OpenPetMenu);
-                    W("petmenu " + game.bShowPetMenuMode);
-                    game.Frames(3);
-                    Route(game, ActionButton.Close);
-                    W("petmenu " + game.bShowPetMenuMode + " hp " + pet?.maxHealth + " stats " + string.Join(",", pet.GetStatInfo().birdStats));
+                    dmHero hero = HatchABird(game, "Birdmans");
+                    dmBirdEgg egg = (dmBirdEgg)hero.GetItemForSlot(ESlot.ES_BirdEggPocket);
+                    Play.Press(game, null, Keys.P);
+                    Play.Press(game, null, Keys.I);
+                    Play.Press(game, null, Keys.P);
+                    Play.Press(game, ActionButton.Enter);
+                    Assert.Equal("pip", hero.GetActivePet().Name);
+                    Assert.Equal("pip's Egg", egg.Name);
 
-                    dmMonster archer = (dmMonster)game.SpawnActorFromArchetype("brigand_archer");
+                    Play.Press(game, ActionButton.OpenPetMenu);
+                    Assert.True(game.bShowPetMenuMode);
+                    game.Frames(2);
+                    Play.Press(game, ActionButton.Close);
+
                     dmEnemyBirdSteak steak = (dmEnemyBirdSteak)game.SpawnItemFromArchetype("enemy_bird_steak");
-                    steak.BuildFromMonster(archer);
+                    steak.BuildFromMonster((dmMonster)game.SpawnActorFromArchetype("brigand_archer"));
                     hero.AddItemToInventoryList(steak);
-                    W("steak " + steak.GetName());
-                    for (int f = 0; f < 300 && game.gamePhase != GameTurnPhase.WaitForHeroAction; f++) game.Frames(1);
-                    W("phase " + game.gamePhase + " ap " + hero.iCurrentAP);
+                    for (int f = 0; f < 300 && (game.gamePhase != GameTurnPhase.WaitForHeroAction || hero.iCurrentAP < 100); f++)
+                        game.Frames(1);
                     game.OpenInventoryPanel();
-                    game.iCymeroInvCurrentTab = 0;
                     game.FillAndSortCurrentInventoryTab();
-                    W("poultry tab " + string.Join(",", game.displayInventoryList.Select(h => h.myItem?.GetName())));
-                    game.iCymeroInvItemIdx = game.displayInventoryList.FindIndex(h => h.myItem == steak);
-                    game.theInput.ExecutedActions.Add(ActionButton.Enter);
-                    game.HandleCymeroInventoryInput(null);
-                    game.theInput.ExecutedActions.Clear();
-                    W("effectmode " + game.bSelectInventoryItemForEffectMode + " list " + string.Join(",", game.displayInventoryList.Select(h => h.myItem?.GetName())) + " chambered " + hero.chamberedSpecialPower?.ArchetypeName + " cons " + hero.chamberedConsumable?.GetName());
-                    for (int f = 0; f < 300 && !game.bSelectInventoryItemForEffectMode; f++) { game.Frames(1); if (f % 60 == 0) W("f" + f + " phase " + game.gamePhase + " delay " + game.bDelayingUpdate + " tgt " + game.bTargetingMode + " wait " + game.bWaitingForPlayerToPressEnterOrSpace + " cons " + hero.chamberedConsumable?.GetName() + " ap " + hero.iCurrentAP + " upd " + game.bUpdateWorldThisTick + " menu " + game.bGameMenuIsOpen + " dlg " + game.bDialogBoxMode); }
-                    W("effectmode " + game.bSelectInventoryItemForEffectMode + " inv " + game.bInventoryMode + " list " + string.Join(",", game.displayInventoryList.Select(h => h.myItem?.GetName())));
-                    game.iCymeroInvItemIdx = game.displayInventoryList.FindIndex(h => h.myItem == egg);
-                    game.theInput.ExecutedActions.Add(ActionButton.Enter);
-                    game.HandleCymeroInventoryInput(null);
-                    game.theInput.ExecutedActions.Clear();
-                    game.Frames(3);
-                    pet = hero.GetActivePet();
-                    W("after feed hp " + pet?.maxHealth + " stats " + string.Join(",", pet.GetStatInfo().birdStats) + " egg stats " + string.Join(",", egg.GetStatInfo().birdStats) + " steak left " + hero.GetInventoryList().Contains(steak) + " effect " + game.bSelectInventoryItemForEffectMode);
-                    for (int i = 6; i >= 0; i--) W("log " + game.logMessages[i]?.strMessage);
+                    Play.EnterOnItem(game, steak);
+                    for (int f = 0; f < 10 && !game.bSelectInventoryItemForEffectMode; f++)
+                        game.Frames(1);
+                    Play.EnterOnItem(game, egg);
+
+                    // The archer's steak: Swiftness 5, Ranged 15.
+                    Assert.Equal(5, hero.GetActivePet().GetStatInfo().birdStats[(int)EBirdStatAxis.toughspeedy]);
+                    Assert.Equal(-15, hero.GetActivePet().GetStatInfo().birdStats[(int)EBirdStatAxis.rangedmelee]);
+                    Assert.Equal(-15, egg.GetStatInfo().birdStats[(int)EBirdStatAxis.rangedmelee]);
                 }
-                catch (Exception ex) { W("EX " + ex); throw; }
+                finally
+                {
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
+
+        [Fact]
+        public void CancellingTheNameDialogKeepsTheBirdAndClosesTheDialog()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    dmHero hero = HatchABird(game, "Quietmans");
+                    Play.Press(game, ActionButton.Close);
+
+                    Assert.False(game.dialogTextBox.IsActive());
+                    Play.Press(game, ActionButton.OpenPetMenu);
+                    Assert.True(game.bShowPetMenuMode);
+                    game.Frames(2);
+                }
                 finally
                 {
                     NewGame.DeleteSlot(slot);

@@ -136,6 +136,17 @@ namespace DungeonMans.Tests
                             output.WriteLine("  coin " + c0 + "->" + Coin(hero) + " has " + hero.GetInventoryList().Any(x => x.ArchetypeName == it.ArchetypeName));
                         }
                         game.Frames(2);
+                        if (arc == "npc_weaponsmith")
+                        {
+                            game.TurnOffAllDialogModes();
+                            Bump(game, sk);
+                            game.currentDialogBox.ProcessDialogResponse(3, game);
+                            output.WriteLine("  trash dialog " + game.bDialogBoxMode + " " + (game.currentDialogBox == null ? "" : game.currentDialogBox.strDialogText));
+                            int c1 = Coin(hero); int n1 = hero.GetInventoryList().Count;
+                            if (game.currentDialogBox != null) game.currentDialogBox.ProcessDialogResponse(0, game);
+                            output.WriteLine("  trash coin " + c1 + "->" + Coin(hero) + " items " + n1 + "->" + hero.GetInventoryList().Count);
+                            game.Frames(2);
+                        }
                         sk.RemoveMeFromGame(game);
                     }
                     var mayor = game.allActors.OfType<NPCTownMayor>().First();
