@@ -143,8 +143,8 @@ namespace DungeonMans
             this.bInfiniteUse = consumableArchetype.bInfiniteUse;
             this.itemRank = consumableArchetype.itemRank;
             // Identification is shared by name, so once one copy is identified, new instances of
-            // that archetype start identified.
-            this.bIsIdentified = dmGazetteer.AmIIdentifiedYet(consumableArchetype.Name);
+            // that archetype start identified; one with no random look is always identified.
+            dmGazetteer.CheckExistsInUIDescriptorTableAndIdentified(consumableArchetype.Name, ref this.bIsIdentified);
             this.bUseUnleashedHealing = consumableArchetype.bUseUnleashedHealing;
             this.bUseUnleashedStats = consumableArchetype.bUseUnleashedStats;
             this.strEnchantTable = consumableArchetype.strEnchantTable;

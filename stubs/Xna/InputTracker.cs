@@ -160,6 +160,9 @@ namespace Microsoft.Xna.Framework.Input
 				TrackPosition(sender, e);
 				SetButton(e.Button, ButtonState.Pressed);
 			}
+			// A click on the game window takes the keyboard back from another window of the game.
+			if (form != null && !form.ContainsFocus)
+				form.Focus();
 		}
 
 		private static void OnMouseUp(object sender, MouseEventArgs e)

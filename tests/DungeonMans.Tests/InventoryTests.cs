@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -103,12 +102,11 @@ namespace DungeonMans.Tests
                     hero.AddItemToInventoryList(game.SpawnItemFromArchetype("scroll_identify"));
 
                     game.OpenInventoryPanel();
-                    game.Frames(2);
                     game.SetCurrentSelectedInventoryItem(dagger, 400, 400);
                     game.theInput.ExecutedActions.Add(ActionButton.ContextMenu_ViaGamepad);
                     game.HandleCymeroInventoryInput(null);
                     game.theInput.ExecutedActions.Clear();
-                    dmItem sc = hero.GetItemInInventoryOfThisArchetype("scroll_identify"); Assert.True(false, "arch " + ((dmItem)game.itemArchetypes.Find(o => o.ArchetypeName == "scroll_identify"))?.bShouldAlwaysBeIdentified + " descs " + string.Join(";", dmGazetteer.allRandomItemIDs.Select(d => d.assignedArc + "=" + d.bIdentified)) + " sc " + sc?.bIsIdentified + " q " + hero.GetItemQuantity("scroll_identify") + " magic " + dagger.bIsMagic + " canid " + dagger.CanBeIdentifiedViaClick() + " sel " + game.cymeroCurrentSelectedInventoryItem?.GetName() + " mo " + game.ContextSensitiveMenu.mouseoveritem?.GetName());
+                    Assert.True(game.bContextMenuOpen);
                     Play.Press(game, ActionButton.Enter);
 
                     Assert.True(dagger.bIsIdentified);
