@@ -43,7 +43,7 @@ namespace DungeonMans.Tests
             Assert.NotNull(beside);
             game.TeleportHeroToLocation(beside.Location);
             Press(game, steps[dx + 1, dy + 1]);
-            FramesUntil(game, () => game.dungeonMans.Location == gateway.Location && game.dungeonMans.DoneSmoothMoving());
+            FramesUntil(game, () => game.dungeonMans.Location == gateway.Location && game.dungeonMans.DoneSmoothMoving() && game.dungeonMans.iCurrentAP > 0);
             wgWorldData from = game.theCurrentLevel;
             Press(game, ActionButton.EnterArea);
             FramesUntil(game, () => game.theCurrentLevel != from);
@@ -66,7 +66,7 @@ namespace DungeonMans.Tests
             {
                 game.Frames(1);
             }
-            Assert.True(done());
+            Assert.True(done(), "hero at " + game.dungeonMans.Location + " in " + game.theCurrentLevel.levelName + ", moving " + !game.dungeonMans.DoneSmoothMoving() + ", fade " + game.theRenderer.bFadeMode + ", phase " + game.gamePhase);
         }
     }
 
