@@ -13,7 +13,8 @@ namespace DungeonMans
     {
         string archetypeThatIAmAChunkOf;
         int level, champTier;
-        protected int[] statAdjustments;
+        // A steak made without a monster (a restored, unused one) shifts no stats.
+        protected int[] statAdjustments = new int[2];
         protected string powerGene;
 
 

@@ -9,7 +9,7 @@ namespace DungeonMans.Tests
     /// <summary>
     /// Playing a new hero through the handlers the input code calls.
     /// </summary>
-    public static class Play
+    public static class HeroInput
     {
         /// <summary>A new hero in a new academy, with the opening fade over and the headmaster's welcome closed.</summary>
         public static dmHero StartPlaying(TestGame game, int slot, string heroName)
@@ -59,7 +59,7 @@ namespace DungeonMans.Tests
             {
                 try
                 {
-                    dmHero hero = Play.StartPlaying(game, slot, "Swordmans");
+                    dmHero hero = HeroInput.StartPlaying(game, slot, "Swordmans");
                     dmItem sword = hero.GetItemForSlot(ESlot.ES_RightHand);
                     Assert.Equal("weapon_longsword", sword.ArchetypeName);
                     int swordDamage = hero.GetBattleData().iMainHandAverageDamage;
@@ -75,7 +75,7 @@ namespace DungeonMans.Tests
                     Assert.True(hero.GetBattleData().iMainHandAverageDamage < swordDamage);
 
                     game.SetFocusToInventoryPanel();
-                    Play.EnterOnItem(game, sword);
+                    HeroInput.EnterOnItem(game, sword);
 
                     Assert.Same(sword, hero.GetItemForSlot(ESlot.ES_RightHand));
                     Assert.Equal(swordDamage, hero.GetBattleData().iMainHandAverageDamage);
@@ -94,7 +94,7 @@ namespace DungeonMans.Tests
             {
                 try
                 {
-                    dmHero hero = Play.StartPlaying(game, slot, "Sagemans");
+                    dmHero hero = HeroInput.StartPlaying(game, slot, "Sagemans");
                     dmItem dagger = game.SpawnItemFromArchetype("weapon_dagger");
                     dagger.AddEnchantment("mm_sharp");
                     dagger.bIsIdentified = false;
@@ -107,7 +107,7 @@ namespace DungeonMans.Tests
                     game.HandleCymeroInventoryInput(null);
                     game.theInput.ExecutedActions.Clear();
                     Assert.True(game.bContextMenuOpen);
-                    Play.Press(game, ActionButton.Enter);
+                    HeroInput.Press(game, ActionButton.Enter);
 
                     Assert.True(dagger.bIsIdentified);
                     Assert.Equal(0, hero.GetItemQuantity("scroll_identify"));

@@ -14,7 +14,7 @@ namespace DungeonMans.Tests
         /// <summary>A hero with an egg in the egg pocket who has blown the whistle from the poultry tab.</summary>
         static dmHero HatchABird(TestGame game, string heroName)
         {
-            dmHero hero = Play.StartPlaying(game, slot, heroName);
+            dmHero hero = HeroInput.StartPlaying(game, slot, heroName);
             dmItem egg = game.SpawnItemFromArchetype("default_bird_egg");
             dmItem whistle = game.SpawnItemFromArchetype("bird_battle_pipes");
             hero.AddItemToInventoryList(egg);
@@ -24,7 +24,7 @@ namespace DungeonMans.Tests
             game.OpenInventoryPanel();
             game.iCymeroInvCurrentTab = 0;
             game.FillAndSortCurrentInventoryTab();
-            Play.EnterOnItem(game, whistle);
+            HeroInput.EnterOnItem(game, whistle);
             for (int f = 0; f < 10 && hero.GetActivePet() == null; f++)
                 game.Frames(1);
             Assert.NotNull(hero.GetActivePet());
@@ -41,17 +41,17 @@ namespace DungeonMans.Tests
                 {
                     dmHero hero = HatchABird(game, "Birdmans");
                     dmBirdEgg egg = (dmBirdEgg)hero.GetItemForSlot(ESlot.ES_BirdEggPocket);
-                    Play.Press(game, null, Keys.P);
-                    Play.Press(game, null, Keys.I);
-                    Play.Press(game, null, Keys.P);
-                    Play.Press(game, ActionButton.Enter);
+                    HeroInput.Press(game, null, Keys.P);
+                    HeroInput.Press(game, null, Keys.I);
+                    HeroInput.Press(game, null, Keys.P);
+                    HeroInput.Press(game, ActionButton.Enter);
                     Assert.Equal("pip", hero.GetActivePet().Name);
                     Assert.Equal("pip's Egg", egg.Name);
 
-                    Play.Press(game, ActionButton.OpenPetMenu);
+                    HeroInput.Press(game, ActionButton.OpenPetMenu);
                     Assert.True(game.bShowPetMenuMode);
                     game.Frames(2);
-                    Play.Press(game, ActionButton.Close);
+                    HeroInput.Press(game, ActionButton.Close);
 
                     dmEnemyBirdSteak steak = (dmEnemyBirdSteak)game.SpawnItemFromArchetype("enemy_bird_steak");
                     steak.BuildFromMonster((dmMonster)game.SpawnActorFromArchetype("brigand_archer"));
@@ -60,10 +60,10 @@ namespace DungeonMans.Tests
                         game.Frames(1);
                     game.OpenInventoryPanel();
                     game.FillAndSortCurrentInventoryTab();
-                    Play.EnterOnItem(game, steak);
+                    HeroInput.EnterOnItem(game, steak);
                     for (int f = 0; f < 10 && !game.bSelectInventoryItemForEffectMode; f++)
                         game.Frames(1);
-                    Play.EnterOnItem(game, egg);
+                    HeroInput.EnterOnItem(game, egg);
 
                     // The archer's steak: Swiftness 5, Ranged 15.
                     Assert.Equal(5, hero.GetActivePet().GetStatInfo().birdStats[(int)EBirdStatAxis.toughspeedy]);
@@ -85,10 +85,10 @@ namespace DungeonMans.Tests
                 try
                 {
                     dmHero hero = HatchABird(game, "Quietmans");
-                    Play.Press(game, ActionButton.Close);
+                    HeroInput.Press(game, ActionButton.Close);
 
                     Assert.False(game.dialogTextBox.IsActive());
-                    Play.Press(game, ActionButton.OpenPetMenu);
+                    HeroInput.Press(game, ActionButton.OpenPetMenu);
                     Assert.True(game.bShowPetMenuMode);
                     game.Frames(2);
                 }

@@ -1,0 +1,198 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace DungeonMans.Tests
+{
+    /// <summary>
+    /// Plays turns the way the input code does: a direction goes into theInput.MovementQueue (what
+    /// CheckControllerInputForGame fills from the keys), a dialog answer goes to ProcessDialogResponse (what
+    /// the dialog keys call), and entering a gateway sets bFakeUsingEnterAreaNextFrame, the press the enter
+    /// code reads alongside the enter keys.
+    /// </summary>
+    public static class Play
+    {
+        static readonly ActionButton[] directions = { ActionButton.Right, ActionButton.Left, ActionButton.Down, ActionButton.Up };
+        static readonly int[] dx = { 1, -1, 0, 0 };
+        static readonly int[] dy = { 0, 0, 1, -1 };
+
+        public static void Until(TestGame game, Func<bool> done, int maxFrames = 600)
+        {
+            for (int i = 0; i < maxFrames && !done(); i++)
+                game.Frames(1);
+        }
+
+        public static void HerosTurn(TestGame game)
+        {
+            Until(game, () => game.gamePhase == GameTurnPhase.WaitForHeroAction && game.dungeonMans.iCurrentAP >= 100 && game.dungeonMans.DoneSmoothMoving());
+        }
+
+        public static void Step(TestGame game, ActionButton direction)
+        {
+            HerosTurn(game);
+            game.theInput.MovementQueue.Enqueue(direction);
+            game.Frames(1);
+            HerosTurn(game);
+        }
+
+        public static void AnswerDialogs(TestGame game)
+        {
+            Until(game, () => game.gamePhase == GameTurnPhase.WaitForHeroAction);
+            for (int i = 0; i < 20 && game.bDialogBoxMode; i++)
+            {
+                game.currentDialogBox.ProcessDialogResponse(0, game);
+                game.Frames(2);
+            }
+        }
+
+        /// <summary>Stands the hero next to the tile and steps onto it, which touches what lies there.</summary>
+        public static void StepOnto(TestGame game, LocValue target)
+        {
+            for (int d = 0; d < 4; d++)
+            {
+                WorldTile from = game.theCurrentLevel.GetTile(target.X - dx[d], target.Y - dy[d]);
+                if (from == null || from.IsWall() || !from.IsEmpty())
+                    continue;
+                game.TeleportHeroToLocation(from.Location);
+                Step(game, directions[d]);
+                return;
+            }
+        }
+
+        public static void Enter(TestGame game)
+        {
+            wgWorldData before = game.theCurrentLevel;
+            game.bFakeUsingEnterAreaNextFrame = true;
+            Until(game, () => game.bDialogBoxMode || game.theCurrentLevel != before && game.gamePhase == GameTurnPhase.WaitForHeroAction);
+        }
+
+        public static dmGateway StairsDown(TestGame game)
+        {
+            return ((dmDungeonLevel)game.theCurrentLevel).stairsDown[0];
+        }
+    }
+
+    public class DungeonTests
+    {
+        const int slot = 3;
+
+        [Fact]
+        public void AHeroEntersADungeonFromTheOverworldMovesAndHitsAMonster()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    NewGame.FoundAcademyAndMakeHero(game, slot, "Delver");
+                    Play.AnswerDialogs(game);
+                    game.theCurrentLevel.LeaveArea(game);
+                    Play.Until(game, () => game.theCurrentLevel == game.theWorld && game.gamePhase == GameTurnPhase.WaitForHeroAction);
+                    dmHero hero = game.dungeonMans;
+                    dmGateway dungeon = game.allActors.OfType<dmGateway>()
+                        .Where(g => g.worldArchetypeToLoad != null && g.worldArchetypeToLoad.StartsWith("dmDungeonLevel"))
+                        .OrderBy(g => g.Location.FlatTileDistanceFrom(hero.Location)).First();
+
+                    Play.StepOnto(game, dungeon.Location);
+                    Play.Enter(game);
+
+                    Assert.IsAssignableFrom<dmDungeonLevel>(game.theCurrentLevel);
+                    Assert.Equal(1, hero.iCurrentFloor);
+
+                    LocValue start = hero.Location;
+                    WorldTile east = game.theCurrentLevel.GetTile(start.X + 1, start.Y);
+                    ActionButton toward = ActionButton.Right;
+                    if (east.IsWall() || !east.IsEmpty())
+                    {
+                        east = game.theCurrentLevel.GetTile(start.X - 1, start.Y);
+                        toward = ActionButton.Left;
+                    }
+                    dmMonster monster = (dmMonster)game.SpawnActorFromArchetype("scrobold");
+                    monster.Location = east.Location;
+                    game.theCurrentLevel.AddObjectToTile(monster, east.Location.X, east.Location.Y);
+                    int health = monster.health;
+
+                    Play.Step(game, toward);
+
+                    Assert.True(monster.health < health, "the monster took no damage");
+                    Assert.Equal(start, hero.Location);
+
+                    ActionButton away = toward == ActionButton.Right ? ActionButton.Left : ActionButton.Right;
+                    Play.Step(game, away);
+
+                    Assert.NotEqual(start, hero.Location);
+                }
+                finally
+                {
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
+    }
+
+    public class EndlessDungeonTests
+    {
+        const int slot = 3;
+
+        [Fact]
+        public void TheGatewayLeadsFloorByFloorToThePitStopOnTheSixth()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    NewGame.FoundAcademyAndMakeHero(game, slot, "Delver");
+                    Play.AnswerDialogs(game);
+                    dmHero hero = game.dungeonMans;
+                    wgWorldData academy = game.theCurrentLevel;
+                    LocValue spot = game.theCurrentLevel.FindClearSpaceAdjacentTo(hero.Location, false, true);
+                    dmGateway gateway = (dmGateway)game.SpawnActorFromArchetype("gateway_to_finite_dungeon");
+                    game.theCurrentLevel.AddObjectToTile(gateway, spot.X, spot.Y);
+
+                    Play.StepOnto(game, spot);
+                    Play.Enter(game);
+                    Assert.Equal(HeroDialogReason.HERODR_EnterFiniteDungeon, hero.dialogReason);
+                    game.currentDialogBox.ProcessDialogResponse(0, game);
+                    Play.Until(game, () => game.theCurrentLevel != academy && game.gamePhase == GameTurnPhase.WaitForHeroAction);
+
+                    Assert.True(dmFiniteDungeon.bInfiniteDungeonMode);
+                    Assert.Equal(1, dmFiniteDungeon.iDungeonFloor);
+
+                    Play.StepOnto(game, Play.StairsDown(game).Location);
+                    Play.Enter(game);
+                    Assert.Equal(2, dmFiniteDungeon.iDungeonFloor);
+
+                    // What the console's "finitedungeon 5" sets: the boss floor was the last one.
+                    dmFiniteDungeon.iDungeonFloor = 5;
+                    Play.StepOnto(game, Play.StairsDown(game).Location);
+                    Play.Enter(game);
+
+                    Assert.Equal(6, dmFiniteDungeon.iDungeonFloor);
+                    Assert.IsType<dmAcademyPitstop>(game.theCurrentLevel);
+                    Assert.Equal(new LocValue(25, 25), hero.Location);
+                }
+                finally
+                {
+                    dmFiniteDungeon.bInfiniteDungeonMode = false;
+                    dmFiniteDungeon.iDungeonFloor = 0;
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
+
+        [Fact]
+        public void TheFifthFloorOfEachSixIsABossFloorAndTheSixthThePitStop()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                dmFiniteDungeon.iDungeonFloor = 0;
+                for (int floor = 1; floor <= 12; floor++)
+                {
+                    dmDungeonData data = (dmDungeonData)game.GetNewGenerationDataArchetype(dmFiniteDungeon.AdvanceDungeonFloorAndGetType());
+                    Assert.Equal(floor % 6 == 0, data.worldArchetype == "dmAcademyPitstop");
+                    Assert.Equal(floor % 6 == 5, data.worldArchetype == "dmDungeonLevel_FiniteBossFloor");
+                }
+                dmFiniteDungeon.iDungeonFloor = 0;
+            }
+        }
+    }
+}
