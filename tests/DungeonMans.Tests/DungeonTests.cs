@@ -45,6 +45,21 @@ namespace DungeonMans.Tests
             }
         }
 
+        public static WorldTile FreeNeighbour(TestGame game, LocValue from, out ActionButton direction)
+        {
+            for (int d = 0; d < 4; d++)
+            {
+                WorldTile tile = game.theCurrentLevel.GetTile(from.X + dx[d], from.Y + dy[d]);
+                if (tile != null && !tile.IsWall() && tile.IsEmpty())
+                {
+                    direction = directions[d];
+                    return tile;
+                }
+            }
+            direction = ActionButton.NoAction;
+            return null;
+        }
+
         /// <summary>Stands the hero next to the tile and steps onto it, which touches what lies there.</summary>
         public static void StepOnto(TestGame game, LocValue target)
         {
@@ -99,27 +114,20 @@ namespace DungeonMans.Tests
                     Assert.Equal(1, hero.iCurrentFloor);
 
                     LocValue start = hero.Location;
-                    WorldTile east = game.theCurrentLevel.GetTile(start.X + 1, start.Y);
-                    ActionButton toward = ActionButton.Right;
-                    if (east.IsWall() || !east.IsEmpty())
-                    {
-                        east = game.theCurrentLevel.GetTile(start.X - 1, start.Y);
-                        toward = ActionButton.Left;
-                    }
-                    dmMonster monster = (dmMonster)game.SpawnActorFromArchetype("scrobold");
-                    monster.Location = east.Location;
-                    game.theCurrentLevel.AddObjectToTile(monster, east.Location.X, east.Location.Y);
-                    int health = monster.health;
+                    WorldTile free = Play.FreeNeighbour(game, start, out ActionButton toward);
+                    Play.Step(game, toward);
 
+                    Assert.Equal(free.Location, hero.Location);
+
+                    WorldTile next = Play.FreeNeighbour(game, hero.Location, out toward);
+                    dmMonster monster = (dmMonster)game.SpawnActorFromArchetype("scrobold");
+                    monster.Location = next.Location;
+                    game.theCurrentLevel.AddObjectToTile(monster, next.Location.X, next.Location.Y);
+                    int health = monster.health;
                     Play.Step(game, toward);
 
                     Assert.True(monster.health < health, "the monster took no damage");
-                    Assert.Equal(start, hero.Location);
-
-                    ActionButton away = toward == ActionButton.Right ? ActionButton.Left : ActionButton.Right;
-                    Play.Step(game, away);
-
-                    Assert.NotEqual(start, hero.Location);
+                    Assert.Equal(free.Location, hero.Location);
                 }
                 finally
                 {

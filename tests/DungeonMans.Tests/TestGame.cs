@@ -11,7 +11,7 @@ namespace DungeonMans.Tests
     /// The game as Program.Main starts it (constructor, then Initialize, which loads the content), with the
     /// frames stepped by the test instead of Game.Run's loop.
     /// </summary>
-    public class TestGame : dmGame
+    public class TestGame : dmGame, IDisposable
     {
         static readonly TimeSpan step = TimeSpan.FromMilliseconds(16);
         TimeSpan total;
@@ -22,6 +22,16 @@ namespace DungeonMans.Tests
             TestGame game = new TestGame();
             game.Initialize();
             return game;
+        }
+
+        /// <summary>
+        /// A feedback upload the test started finishes before the next test's game takes over the statics.
+        /// </summary>
+        void IDisposable.Dispose()
+        {
+            if (PhoneHomeThread != null)
+                PhoneHomeThread.Join();
+            Dispose();
         }
 
         public void Frames(int count)
