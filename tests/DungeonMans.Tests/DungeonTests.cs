@@ -10,7 +10,7 @@ namespace DungeonMans.Tests
     /// the dialog keys call), and entering a gateway sets bFakeUsingEnterAreaNextFrame, the press the enter
     /// code reads alongside the enter keys.
     /// </summary>
-    public static class Play
+    public static class DungeonPlay
     {
         static readonly ActionButton[] directions = { ActionButton.Right, ActionButton.Left, ActionButton.Down, ActionButton.Up };
         static readonly int[] dx = { 1, -1, 0, 0 };
@@ -99,32 +99,32 @@ namespace DungeonMans.Tests
                 try
                 {
                     NewGame.FoundAcademyAndMakeHero(game, slot, "Delver");
-                    Play.AnswerDialogs(game);
+                    DungeonPlay.AnswerDialogs(game);
                     game.theCurrentLevel.LeaveArea(game);
-                    Play.Until(game, () => game.theCurrentLevel == game.theWorld && game.gamePhase == GameTurnPhase.WaitForHeroAction);
+                    DungeonPlay.Until(game, () => game.theCurrentLevel == game.theWorld && game.gamePhase == GameTurnPhase.WaitForHeroAction);
                     dmHero hero = game.dungeonMans;
                     dmGateway dungeon = game.allActors.OfType<dmGateway>()
                         .Where(g => g.worldArchetypeToLoad != null && g.worldArchetypeToLoad.StartsWith("dmDungeonLevel"))
                         .OrderBy(g => g.Location.FlatTileDistanceFrom(hero.Location)).First();
 
-                    Play.StepOnto(game, dungeon.Location);
-                    Play.Enter(game);
+                    DungeonPlay.StepOnto(game, dungeon.Location);
+                    DungeonPlay.Enter(game);
 
                     Assert.IsAssignableFrom<dmDungeonLevel>(game.theCurrentLevel);
                     Assert.Equal(1, hero.iCurrentFloor);
 
                     LocValue start = hero.Location;
-                    WorldTile free = Play.FreeNeighbour(game, start, out ActionButton toward);
-                    Play.Step(game, toward);
+                    WorldTile free = DungeonPlay.FreeNeighbour(game, start, out ActionButton toward);
+                    DungeonPlay.Step(game, toward);
 
                     Assert.Equal(free.Location, hero.Location);
 
-                    WorldTile next = Play.FreeNeighbour(game, hero.Location, out toward);
+                    WorldTile next = DungeonPlay.FreeNeighbour(game, hero.Location, out toward);
                     dmMonster monster = (dmMonster)game.SpawnActorFromArchetype("scrobold");
                     monster.Location = next.Location;
                     game.theCurrentLevel.AddObjectToTile(monster, next.Location.X, next.Location.Y);
                     int health = monster.health;
-                    Play.Step(game, toward);
+                    DungeonPlay.Step(game, toward);
 
                     Assert.True(monster.health < health, "the monster took no damage");
                     Assert.Equal(free.Location, hero.Location);
@@ -149,30 +149,30 @@ namespace DungeonMans.Tests
                 try
                 {
                     NewGame.FoundAcademyAndMakeHero(game, slot, "Delver");
-                    Play.AnswerDialogs(game);
+                    DungeonPlay.AnswerDialogs(game);
                     dmHero hero = game.dungeonMans;
                     wgWorldData academy = game.theCurrentLevel;
                     LocValue spot = game.theCurrentLevel.FindClearSpaceAdjacentTo(hero.Location, false, true);
                     dmGateway gateway = (dmGateway)game.SpawnActorFromArchetype("gateway_to_finite_dungeon");
                     game.theCurrentLevel.AddObjectToTile(gateway, spot.X, spot.Y);
 
-                    Play.StepOnto(game, spot);
-                    Play.Enter(game);
+                    DungeonPlay.StepOnto(game, spot);
+                    DungeonPlay.Enter(game);
                     Assert.Equal(HeroDialogReason.HERODR_EnterFiniteDungeon, hero.dialogReason);
                     game.currentDialogBox.ProcessDialogResponse(0, game);
-                    Play.Until(game, () => game.theCurrentLevel != academy && game.gamePhase == GameTurnPhase.WaitForHeroAction);
+                    DungeonPlay.Until(game, () => game.theCurrentLevel != academy && game.gamePhase == GameTurnPhase.WaitForHeroAction);
 
                     Assert.True(dmFiniteDungeon.bInfiniteDungeonMode);
                     Assert.Equal(1, dmFiniteDungeon.iDungeonFloor);
 
-                    Play.StepOnto(game, Play.StairsDown(game).Location);
-                    Play.Enter(game);
+                    DungeonPlay.StepOnto(game, DungeonPlay.StairsDown(game).Location);
+                    DungeonPlay.Enter(game);
                     Assert.Equal(2, dmFiniteDungeon.iDungeonFloor);
 
-                    // What the console's "finitedungeon 5" sets: the boss floor was the last one.
+                    // As the console's "finitedungeon 5" sets it: the floor left behind is the fifth, the boss floor.
                     dmFiniteDungeon.iDungeonFloor = 5;
-                    Play.StepOnto(game, Play.StairsDown(game).Location);
-                    Play.Enter(game);
+                    DungeonPlay.StepOnto(game, DungeonPlay.StairsDown(game).Location);
+                    DungeonPlay.Enter(game);
 
                     Assert.Equal(6, dmFiniteDungeon.iDungeonFloor);
                     Assert.IsType<dmAcademyPitstop>(game.theCurrentLevel);
