@@ -14,18 +14,10 @@ using Microsoft.Xna.Framework.Input;
 
 namespace DungeonMans
 {
-	/// <summary>
-	/// Core helpers of dmUtilities: dice and formulas, tables, compass directions, strings,
-	/// sorting, geometry, the user's folders and error logging.
-	/// </summary>
 	public static partial class dmUtilities
 	{
 		#region --- DICE AND FORMULAS ---
 
-		/// <summary>
-		/// How the dice of a formula are rolled: at random, or fixed at their lowest, highest or
-		/// average result.
-		/// </summary>
 		private enum DiceRollMode
 		{
 			random,
@@ -34,10 +26,6 @@ namespace DungeonMans
 			average
 		}
 
-		/// <summary>
-		/// The mode the global flags ask for: bMaxRoll wins over bMinRoll, which wins over
-		/// bAverageRoll.
-		/// </summary>
 		private static DiceRollMode GetCurrentDiceRollMode()
 		{
 			if (bMaxRoll)
@@ -49,10 +37,6 @@ namespace DungeonMans
 			return DiceRollMode.random;
 		}
 
-		/// <summary>
-		/// Rolls iCount dice of iSides sides. A count or side number of 0 or less gives 0, so
-		/// "1d0" is 0. The average of XdY is X*(Y+1)/2, truncated: 1d6 gives 3, 2d6 gives 7.
-		/// </summary>
 		private static long RollDiceTerm(long iCount, long iSides, DiceRollMode mode)
 		{
 			if (iCount <= 0 || iSides <= 0)
@@ -80,13 +64,8 @@ namespace DungeonMans
 			return iTotal;
 		}
 
-		/// <summary>
-		/// Evaluates a dice formula such as "1d20", "2d6+3", "8d8 + 20", "4+1d3", "1d4-1x2+1" or a
-		/// plain number such as "12", "-3" or "0.5". Terms are numbers or XdY dice (X defaults to
-		/// 1, the 'd' may be upper case), joined by '+', '-' and 'x' (or '*') and worked out left
-		/// to right: "1d4-1x2+1" is ((1d4 - 1) x 2) + 1, so it gives 1, 3, 5 or 7, and "2x3+4d4+3"
-		/// is 6 + 4d4 + 3. Spaces are ignored. Returns false for anything else.
-		/// </summary>
+		// Numbers and XdY dice joined by + - x (or *), worked out left to right with no precedence:
+		// "1d4-1x2+1" is ((1d4 - 1) x 2) + 1.
 		private static bool TryEvaluateFormula(string strFormula, DiceRollMode mode, out double dResult)
 		{
 			dResult = 0;
@@ -170,9 +149,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Truncates toward zero and keeps the result inside the int range.
-		/// </summary>
 		private static int FormulaResultToInt(double dResult)
 		{
 			if (dResult >= int.MaxValue)
@@ -182,11 +158,6 @@ namespace DungeonMans
 			return (int)dResult;
 		}
 
-		/// <summary>
-		/// Rolls dice notation ("1d20", "2d6+3", "1d12 + 6", "4+1d3", "2x3+4d4+3") or reads a
-		/// plain number. avg_roll (or bAverageRoll) gives the average instead of a roll. A null or
-		/// empty string gives 0; a string that is not a formula is logged and gives 0.
-		/// </summary>
 		public static int RollDice(string strDice, WeightDamageRoll rollWeight = WeightDamageRoll.none)
 		{
 			if (string.IsNullOrEmpty(strDice))
@@ -204,11 +175,7 @@ namespace DungeonMans
 			return FormulaResultToInt(dResult);
 		}
 
-		/// <summary>
-		/// Reads an int from data: a plain number, or a dice formula (rolled, or fixed while
-		/// bAverageRoll / MaxIntValueFrom / GetMinMaxFor set the mode). Null or empty gives 0.
-		/// Anything unreadable gives int.MaxValue, which callers take as "no number".
-		/// </summary>
+		// Unreadable data gives int.MaxValue, which callers take as "no number".
 		public static int GetIntValue(string strValue)
 		{
 			if (strValue == null)
@@ -228,11 +195,7 @@ namespace DungeonMans
 			return FormulaResultToInt(dResult);
 		}
 
-		/// <summary>
-		/// Reads a float written with a '.' ("0.25", "-1", "3"; a trailing 'f' is allowed). Null or
-		/// empty gives 0. Anything else, dice included, throws a FormatException; callers catch
-		/// that and read the value again as an int formula or a range.
-		/// </summary>
+		// Dice and other non-numbers throw; callers catch that and read the value as an int formula or a range.
 		public static float GetFloatValue(string strValue)
 		{
 			if (strValue == null)
@@ -248,9 +211,6 @@ namespace DungeonMans
 			return float.Parse(strTrimmed, NumberStyles.Float, CultureInfo.InvariantCulture);
 		}
 
-		/// <summary>
-		/// The highest result of a formula: every die at its top face ("2d6+3" gives 15).
-		/// </summary>
 		public static int MaxIntValueFrom(string strFormula)
 		{
 			bool bOldMax = bMaxRoll;
@@ -265,9 +225,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// The average result of a formula: XdY counts X*(Y+1)/2 ("2d6+3" gives 10).
-		/// </summary>
 		public static int AverageIntValueFrom(string strFormula)
 		{
 			bool bOldAverage = bAverageRoll;
@@ -288,10 +245,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// The lowest and highest results of a formula: "1d3" gives 1 and 3, "2d6+1" gives 3 and
-		/// 13, a plain "2" gives 2 and 2.
-		/// </summary>
 		public static void GetMinMaxFor(string strFormula, out int iMin, out int iMax)
 		{
 			bool bOldMax = bMaxRoll;
@@ -312,12 +265,7 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Merges '+'-separated dice terms: dice of the same size are added up ("2d6", "1d6" give
-		/// "3d6") and plain numbers are summed into one number, which comes last. Terms of any
-		/// other form ("1d8-1") are kept as they are. Order follows the first appearance of each
-		/// die size, e.g. "2d6","4","1d6","3d4" gives "3d6","3d4","4".
-		/// </summary>
+		// Dice of one size are added up ("2d6", "1d6" give "3d6"); plain numbers are summed and come last.
 		public static void AddXdYStrings(List<string> inputStrings, out List<string> outputStrings)
 		{
 			outputStrings = new List<string>();
@@ -380,10 +328,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Fills the "[var1]", "[var2]" and "[var3]" placeholders of a description with the three
-		/// numbers (the var1..var3 values of a power, perk or status effect).
-		/// </summary>
 		public static string ReplaceVariablesInStringNumber(string strText, int iVar1, int iVar2, int iVar3)
 		{
 			if (string.IsNullOrEmpty(strText))
@@ -398,10 +342,6 @@ namespace DungeonMans
 
 		#region --- TABLES ---
 
-		/// <summary>
-		/// The table of that name, or null when there is none. Names are looked up as given and
-		/// then lower-cased.
-		/// </summary>
 		public static dmTable GetTableIfExists(string strTableName)
 		{
 			if (string.IsNullOrEmpty(strTableName) || allTables == null)
@@ -418,11 +358,7 @@ namespace DungeonMans
 			return null;
 		}
 
-		/// <summary>
-		/// Rolls on the named table (or chart). iBoost skips the lowest slice of a random table,
-		/// or picks the entry of a sorted table; seedStrings fill the [s1].. slots of the result.
-		/// Returns null (and logs) when there is no such table, and null for a null name.
-		/// </summary>
+		// iBoost skips the lowest slice of a random table, or picks the entry of a sorted one.
 		public static string RollOnTable(string strTableName, int iBoost = 0, params string[] seedStrings)
 		{
 			if (string.IsNullOrEmpty(strTableName))
@@ -438,11 +374,7 @@ namespace DungeonMans
 			return table.RollOnTable(iBoost, seedStrings);
 		}
 
-		/// <summary>
-		/// The entry at position iEntry of the named table (for a sorted table, the entry whose
-		/// number is iEntry, or the one below the next larger number). Null when the table does
-		/// not exist or is empty.
-		/// </summary>
+		// For a sorted table, the entry whose number is iEntry, or the one below the next larger number.
 		public static string GetTableEntry(string strTableName, int iEntry, string[] seedStrings = null)
 		{
 			dmTable table = GetTableIfExists(strTableName);
@@ -458,19 +390,12 @@ namespace DungeonMans
 			return table.GetEntry(iEntry, seedStrings);
 		}
 
-		/// <summary>
-		/// Same lookup for callers that hand over a generator. A lookup by position needs no
-		/// roll; a subtable named by the entry is rolled with the shared generator, as every
-		/// table roll is.
-		/// </summary>
+		// The generator goes unused: every table roll uses the shared one.
 		public static string GetTableEntry(string strTableName, int iEntry, Random rand, string[] seedStrings = null)
 		{
 			return GetTableEntry(strTableName, iEntry, seedStrings);
 		}
 
-		/// <summary>
-		/// How many entries the named table has; 0 when there is no such table.
-		/// </summary>
 		public static int GetNumberOfTableEntries(string strTableName)
 		{
 			dmTable table = GetTableIfExists(strTableName);
@@ -484,10 +409,7 @@ namespace DungeonMans
 
 		#region --- DIRECTIONS ---
 
-		/// <summary>
-		/// One whole tile in the compass direction, in map coordinates where north is -Y: CD_N is
-		/// (0,-1), CD_SE is (1,1). Anything else, such as CD_MAX, gives (0,0).
-		/// </summary>
+		// Map coordinates: north is -Y.
 		public static Vector2 GetVectorFromCompassDirection(CompassDirection dir)
 		{
 			switch (dir)
@@ -504,10 +426,6 @@ namespace DungeonMans
 			return Vector2.Zero;
 		}
 
-		/// <summary>
-		/// The nearest of the eight directions to a vector (it need not be normalized): each
-		/// direction covers 45 degrees around it. A zero vector gives CD_N.
-		/// </summary>
 		public static CompassDirection GetDirectionFromNormalizedVector(Vector2 vDir)
 		{
 			if (vDir.X == 0 && vDir.Y == 0)
@@ -520,26 +438,16 @@ namespace DungeonMans
 			return (CompassDirection)iOctant;
 		}
 
-		/// <summary>
-		/// The compass direction from one location toward another (nearest of the eight).
-		/// </summary>
 		public static CompassDirection GetDirectionFrom(LocValue startLoc, LocValue endLoc)
 		{
 			return GetDirectionFromNormalizedVector(new Vector2(endLoc.X - startLoc.X, endLoc.Y - startLoc.Y));
 		}
 
-		/// <summary>
-		/// "north", "northeast", ... for the direction from one location toward another.
-		/// </summary>
 		public static string GetDirectionAsStringFrom(LocValue startLoc, LocValue endLoc)
 		{
 			return strDirections[(int)GetDirectionFrom(startLoc, endLoc)];
 		}
 
-		/// <summary>
-		/// How someone would tell the way, for "..., [this] of here": "just to the north" when
-		/// close, "to the northeast" at a middling distance, "far to the south" beyond that.
-		/// </summary>
 		public static string GetConversationalDirectionString(LocValue startLoc, LocValue endLoc)
 		{
 			string strDirection = GetDirectionAsStringFrom(startLoc, endLoc);
@@ -552,22 +460,14 @@ namespace DungeonMans
 			return "far to the " + strDirection;
 		}
 
-		/// <summary>
-		/// The rotation in radians that points along the direction, measured clockwise from east
-		/// on screen (the emitter convention): east 0, south pi/2, west pi, north -pi/2.
-		/// </summary>
+		// Clockwise from east on screen (the emitter convention): south is pi/2.
 		public static float GetAngleFromCompassDirection(CompassDirection dir)
 		{
 			Vector2 v = GetVectorFromCompassDirection(dir);
 			return (float)Math.Atan2(v.Y, v.X);
 		}
 
-		/// <summary>
-		/// The new heading of something moving in dir that could not leave tile. A straight
-		/// heading turns around. A diagonal one bounces off the blocked side: a wall beside it
-		/// flips the east/west part, a wall above or below flips the north/south part, and a
-		/// corner (both or neither blocked) sends it straight back.
-		/// </summary>
+		// A diagonal bounces off the blocked side; a straight heading, or a corner, turns it around.
 		public static CompassDirection GetBounceBasedOnCompassDirections(CompassDirection dir, wgWorldData level, WorldTile tile)
 		{
 			Vector2 v = GetVectorFromCompassDirection(dir);
@@ -610,10 +510,6 @@ namespace DungeonMans
 
 		#region --- STRINGS ---
 
-		/// <summary>
-		/// The word for one, or its plural for any other count: "round"/"rounds",
-		/// "hit"/"hits", "box"/"boxes", "story"/"stories".
-		/// </summary>
 		public static string Pluralize(string strWord, int iCount)
 		{
 			if (string.IsNullOrEmpty(strWord) || iCount == 1)
@@ -630,11 +526,7 @@ namespace DungeonMans
 			return strWord + "s";
 		}
 
-		/// <summary>
-		/// Writes an amount of copper as coins with the text's coin icons (^g gold, ^s silver,
-		/// ^c copper; 100 copper make a silver, 100 silver a gold), e.g. 12345 gives "^g1 ^s23
-		/// ^c45". Empty denominations are left out; 0 gives "^c0".
-		/// </summary>
+		// 100 copper make a silver, 100 silver a gold; ^g ^s ^c are the coin icons.
 		public static string ConvertIntToCoinString(int iCoppers)
 		{
 			long lValue = Math.Abs((long)iCoppers);
@@ -656,11 +548,7 @@ namespace DungeonMans
 			return strCoins;
 		}
 
-		/// <summary>
-		/// Appends strName to strOutput when flagsToCheck holds flag, joining names with '&amp;'
-		/// (the separator dmDamageModifier.ParseFromString splits on). A name already in the
-		/// output is not added again.
-		/// </summary>
+		// '&' is the separator dmDamageModifier.ParseFromString splits on.
 		public static void ParseFlagWithString(DamageTypes flag, DamageTypes flagsToCheck, string strName, ref string strOutput)
 		{
 			if ((flagsToCheck & flag) == 0)
@@ -675,20 +563,13 @@ namespace DungeonMans
 			strOutput = strOutput.Length == 0 ? strName : strOutput + "&" + strName;
 		}
 
-		/// <summary>
-		/// -1 when a sorts before b, 1 when after, 0 when equal, ignoring case.
-		/// </summary>
 		public static int CompareStringsAlphabetic(string a, string b)
 		{
 			int iResult = string.Compare(a, b, StringComparison.OrdinalIgnoreCase);
 			return Math.Sign(iResult);
 		}
 
-		/// <summary>
-		/// Replaces the pronoun markup of a text with words for the subject's gender (the hero when
-		/// no subject is given): [he], [his], [him], [himself], and capitalised [He]...,
-		/// e.g. "before [he] could" becomes "before she could" for a female hero.
-		/// </summary>
+		// Pronoun markup: [he] [his] [him] [himself] and [He]..., for the subject or else the hero.
 		public static string ConvertStringMarkupToWords(string strText, dmCreature subject = null)
 		{
 			if (string.IsNullOrEmpty(strText) || strText.IndexOf('[') < 0)
@@ -729,10 +610,7 @@ namespace DungeonMans
 			return char.ToUpperInvariant(str[0]) + str.Substring(1);
 		}
 
-		/// <summary>
-		/// A colour from area data: "r,g,b" or "r,g,b,a" (commas or spaces between numbers), or
-		/// the name of an XNA colour such as "black". Anything else is logged and gives black.
-		/// </summary>
+		// Area data colours: "r,g,b", "r,g,b,a" or an XNA colour name.
 		public static Color ConvertStringToColor(string strColor)
 		{
 			if (string.IsNullOrEmpty(strColor))
@@ -768,9 +646,6 @@ namespace DungeonMans
 			return Color.Black;
 		}
 
-		/// <summary>
-		/// "1st", "2nd", "3rd", "4th", ..., "11th", "12th", "13th", "21st", "22nd", ...
-		/// </summary>
 		public static string GetPositionNumStNdRdTh(int iNumber)
 		{
 			int iLastTwo = Math.Abs(iNumber) % 100;
@@ -792,9 +667,6 @@ namespace DungeonMans
 			return iNumber.ToString() + strSuffix;
 		}
 
-		/// <summary>
-		/// The display name of a core stat.
-		/// </summary>
 		public static string GetStatName(CharacterStat stat)
 		{
 			switch (stat)
@@ -807,10 +679,7 @@ namespace DungeonMans
 			return stat.ToString();
 		}
 
-		/// <summary>
-		/// The name shown for a hero's gender on the character screen. The selector steps through
-		/// 0..4, so a value past the named ones is shown as "Other" too.
-		/// </summary>
+		// The selector steps through 0..4, so a value past the named ones shows as "Other".
 		public static string GetGenderDescription(CreatureGender gender)
 		{
 			switch (gender)
@@ -822,10 +691,6 @@ namespace DungeonMans
 			return "Other";
 		}
 
-		/// <summary>
-		/// The title that goes with a number of Psychomansy ranks ("Rank 5: Adept", "Adept's
-		/// Psychofocus").
-		/// </summary>
 		public static string GetPsychomansyStringsFromRank(int iRank)
 		{
 			if (iRank <= 0)
@@ -841,10 +706,6 @@ namespace DungeonMans
 			return "Psychomanser Supreme";
 		}
 
-		/// <summary>
-		/// The title that goes with a number of Southern Gentlemans ranks ("Rank 5: Dapper
-		/// Gentlemans").
-		/// </summary>
 		public static string GetGentlemansStringsFromRank(int iRank)
 		{
 			if (iRank <= 0)
@@ -860,12 +721,7 @@ namespace DungeonMans
 			return "Gentlemans Supreme";
 		}
 
-		/// <summary>
-		/// Title and text of a class feature for the character sheet. They come from the hero's
-		/// perk that grants the feature (its character sheet name and description); the title
-		/// falls back to the feature's name split into words. When no perk of the hero grants it,
-		/// shortDesc stays null and the sheet leaves the feature out.
-		/// </summary>
+		// With no perk of the hero granting the feature, shortDesc stays null and the sheet leaves it out.
 		public static void GetTextDescriptionForClassFeature(ClassFeatures feature, ref string description, ref string shortDesc)
 		{
 			if (!Enum.IsDefined(typeof(ClassFeatures), feature))
@@ -893,10 +749,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// A feature name as words: "read_the_sky" gives "Read The Sky", "CAN_GAIN_DEADPULSES"
-		/// gives "Can Gain Deadpulses".
-		/// </summary>
 		private static string SplitNameIntoWords(string strName)
 		{
 			string[] words = strName.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
@@ -907,11 +759,7 @@ namespace DungeonMans
 			return string.Join(" ", words);
 		}
 
-		/// <summary>
-		/// Builds the word chains of the comedy text generator: for every word of the texts, the
-		/// words seen after it ("" keys the words that start a text). The first list feeds
-		/// allFlavorTextAsMarkovDictionary, the second allItemDescriptionsAsMarkovDictionary.
-		/// </summary>
+		// Word chains: each word maps to the words seen after it; "" keys the words that start a text.
 		public static void MakeComedyMarkovFromList(List<string> flavorTexts, List<string> descriptionTexts)
 		{
 			allFlavorTextAsMarkovDictionary = BuildMarkovDictionary(flavorTexts);
@@ -947,10 +795,6 @@ namespace DungeonMans
 			return chain;
 		}
 
-		/// <summary>
-		/// Typing into a text: Backspace removes the last character, a typed key adds its
-		/// character (with the textbox sounds).
-		/// </summary>
 		public static void UpdateStringViaPlayerInput(ref string strText)
 		{
 			if (strText == null)
@@ -980,25 +824,16 @@ namespace DungeonMans
 
 		#region --- SORTING ---
 
-		/// <summary>
-		/// Blueprints in alphabetical order of the item they craft.
-		/// </summary>
 		public static Int32 SortBlueprints(dmBlueprintData x, dmBlueprintData y)
 		{
 			return CompareStringsAlphabetic(x.strNameOfCraftedItem ?? "", y.strNameOfCraftedItem ?? "");
 		}
 
-		/// <summary>
-		/// Hammer unlocks in alphabetical order of their shown name.
-		/// </summary>
 		public static Int32 SortHammerUnlocksByFriendlyName(HammerUnlockData x, HammerUnlockData y)
 		{
 			return CompareStringsAlphabetic(x.strFriendlyName ?? "", y.strFriendlyName ?? "");
 		}
 
-		/// <summary>
-		/// Monster knowledge by its sorting rank, lowest first, then by name.
-		/// </summary>
 		public static Int32 SortMonsterKnowledgeByRank(dmMonsterKnowledge x, dmMonsterKnowledge y)
 		{
 			if (x.iSortingRank < y.iSortingRank)
@@ -1009,10 +844,6 @@ namespace DungeonMans
 			return CompareStringsAlphabetic(x.strFriendlyName ?? "", y.strFriendlyName ?? "");
 		}
 
-		/// <summary>
-		/// Character classes: playable ones before those shown only as not implemented, then by
-		/// difficulty (basic first), then by name.
-		/// </summary>
 		public static Int32 SortCharacterClasses(dmObject a, dmObject b)
 		{
 			dmCharacterClass x = a as dmCharacterClass;
@@ -1030,10 +861,6 @@ namespace DungeonMans
 			return CompareStringsAlphabetic(x.strClassName ?? x.Name ?? "", y.strClassName ?? y.Name ?? "");
 		}
 
-		/// <summary>
-		/// Masteries by how far the hero has progressed: more points spent first, then those whose
-		/// prerequisites are met, then by name.
-		/// </summary>
 		public static Int32 SortMasteriesByProgression(dmObject a, dmObject b)
 		{
 			dmMastery x = a as dmMastery;
@@ -1055,15 +882,9 @@ namespace DungeonMans
 
 		#region --- GEOMETRY ---
 
-		/// <summary>
-		/// The source rectangle of the default (top left) 64 pixel cell of a tile texture. A tile
-		/// that only sets X and Y of its rectangle keeps the 64x64 size.
-		/// </summary>
+		// A tile that only sets X and Y of its rectangle keeps this 64x64 size.
 		public static readonly Rectangle texRectEmptyDefault = new Rectangle(0, 0, 64, 64);
 
-		/// <summary>
-		/// The 64x64 texture cell whose top left pixel is vTopLeft.
-		/// </summary>
 		public static Rectangle Vec2TileRect(Vector2 vTopLeft)
 		{
 			return new Rectangle((int)vTopLeft.X, (int)vTopLeft.Y, 64, 64);
@@ -1074,10 +895,7 @@ namespace DungeonMans
 			return fDegrees * (float)(Math.PI / 180.0);
 		}
 
-		/// <summary>
-		/// Rotates a vector by fRadians; with Y pointing down the screen a positive angle turns it
-		/// clockwise: (1,0) by pi/2 gives (0,1).
-		/// </summary>
+		// Y points down the screen, so a positive angle turns clockwise.
 		public static Vector2 RotateVector(Vector2 v, float fRadians)
 		{
 			double dCos = Math.Cos(fRadians);
@@ -1085,9 +903,6 @@ namespace DungeonMans
 			return new Vector2((float)(v.X * dCos - v.Y * dSin), (float)(v.X * dSin + v.Y * dCos));
 		}
 
-		/// <summary>
-		/// Normalized linear interpolation: the unit vector of the blend of a and b at t.
-		/// </summary>
 		public static Vector2 NLerp(Vector2 a, Vector2 b, float t)
 		{
 			Vector2 vBlend = Vector2.Lerp(a, b, t);
@@ -1096,18 +911,11 @@ namespace DungeonMans
 			return Vector2.Normalize(vBlend);
 		}
 
-		/// <summary>
-		/// Rounds a vector to whole tiles, e.g. (1.6, -0.2) gives (2, 0).
-		/// </summary>
 		public static Vector2 ConvertVectorToTileMovementVector(Vector2 v)
 		{
 			return new Vector2((float)Math.Round(v.X), (float)Math.Round(v.Y));
 		}
 
-		/// <summary>
-		/// Whether two segments cross (touching counts); when they do, vIntersection is the
-		/// crossing point. Parallel segments never count.
-		/// </summary>
 		public static bool SegmentIntersectSegment(LineSegment a, LineSegment b, ref Vector2 vIntersection)
 		{
 			Vector2 r = a.End - a.Start;
@@ -1128,10 +936,6 @@ namespace DungeonMans
 			return true;
 		}
 
-		/// <summary>
-		/// Whether a segment passes through (or lies in) the axis-aligned rectangle from vMin to
-		/// vMax (Liang-Barsky clipping).
-		/// </summary>
 		public static bool SegmentIntersectRectangle(ref Vector2 vMin, ref Vector2 vMax, LineSegment ls)
 		{
 			float fMinX = Math.Min(vMin.X, vMax.X);
@@ -1182,11 +986,7 @@ namespace DungeonMans
 
 		#region --- DIRECTORIES AND FILES ---
 
-		/// <summary>
-		/// The user's game folder (settings.ini, keybinds.txt, content_errors.txt, modcontent/ and
-		/// the save0..save9 slots): "Dungeonmans" in the user's documents/home folder, created when
-		/// missing. Ends with a directory separator, so callers append file names directly.
-		/// </summary>
+		// Holds settings.ini, keybinds.txt, content_errors.txt, modcontent/ and the save0..save9 slots.
 		public static string GetBaseDirectory()
 		{
 			string strBase = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Dungeonmans") + Path.DirectorySeparatorChar;
@@ -1197,10 +997,6 @@ namespace DungeonMans
 			return strBase;
 		}
 
-		/// <summary>
-		/// The folder of save slot iSaveSlot (0..9): "save0" .. "save9" in the base folder,
-		/// created when missing. Ends with a directory separator.
-		/// </summary>
 		public static string GetSaveDirectory(int iSaveSlot)
 		{
 			string strSlot = GetBaseDirectory() + "save" + iSaveSlot.ToString() + Path.DirectorySeparatorChar;
@@ -1211,9 +1007,6 @@ namespace DungeonMans
 			return strSlot;
 		}
 
-		/// <summary>
-		/// True while another process (or stream) still holds the file open.
-		/// </summary>
 		public static bool IsFileLocked(FileInfo file)
 		{
 			FileStream stream = null;
@@ -1237,11 +1030,6 @@ namespace DungeonMans
 			return false;
 		}
 
-		/// <summary>
-		/// Records a content or runtime error once per distinct message: appended to
-		/// content_errors.txt in the base folder, written to standard output and, unless
-		/// bShowInConsole is false, to the in-game console.
-		/// </summary>
 		public static void LogError(string strError, bool bShowInConsole = true)
 		{
 			if (strError == null)
@@ -1276,10 +1064,7 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Debug: converts a spreadsheet of magic modifiers (a CSV file in the base folder, first
-		/// row the def keys, first column the modifier name) into dmMagicModifier defs.
-		/// </summary>
+		// Debug: a CSV whose first row holds the def keys and first column the modifier names.
 		public static void Debug_ParseCSVForMagicModifiers(string strBaseFileName, string strExportFileName)
 		{
 			List<string[]> rows = Debug_ReadCSV(GetBaseDirectory() + strBaseFileName + ".txt");
@@ -1313,11 +1098,7 @@ namespace DungeonMans
 			File.WriteAllText(GetBaseDirectory() + strExportFileName + ".txt", sb.ToString());
 		}
 
-		/// <summary>
-		/// Debug: converts the backer texts for the wall of text (a CSV file in the base folder,
-		/// one text per row, the columns of a row joined with spaces) into a chart named after
-		/// the export file, each text an entry of weight 1.
-		/// </summary>
+		// Debug: a CSV of backer texts, one per row, made into a chart of weight-1 entries.
 		public static void Debug_ParseCSVForWallOfText(string strBaseFileName, string strExportFileName)
 		{
 			List<string[]> rows = Debug_ReadCSV(GetBaseDirectory() + strBaseFileName + ".txt");
@@ -1341,9 +1122,6 @@ namespace DungeonMans
 			File.WriteAllText(GetBaseDirectory() + strExportFileName + ".txt", sb.ToString());
 		}
 
-		/// <summary>
-		/// Reads CSV rows; a cell in double quotes may hold commas, and "" inside it is a quote.
-		/// </summary>
 		private static List<string[]> Debug_ReadCSV(string strPath)
 		{
 			List<string[]> rows = new List<string[]>();
