@@ -10,9 +10,7 @@ using System.Reflection;
 
 namespace DungeonMans
 {
-	/// <summary>
-	/// What a ranged volley ended with. Shots are spent through the ref count passed to RangedAttack.
-	/// </summary>
+	// Shots are spent through the ref count passed to RangedAttack.
 	public enum ERangedAttackActionResult
 	{
 		all_attacks_used_all_missed,
@@ -22,9 +20,7 @@ namespace DungeonMans
 
 	public static partial class dmUtilities
 	{
-		/// <summary>
-		/// Armory metals, one per item tier from 1 to 5.
-		/// </summary>
+		// Armory metals, one per item tier from 1 to 5.
 		public enum ElementTier
 		{
 			Tinsteel,
@@ -37,12 +33,6 @@ namespace DungeonMans
 
 		#region --- ATTACKS ---
 
-		/// <summary>
-		/// Resolves one attack into the record: the hit roll (dodge, parry, block), the damage of the
-		/// weapon or natural attacks plus the added damage, gear, power and critical bonuses, the
-		/// defender's armor and resists and the combat scripts. Unless the payload is delivered later
-		/// (by a particle), the record is delivered at once. Returns true when the attack connected.
-		/// </summary>
 		public static bool CreatureVsCreatureAttack(dmCreature attacker, dmCreature defender, dmAttackRecord record, bool bPayloadDeliveredLater, dmWeapon weapon, dmSpecialPower power, DamageTypes attackType = DamageTypes.DMG_MELEE, dmDamageModifier addedDamage = null)
 		{
 			if (attacker == null || defender == null || record == null)
@@ -51,8 +41,7 @@ namespace DungeonMans
 			bool bSpell = (attackType & DamageTypes.DMG_SPELL) != 0;
 			bool bRanged = !bSpell && (attackType & DamageTypes.DMG_RANGED) != 0;
 
-			// A physical attack without a weapon uses the one held for it; creatures holding none
-			// fight with their natural attacks.
+			// Creatures holding no weapon fight with their natural attacks.
 			if (weapon == null && !bSpell)
 				weapon = attacker.GetItemForSlot(bRanged ? ESlot.ES_Ranged : ESlot.ES_RightHand) as dmWeapon;
 
@@ -231,11 +220,6 @@ namespace DungeonMans
 			return result == PayloadHitResult.hit || result == PayloadHitResult.armor;
 		}
 
-		/// <summary>
-		/// A melee attack on whatever stands there: creatures are attacked in full, other actors
-		/// (doors, breakables) simply take the weapon's damage. Secondary melee attacks granted for
-		/// this turn follow a plain attack while the target still stands.
-		/// </summary>
 		public static bool MeleeAttack(dmCreature attacker, dmActor defender, dmGame game, dmSpecialPower power, dmWeapon weapon = null)
 		{
 			if (attacker == null || defender == null)
@@ -269,11 +253,6 @@ namespace DungeonMans
 			return bHit;
 		}
 
-		/// <summary>
-		/// Fires the whole volley at the defender, one shot per count, and spends the count through
-		/// the ref (the turn's secondary ranged attacks are added to it). Shots fly as particles that
-		/// carry their records. It stops early once the shots already fired will kill the target.
-		/// </summary>
 		public static ERangedAttackActionResult RangedAttack(dmCreature attacker, dmActor defender, dmGame game, dmSpecialPower power, dmWeapon weapon, ref int iNumAttacks)
 		{
 			if (attacker == null || defender == null)
@@ -328,11 +307,6 @@ namespace DungeonMans
 			return bAnyHit ? ERangedAttackActionResult.all_attacks_used_some_hit : ERangedAttackActionResult.all_attacks_used_all_missed;
 		}
 
-		/// <summary>
-		/// One magic attack of a power: the attacker's bolt element for the power's share of its magic
-		/// score. With an attack particle the record rides the particle, otherwise it lands at once.
-		/// Hazards and traps attack through an overseer monster.
-		/// </summary>
 		public static bool MagicAttack(dmActor attacker, dmCreature victim, dmSpecialPower power, dmGame game, dmParticleEffect attackParticle, dmEmitter launchEmitter)
 		{
 			if (attacker == null || victim == null)
@@ -360,10 +334,7 @@ namespace DungeonMans
 			return bHit;
 		}
 
-		/// <summary>
-		/// A single weapon attack made outside the normal turn (counters, deflections, procs). Ranged
-		/// weapons shoot from vAttackOrigin (the attacker when zero); iAttackIndex staggers the shot.
-		/// </summary>
+		// A weapon attack outside the normal turn (counters, deflections, procs).
 		public static bool AttackFunction(int iAttackIndex, dmCreature attacker, dmActor defender, dmGame game, dmSpecialPower power, dmWeapon weapon, Vector2 vAttackOrigin)
 		{
 			if (attacker == null || defender == null)
@@ -399,10 +370,6 @@ namespace DungeonMans
 			return bHit;
 		}
 
-		/// <summary>
-		/// Doors and other breakables cannot dodge: they take the weapon's (or natural) damage with
-		/// gear bonuses, or iForcedDamage when that is above zero.
-		/// </summary>
 		public static bool AttackVsNonCreature(dmCreature attacker, dmActor target, dmAttackRecord record, bool bPayloadDeliveredLater, int iForcedDamage, dmWeapon weapon)
 		{
 			if (attacker == null || target == null || record == null)
@@ -444,10 +411,7 @@ namespace DungeonMans
 
 		#region --- DAMAGE AND HEALING ---
 
-		/// <summary>
-		/// Heals through GiveHealth (which adds the target's healing bonus) and shows the amount.
-		/// Returns the health actually gained.
-		/// </summary>
+		// GiveHealth adds the target's healing bonus.
 		public static int HealCreature(dmCreature target, int iAmount, dmCreature healer, bool bShowText = true)
 		{
 			if (target == null || iAmount <= 0)
@@ -462,9 +426,6 @@ namespace DungeonMans
 			return iHealed;
 		}
 
-		/// <summary>
-		/// Typeless damage that skips armor and the hit roll, with a floating number.
-		/// </summary>
 		public static int HarmCreature(dmCreature target, int iAmount, dmActor source)
 		{
 			if (target == null || iAmount <= 0)
@@ -475,10 +436,6 @@ namespace DungeonMans
 			return iTaken;
 		}
 
-		/// <summary>
-		/// Runs the proc's "dmproc_" script on dmSpecialPower with the attacker, defender, item and
-		/// record (scripts taking three arguments get no record). Returns what the script returns.
-		/// </summary>
 		public static bool FireProc(Proc proc, dmCreature attacker, dmCreature defender, dmWeapon weapon, dmAttackRecord record)
 		{
 			if (string.IsNullOrEmpty(proc.strScriptToRun))
@@ -497,10 +454,7 @@ namespace DungeonMans
 			return !(result is bool) || (bool)result;
 		}
 
-		/// <summary>
-		/// Percent of physical damage a hero's armor stops against an attacker of the given level: the
-		/// armor against armor plus 20 + 10 per attacker level, at most 80 percent.
-		/// </summary>
+		// Percent of physical damage the hero's armor stops.
 		public static int CalculateHeroDamageReductionBasedOnArmor(int iArmor, int iAttackerLevel)
 		{
 			if (iArmor <= 0)
@@ -510,10 +464,6 @@ namespace DungeonMans
 			return Math.Min(iReduction, 80);
 		}
 
-		/// <summary>
-		/// The light armor shield lashes back: every adjacent enemy takes random-element spell damage
-		/// and is knocked back a tile per ten points of the hit (at most three).
-		/// </summary>
 		public static void FireArmorFluxShieldReflectAttack(dmCreature defender, int iRollDamage)
 		{
 			if (defender == null || iRollDamage <= 0)
@@ -535,10 +485,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Damage of an unleashed weapon of this rank as a dice string; two-handed weapons hit harder,
-		/// bows and staves softer.
-		/// </summary>
 		public static string GenerateUnleashedDamageString(int iRank, ItemInformation itemInfo)
 		{
 			float fAverage = 150f + 25f * iRank + 2f * iRank * iRank;
@@ -558,10 +504,7 @@ namespace DungeonMans
 			return iDice + "d" + iSides + "+" + iFlat;
 		}
 
-		/// <summary>
-		/// The first melee or ranged attack of a monster past threat 15, built like the default
-		/// monster attacks: the top melee damage grows by 120 per unleashed rank, ranged does half.
-		/// </summary>
+		// The first attack of a monster past threat 15, built like the default monster attacks.
 		public static string UnleashMonsterDamage(int iUnleashedRank, bool bRanged)
 		{
 			int iHighest = 1050 + 120 * iUnleashedRank;
@@ -574,11 +517,6 @@ namespace DungeonMans
 			return "1d" + Math.Max(iLowest, 2) + "+" + iSides;
 		}
 
-		/// <summary>
-		/// Sets a monster's level and rebuilds its health, hit, defenses and attacks from the default
-		/// monster stats for that level. Health follows the monster's health scale and, when set, a
-		/// share of the hero's health.
-		/// </summary>
 		public static void AdjustMonsterStatsForLevel(dmMonster monster, int iLevel)
 		{
 			if (monster == null)
@@ -611,10 +549,6 @@ namespace DungeonMans
 			monster.DirtyBattleCache();
 		}
 
-		/// <summary>
-		/// The caster's debuffs go to the target and the target's buffs to the caster, keeping their
-		/// remaining time.
-		/// </summary>
 		public static void SwapBuffsAndDebuffs(dmCreature caster, dmCreature target)
 		{
 			if (caster == null || target == null || caster == target)
@@ -637,10 +571,6 @@ namespace DungeonMans
 			from.RemoveStatusEffect(effect);
 		}
 
-		/// <summary>
-		/// Every monster of this allegiance that still lives dies on its next update, credited to
-		/// itself.
-		/// </summary>
 		public static void RemoveAllMonstersOfThisAllegiance(string strAllegiance)
 		{
 			foreach (dmMonster monster in theGame.allUpdateActors.OfType<dmMonster>().ToList())
@@ -650,10 +580,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// A vanishing treasure explodes: everyone next to it loses the modifier's percent of their
-		/// maximum health.
-		/// </summary>
 		public static void ItemExplodeOnRemoval(LocValue location)
 		{
 			dmEmitter boom = theGame.SpawnEmitterFromArchetype("explosion_emitter");
@@ -671,9 +597,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// A fallen warlord's weapons are taken from its hands and tossed beside it.
-		/// </summary>
 		public static void DropWarlordWeapons(dmMonster warlord)
 		{
 			if (warlord == null)
@@ -697,10 +620,6 @@ namespace DungeonMans
 
 		#region --- MOVEMENT ---
 
-		/// <summary>
-		/// Pushes the victim straight away from the attacker by up to iDistance tiles and returns the
-		/// tile it lands on (its own tile when it does not move).
-		/// </summary>
 		public static WorldTile CreatureKnockback(dmActor attacker, dmCreature victim, int iDistance, float fSpeed)
 		{
 			if (victim == null)
@@ -713,9 +632,6 @@ namespace DungeonMans
 			return CombatKnockbackInDirection(attacker, victim, dir, iDistance, fSpeed);
 		}
 
-		/// <summary>
-		/// Knockback in a random direction, for when there is no direction away from the attacker.
-		/// </summary>
 		public static WorldTile RandomCreatureKnockback(dmActor attacker, ref dmCreature victim, int iDistance, float fSpeed)
 		{
 			if (victim == null)
@@ -754,13 +670,7 @@ namespace DungeonMans
 			return CreatureSpecialMovement(mover, destTile, fSpeed, game, moveType, bCheckPath, false, causeOfMovement, bThroughCreatures);
 		}
 
-		/// <summary>
-		/// Moves an actor by dash, jump or knockback: the actor is carried by a particle that flies to
-		/// the destination at fSpeed tiles per second and sets it down there; the game waits for it.
-		/// With bCheckPath the move stops at the last tile it can reach (jumps land on a clear tile
-		/// next to a blocked one); bDestinationMayBeOccupied lets it end on an occupied tile, as in a
-		/// swap. Teleports move at once. Returns the carrying particle, or null when nothing moved.
-		/// </summary>
+		// fSpeed is in tiles per second; the game waits for the carrying particle.
 		public static dmParticleEffect CreatureSpecialMovement(dmActor mover, WorldTile destTile, float fSpeed, dmGame game, SpecialMovementType moveType, bool bCheckPath, bool bDestinationMayBeOccupied, dmActor causeOfMovement, bool bThroughCreatures = false)
 		{
 			if (game == null)
@@ -851,12 +761,6 @@ namespace DungeonMans
 			return true;
 		}
 
-		/// <summary>
-		/// Walks up to iDistance whole tiles from the mover along vDirection. destination is the last
-		/// tile it can stand on, collision the tile that stopped it (invalid when nothing did).
-		/// Walls and blocking objects stop it when bStopAtTerrain; creatures stop it only when
-		/// bStopAtCreatures, otherwise it passes them but cannot end on them.
-		/// </summary>
 		public static void CalculateLineMovement(dmActor mover, Vector2 vDirection, int iDistance, out LocValue destination, out LocValue collision, bool bStopAtTerrain, bool bStopAtCreatures = false)
 		{
 			destination = mover.Location;
@@ -903,15 +807,8 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Traces a line from vStart (tile units, usually a tile centre) along the normalized vStep,
-		/// tile by tile, until it reaches destination, has crossed iMaxTiles tiles (-1 for no limit)
-		/// or is stopped. traceLocation is the last tile reached (for movement, the last tile it can
-		/// stand on), blockLocation the tile that stopped it. Sight blockers stop it when
-		/// bStopAtSightBlockers; walls, clipped tiles and blocking actors stop it when
-		/// bStopAtMovementBlockers, except jumpable walls when bCanJumpOver (and not
-		/// bStopAtJumpables), and creatures when bThroughCreatures.
-		/// </summary>
+		// vStart is in tile units. traceLocation ends as the last tile one can stand on, blockLocation
+		// as the tile that stopped the trace.
 		public static void GetTilesInLineForLOSAndMovement(Vector2 vStart, Vector2 vStep, int iMaxTiles, ref Vector2 blockLocation, ref Vector2 traceLocation,
 			bool bStopAtJumpables, bool bStopAtSightBlockers, bool bStopAtMovementBlockers, bool bCanJumpOver, bool bCrushBreakables, bool bThroughCreatures, LocValue destination)
 		{
@@ -980,12 +877,7 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// A random open tile around centerLocation for something thrown or jumping from fromTile:
-		/// offsets are rolled with strOffsetDice ("AxB" rolls A for x and B for y) and the tile must be
-		/// at least iMinDistance from the centre. Falls back to a clear tile next to the centre, then
-		/// to fromTile.
-		/// </summary>
+		// "AxB" offset dice roll A for x and B for y.
 		public static WorldTile FindJumpOrTossDestination(wgWorldData level, WorldTile fromTile, LocValue centerLocation, int iMinDistance, string strOffsetDice = "1d5-3")
 		{
 			if (level == null)
@@ -1010,11 +902,7 @@ namespace DungeonMans
 			return fromTile;
 		}
 
-		/// <summary>
-		/// Tiles within iRange of the escaper that take it farther from the target (and out of the
-		/// target's sight when bMustBeOutOfTargetLOS). bestTile gets the farthest such tile, sight or
-		/// not, so callers have a fallback.
-		/// </summary>
+		// bestTile gets the farthest tile, in sight or not, so callers have a fallback.
 		public static List<WorldTile> GetTilesForEscapingFromTarget(dmCreature escaper, int iRange, dmCreature target, ref WorldTile bestTile, List<WorldTile> excludedTiles = null, bool bMustBeOutOfTargetLOS = false)
 		{
 			List<WorldTile> escapeTiles = new List<WorldTile>();
@@ -1053,9 +941,6 @@ namespace DungeonMans
 			return escapeTiles;
 		}
 
-		/// <summary>
-		/// First wall (or the map edge) met walking from start in the given direction.
-		/// </summary>
 		public static LocValue FindWallInDirection(LocValue start, CompassDirection direction, dmGame game)
 		{
 			wgWorldData level = (game ?? theGame).theCurrentLevel;
@@ -1074,10 +959,6 @@ namespace DungeonMans
 			return current;
 		}
 
-		/// <summary>
-		/// Bonks any blocking creature that shares the hero's tile onto a clear neighbouring tile.
-		/// Returns true when one was moved.
-		/// </summary>
 		public static bool CleanCreatureStackingOnPlayer(dmHero hero, wgWorldData level)
 		{
 			if (hero == null || level == null || hero.objectConsumingMe != null)
@@ -1118,10 +999,6 @@ namespace DungeonMans
 			return GetAllActorsOfTypeInRange<dmCreature>(center, iRange, false);
 		}
 
-		/// <summary>
-		/// Every actor of type T within iRange tiles (square range) of center, each once, those being
-		/// removed left out; with bRequireLOS only those the centre can see.
-		/// </summary>
 		public static List<T> GetAllActorsOfTypeInRange<T>(LocValue center, int iRange, bool bRequireLOS = false, wgWorldData level = null) where T : dmActor
 		{
 			List<T> found = new List<T>();
@@ -1158,10 +1035,6 @@ namespace DungeonMans
 			return found;
 		}
 
-		/// <summary>
-		/// The nearest living enemy of the seeker it can see within range; invisible ones are skipped
-		/// when bIgnoreInvisible.
-		/// </summary>
 		public static dmCreature GetClosestEnemyInLOSAndRange(dmCreature seeker, int iRange, bool bIgnoreInvisible)
 		{
 			if (seeker == null)
@@ -1186,10 +1059,6 @@ namespace DungeonMans
 			return closest;
 		}
 
-		/// <summary>
-		/// Living enemies of the attacker seen from center within range, nearest first. iScore adds up
-		/// their levels and centroid is their average tile (center when there are none).
-		/// </summary>
 		public static List<dmCreature> GetEnemiesInLosAndRangeWithScoreAndCentroid(dmCreature attacker, LocValue center, int iRange, out int iScore, out LocValue centroid)
 		{
 			iScore = 0;
@@ -1218,10 +1087,6 @@ namespace DungeonMans
 			return enemies;
 		}
 
-		/// <summary>
-		/// The nearest friend of the healer (the healer included) within range and sight that is
-		/// missing health.
-		/// </summary>
 		public static dmCreature FindNearestAllyWhoNeedsHealing(dmCreature healer, int iRange)
 		{
 			if (healer == null)
@@ -1244,10 +1109,6 @@ namespace DungeonMans
 			return nearest;
 		}
 
-		/// <summary>
-		/// Casts a ray from the caster toward the target and returns it when the target's tile is on
-		/// it, adding the ray's tiles to hitTiles; null when the target cannot be hit.
-		/// </summary>
 		public static dmRay GetRayThatHitsSpecificTarget(dmCreature caster, dmActor target, int iLength, int iBounces, bool bOnlyStopForWalls, ref List<int> hitTiles)
 		{
 			if (caster == null || target == null)
@@ -1269,11 +1130,6 @@ namespace DungeonMans
 
 		#region --- EFFECTS ---
 
-		/// <summary>
-		/// Throws a telekinetic object (its sprite) from vStart at the victim. The hit is a spell attack
-		/// of the thrower's level plus a fifth of its magic score, delivered when the object lands; a
-		/// thrown item drops where it lands.
-		/// </summary>
 		public static void TKFunction_ThrowObjectAtTarget(dmSprite sprite, dmActor victim, dmCreature thrower, Vector2 vStart, dmItem item)
 		{
 			if (victim == null || thrower == null)
@@ -1311,9 +1167,7 @@ namespace DungeonMans
 			thrown.AddPayloadToDeliver(record);
 		}
 
-		/// <summary>
-		/// A jagged bolt of beams from vFrom to vTo (tile units) lasting fLifetime seconds.
-		/// </summary>
+		// Tile units; fLifetime in seconds.
 		public static void CreateLightningBolt(Vector2 vFrom, Vector2 vTo, float fLifetime, Color color)
 		{
 			Vector2 vPath = vTo - vFrom;
@@ -1334,9 +1188,7 @@ namespace DungeonMans
 			theGame.camShakeTime += 200.0;
 		}
 
-		/// <summary>
-		/// Visual punch of a battle cry at a location (the cry itself is MakeBattleCry).
-		/// </summary>
+		// The cry itself is MakeBattleCry.
 		public static void PlayShoutEffect(Vector2 vLocation)
 		{
 			dmEmitter shout = theGame.SpawnEmitterFromArchetype("power_up_emitter");
@@ -1358,17 +1210,11 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// A percentile check: succeeds when 1d100 rolls at or under the skill.
-		/// </summary>
 		public static bool RollSkillCheck(dmHero hero, int iSkill, dmGame game)
 		{
 			return hero != null && RollDice("1d100") <= iSkill;
 		}
 
-		/// <summary>
-		/// True when the actor's archetype starts with one of the comma-separated genocided prefixes.
-		/// </summary>
 		public static bool ShouldGenocide(dmActor actor, string strGenocide)
 		{
 			if (actor == null || string.IsNullOrEmpty(strGenocide) || string.IsNullOrEmpty(actor.ArchetypeName))
@@ -1382,9 +1228,7 @@ namespace DungeonMans
 			return false;
 		}
 
-		/// <summary>
-		/// Adds an archetype prefix to the hero's genocide list, so such actors spawn dead from now on.
-		/// </summary>
+		// Actors with these prefixes spawn dead from now on.
 		public static void SetGenocideString(string strPrefix)
 		{
 			dmHero hero = theGame.dungeonMans;
@@ -1401,9 +1245,6 @@ namespace DungeonMans
 
 		#region --- DAMAGE STRINGS ---
 
-		/// <summary>
-		/// Reads a damage type name as written in the data ("fire", "melee", "dark", "any" ...).
-		/// </summary>
 		public static DamageTypes ParseStringForDamageType(string strType)
 		{
 			if (string.IsNullOrEmpty(strType))
@@ -1437,17 +1278,11 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Coloured word for a damage type, e.g. "^1fire^7".
-		/// </summary>
 		public static string GetFriendlyNameForDamageType(DamageTypes damageType)
 		{
 			return CombatColorForDamageType(damageType) + CombatNameForDamageType(damageType) + "^7";
 		}
 
-		/// <summary>
-		/// Amount and type in the type's colour, e.g. "^112 fire^7"; untyped damage is just the number.
-		/// </summary>
 		public static string CreateDamageString(DamageData damage)
 		{
 			if (damage == null)
@@ -1457,9 +1292,7 @@ namespace DungeonMans
 			return CombatColorForDamageType(damage.typeOfDamage) + damage.iAmountOfDamage + " " + CombatNameForDamageType(damage.typeOfDamage) + "^7";
 		}
 
-		/// <summary>
-		/// A rough health word for creatures whose numbers are not known yet.
-		/// </summary>
+		// For creatures whose numbers are not known yet.
 		public static string GetColoredStringBasedOnCreatureHealth(float fHealthRatio)
 		{
 			if (fHealthRatio >= 1f)
@@ -1473,9 +1306,7 @@ namespace DungeonMans
 			return "Health: ^1Near Death^7";
 		}
 
-		/// <summary>
-		/// Colours a name by how far its level is above (red) or below (grey) the hero's.
-		/// </summary>
+		// iThreatDelta: levels above (red) or below (grey) the hero's.
 		public static string ConvertStringToColoredThreatString(string strText, int iThreatDelta)
 		{
 			string strColor;
@@ -1535,11 +1366,7 @@ namespace DungeonMans
 
 		#region --- COMBAT HELPERS ---
 
-		/// <summary>
-		/// Runs "dmscript_" combat scripts on dmSpecialPower with the attacker, the defender and the
-		/// damage list (or the record, for scripts that take one). Returns false when any script
-		/// answers false, meaning the damage does not land.
-		/// </summary>
+		// A script answering false means the damage does not land.
 		private static bool CombatRunScripts(List<string> scripts, dmCreature attacker, dmCreature defender, List<DamageData> damages, dmAttackRecord record)
 		{
 			bool bDamageApplies = true;
@@ -1583,10 +1410,6 @@ namespace DungeonMans
 				attacker.bFacingRight = false;
 		}
 
-		/// <summary>
-		/// The swing or punch effect on the defender: the creature's own attack particle, else the
-		/// weapon's (a punch for fists).
-		/// </summary>
 		private static void CombatSpawnMeleeVisual(dmCreature attacker, dmActor defender, dmWeapon weapon)
 		{
 			string strEffect = attacker.strBasicAttackParticle;
@@ -1611,10 +1434,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// The projectile of one shot, from the attacker to the defender, launched iShot * 0.15
-		/// seconds late; null when the attacker shoots itself or no particle exists.
-		/// </summary>
 		private static dmParticleEffect CombatSpawnRangedParticle(dmCreature attacker, dmActor defender, dmWeapon weapon, int iShot)
 		{
 			if (attacker == defender)
