@@ -10,19 +10,11 @@ using System.Linq;
 
 namespace DungeonMans
 {
-	/// <summary>
-	/// World helpers: loot tossing, encounters, traps and hazards placed in areas, item generation
-	/// from tables, gibs, banners, lookups by id or tag, coins, portals, tile changes, the Halloween
-	/// event, death records, inventory sorting and item type strings.
-	/// </summary>
 	public static partial class dmUtilities
 	{
 		#region --- LOOT TOSSING ---
 
-		/// <summary>
-		/// Throws the item in an arc from one tile to another. The treasure pile appears when it
-		/// lands (a hero standing there picks it up). A live toss holds the game until it lands.
-		/// </summary>
+		// The treasure pile appears where it lands; a live toss holds the game until then.
 		public static void TossLoot(LocValue from, LocValue to, dmItem item, bool bLiveToss = true)
 		{
 			if (item == null)
@@ -33,10 +25,6 @@ namespace DungeonMans
 			toss.spawnItemOnEnd = item;
 		}
 
-		/// <summary>
-		/// Throws a sprite in an arc and spawns an actor of the archetype where it lands; with no
-		/// archetype the throw is only for show.
-		/// </summary>
 		public static void TossSpriteToSpawnActor(LocValue from, LocValue to, string strArchetype, string strSpriteName, float fDelay = 0f)
 		{
 			dmParticleEffect toss = LaunchTossParticle(theGame.theRenderer.GetSpriteByName(strSpriteName), from, to, false);
@@ -62,10 +50,7 @@ namespace DungeonMans
 			return toss;
 		}
 
-		/// <summary>
-		/// The point on a parabola from start to end at this time of the flight, lifted by up to a
-		/// quarter of fTossHeight at the middle, with the direction of travel at that point.
-		/// </summary>
+		// The arc rises by a quarter of fTossHeight at the middle; vIconFaceDir is the direction of travel.
 		public static Vector2 GetWorldDrawLocForTossedObject(Vector2 vStart, Vector2 vEnd, float fLifespan, float fMaxLifespan, float fTossHeight, out Vector2 vIconFaceDir)
 		{
 			float t = (fMaxLifespan > 0f) ? MathHelper.Clamp(fLifespan / fMaxLifespan, 0f, 1f) : 1f;
@@ -81,11 +66,6 @@ namespace DungeonMans
 			return vLoc;
 		}
 
-		/// <summary>
-		/// A random tile close to the origin that loot can land on: open, reachable in line of
-		/// sight and free of other loot, then any such tile that already has loot; the origin tile
-		/// when nothing nearby qualifies.
-		/// </summary>
 		public static WorldTile GetSuitableNearbyTileForLootToss(LocValue origin)
 		{
 			for (int iPass = 0; iPass < 2; iPass++)
@@ -107,11 +87,6 @@ namespace DungeonMans
 			return theGame.theCurrentLevel.GetTile(origin);
 		}
 
-		/// <summary>
-		/// Returns the tile at x,y if loot thrown from the origin can land there, else null: an
-		/// open floor tile without walls, doors, gateways or blocking objects (creatures may stand
-		/// there).
-		/// </summary>
 		public static WorldTile IsThisLocationGoodForLootTossing(int x, int y, LocValue origin, bool bAllowOriginTile, bool bAllowTilesWithLoot, bool bIgnoreLineOfSight)
 		{
 			wgWorldData level = theGame.theCurrentLevel;
@@ -152,10 +127,6 @@ namespace DungeonMans
 
 		#region --- ENCOUNTERS, TRAPS, HAZARDS ---
 
-		/// <summary>
-		/// The encounter archetype for this floor: from the adventure map's replacement table on a
-		/// modded dungeon, else from the floor's encounter table at its threat plus the bonus.
-		/// </summary>
 		public static string GetEncounterForThisFloor(dmDungeonLevel level, int iThreatBonus, bool bIgnoreAdventureMapEncounters)
 		{
 			return PickEncounter(level, level.dunData.strEncounterTable, level.DetermineThreatFromLocation(0, 0) + iThreatBonus, bIgnoreAdventureMapEncounters);
@@ -172,8 +143,7 @@ namespace DungeonMans
 				}
 			}
 
-			// A master table is indexed by threat and names a table of encounters, which is
-			// rolled; the rolling goes on while the result still names a table.
+			// A master table names, by threat, a table to roll; rolling goes on while the result names a table.
 			string strResult = strEncounterTable;
 			dmTable table;
 			for (int i = 0; i < 8 && strResult != null && allTables.TryGetValue(strResult, out table); i++)
@@ -183,10 +153,6 @@ namespace DungeonMans
 			return strResult;
 		}
 
-		/// <summary>
-		/// Rolls an encounter from the table at the threat of the threat location (the centre by
-		/// default) and places it on free tiles within the ranges around the centre tile.
-		/// </summary>
 		public static List<dmCreature> PlaceEncounterInArea(string strEncounterTable, WorldTile centerTile, int iXRange, int iYRange, dmDungeonLevel level, LocValue? threatLocation = null, int iForcedLevel = -1)
 		{
 			LocValue threatLoc = threatLocation ?? centerTile.Location;
@@ -194,11 +160,6 @@ namespace DungeonMans
 			return PlaceSpecifcEncounterInArea(strEncounter, centerTile, iXRange, iYRange, level, threatLoc, iForcedLevel);
 		}
 
-		/// <summary>
-		/// Spawns every monster of the named encounter (its quantity rolled) on free tiles up to
-		/// the ranges away from the centre tile, scaled to the threat of the threat location, or
-		/// to the forced level when one is given.
-		/// </summary>
 		public static List<dmCreature> PlaceSpecifcEncounterInArea(string strEncounter, WorldTile centerTile, int iXRange, int iYRange, dmDungeonLevel level, LocValue? threatLocation = null, int iForcedLevel = -1)
 		{
 			List<dmCreature> placed = new List<dmCreature>();
@@ -237,10 +198,6 @@ namespace DungeonMans
 			return placed;
 		}
 
-		/// <summary>
-		/// Places one encounter (the given one, or one for this floor) on free spaces of the room,
-		/// totally empty ones when asked.
-		/// </summary>
 		public static void PlaceEncounterInThisRoom(dmDungeonRoom room, dmDungeonLevel level, GazetteerDungeonEntry gde, string strEncounter = null, bool bEmptySpaceOnly = false)
 		{
 			if (string.IsNullOrEmpty(strEncounter))
@@ -270,10 +227,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Monsters get the dungeon entry's perks and are scaled to the threat, or to the forced
-		/// level.
-		/// </summary>
 		private static dmCreature SpawnEncounterCreature(string strMonster, WorldTile tile, dmDungeonLevel level, GazetteerDungeonEntry gde, int iThreat, int iForcedLevel)
 		{
 			dmCreature creature = theGame.SpawnActorFromArchetype(strMonster) as dmCreature;
@@ -303,10 +256,6 @@ namespace DungeonMans
 			return creature;
 		}
 
-		/// <summary>
-		/// Rolls one trap on the table ("none" is no trap) and sets it on an empty space of the
-		/// room.
-		/// </summary>
 		public static void PlaceTrapsInThisRoom(string strTrapTable, ref dmDungeonRoom room, dmGame game, ref dmDungeonLevel level)
 		{
 			string strTrap = RollTrap(strTrapTable);
@@ -320,10 +269,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Rolls one trap on the table ("none" is no trap) and sets it on an empty open tile of
-		/// the hall.
-		/// </summary>
 		public static void PlaceTrapsInThisHall(string strTrapTable, dmDungeonHall hall, dmGame game, ref dmDungeonLevel level)
 		{
 			string strTrap = RollTrap(strTrapTable);
@@ -356,11 +301,6 @@ namespace DungeonMans
 			return (string.IsNullOrEmpty(strTrap) || strTrap == "none") ? null : strTrap;
 		}
 
-		/// <summary>
-		/// Puts a hazard of the archetype on each tile, credited to the caster and carrying the
-		/// damage string; a lifetime above zero overrides the archetype's. The emitter, if any,
-		/// plays at the centre.
-		/// </summary>
 		public static void PlaceElementalHazardInArea(LocValue center, List<WorldTile> tiles, string strDamage, dmCreature caster, int iLifetime, string strEmitter, string strHazardArchetype)
 		{
 			foreach (WorldTile tile in tiles)
@@ -393,12 +333,8 @@ namespace DungeonMans
 
 		#region --- ITEM GENERATION ---
 
-		/// <summary>
-		/// A master table names, by threat, the treasure table to roll. The item is laid on the
-		/// tile as a treasure pile when one is given. Items of an adventure-map dungeon get its
-		/// enchantments. The source actor and tile only say where the loot comes from; the threat
-		/// is passed in, so they change nothing here.
-		/// </summary>
+		// A master table names, by threat, the treasure table to roll. sourceActor and sourceTile
+		// go unused: the threat is passed in.
 		public static dmItem GenerateItemFromMasterTable(string strMasterTable, int iThreatLevel, WorldTile placeOnTile, dmActor sourceActor, WorldTile sourceTile, dmDungeonLevel level, GazetteerDungeonEntry gde = null)
 		{
 			dmTable master;
@@ -425,10 +361,6 @@ namespace DungeonMans
 			return item;
 		}
 
-		/// <summary>
-		/// Rolls an item on the treasure table (null if there is no such treasure table); items of
-		/// an adventure-map dungeon get its enchantments.
-		/// </summary>
 		public static dmItem GenerateItemFromSpecificTable(string strTable, int iThreatLevel, GazetteerDungeonEntry gde = null)
 		{
 			dmTable table;
@@ -443,9 +375,6 @@ namespace DungeonMans
 			return item;
 		}
 
-		/// <summary>
-		/// Takes back an item that was made but will not be used.
-		/// </summary>
 		public static void AbortItemCreation(dmItem item)
 		{
 			if (item != null)
@@ -454,9 +383,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// A hammer carrying the unlocked armory enchant, with a bonus of the hammer's tier.
-		/// </summary>
 		public static dmItem GenerateSpecificUpgradeHammer(HammerUnlockData hud)
 		{
 			dmUpgradeHammer hammer = theGame.SpawnItemFromArchetype(kUpgradeHammerArchetype) as dmUpgradeHammer;
@@ -467,10 +393,6 @@ namespace DungeonMans
 			return hammer;
 		}
 
-		/// <summary>
-		/// A hammer of a random kind with a random enchant for this level, or null if no hammer
-		/// can be made.
-		/// </summary>
 		public static dmItem GenerateUpgradeHammerIfPossible(int iLevel)
 		{
 			dmUpgradeHammer hammer = theGame.SpawnItemFromArchetype(kUpgradeHammerArchetype) as dmUpgradeHammer;
@@ -483,9 +405,6 @@ namespace DungeonMans
 
 		private const string kUpgradeHammerArchetype = "upgrade_hammer";
 
-		/// <summary>
-		/// A glorious (unleashed) healing potion of the current floor's unleashed rank, at least 1.
-		/// </summary>
 		public static dmItem GenerateGloriousHealingPotion()
 		{
 			int iThreat, iUnleashedRank;
@@ -499,9 +418,6 @@ namespace DungeonMans
 			return potion;
 		}
 
-		/// <summary>
-		/// A plain ring given stats, name, sprite and a prefix for the threat.
-		/// </summary>
 		public static dmItem GenerateGenericRing(int iThreatLevel)
 		{
 			dmRing ring = theGame.SpawnItemFromArchetype("base_ring") as dmRing;
@@ -522,9 +438,6 @@ namespace DungeonMans
 			to.strDisguiseSpriteIdleAnim = from.strDisguiseSpriteIdleAnim;
 		}
 
-		/// <summary>
-		/// The front of one item name joined to the last word of another.
-		/// </summary>
 		public static string GetFakeItemName()
 		{
 			List<dmItem> named = theGame.itemArchetypes.FindAll(i => !string.IsNullOrEmpty(i.Name));
@@ -547,10 +460,6 @@ namespace DungeonMans
 			return WalkMarkovChain(allItemDescriptionsAsMarkovDictionary);
 		}
 
-		/// <summary>
-		/// Walks the word chain from its start (the "" key, which holds every text's first word)
-		/// along random followers until a word ends a sentence or the chain runs out.
-		/// </summary>
 		private static string WalkMarkovChain(Dictionary<string, List<string>> chain)
 		{
 			StringBuilder sb = new StringBuilder();
@@ -576,10 +485,6 @@ namespace DungeonMans
 
 		#region --- GIBS, BANNERS ---
 
-		/// <summary>
-		/// Bounces that many pieces of debris out of the spot, along the push direction with some
-		/// spread and up into the air.
-		/// </summary>
 		public static void SpawnGibs(string strGibArchetype, Vector2 vOrigin, Vector2 vDirection, int iNumGibs)
 		{
 			if (string.IsNullOrEmpty(strGibArchetype) || theGame.theCurrentLevel == null)
@@ -603,10 +508,7 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Plants the banner hidden on the tile and drops it from above after half a second; on
-		/// landing the banner drop script makes the owner's banner active. Returns the drop.
-		/// </summary>
+		// On landing, the banner drop script makes the owner's banner active.
 		public static dmParticleEffect SpawnBannermansBanner(string strBannerArchetype, LocValue location, wgWorldData level, dmActor owner, out dmBattleBanner banner, string strSpriteOverride = null)
 		{
 			banner = theGame.SpawnActorFromArchetype(strBannerArchetype) as dmBattleBanner;
@@ -683,9 +585,6 @@ namespace DungeonMans
 			return null;
 		}
 
-		/// <summary>
-		/// The hero's item with this id, else any item in the game with it.
-		/// </summary>
 		public static dmItem GetItemByID(int id)
 		{
 			dmItem found = (theGame.dungeonMans != null) ? theGame.dungeonMans.GetItemByID(id) : null;
@@ -701,10 +600,6 @@ namespace DungeonMans
 			return null;
 		}
 
-		/// <summary>
-		/// A coin pile for this much copper (100 to a silver, 10000 to a gold) showing the largest
-		/// coin and a pile size by how many of that coin, e.g. "silver_coins_medium".
-		/// </summary>
 		public static dmCoins CreateCoinActorForMoney(int iCoppers)
 		{
 			string strCoin = "copper";
@@ -726,9 +621,6 @@ namespace DungeonMans
 			return coins;
 		}
 
-		/// <summary>
-		/// The nearest coin pile at most that many tiles away, or null.
-		/// </summary>
 		public static dmCoins FindNearestCoinPile(LocValue center, int iRange)
 		{
 			dmCoins nearest = null;
@@ -748,9 +640,6 @@ namespace DungeonMans
 			return nearest;
 		}
 
-		/// <summary>
-		/// Opens a portal to the overworld on a clear tile next to the location.
-		/// </summary>
 		public static void MakePortalToOverworldNearLocation(LocValue location, dmDungeonLevel level)
 		{
 			if (level == null)
@@ -766,10 +655,6 @@ namespace DungeonMans
 			level.AddObjectToTile(portal, portalLoc.X, portalLoc.Y);
 		}
 
-		/// <summary>
-		/// Turns the tile into the terrain, keeping what stands on it, and rebuilds the drawing of
-		/// it and its neighbours.
-		/// </summary>
 		public static void ChangeTileDuringGameplay(LocValue location, TerrainType terrain)
 		{
 			wgWorldData level = theGame.theCurrentLevel;
@@ -794,10 +679,7 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Skips a trivial dungeon: it counts as cleared, and its loot (1d4 plus one item per
-		/// floor from its master treasure table at its threat) is tossed around the hero.
-		/// </summary>
+		// A trivial dungeon is skipped: it counts as cleared and its loot is tossed around the hero.
 		public static void AutoLootTrivialDungeon(GazetteerLocationEntry entry, wgWorldData level, LocValue heroLocation)
 		{
 			GazetteerDungeonEntry gde = entry as GazetteerDungeonEntry;
@@ -832,9 +714,7 @@ namespace DungeonMans
 
 		#region --- HALLOWEEN ---
 
-		/// <summary>
-		/// During Halloween a Headless Headsmans joins the champion, near it and at its level.
-		/// </summary>
+		// During Halloween a Headless Headsmans joins the champion.
 		public static void Halloween_AddHeadsmans(LocValue location, int iLevel)
 		{
 			dmHero hero = theGame.dungeonMans;
@@ -850,10 +730,6 @@ namespace DungeonMans
 			headsmans.ScaleMonsterToThreatLevel(iLevel, true);
 		}
 
-		/// <summary>
-		/// The riddle of the Halloween scroll: finish the rhyme. Which answer is right is set on
-		/// the dialog.
-		/// </summary>
 		public static dmDialogBox Halloween_BuildRiddle()
 		{
 			dmDialogBox riddle = new dmDialogBox();
@@ -877,10 +753,6 @@ namespace DungeonMans
 			return riddle;
 		}
 
-		/// <summary>
-		/// The wrong answer: lightning and explosions strike the hero, who loses up to a quarter
-		/// of [his] health but is never killed by it.
-		/// </summary>
 		public static void Halloween_PunishPlayerForWrongAnswer()
 		{
 			dmHero hero = theGame.dungeonMans;
@@ -902,10 +774,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Opens the way to the Horseless Hollow next to the hero on the overworld, as a gateway
-		/// with its own gazetteer entry.
-		/// </summary>
 		public static void Halloween_SpawnOverworldGateway(LocValue location)
 		{
 			const string strAreaArchetype = "headsmans_boss_area";
@@ -936,9 +804,6 @@ namespace DungeonMans
 
 		#region --- RECORDS, LOOK AT, SORTING, ITEM INFO ---
 
-		/// <summary>
-		/// The memorial record of the hero: where [he] fell and to whom.
-		/// </summary>
 		public static RIP_Data GenerateRIPData(dmHero victim, dmActor killer = null)
 		{
 			string strLocation = (theGame.theCurrentLevel != null) ? theGame.theCurrentLevel.GetAreaStringForTitleBar() : "";
@@ -955,9 +820,6 @@ namespace DungeonMans
 			return rip;
 		}
 
-		/// <summary>
-		/// Tells an actor once when the mouse comes to rest on it.
-		/// </summary>
 		public static void OnLookatThisActor(dmActor actor)
 		{
 			if (actor == lastLookedAtActor)
@@ -970,19 +832,13 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Only the members the game names: the slots of equippedItems, which share their index
-		/// with ESlot.
-		/// </summary>
+		// Only the members the game names; each shares its value with ESlot.
 		public enum EquipSlots
 		{
 			chest = (int)ESlot.ES_Chest,
 			mainHand = (int)ESlot.ES_RightHand
 		}
 
-		/// <summary>
-		/// By sorting score (item category plus the def's sortscore), then by name.
-		/// </summary>
 		public static Int32 SortInventoryItems(dmInventoryListItemHolder x, dmInventoryListItemHolder y)
 		{
 			if (x.myItem == null || y.myItem == null)
@@ -994,9 +850,7 @@ namespace DungeonMans
 			return String.Compare(x.myItem.Name, y.myItem.Name);
 		}
 
-		/// <summary>
-		/// Locked items, which can't be sold, go last; otherwise as the inventory.
-		/// </summary>
+		// Locked items can't be sold, so they go last.
 		public static Int32 SortPlayerItemsForSale(dmInventoryListItemHolder x, dmInventoryListItemHolder y)
 		{
 			if (x.bIsLocked != y.bIsLocked)
@@ -1005,10 +859,6 @@ namespace DungeonMans
 			return SortInventoryItems(x, y);
 		}
 
-		/// <summary>
-		/// Items sort by category in steps of 1000: weapons, shields, body armor, helms, shoulders,
-		/// gloves, pants, boots, cloaks, rings, other trinkets, other gear, consumables, the rest.
-		/// </summary>
 		public static int GetItemCategorySortScore(dmItem item)
 		{
 			if (item is dmWeapon) return 1000;
@@ -1027,9 +877,6 @@ namespace DungeonMans
 			return 14000;
 		}
 
-		/// <summary>
-		/// The flag named in a def, e.g. "INFO_SWORD"; 0 for an unknown name.
-		/// </summary>
 		public static ItemInformation GetItemInfoFromString(string strInfo)
 		{
 			ItemInformation info;
@@ -1061,9 +908,6 @@ namespace DungeonMans
 			new KeyValuePair<ItemInformation, string>(ItemInformation.II_BLOCKMAGIC, "Magic Blocking")
 		};
 
-		/// <summary>
-		/// The names of the set flags, e.g. "Melee, 1H, Sword".
-		/// </summary>
 		public static string GetItemInfoStringFromEnum(ulong flags)
 		{
 			List<string> names = new List<string>();
