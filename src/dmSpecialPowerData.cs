@@ -6,10 +6,7 @@ using Microsoft.Xna.Framework;
 
 namespace DungeonMans
 {
-    /// <summary>
-    /// Who a power may affect ("powershouldtarget" in the def). Unset means enemies only; the
-    /// other names for that setting are the same value.
-    /// </summary>
+    // "powershouldtarget" in the def; unset means enemies only.
     public enum PowerFriendlyFireType
     {
         no_friendly_fire,
@@ -20,11 +17,8 @@ namespace DungeonMans
         only_target_foes = no_friendly_fire
     }
 
-    /// <summary>
-    /// Bits of tileTargetFlags, set by name with "targettile" keys. 1: the tile must be free,
-    /// 2: the hero must know the tile, 4: with no target actor the tile must hold something,
-    /// 8: the tile must be a valid hop destination (turns on target hopping).
-    /// </summary>
+    // Set by name with "targettile" keys. ensure_occupied counts only with no target actor;
+    // ensure_hopDestination turns on target hopping.
     [Flags]
     public enum PowerTargetingRequirements
     {
@@ -35,20 +29,14 @@ namespace DungeonMans
         ensure_hopDestination = 8
     }
 
-    /// <summary>
-    /// Weapon flags that have no name in ItemInformation; 4096 is the dual-wield bit.
-    /// </summary>
+    // Weapon flags that have no name in ItemInformation.
     [Flags]
     public enum dmItemSubType : ulong
     {
         WPN_DUAL = 4096
     }
 
-    /// <summary>
-    /// A ground wave sent by the wing commander. Each DoUpdate moves it one tile along
-    /// moveDirection, plays the explosion there and hurts every creature on the tile. It stops at
-    /// the map edge, or at a wall unless it destroys walls.
-    /// </summary>
+    // A ground wave sent by the wing commander, one tile per DoUpdate.
     public class WingCommanderShockwave
     {
         public LocValue location;
@@ -283,10 +271,6 @@ namespace DungeonMans
 
         #region Script helpers
 
-        /// <summary>
-        /// Fills in the game, the current dungeon level and the invoker as a creature. The game is
-        /// always set; false means there is no dungeon level or the invoker is no creature.
-        /// </summary>
         public bool GetGameLevelAndCaster(out dmGame theGame, out dmDungeonLevel theLevel, out dmCreature caster, dmActor invoker)
         {
             theGame = dmUtilities.theGame;
@@ -295,10 +279,6 @@ namespace DungeonMans
             return theGame != null && theLevel != null && caster != null;
         }
 
-        /// <summary>
-        /// As GetGameLevelAndCaster, plus the tile at endLoc and the first creature on it. Every
-        /// piece found is filled in; false means any of them is missing.
-        /// </summary>
         public bool GetGameLevelCasterAndTarget(ref dmGame theGame, ref dmDungeonLevel theLevel, ref WorldTile targetTile, ref dmCreature caster, ref dmCreature target, dmActor invoker, LocValue endLoc)
         {
             bool bGotAll = GetGameLevelAndCaster(out theGame, out theLevel, out caster, invoker);
@@ -319,10 +299,6 @@ namespace DungeonMans
             return bGotAll && targetTile != null && target != null;
         }
 
-        /// <summary>
-        /// Plants this power's seed: the named power goes off at the location after the given
-        /// rounds, and tiles within the radius are marked dangerous until then.
-        /// </summary>
         public void PlantPowerAtLocation(dmActor planter, LocValue location, string strPowerToPlant, int iRoundsUntilExplode, int iDangerTileRadius)
         {
             if (planter == null || dmUtilities.theGame.theCurrentLevel == null)
@@ -336,11 +312,7 @@ namespace DungeonMans
 
         #region Use on an item
 
-        /// <summary>
-        /// Runs the power's item script on the item chosen from the list (null when the player
-        /// backed out): script(targetItem, user, invokingItem). An upgrade hammer with no script
-        /// applies its upgrade. The result is left in bScriptSucceeded.
-        /// </summary>
+        // targetItem is null when the player backed out of the list.
         public void ExecuteSpecialPowerOnItem(dmItem targetItem, dmHero user, dmItem invokingItem)
         {
             bScriptSucceeded = false;
@@ -356,10 +328,7 @@ namespace DungeonMans
             FinishPowerUsedOnItem(user);
         }
 
-        /// <summary>
-        /// Same for a power started by an actor in the world, such as the Stellar Anvil:
-        /// script(targetItem, user, invokingActor).
-        /// </summary>
+        // For a power started by an actor in the world, such as the Stellar Anvil.
         public void ExecuteSpecialPowerOnItem(dmItem targetItem, dmHero user, dmActor invokingActor)
         {
             bScriptSucceeded = false;
@@ -404,10 +373,7 @@ namespace DungeonMans
 
         #region Bird
 
-        /// <summary>
-        /// The battle pipes call the bird of the egg in the egg pocket into the world next to the
-        /// hero. A wounded bird stays in its egg until healed at the Academy.
-        /// </summary>
+        // The battle pipes. A wounded bird stays in its egg until healed at the Academy.
         public object dmscript_summon_pet_bird(dmActor invoker, LocValue startLoc, LocValue endLoc)
         {
             bScriptSucceeded = false;
@@ -456,10 +422,7 @@ namespace DungeonMans
             return true;
         }
 
-        /// <summary>
-        /// Bird food used on an egg picked from the list: the bird of that egg eats it, the bird
-        /// out in the world if it is, else the egg keeps what it ate. (egg, hero, food)
-        /// </summary>
+        // Bird food used on an egg picked from the list.
         public object dmscript_feed_bird(dmItem targetItem, dmHero user, dmItem invokingItem)
         {
             bScriptSucceeded = false;
@@ -496,9 +459,6 @@ namespace DungeonMans
             return null;
         }
 
-        /// <summary>
-        /// True while the hero's bird is not out in the world.
-        /// </summary>
         public static bool CheckBirdActuallyBanished()
         {
             dmHero hero = dmUtilities.theGame.dungeonMans;
@@ -509,10 +469,7 @@ namespace DungeonMans
             return hero.GetActivePet() == null;
         }
 
-        /// <summary>
-        /// Brings the banished bird back: the flag is cleared and, if it is not already out, the
-        /// bird is called to the hero. (returnee, killer) - both the hero when only syncing.
-        /// </summary>
+        // returnee and killer are both the hero when only syncing.
         public object dmscript_return_bird_from_hell(dmActor returnee, dmActor killer)
         {
             dmHero hero = dmUtilities.theGame.dungeonMans;
@@ -534,9 +491,6 @@ namespace DungeonMans
 
         #region Pay 2 Lose
 
-        /// <summary>
-        /// With hunger on, eating fills the tum to the brim and ends Mad Hungry.
-        /// </summary>
         public object dmscript_p2l_eat_food(dmActor invoker, LocValue startLoc, LocValue endLoc)
         {
             bScriptSucceeded = false;
@@ -562,10 +516,7 @@ namespace DungeonMans
             return true;
         }
 
-        /// <summary>
-        /// Custom difficulty "death thorns": the dying monster bursts, hurting every foe next to
-        /// it by its average attack damage.
-        /// </summary>
+        // Custom difficulty "death thorns".
         public object dmscript_p2l_monster_explode_on_death(dmActor invoker, LocValue startLoc, LocValue endLoc)
         {
             dmGame theGame;
@@ -608,10 +559,7 @@ namespace DungeonMans
 
         #region Monster scripts
 
-        /// <summary>
-        /// A retired hero who owes the hero a favour leaps from where they were placed to endLoc
-        /// and fights at the hero's side.
-        /// </summary>
+        // A retired hero who owes the hero a favour.
         public object dmscript_retired_adventurer_save_the_day(dmActor invoker, LocValue startLoc, LocValue endLoc)
         {
             bScriptSucceeded = false;
@@ -639,10 +587,7 @@ namespace DungeonMans
             return true;
         }
 
-        /// <summary>
-        /// The chemistress' fire flask bursts: fire hits every creature but the thrower around the
-        /// spot, and the 3x3 area burns for 3 rounds.
-        /// </summary>
+        // The chemistress' fire flask.
         public object dmscript_explode_punk_molotov(dmActor invoker, LocValue startLoc, LocValue endLoc)
         {
             dmGame theGame;
@@ -691,10 +636,7 @@ namespace DungeonMans
             return true;
         }
 
-        /// <summary>
-        /// The wing commander charges down the lane marked in storedTileIDs to endLoc; every
-        /// non-friend standing in the lane is hit as it passes. The lane is then cleared.
-        /// </summary>
+        // The lane was marked by CollectChargeTilesInStoredTileIDs.
         public object dmscript_wing_commander_charge_execute(dmActor invoker, LocValue startLoc, LocValue endLoc)
         {
             dmGame theGame;
@@ -757,10 +699,6 @@ namespace DungeonMans
             return true;
         }
 
-        /// <summary>
-        /// The boss gets back up: healed by the given fraction of max health, it roars and
-        /// throws every foe within 2 tiles 3 tiles back.
-        /// </summary>
         public static void HealCreatureAndYellAndKnockEveryoneback(dmCreature healMe, float fPercentOfMaxHealth)
         {
             if (healMe == null)
@@ -792,12 +730,6 @@ namespace DungeonMans
 
         const int kGhostHorseChargeLength = 6;
 
-        /// <summary>
-        /// Gathers the charge lane from the attacker through the defender, up to 6 tiles or the
-        /// first wall, into storedTileIDs; iStoredValues[0..1] get the lane's end. The attacker's
-        /// own tile is taken only if asked; stopping at creatures ends the lane on the first
-        /// tile holding one.
-        /// </summary>
         public void CollectChargeTilesInStoredTileIDs(dmCreature attacker, dmCreature defender, dmDungeonLevel theLevel, bool bIncludeAttackerTile, bool bStopAtFirstCreature)
         {
             storedTileIDs.Clear();
@@ -826,11 +758,6 @@ namespace DungeonMans
             iStoredValues[1] = endOfLane.Y;
         }
 
-        /// <summary>
-        /// Tramples everyone standing on the tiles in storedTileIDs with the given damage, one
-        /// tile after another fDelayPerTile seconds apart. Friends of the attacker are spared if
-        /// asked; the optional status effect goes on each victim.
-        /// </summary>
         public void HorseTrampleFunction(dmCreature attacker, dmDungeonLevel theLevel, bool bOnlyHitFoes, dmDamageModifier trampleDamage, dmStatusEffect effectOnHit, float fDelayPerTile)
         {
             dmGame theGame = dmUtilities.theGame;
@@ -863,10 +790,6 @@ namespace DungeonMans
             }
         }
 
-        /// <summary>
-        /// Three see-through horses with the given look gallop from the attacker to the end of
-        /// the lane.
-        /// </summary>
         public void SpawnTramplingGhostHorses(LocValue laneEnd, dmGame theGame, dmCreature attacker, dmSprite horseSprite)
         {
             float fDelay = 0f;
@@ -893,9 +816,6 @@ namespace DungeonMans
 
         #region Debug and item helpers
 
-        /// <summary>
-        /// A swarm of friendly bees bursts from the hero and lands around them.
-        /// </summary>
         public void SpawnBeesus(dmHero hero)
         {
             dmGame theGame = dmUtilities.theGame;
@@ -923,10 +843,6 @@ namespace DungeonMans
             }
         }
 
-        /// <summary>
-        /// A Summon Skelebro scroll of the given rank (1 to 3); below 0 the rank follows the
-        /// hero's level: under 6 is 1, under 11 is 2, else 3.
-        /// </summary>
         public static dmItem CreateSummonSkelebroScroll(dmHero hero, int iRank)
         {
             if (iRank < 0)
@@ -948,10 +864,6 @@ namespace DungeonMans
             return scroll;
         }
 
-        /// <summary>
-        /// The look of a stolen stat: the victim flashes red and shakes; after half a second the
-        /// thief, if any, glows with the power.
-        /// </summary>
         public static IEnumerator CoroutineStealStatFX(dmCreature victim, dmCreature thief)
         {
             dmGame theGame = dmUtilities.theGame;
