@@ -5,37 +5,11 @@ using Microsoft.Xna.Framework;
 
 namespace DungeonMans
 {
-	/// <summary>
-	/// A perk: a lasting bundle of modifiers on a creature. Perks come from "dmperk" defs and are
-	/// gained from masteries, classes, dungeon modifiers and scripts; magic modifiers on items and
-	/// status effects are perks too, so the battle cache sums them all the same way.
-	///
-	/// Def keys (case-insensitive; "list" keys may repeat, e.g. grantpower1, grantpower2):
-	///   name, description, charactersheetname, charactersheetdescription, flavor, benefits,
-	///   drawbacks, monsterlookinfo, powerondrag, passive, pickableatcreation, icon "x,y",
-	///   mastery, masteryrank, levelrequired, prerequisite* (perk archetype),
-	///   grantpower*, powermodifier*, proc_on_hit* / proc_on_take_damage* (as on items),
-	///   damagedealt*, damagetaken*, elementalresist*, damageperturn* (damage modifier strings
-	///   "types,dice,multiplier"), statuseffectonhit* "effect,percent", bonusmastery*
-	///   "mastery,points", monsterdamage* "knowledge,fraction", convertdamage* "from,to",
-	///   scriptvar* "name,value", proficiency* (item info), classfeature*,
-	///   stat_&lt;stat&gt; (e.g. stat_stremf), armor, armorpercent, dodge, dodgepercent, block,
-	///   blockpercent, parry, parrypercent, crit, critpercent, critdamage, spellpower, health,
-	///   healthpercent, moneydrop, staminaperturn, manaperturn, healthperturn, apperturn,
-	///   appercent, secondarymeleeattacks, secondaryrangedattacks, meleehit, rangedhit, spellhit,
-	///   defeatblock, defeatparry, defeatarmor, onhit_vamp_health, onhit_vamp_stam,
-	///   onhit_vamp_mana, onhit_gain_ire, onhit_gain_stam, onhit_gain_mana, onkill_restore_health,
-	///   onkill_restore_stam, onkill_restore_mana, resiststun, resistknockback, resourcegain,
-	///   manacost, staminacost, magicfind, healingbonus, xpbonus, sight, gadget,
-	///   elementalattackparticle, elementalattacktype, actionpriority, preventmovement,
-	///   preventaction, invisible, blind, glowingchamprank, var1, var2, var3, and the scripts
-	///   script_reacttoblockattack, script_reacttododgeattack, script_reacttoparryattack,
-	///   script_reacttosoakattack, script_reacttotakehit, script_killtarget,
-	///   script_reactforcedtomove, script_onuseconsumable, script_onkilled,
-	///   script_calculatedamagedealt, script_calculatedamagetaken, script_onendofturn,
-	///   script_evaluatetakeaction, script_evaluatetakehit, script_onequipthisitem,
-	///   script_onremovethisitem.
-	/// </summary>
+	// A lasting bundle of modifiers on a creature, from "dmperk" defs. Magic modifiers on items and
+	// status effects are perks too, so the battle cache sums them all the same way.
+	// List keys may repeat with a suffix (grantpower1, grantpower2). Damage modifiers are
+	// "types,dice,multiplier"; statuseffectonhit is "effect,percent", bonusmastery "mastery,points",
+	// monsterdamage "knowledge,fraction", convertdamage "from,to", scriptvar "name,value".
 	public class dmPerk : dmObject, ITooltippable
 	{
 		// Texts
@@ -371,10 +345,6 @@ namespace DungeonMans
 			base.BuildFromEntityDef(def);
 		}
 
-		/// <summary>
-		/// "stat_stremf 2" (or just "stremf 2") adds to that CharacterStat; the key is the stat's
-		/// name without its STAT_ prefix.
-		/// </summary>
 		bool ReadStatKey(string key, string value)
 		{
 			string shortKey = key.StartsWith("stat_") ? key.Substring(5) : key;
@@ -394,10 +364,7 @@ namespace DungeonMans
 			return false;
 		}
 
-		/// <summary>
-		/// Copies everything from the archetype. Lists, tables and damage modifiers are copied
-		/// rather than shared, so an instance can change its own without touching the archetype.
-		/// </summary>
+		// Lists, tables and damage modifiers are copied, not shared, so an instance can change its own.
 		public override void InitFromArchetype(dmObject _arc)
 		{
 			dmPerk arc = (dmPerk)_arc;
@@ -536,11 +503,7 @@ namespace DungeonMans
 
 		#region Combining
 
-		/// <summary>
-		/// Adds another perk's modifiers onto this one, as when an item's enchantments are shown
-		/// as one block: numbers add up, flags and conditions join, lists merge, and damage
-		/// modifiers of the same damage types are combined into one.
-		/// </summary>
+		// As when an item's enchantments are shown as one block.
 		public virtual void CombineWith(dmPerk otherPerk)
 		{
 			if (otherPerk == null)
@@ -688,10 +651,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// A modifier for the same damage types as one already held is folded into it; any other is
-		/// added as a copy.
-		/// </summary>
 		static void CombineModifiers(List<dmDamageModifier> into, List<dmDamageModifier> from)
 		{
 			foreach (dmDamageModifier other in from)
@@ -708,10 +667,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Two plain numbers are summed ("2" and "3" give "5"); anything else, such as dice, is
-		/// joined with '+' ("1d4" and "2" give "1d4+2").
-		/// </summary>
 		static string AddAmounts(string a, string b)
 		{
 			if (string.IsNullOrEmpty(b)) return a;
@@ -724,12 +679,7 @@ namespace DungeonMans
 			return a + "+" + b;
 		}
 
-		/// <summary>
-		/// Renown boons store their running totals as strings on the item; this sets the renown
-		/// modifier's values to those totals. Keys: monsterdamage_&lt;knowledge&gt;,
-		/// baseelementdamage_&lt;damage type&gt;, base_health, renown_magic_find,
-		/// renown_healing_bonus.
-		/// </summary>
+		// Renown boons keep their running totals as strings on the item.
 		public void UpdateDynamicPerkValuesBasedOnRenownStrings(Dictionary<string, string> renownVars)
 		{
 			if (renownVars == null)
@@ -787,10 +737,7 @@ namespace DungeonMans
 			iDefeatArmor += iDefeatArmorBonus;
 		}
 
-		/// <summary>
-		/// The damage left after this perk has had its say. A plain perk lets it all through;
-		/// status effects with a shield soak some of it.
-		/// </summary>
+		// A plain perk lets all the damage through; status effects with a shield soak some.
 		public virtual int AffectDamageTaken(DamageData dd, ref int iAbsorbed, ref int iReduced)
 		{
 			return dd.iAmountOfDamage;
@@ -830,10 +777,6 @@ namespace DungeonMans
 			return !bPreventAction;
 		}
 
-		/// <summary>
-		/// A perk can ask for a minimum level and for other perks already held. On failure the
-		/// reason is returned in strNotMet.
-		/// </summary>
 		public bool PrerequisitesMet(dmCreature challenger, ref string strNotMet)
 		{
 			strNotMet = "";
@@ -879,10 +822,6 @@ namespace DungeonMans
 			_strDescription = GetDescriptionString();
 		}
 
-		/// <summary>
-		/// One line per thing this perk changes, written into strData from index on; index ends
-		/// past the last line written.
-		/// </summary>
 		public void GetModifierStrings(ref string[] strData, ref int index)
 		{
 			for (int i = 0; i < statModifiers.Length; i++)
@@ -1063,10 +1002,7 @@ namespace DungeonMans
 			DamageTypes.DMG_BLEED, DamageTypes.DMG_RANDOMELEMENT };
 		static readonly string[] damageTypeNames = { "Melee", "Ranged", "Spell", "Fire", "Ice", "Poison", "Starlight", "Dark", "Bleed", "Random Element" };
 
-		/// <summary>
-		/// "Fire Ice " for a fire and ice flag; "" for typeless or no flag. Ends with a space when
-		/// not empty, so it reads as a prefix.
-		/// </summary>
+		// Ends with a space when not empty, so it reads as a prefix.
 		static string DamageTypeNames(DamageTypes flags)
 		{
 			string names = "";
@@ -1087,9 +1023,6 @@ namespace DungeonMans
 		dmSprite tooltipSprite;
 		bool bTooltipSpriteMade;
 
-		/// <summary>
-		/// The perk's icon from the power icon sheet, as the mastery panel draws it.
-		/// </summary>
 		public dmSprite GetTooltipSprite()
 		{
 			if (!bTooltipSpriteMade)
@@ -1121,17 +1054,12 @@ namespace DungeonMans
 			return strPerkFlavor;
 		}
 
-		/// <summary>
-		/// A perk's tooltip shows the perk itself, not a power.
-		/// </summary>
+		// A perk's tooltip shows the perk itself, not a power.
 		public dmSpecialPower GetSpecialPowerFromData()
 		{
 			return null;
 		}
 
-		/// <summary>
-		/// Why the hero can't take this perk yet, or "" when they can.
-		/// </summary>
 		public string GetErrorStringForUseByHero()
 		{
 			string strNotMet = "";
