@@ -4,17 +4,12 @@ using Microsoft.Xna.Framework;
 
 namespace DungeonMans
 {
-    /// <summary>
-    /// The short scripted sequences run by UpdateSongAndDance, each driven by dSongAndDanceTimer in
-    /// seconds. Every one sets itself up on its first frame and clears its state when it ends.
-    /// </summary>
+    // Scripted sequences run by UpdateSongAndDance; dSongAndDanceTimer counts seconds.
     public partial class dmGame : Microsoft.Xna.Framework.Game
     {
         private bool bHighlightSongAndDanceStarted = false;
 
-        /// <summary>
-        /// Ends the current sequence; a level-up or death held back while it ran starts next.
-        /// </summary>
+        // A level-up or death held back while a sequence ran starts next.
         private void FinishSongAndDance()
         {
             bSongAndDanceMode = false;
@@ -26,16 +21,9 @@ namespace DungeonMans
             }
         }
 
-        /// <summary>
-        /// Credits: the lines of the "credits" table scroll up from the bottom of a dark screen,
-        /// one every 0.6 s. From the title screen only the credits part is shown (the lines from
-        /// sad_start_marker_only_credits on); after the final victory the whole text rolls, and
-        /// the game fades back in when the last line has left the screen.
-        /// </summary>
         private void SongAndDance_EndingSequence()
         {
-            // Leaving the credits screen of the title menu stops them, so they don't carry on
-            // into the next game.
+            // Leaving the title menu's credits screen stops them, so they don't carry into the next game.
             if (bShowMainMenu && mainMenu.eMainMenuState != dmMainMenuInterface.MainMenuState.MMS_Credits)
             {
                 bEndingSequenceStarted = false;
@@ -116,10 +104,6 @@ namespace DungeonMans
             }
         }
 
-        /// <summary>
-        /// The fortress gate crashes down: the ground shakes and the game holds still for two
-        /// seconds before play carries on.
-        /// </summary>
         private void SongAndDance_CastleGateDown()
         {
             if (!bCastleGateDownSongAndDanceStarted)
@@ -142,10 +126,6 @@ namespace DungeonMans
             }
         }
 
-        /// <summary>
-        /// Calls attention to the hero and the hero's pet: their names float up over them while
-        /// the game holds still for two seconds.
-        /// </summary>
         private void SongAndDance_HighlightCharacters()
         {
             if (dSongAndDanceTimer > 2.0)
@@ -168,10 +148,6 @@ namespace DungeonMans
             }
         }
 
-        /// <summary>
-        /// A burst of blue light: rays spin out from the hero for three seconds while the game
-        /// holds still.
-        /// </summary>
         private void SongAndDance_BlueLightExplosion()
         {
             Vector2 vOrigin = new Vector2(dungeonMans.Location.X + 0.5f, dungeonMans.Location.Y);
@@ -202,10 +178,6 @@ namespace DungeonMans
             }
         }
 
-        /// <summary>
-        /// The countering creature (sad_counter_Attacker) swells for a moment with "Counter!"
-        /// over its head; when it is over, the pair is cleared so a new counter can show.
-        /// </summary>
         private void SongAndDance_CounterAttack()
         {
             if (!bCounterSongAndDanceStarted)
@@ -225,10 +197,6 @@ namespace DungeonMans
             }
         }
 
-        /// <summary>
-        /// Refreshments are served: the server (sad_counter_Attacker) and the guest
-        /// (sad_counter_Defender) both swell for a moment; then the pair is cleared.
-        /// </summary>
         private void SongAndDance_RefreshmentsCounter()
         {
             if (!bRefreshmentsSongAndDanceStarted)
@@ -257,11 +225,6 @@ namespace DungeonMans
             sad_counter_fDefenderScale = sad_counter_Defender != null ? sad_counter_Defender.fActorDrawScale : 0f;
         }
 
-        /// <summary>
-        /// Swells the attacker (with bBoth the defender too) up by fSwell and back over dDuration
-        /// seconds, on top of its own draw scale. At the end the scales are put back, the pair is
-        /// cleared and true is returned.
-        /// </summary>
         private bool UpdateCounterPairSwell(double dDuration, float fSwell, bool bBoth)
         {
             bool bDone = dSongAndDanceTimer > dDuration || sad_counter_Attacker == null;
@@ -282,10 +245,6 @@ namespace DungeonMans
             return bDone;
         }
 
-        /// <summary>
-        /// An actor (the hero's "sad_absorbsprite_actor") draws a sprite into itself: the game
-        /// holds still and the absorber shakes for its "sad_absorbsprite_duration" seconds.
-        /// </summary>
         private void SongAndDance_AbsorbSprite()
         {
             dmActor absorber = dungeonMans.GetScriptVar_Object("sad_absorbsprite_actor") as dmActor;
@@ -308,10 +267,6 @@ namespace DungeonMans
             absorber.fActorShake = 0.1f;
         }
 
-        /// <summary>
-        /// The world shatters in three waves: every seventh tile flies apart, then every third,
-        /// then all of them. After seven seconds the tiles settle back in place.
-        /// </summary>
         private void SongAndDance_ShatterWorld()
         {
             sad_ShatterWorldTimer = (float)dSongAndDanceTimer;
@@ -342,19 +297,11 @@ namespace DungeonMans
             sad_iTileModNumberToShatter = dSongAndDanceTimer < 2.0 ? 7 : (dSongAndDanceTimer < 4.0 ? 3 : 1);
         }
 
-        /// <summary>
-        /// True when the tile with this number is one of those flying apart in the current wave
-        /// of the shatter sequence.
-        /// </summary>
         public bool ShatterWorldSad_ShouldTileShatter(int iTileNum)
         {
             return sad_iTileModNumberToShatter > 0 && iTileNum % sad_iTileModNumberToShatter == 0;
         }
 
-        /// <summary>
-        /// A night at the inn: the screen fades to black, the hero sleeps back to full health,
-        /// mana and stamina, and wakes up well rested (the wake_up_inn fade event).
-        /// </summary>
         private void SongAndDance_RestAtInn()
         {
             if (!bSAD_RestAtInnStarted)

@@ -4,13 +4,8 @@ using System.Xml;
 
 namespace DungeonMans
 {
-	/// <summary>
-	/// The hero's battlebird, hatched from the egg in the bird egg pocket. It carries a copy of the
-	/// egg's BirdStatInfo while it is out: toughness adds health, swiftness adds speed, the melee or
-	/// ranged leaning and its champion points (pluck) add damage to those attacks, and it knows the
-	/// powers it has learned. Its stats go back to the egg when it leaves the world or falls; a
-	/// fallen bird is wounded until healed at the Academy.
-	/// </summary>
+	// The hero's battlebird, hatched from the egg in the bird egg pocket. Its stats go back to the egg
+	// when it leaves the world or falls; a fallen bird is wounded until healed at the Academy.
 	public class dmPetBird : dmMonster
 	{
 		BirdStatInfo myStatInfo;
@@ -30,10 +25,7 @@ namespace DungeonMans
 			return myStatInfo;
 		}
 
-		/// <summary>
-		/// Takes on the egg's stats and the powers they grant. The stat leanings take effect when
-		/// the bird is next scaled to its level, which the egg does right after.
-		/// </summary>
+		// The leanings take effect when the egg scales the bird to its level, right after.
 		public void BuildFromInfo(BirdStatInfo info)
 		{
 			myStatInfo.CopyFrom(info);
@@ -46,20 +38,12 @@ namespace DungeonMans
 			ApplyBirdStatLeanings();
 		}
 
-		/// <summary>
-		/// The bird grows along with the hero.
-		/// </summary>
 		public void SetNewLevel(int iLevel)
 		{
 			ScaleMonsterToThreatLevel(iLevel, true);
 		}
 
-		/// <summary>
-		/// Toughness (a negative tough/swift value) adds up to half again the bird's health, and
-		/// swiftness adds up to 25 action points a turn. A melee leaning (positive) or a ranged one
-		/// (negative) adds up to 50% damage to those attacks, and each champion point adds 2% to
-		/// both.
-		/// </summary>
+		// A negative tough/swift value is toughness, a negative ranged/melee value a ranged leaning.
 		void ApplyBirdStatLeanings()
 		{
 			int iToughSwift = myStatInfo.birdStats[(int)EBirdStatAxis.toughspeedy];
@@ -102,9 +86,6 @@ namespace DungeonMans
 			fRangedBonusApplied = fRangedBonus;
 		}
 
-		/// <summary>
-		/// Besides its own powers, the bird knows every power it has learned and not had sealed.
-		/// </summary>
 		public override void LoadUpSpecialPowers(dmGame theGame)
 		{
 			base.LoadUpSpecialPowers(theGame);
@@ -129,10 +110,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// Teaches the bird a power at once, unless it has been sealed away. Unless silent, the log
-		/// says so. Returns whether the bird now knows the power.
-		/// </summary>
 		public bool GrantPowerImmediately(string strPower, bool bSilent)
 		{
 			if (string.IsNullOrEmpty(strPower) || myStatInfo.powersSealedArchetypes.Contains(strPower))
@@ -155,10 +132,7 @@ namespace DungeonMans
 			return specialPowers.Exists(p => p != null && p.ArchetypeName == strPower);
 		}
 
-		/// <summary>
-		/// Console helper: sets the tough/swift and ranged/melee leanings (each -100 to 100) and
-		/// keeps them on the egg.
-		/// </summary>
+		// Console helper.
 		public void DebugSetStats(int iToughSwift, int iRangedMelee)
 		{
 			myStatInfo.birdStats[(int)EBirdStatAxis.toughspeedy] = Math.Max(-100, Math.Min(100, iToughSwift));
@@ -171,9 +145,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// The first time a bird hatches, the hero is asked to name it (through its egg).
-		/// </summary>
 		public void NameBirdOnFirstHatching()
 		{
 			dmHero hero = dmUtilities.theGame.dungeonMans;
@@ -184,9 +155,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// A fallen bird is wounded, and its egg keeps that.
-		/// </summary>
 		public override void Died(dmActor killer)
 		{
 			if (!bDead)
@@ -200,9 +168,6 @@ namespace DungeonMans
 			base.Died(killer);
 		}
 
-		/// <summary>
-		/// The look of a bird from its leanings: pet_bird_{tough|swift|plain}_{ranged|melee|plain}.
-		/// </summary>
 		public static dmSprite DetermineSpriteForBirdStats(BirdStatInfo info)
 		{
 			int iToughSwift = info.birdStats[(int)EBirdStatAxis.toughspeedy];
@@ -214,10 +179,6 @@ namespace DungeonMans
 			return dmUtilities.theGame.theRenderer.GetSpriteByName("pet_bird_" + strBody + "_" + strStyle);
 		}
 
-		/// <summary>
-		/// A stat axis in words: the first label for a negative value, the second for a positive
-		/// one, e.g. "Tough 40", "Swift 15" or "Balanced Tough / Swift".
-		/// </summary>
 		public static string GetFriendlyStatDisplay(int iValue, string strNegativeLabel, string strPositiveLabel)
 		{
 			if (iValue < 0)

@@ -7,10 +7,7 @@ namespace DungeonMans
 {
 	public static partial class dmUtilities
 	{
-		/// <summary>
-		/// One paint colour a pet bird's coat can be chromafied with. Text can show it with the
-		/// "^Cnn" colour code, nn being the colour's two-digit index.
-		/// </summary>
+		// Text shows a paint colour with the "^Cnn" code, nn being its two-digit index.
 		public class dmPetChromaColor
 		{
 			public Color color;
@@ -23,11 +20,8 @@ namespace DungeonMans
 
 		public const string strPetChromaColorFile = "Content/petchromacolors.txt";
 
-		/// <summary>
-		/// Reads the paint colours from Content/petchromacolors.txt, one "r,g,b" line per colour in
-		/// index order (0 to 255 each); lines starting with '#' and blank lines are skipped. Called
-		/// once at start-up and again by the "reloadpaintcolors" console command.
-		/// </summary>
+		// One "r,g,b" line per colour, in index order; '#' lines are comments.
+		// Also run by the "reloadpaintcolors" console command.
 		public static void ReloadPetChromaColors()
 		{
 			allChromaColors = new List<dmPetChromaColor>();
@@ -48,9 +42,6 @@ namespace DungeonMans
 			}
 		}
 
-		/// <summary>
-		/// The paint colour at this index. An index with no colour in the file draws as white.
-		/// </summary>
 		public static dmPetChromaColor GetPetChromaColor(int iColorIndex)
 		{
 			if (allChromaColors == null || iColorIndex < 0 || iColorIndex >= allChromaColors.Count)

@@ -4,18 +4,10 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace DungeonMans
 {
-	/// <summary>
-	/// A textured quad drawn with the renderer's quadLaserEffect. In the world it is a beam from
-	/// worldOrigin to worldDestination, iWidthAtOrigin pixels wide at one end and
-	/// iWidthAtDestination at the other; in ray mode (bUseExpandingTurningRayValues) it is a cone
-	/// from worldOrigin along vRayDirection for fRayDistance tiles, fRayWidthInDegrees wide, that
-	/// turns by fRotRadsPerSecond. On the menus it is a plain screen quad whose four corners are
-	/// given by ConvertScreenVectorsToIndices.
-	/// Times are in seconds: it fades in between fadeUpStart and fadeUpEnd, fades out from
-	/// fadeAfter to maxLifespan and is removed once lifespan reaches maxLifespan.
-	/// The texture runs across the beam in U and along it in V: the first two corners are the
-	/// origin end, the last two the destination end.
-	/// </summary>
+	// A textured quad drawn with the renderer's quadLaserEffect: a beam between two world points,
+	// a turning cone (ray mode), or a plain screen quad on the menus. Times are in seconds.
+	// The first two corners are the origin end, the last two the destination end; U runs across
+	// the beam, V along it.
 	public class dmVertex_QuadBeam : dmUpdateActor
 	{
 		public Texture2D texture;
@@ -57,10 +49,7 @@ namespace DungeonMans
 			Initialize();
 		}
 
-		/// <summary>
-		/// Resets the quad to a fresh white beam that never fades. In ray mode the destination
-		/// width is left at zero, because it is worked out from the ray's angle.
-		/// </summary>
+		// In ray mode the destination width is worked out from the ray's angle.
 		public void Initialize()
 		{
 			vertices = new VertexPositionColorTexture[4];
@@ -98,11 +87,7 @@ namespace DungeonMans
 			UpdateVertexColors();
 		}
 
-		/// <summary>
-		/// pulse: the width swings between the two widths once every fPulse seconds.
-		/// shrink_during_fade: the beam stays at the max width and narrows to the min width while
-		/// it fades out.
-		/// </summary>
+		// fPulse is the pulse period in seconds.
 		public void SetSpecialUpdateType(int iMinWidthPX, int iMaxWidthPX, QuadBeamUpdateType _type, float fPulse)
 		{
 			updateType = _type;
@@ -123,10 +108,7 @@ namespace DungeonMans
 			blendState = bs;
 		}
 
-		/// <summary>
-		/// Places the quad on the screen: the first two points are the origin end, the last two the
-		/// destination end (for a menu picture: top left, top right, bottom left, bottom right).
-		/// </summary>
+		// For a menu picture: top left, top right, bottom left, bottom right.
 		public void ConvertScreenVectorsToIndices(Vector2 v0, Vector2 v1, Vector2 v2, Vector2 v3)
 		{
 			bScreenSpaceQuad = true;
@@ -141,9 +123,6 @@ namespace DungeonMans
 			vertices[3].Position = new Vector3(v3, 0);
 		}
 
-		/// <summary>
-		/// Brightness from the fade-in and fade-out windows, 0 to 1.
-		/// </summary>
 		float GetFadeValue()
 		{
 			float fValue = 1.0f;
@@ -231,10 +210,6 @@ namespace DungeonMans
 			UpdateVertexColors();
 		}
 
-		/// <summary>
-		/// World beams work out their corners from the camera each draw; screen quads keep the
-		/// corners they were given.
-		/// </summary>
 		void PlaceWorldBeamOnScreen(wg2DRenderer theRenderer)
 		{
 			float fOriginHalfWidth = iWidthAtOrigin * 0.5f;
