@@ -1,5 +1,5 @@
 // Stand-in for XNA 4 (Microsoft.Xna.Framework.Audio): see README.md
-// Silent: sounds keep their state (volume, looping, playing/paused/stopped) and make no sound.
+// Silent: sounds keep their state (volume, playing/stopped) and make no sound.
 using System;
 
 namespace Microsoft.Xna.Framework.Audio
@@ -13,8 +13,6 @@ namespace Microsoft.Xna.Framework.Audio
 
 	public class SoundEffect
 	{
-		private static float masterVolume = 1f;
-
 		// Made by ContentManager.Load<SoundEffect>(name).
 		internal SoundEffect(string name)
 		{
@@ -23,31 +21,9 @@ namespace Microsoft.Xna.Framework.Audio
 
 		public string Name { get; set; }
 
-		// As XNA: 0 to 1.
-		public static float MasterVolume
-		{
-			get { return masterVolume; }
-			set
-			{
-				if (value < 0f || value > 1f)
-					throw new ArgumentOutOfRangeException("value");
-				masterVolume = value;
-			}
-		}
-
 		public SoundEffectInstance CreateInstance()
 		{
 			return new SoundEffectInstance();
-		}
-
-		public bool Play()
-		{
-			return true;
-		}
-
-		public bool Play(float volume, float pitch, float pan)
-		{
-			return true;
 		}
 	}
 
@@ -60,9 +36,7 @@ namespace Microsoft.Xna.Framework.Audio
 		{
 		}
 
-		public bool IsLooped { get; set; }
 		public float Pitch { get; set; }
-		public float Pan { get; set; }
 
 		// As XNA: 0 to 1.
 		public float Volume
@@ -84,18 +58,6 @@ namespace Microsoft.Xna.Framework.Audio
 		public void Play()
 		{
 			state = SoundState.Playing;
-		}
-
-		public void Pause()
-		{
-			if (state == SoundState.Playing)
-				state = SoundState.Paused;
-		}
-
-		public void Resume()
-		{
-			if (state == SoundState.Paused)
-				state = SoundState.Playing;
 		}
 
 		public void Stop()

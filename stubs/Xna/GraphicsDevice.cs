@@ -74,7 +74,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		{
 		}
 
-		public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int primitiveCount) where T : struct, IVertexType
+		public void DrawUserPrimitives<T>(PrimitiveType primitiveType, T[] vertexData, int vertexOffset, int primitiveCount) where T : struct
 		{
 		}
 

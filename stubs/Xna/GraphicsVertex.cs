@@ -7,7 +7,6 @@ namespace Microsoft.Xna.Framework.Graphics
 	public enum VertexElementFormat
 	{
 		Single = 0,
-		Vector2 = 1,
 		Vector3 = 2,
 		Color = 4,
 		Short2 = 6
@@ -49,26 +48,11 @@ namespace Microsoft.Xna.Framework.Graphics
 		}
 	}
 
-	public interface IVertexType
-	{
-		VertexDeclaration VertexDeclaration { get; }
-	}
-
-	public struct VertexPositionColorTexture : IVertexType
+	public struct VertexPositionColorTexture
 	{
 		public Vector3 Position;
 		public Color Color;
 		public Vector2 TextureCoordinate;
-
-		private static readonly VertexDeclaration vertexDeclaration = new VertexDeclaration(
-			new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
-			new VertexElement(12, VertexElementFormat.Color, VertexElementUsage.Color, 0),
-			new VertexElement(16, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0));
-
-		VertexDeclaration IVertexType.VertexDeclaration
-		{
-			get { return vertexDeclaration; }
-		}
 	}
 
 	public class VertexBuffer : IDisposable

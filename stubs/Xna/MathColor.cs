@@ -30,16 +30,6 @@ namespace Microsoft.Xna.Framework
 			packedValue = PackFloats(r, g, b, alpha);
 		}
 
-		public Color(Vector3 vector)
-		{
-			packedValue = PackFloats(vector.X, vector.Y, vector.Z, 1f);
-		}
-
-		public Color(Vector4 vector)
-		{
-			packedValue = PackFloats(vector.X, vector.Y, vector.Z, vector.W);
-		}
-
 		private static uint ClampByte(int value)
 		{
 			return value < 0 ? 0u : (value > 255 ? 255u : (uint)value);

@@ -16,16 +16,6 @@ namespace Microsoft.Xna.Framework
 			Y = y;
 		}
 
-		public static bool operator ==(Point a, Point b)
-		{
-			return a.X == b.X && a.Y == b.Y;
-		}
-
-		public static bool operator !=(Point a, Point b)
-		{
-			return a.X != b.X || a.Y != b.Y;
-		}
-
 		public bool Equals(Point other)
 		{
 			return X == other.X && Y == other.Y;

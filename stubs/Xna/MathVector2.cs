@@ -63,11 +63,6 @@ namespace Microsoft.Xna.Framework
 			return new Vector2(value1.X + (value2.X - value1.X) * amount, value1.Y + (value2.Y - value1.Y) * amount);
 		}
 
-		public static Vector2 operator -(Vector2 value)
-		{
-			return new Vector2(-value.X, -value.Y);
-		}
-
 		public static Vector2 operator +(Vector2 value1, Vector2 value2)
 		{
 			return new Vector2(value1.X + value2.X, value1.Y + value2.Y);
@@ -91,11 +86,6 @@ namespace Microsoft.Xna.Framework
 		public static Vector2 operator *(float scaleFactor, Vector2 value)
 		{
 			return new Vector2(value.X * scaleFactor, value.Y * scaleFactor);
-		}
-
-		public static Vector2 operator /(Vector2 value1, Vector2 value2)
-		{
-			return new Vector2(value1.X / value2.X, value1.Y / value2.Y);
 		}
 
 		public static Vector2 operator /(Vector2 value1, float divider)

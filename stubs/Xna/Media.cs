@@ -1,5 +1,5 @@
 // Stand-in for XNA 4 (Microsoft.Xna.Framework.Media): see README.md
-// Silent: the player keeps its state (volume, repeat, playing/paused/stopped) and makes no sound.
+// Silent: the player keeps its state (volume, repeat, playing/stopped) and makes no sound.
 namespace Microsoft.Xna.Framework.Media
 {
 	public enum MediaState
@@ -42,18 +42,6 @@ namespace Microsoft.Xna.Framework.Media
 		public static void Play(Song song)
 		{
 			state = MediaState.Playing;
-		}
-
-		public static void Pause()
-		{
-			if (state == MediaState.Playing)
-				state = MediaState.Paused;
-		}
-
-		public static void Resume()
-		{
-			if (state == MediaState.Paused)
-				state = MediaState.Playing;
 		}
 
 		public static void Stop()
