@@ -23,7 +23,6 @@ namespace DungeonMans
 		static Dictionary<string, SoundEffect> loadedSounds = new Dictionary<string, SoundEffect>();
 		static Dictionary<string, Song> loadedSongs = new Dictionary<string, Song>();
 		static List<SoundEffectInstance> playingSounds = new List<SoundEffectInstance>();
-		static List<string> soundsStartedThisFrame = new List<string>();
 
 		static string strCurrentTrack;			// the song MediaPlayer is playing
 		static string strQueuedTrack;			// starts when the current song ends
@@ -44,17 +43,9 @@ namespace DungeonMans
 
 		public static void Initialize()
 		{
-			try
-			{
-				MediaPlayer.IsRepeating = true;
-				ApplyMusicVolume();
-				bInitialized = true;
-			}
-			catch (Exception)
-			{
-				// No audio output: the game runs silent and the options screen says so.
-				bInitialized = false;
-			}
+			MediaPlayer.IsRepeating = true;
+			ApplyMusicVolume();
+			bInitialized = true;
 		}
 
 		#region Volume
@@ -86,35 +77,27 @@ namespace DungeonMans
 			{
 				fVolume *= MathHelper.Clamp(fFadeTimer / fFadeTime, 0.0f, 1.0f);
 			}
-			try
-			{
-				MediaPlayer.Volume = fVolume;
-			}
-			catch (Exception)
-			{
-			}
+			MediaPlayer.Volume = fVolume;
 		}
 		#endregion
 
 		#region Sound effects
-		static SoundEffect GetSound(string strName)
+		static T GetAsset<T>(Dictionary<string, T> loaded, string strFolder, string strWhat, string strName) where T : class
 		{
-			SoundEffect sound;
-			if (loadedSounds.TryGetValue(strName, out sound))
+			T asset;
+			if (!loaded.TryGetValue(strName, out asset))
 			{
-				return sound;
+				try
+				{
+					asset = dmUtilities.theGame.Content.Load<T>(strFolder + "\\" + strName);
+				}
+				catch (Exception)
+				{
+					dmUtilities.theGame.ConsoleWarning("No " + strWhat + " named '" + strName + "'.");
+				}
+				loaded[strName] = asset;
 			}
-			sound = null;
-			try
-			{
-				sound = dmUtilities.theGame.Content.Load<SoundEffect>("Audio\\" + strName);
-			}
-			catch (Exception)
-			{
-				dmUtilities.theGame.ConsoleWarning("No sound named '" + strName + "'.");
-			}
-			loadedSounds[strName] = sound;
-			return sound;
+			return asset;
 		}
 
 		static void StartSound(string strName, float fPitch)
@@ -123,30 +106,16 @@ namespace DungeonMans
 			{
 				return;
 			}
-			string strKey = strName.ToLowerInvariant();
-			// Many actors can ask for the same sound on one frame (a blast hitting a crowd); it
-			// is only started once.
-			if (soundsStartedThisFrame.Contains(strKey))
-			{
-				return;
-			}
-			SoundEffect sound = GetSound(strKey);
+			SoundEffect sound = GetAsset(loadedSounds, "Audio", "sound", strName.ToLowerInvariant());
 			if (sound == null)
 			{
 				return;
 			}
-			try
-			{
-				SoundEffectInstance instance = sound.CreateInstance();
-				instance.Volume = sfxVolume / 100.0f;
-				instance.Pitch = MathHelper.Clamp(fPitch, -1.0f, 1.0f);
-				instance.Play();
-				playingSounds.Add(instance);
-				soundsStartedThisFrame.Add(strKey);
-			}
-			catch (Exception)
-			{
-			}
+			SoundEffectInstance instance = sound.CreateInstance();
+			instance.Volume = sfxVolume / 100.0f;
+			instance.Pitch = MathHelper.Clamp(fPitch, -1.0f, 1.0f);
+			instance.Play();
+			playingSounds.Add(instance);
 		}
 
 		/// <summary>
@@ -156,7 +125,7 @@ namespace DungeonMans
 		public static bool PlayFX(string strName, float fPitch = 0.0f)
 		{
 			StartSound(strName, fPitch);
-			return bInitialized && !string.IsNullOrEmpty(strName) && GetSound(strName.ToLowerInvariant()) != null;
+			return bInitialized && !string.IsNullOrEmpty(strName) && GetAsset(loadedSounds, "Audio", "sound", strName.ToLowerInvariant()) != null;
 		}
 
 		/// <summary>
@@ -177,26 +146,6 @@ namespace DungeonMans
 		#endregion
 
 		#region Music
-		static Song GetSong(string strName)
-		{
-			Song song;
-			if (loadedSongs.TryGetValue(strName, out song))
-			{
-				return song;
-			}
-			song = null;
-			try
-			{
-				song = dmUtilities.theGame.Content.Load<Song>("Music\\" + strName);
-			}
-			catch (Exception)
-			{
-				dmUtilities.theGame.ConsoleWarning("No music track named '" + strName + "'.");
-			}
-			loadedSongs[strName] = song;
-			return song;
-		}
-
 		/// <summary>
 		/// Starts a song right away, cutting off whatever played, any fade and any held-back song.
 		/// It loops unless another song is queued behind it.
@@ -217,19 +166,13 @@ namespace DungeonMans
 			{
 				return;
 			}
-			Song song = GetSong(strCurrentTrack);
-			try
+			Song song = GetAsset(loadedSongs, "Music", "music track", strCurrentTrack);
+			MediaPlayer.Stop();
+			MediaPlayer.IsRepeating = string.IsNullOrEmpty(strQueuedTrack);
+			ApplyMusicVolume();
+			if (song != null)
 			{
-				MediaPlayer.Stop();
-				MediaPlayer.IsRepeating = string.IsNullOrEmpty(strQueuedTrack);
-				ApplyMusicVolume();
-				if (song != null)
-				{
-					MediaPlayer.Play(song);
-				}
-			}
-			catch (Exception)
-			{
+				MediaPlayer.Play(song);
 			}
 		}
 
@@ -270,13 +213,7 @@ namespace DungeonMans
 				return;
 			}
 			strQueuedTrack = strTrack.ToLowerInvariant();
-			try
-			{
-				MediaPlayer.IsRepeating = false;
-			}
-			catch (Exception)
-			{
-			}
+			MediaPlayer.IsRepeating = false;
 		}
 
 		/// <summary>
@@ -289,13 +226,7 @@ namespace DungeonMans
 			if (!string.IsNullOrEmpty(strStinger))
 			{
 				StartSong(strStinger);
-				try
-				{
-					MediaPlayer.IsRepeating = false;
-				}
-				catch (Exception)
-				{
-				}
+				MediaPlayer.IsRepeating = false;
 			}
 			else
 			{
@@ -358,13 +289,7 @@ namespace DungeonMans
 			strQueuedTrack = null;
 			strDelayedTrack = null;
 			fDelayedTrackTimer = 0;
-			try
-			{
-				MediaPlayer.Stop();
-			}
-			catch (Exception)
-			{
-			}
+			MediaPlayer.Stop();
 		}
 
 		/// <summary>
@@ -375,13 +300,7 @@ namespace DungeonMans
 			StopMusic();
 			foreach (SoundEffectInstance instance in playingSounds)
 			{
-				try
-				{
-					instance.Stop();
-				}
-				catch (Exception)
-				{
-				}
+				instance.Stop();
 			}
 			playingSounds.Clear();
 			fDuckLevel = 1.0f;
@@ -441,7 +360,6 @@ namespace DungeonMans
 
 		public static void Update(float fDeltaTime)
 		{
-			soundsStartedThisFrame.Clear();
 			playingSounds.RemoveAll(s => s.State == SoundState.Stopped);
 
 			if (bFadingOut)
@@ -471,22 +389,11 @@ namespace DungeonMans
 					StartSong(strDelayedTrack);
 				}
 			}
-			else if (!string.IsNullOrEmpty(strQueuedTrack) && bInitialized)
+			else if (!string.IsNullOrEmpty(strQueuedTrack) && bInitialized && MediaPlayer.State == MediaState.Stopped)
 			{
-				bool bSongOver = false;
-				try
-				{
-					bSongOver = MediaPlayer.State == MediaState.Stopped;
-				}
-				catch (Exception)
-				{
-				}
-				if (bSongOver)
-				{
-					string strNext = strQueuedTrack;
-					strQueuedTrack = null;
-					StartSong(strNext);
-				}
+				string strNext = strQueuedTrack;
+				strQueuedTrack = null;
+				StartSong(strNext);
 			}
 		}
 	}
