@@ -1,8 +1,8 @@
 // Stand-in for XNA 4 (Microsoft.Xna.Framework.Content.ContentManager): see README.md
 // The game's art, fonts, shaders and sounds are not part of the project, so Load hands back a blank placeholder
-// for any asset name: a 64x64 blank (white) Texture2D, a placeholder SpriteFont, an Effect that does nothing, a
-// silent SoundEffect or Song. One asset per name (case, '\' and '/' not told apart) until Unload, which disposes
-// the assets that can be disposed.
+// for any asset name: a 64x64 blank (white) Texture2D, which SpriteBatch draws as an outline, a placeholder
+// SpriteFont, an Effect that does nothing, a silent SoundEffect or Song. One asset per name (case, '\' and '/'
+// not told apart) until Unload, which disposes the assets that can be disposed.
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework.Audio;

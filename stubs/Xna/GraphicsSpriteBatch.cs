@@ -1,10 +1,11 @@
 // Stand-in for XNA 4 (Microsoft.Xna.Framework.Graphics.SpriteBatch): see README.md
 // Draws with System.Drawing into the device's current surface (the render target that is set, else the back
-// buffer), at End, in the order the sort mode asks for (Immediate: at once). A blank texture fills its
-// destination with the tint colour; a texture with pixels (SetData, a render target) is copied, stretched by
-// nearest pixel. Text is written with SpriteFont's placeholder glyphs in the tint colour. Rotation, origin and
-// flips place the sprite as in XNA; the sampler, depth, rasterizer states and the effect change nothing. Opaque
-// replaces the target's pixels, every other blend state draws over them (Additive too).
+// buffer), at End, in the order the sort mode asks for (Immediate: at once). A blank texture is drawn as the
+// one-pixel outline of its destination in the tint colour, so text drawn over it can be read; a texture with
+// pixels (SetData, a render target) is copied, stretched by nearest pixel. Text is written with SpriteFont's
+// placeholder glyphs in the tint colour. Rotation, origin and flips place the sprite as in XNA; the sampler,
+// depth, rasterizer states and the effect change nothing. Opaque replaces the target's pixels, every other blend
+// state draws over them (Additive too).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -15,7 +16,7 @@ namespace Microsoft.Xna.Framework.Graphics
 {
 	public class SpriteBatch
 	{
-		private const int MaxCachedBrushes = 1024;
+		private const int MaxCachedPens = 1024;
 
 		private struct Item
 		{
@@ -39,7 +40,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		private readonly GraphicsDevice graphicsDevice;
 		private readonly List<Item> items = new List<Item>();
-		private readonly Dictionary<int, SolidBrush> brushes = new Dictionary<int, SolidBrush>();
+		private readonly Dictionary<int, Pen> pens = new Dictionary<int, Pen>();
 		private readonly PointF[] corners = new PointF[4];
 		private readonly PointF[] imageCorners = new PointF[3];
 		private bool begun;
@@ -225,7 +226,7 @@ namespace Microsoft.Xna.Framework.Graphics
 			Bitmap image = item.Texture.GetImage();
 			if (image == null)
 			{
-				Fill(target, item, color);
+				Outline(target, item, color);
 				return;
 			}
 
@@ -297,12 +298,13 @@ namespace Microsoft.Xna.Framework.Graphics
 			}
 		}
 
-		private void Fill(System.Drawing.Graphics target, Item item, System.Drawing.Color color)
+		// A pen of width 1 draws on the right and bottom edges too, so the outline keeps inside the destination.
+		private void Outline(System.Drawing.Graphics target, Item item, System.Drawing.Color color)
 		{
-			SolidBrush brush = Brush(color);
+			Pen pen = Pen(color);
 			if (item.Rotation == 0f)
 			{
-				target.FillRectangle(brush, item.X - item.OriginX, item.Y - item.OriginY, item.Width, item.Height);
+				target.DrawRectangle(pen, item.X - item.OriginX, item.Y - item.OriginY, item.Width - 1f, item.Height - 1f);
 				return;
 			}
 			PlaceCorners(item);
@@ -310,7 +312,7 @@ namespace Microsoft.Xna.Framework.Graphics
 			PointF bottomRight = corners[3];
 			corners[3] = corners[2];
 			corners[2] = bottomRight;
-			target.FillPolygon(brush, corners);
+			target.DrawPolygon(pen, corners);
 		}
 
 		// corners: top-left, top-right, bottom-left, bottom-right, turned about the origin.
@@ -333,22 +335,22 @@ namespace Microsoft.Xna.Framework.Graphics
 			return new PointF(item.X + x * cos - y * sin, item.Y + x * sin + y * cos);
 		}
 
-		private SolidBrush Brush(System.Drawing.Color color)
+		private Pen Pen(System.Drawing.Color color)
 		{
 			int key = color.ToArgb();
-			SolidBrush brush;
-			if (!brushes.TryGetValue(key, out brush))
+			Pen pen;
+			if (!pens.TryGetValue(key, out pen))
 			{
-				if (brushes.Count >= MaxCachedBrushes)
+				if (pens.Count >= MaxCachedPens)
 				{
-					foreach (SolidBrush old in brushes.Values)
+					foreach (Pen old in pens.Values)
 						old.Dispose();
-					brushes.Clear();
+					pens.Clear();
 				}
-				brush = new SolidBrush(color);
-				brushes[key] = brush;
+				pen = new Pen(color);
+				pens[key] = pen;
 			}
-			return brush;
+			return pen;
 		}
 	}
 }

@@ -1,7 +1,7 @@
 // Stand-in for XNA 4 (Microsoft.Xna.Framework.Graphics: Texture, Texture2D, RenderTarget2D): see README.md
-// A Texture2D is blank (every pixel white) until SetData gives it real pixels; SpriteBatch fills a blank
-// texture's rectangle with the tint colour and copies the pixels of one that has them. A RenderTarget2D is a
-// System.Drawing bitmap that SpriteBatch and GraphicsDevice.Clear draw into while it is set.
+// A Texture2D is blank (every pixel white) until SetData gives it real pixels; SpriteBatch draws a blank
+// texture as the outline of its rectangle in the tint colour and copies the pixels of one that has them. A
+// RenderTarget2D is a System.Drawing bitmap that SpriteBatch and GraphicsDevice.Clear draw into while it is set.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
