@@ -22,13 +22,6 @@ namespace DungeonMans
                 myTown = dmGazetteer.GetGTEForTown(strTownName, ref iFoo);
             }
 
-            // The gazetteer keeps its quests only while the game runs, so a quest named in a
-            // loaded save may be gone.
-            if (questToGive != null && dmGazetteer.GetQuest(questToGive) == null)
-            {
-                questToGive = null;
-            }
-
             if (questToGive == null && bCanGiveQuest)
             {
                 dmQuest quest = dmGazetteer.GetUnassignedQuestForTown(strTownName);

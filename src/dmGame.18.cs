@@ -455,6 +455,26 @@ namespace DungeonMans
                     }
                 }
 
+                if ((int)saveVersion >= 30)
+                {
+                    int questCount = theReader.ReadElementContentAsInt();
+                    for (int a = 0; a < questCount; a++)
+                    {
+                        dmQuest quest = new dmQuest();
+                        quest.ReadFromSaveGame(theReader, this);
+                        dmGazetteer.questList.Add(quest);
+                    }
+
+                    int heroQuestCount = theReader.ReadElementContentAsInt();
+                    for (int a = 0; a < heroQuestCount; a++)
+                    {
+                        dmQuest quest = new dmQuest();
+                        quest.ReadFromSaveGame(theReader, this);
+                        // An accepted quest is the same object in both lists, as it was when saved.
+                        dmGazetteer.heroCurrentQuestList.Add(dmGazetteer.GetQuest(quest.questName) ?? quest);
+                    }
+                }
+
                 // ReadEndElement only succeeds when everything inside the root has been consumed,
                 // so a read count that does not match the file fails here or earlier.
                 theReader.ReadEndElement();
@@ -769,6 +789,18 @@ namespace DungeonMans
                     else
                     {
                         theWriter.WriteElementString("stored_egg_count", "0");
+                    }
+
+                    theWriter.WriteElementString("quest_count", dmGazetteer.questList.Count.ToString());
+                    foreach (dmQuest a in dmGazetteer.questList)
+                    {
+                        a.WriteToSaveGame(theWriter);
+                    }
+
+                    theWriter.WriteElementString("hero_quest_count", dmGazetteer.heroCurrentQuestList.Count.ToString());
+                    foreach (dmQuest a in dmGazetteer.heroCurrentQuestList)
+                    {
+                        a.WriteToSaveGame(theWriter);
                     }
 
                     theWriter.WriteEndElement();

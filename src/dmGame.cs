@@ -21,7 +21,7 @@ namespace DungeonMans
         public DungeonmansGameVersions GameVersion = DungeonmansGameVersions.GameVersion_Steam01;
         public DungeonmansActorVersions ActorVersion = DungeonmansActorVersions.Its_2023_Hotbars_In_Dmans_Save;
         public DungeonmansWorldVersions WorldVersion = DungeonmansWorldVersions.WorldVersion_FallenCastlesExist;
-        public DungeonmansGazetteerVersions GazetteerVersion = DungeonmansGazetteerVersions.GazetteerVersion_ChromaficationPanel;
+        public DungeonmansGazetteerVersions GazetteerVersion = DungeonmansGazetteerVersions.GazetteerVersion_Quests;
         public DungeonmansArmoryVersions ArmoryVersion = DungeonmansArmoryVersions.ArmoryVersion_Blueprints;
         public DungeonmansMasterBuildVersion MasterBuildVersion = DungeonmansMasterBuildVersion.WizardsHollow;
         public DungeonmansItemVersions ItemVersion = DungeonmansItemVersions.ItemVersion_1_6_Unleashed;
@@ -758,7 +758,7 @@ namespace DungeonMans
             this.GameVersion = DungeonmansGameVersions.GameVersion_Steam01;
             this.ActorVersion = DungeonmansActorVersions.Its_2023_Hotbars_In_Dmans_Save;
             this.WorldVersion = DungeonmansWorldVersions.WorldVersion_FallenCastlesExist;
-            this.GazetteerVersion = DungeonmansGazetteerVersions.GazetteerVersion_ChromaficationPanel;
+            this.GazetteerVersion = DungeonmansGazetteerVersions.GazetteerVersion_Quests;
             this.ArmoryVersion = DungeonmansArmoryVersions.ArmoryVersion_Blueprints;
             this.MasterBuildVersion = DungeonmansMasterBuildVersion.WizardsHollow;
             this.ItemVersion = DungeonmansItemVersions.ItemVersion_1_6_Unleashed;
