@@ -139,6 +139,53 @@ namespace DungeonMans.Tests
             }
         }
 
+        [Fact]
+        public void AnAcceptedQuestKeepsItsKillsThroughASaveAndLoad()
+        {
+            try
+            {
+                string questName;
+                using (TestGame game = EnterTown("Keepmans"))
+                {
+                    NPCTownMayor mayor = game.allActors.OfType<NPCTownMayor>().Single();
+                    Overworld.Press(game, ActionButton.Wait);
+                    Overworld.FramesUntil(game, () => mayor.questToGive != null && game.dungeonMans.iCurrentAP > 0);
+                    Bump(game, mayor);
+                    QuestDialog(game, ActionButton.DialogYes);
+                    dmMonster scrobold = (dmMonster)game.SpawnActorFromArchetype("scrobold");
+                    game.theCurrentLevel.AddObjectToTile(scrobold, 2, 2);
+                    scrobold.Died(game.dungeonMans);
+                    questName = dmGazetteer.heroCurrentQuestList.Single().questName;
+                    game.SaveAllGameData();
+                }
+
+                using (TestGame game = TestGame.Start())
+                {
+                    game.Frames(2);
+                    game.bNeedToShowWizardsHollowNotes = false;
+                    game.theRenderer.ui_SelectedStartMenuOption = (int)MainMenuOption.load_game;
+                    NewGame.Enter(game);
+                    game.mainMenu.iMainMenuSelect = slot;
+                    NewGame.Enter(game);
+                    game.mainMenu.fReadyToGoTimer = 0;
+                    NewGame.Press(game);
+
+                    dmQuest quest = dmGazetteer.heroCurrentQuestList.Single();
+                    Assert.Equal(questName, quest.questName);
+                    Assert.Equal(1, quest.iKillsMade);
+                    Assert.Same(dmGazetteer.GetQuest(questName), quest);
+                    NPCTownMayor mayor = game.allActors.OfType<NPCTownMayor>().Single();
+                    Overworld.Press(game, ActionButton.Wait);
+                    Overworld.FramesUntil(game, () => game.dungeonMans.iCurrentAP > 0);
+                    Assert.Equal(questName, mayor.questToGive);
+                }
+            }
+            finally
+            {
+                NewGame.DeleteSlot(slot);
+            }
+        }
+
         /// <summary>A new hero leaves the academy and walks into the town nearest to it.</summary>
         static TestGame EnterTown(string heroName)
         {
