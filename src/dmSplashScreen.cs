@@ -8,26 +8,31 @@ namespace DungeonMans
     /// </summary>
     public class dmSplashScreen : Form
     {
-        private Label loadingLabel;
-
         public dmSplashScreen()
         {
-            this.loadingLabel = new Label();
             this.SuspendLayout();
-            this.loadingLabel.Dock = DockStyle.Fill;
-            this.loadingLabel.Font = new System.Drawing.Font( "Courier New", 16F, System.Drawing.FontStyle.Bold );
-            this.loadingLabel.ForeColor = System.Drawing.Color.LightGray;
-            this.loadingLabel.Text = "Loading...";
-            this.loadingLabel.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.Font = new System.Drawing.Font( "Courier New", 16F, System.Drawing.FontStyle.Bold );
+            this.ForeColor = System.Drawing.Color.LightGray;
             this.BackColor = System.Drawing.Color.Black;
             this.ClientSize = new System.Drawing.Size( 480, 270 );
-            this.Controls.Add( this.loadingLabel );
             this.FormBorderStyle = FormBorderStyle.None;
             this.Name = "dmSplashScreen";
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Loading";
             this.ResumeLayout( false );
+        }
+
+        // Under Mono, Update() in Program.Main paints no child control, and the form only once invalidated.
+        protected override void OnShown( EventArgs e )
+        {
+            base.OnShown( e );
+            this.Invalidate();
+        }
+
+        protected override void OnPaint( PaintEventArgs e )
+        {
+            TextRenderer.DrawText( e.Graphics, "Loading...", this.Font, this.ClientRectangle, this.ForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter );
         }
     }
 }
