@@ -122,12 +122,7 @@ namespace DungeonMans
 		{
 			int width = 640;
 			int height = 416;
-			int x = (int)(tr.fWindowXSize / 2) - width / 2;
-			int y = (int)(tr.fWindowYSize / 2) - height / 2;
-
-			tr.BeginSpriteBatch();
-			tr.DimScreenAfterSpriteBatchHasBegun();
-			tr.DrawDarkBox(x, y, width / 32, height / 32);
+			tr.BeginCentredDarkBox(width, height, out int x, out int y);
 
 			tr.SetActiveFont(tr.fontNyala30);
 			tr.DrawStringCentered("Cartography Desk", new Vector2(x + width / 2, y + 32), Color.White);

@@ -57,13 +57,8 @@ namespace DungeonMans
 			}
 			int width = 640;
 			int height = 480;
-			int x = (int)(tr.fWindowXSize / 2) - width / 2;
-			int y = (int)(tr.fWindowYSize / 2) - height / 2;
 			BirdStatInfo info = currentBird.GetStatInfo();
-
-			tr.BeginSpriteBatch();
-			tr.DimScreenAfterSpriteBatchHasBegun();
-			tr.DrawDarkBox(x, y, width / 32, height / 32);
+			tr.BeginCentredDarkBox(width, height, out int x, out int y);
 
 			DrawBirdNameBanner(tr, new Vector2(x + 32, y + 24), true, currentBird.health, info, currentBird.sprite, currentBird.Name, currentBird.iLevel, true);
 

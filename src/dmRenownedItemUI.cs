@@ -138,12 +138,7 @@ namespace DungeonMans
 			}
 			int width = 704;
 			int height = 448;
-			int x = (int)(tr.fWindowXSize / 2) - width / 2;
-			int y = (int)(tr.fWindowYSize / 2) - height / 2;
-
-			tr.BeginSpriteBatch();
-			tr.DimScreenAfterSpriteBatchHasBegun();
-			tr.DrawDarkBox(x, y, width / 32, height / 32);
+			tr.BeginCentredDarkBox(width, height, out int x, out int y);
 
 			tr.DrawSpriteToScreenCoordinates(currentItem.sprite, x + 32, y + 32, 64, 64, false);
 			tr.SetActiveFont(tr.fontNyala30);

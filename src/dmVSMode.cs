@@ -481,12 +481,7 @@ namespace DungeonMans.VSMode
         {
             int width = 800;
             int height = 352;
-            int x = (int)(tr.fWindowXSize / 2) - width / 2;
-            int y = (int)(tr.fWindowYSize / 2) - height / 2;
-
-            tr.BeginSpriteBatch();
-            tr.DimScreenAfterSpriteBatchHasBegun();
-            tr.DrawDarkBox(x, y, width / 32, height / 32);
+            tr.BeginCentredDarkBox(width, height, out int x, out int y);
 
             tr.SetActiveFont(tr.fontNyala30);
             tr.DrawStringCentered("Versus Mode", new Vector2(x + width / 2, y + 24), Color.White);

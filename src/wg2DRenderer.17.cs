@@ -356,6 +356,16 @@ namespace DungeonMans
                 new Color(0,0,0, 128));
         }
 
+        // The caller draws over the box and ends the sprite batch.
+        public void BeginCentredDarkBox(int width, int height, out int x, out int y)
+        {
+            x = (int)(fWindowXSize / 2) - width / 2;
+            y = (int)(fWindowYSize / 2) - height / 2;
+            BeginSpriteBatch();
+            DimScreenAfterSpriteBatchHasBegun();
+            DrawDarkBox(new Rectangle(x, y, width, height));
+        }
+
         public void DrawGameMenuTopBar()
         {
             // The tab text is indented 16px inside the box.
