@@ -110,14 +110,9 @@ namespace DungeonMans
 		{
 			int width = 800;
 			int height = 576;
-			int x = (int)(tr.fWindowXSize / 2) - width / 2;
-			int y = (int)(tr.fWindowYSize / 2) - height / 2;
-
 			Leaderboard board = dmSteamLeaderboardInterface.boardsShown[iSelectedBoard];
 
-			tr.BeginSpriteBatch();
-			tr.DimScreenAfterSpriteBatchHasBegun();
-			tr.DrawDarkBox(x, y, width / 32, height / 32);
+			tr.BeginCentredDarkBox(width, height, out int x, out int y);
 
 			tr.SetActiveFont(tr.fontNyala30);
 			tr.DrawStringCentered("Leaderboards", new Vector2(x + width / 2, y + 28), Color.White);

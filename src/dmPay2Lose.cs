@@ -683,13 +683,9 @@ namespace DungeonMans
 		{
 			int width = Math.Min(1152, (int)tr.fWindowXSize - 64);
 			int height = Math.Min(672, (int)tr.fWindowYSize - 64);
-			int x = (int)(tr.fWindowXSize / 2) - width / 2;
-			int y = (int)(tr.fWindowYSize / 2) - height / 2;
 			Color selectedColor = tr.GetLegendaryTextColor(Color.White);
 
-			tr.BeginSpriteBatch();
-			tr.DimScreenAfterSpriteBatchHasBegun();
-			tr.DrawDarkBox(x, y, width / 32, height / 32);
+			tr.BeginCentredDarkBox(width, height, out int x, out int y);
 
 			dmSprite logo = tr.GetSpriteByName("p2l_logo_text");
 			tr.DrawSpriteToScreenCoordinates(logo, x + width / 2 - logo.Width / 2, y + 8, logo.Width, logo.Height, false);
