@@ -468,18 +468,18 @@ namespace DungeonMans
 
 		public static void ShowShillDalog()
 		{
-			ShowHeroDialog("Custom difficulty settings let you choose exactly how hard your next hero's adventure will be. They come with the Pay 2 Lose content, which this copy doesn't have.");
+			ShowHeroDialog("Custom difficulty settings let you choose exactly how hard your next hero's adventure will be. They come with the Pay 2 Lose content, which this copy doesn't have.", new string[] { "Take me to the store!", "Not now." }, HeroDialogReason.P2L_ShillDialog);
 		}
 
-		static void ShowHeroDialog(string strText)
+		static void ShowHeroDialog(string strText, string[] strResponses = null, HeroDialogReason reason = HeroDialogReason.HERODR_JustADialog)
 		{
 			dmGame theGame = dmUtilities.theGame;
 			if (theGame.dungeonMans == null)
 			{
 				return;
 			}
-			dmDialogBox dBox = new dmDialogBox(theGame.dungeonMans, strText, new string[] { "Ok!" });
-			theGame.dungeonMans.dialogReason = HeroDialogReason.HERODR_JustADialog;
+			dmDialogBox dBox = new dmDialogBox(theGame.dungeonMans, strText, strResponses ?? new string[] { "Ok!" });
+			theGame.dungeonMans.dialogReason = reason;
 			theGame.SpawnDialog(dBox, 0f);
 		}
 		#endregion

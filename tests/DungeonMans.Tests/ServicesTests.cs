@@ -108,6 +108,8 @@ namespace DungeonMans.Tests
                     Assert.False(game.bPay2LoseMenuMode);
                     Assert.True(game.bDialogBoxMode);
                     Assert.Contains("Pay 2 Lose", game.currentDialogBox.strDialogText);
+                    Assert.Equal(HeroDialogReason.P2L_ShillDialog, game.dungeonMans.dialogReason);
+                    Assert.Equal(2, game.currentDialogBox.iNumResponses);
                 }
                 finally
                 {
