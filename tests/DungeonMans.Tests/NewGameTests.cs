@@ -67,6 +67,19 @@ namespace DungeonMans.Tests
             Press(game);
         }
 
+        /// <summary>Title → load game → slot → the hero saved there.</summary>
+        public static void LoadGame(TestGame game, int slot)
+        {
+            game.Frames(2);
+            game.bNeedToShowWizardsHollowNotes = false;
+            game.theRenderer.ui_SelectedStartMenuOption = (int)MainMenuOption.load_game;
+            Enter(game);
+            game.mainMenu.iMainMenuSelect = slot;
+            Enter(game);
+            game.mainMenu.fReadyToGoTimer = 0;
+            Press(game);
+        }
+
         public static void Enter(TestGame game)
         {
             Press(game, ActionButton.Enter, ActionButton.Select);

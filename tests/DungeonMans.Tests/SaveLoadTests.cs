@@ -59,14 +59,7 @@ namespace DungeonMans.Tests
 
                 using (TestGame game = TestGame.Start())
                 {
-                    game.Frames(2);
-                    game.bNeedToShowWizardsHollowNotes = false;
-                    game.theRenderer.ui_SelectedStartMenuOption = (int)MainMenuOption.load_game;
-                    NewGame.Enter(game);
-                    game.mainMenu.iMainMenuSelect = slot;
-                    NewGame.Enter(game);
-                    game.mainMenu.fReadyToGoTimer = 0;
-                    NewGame.Press(game);
+                    NewGame.LoadGame(game, slot);
 
                     Assert.False(game.bShowMainMenu, game.mainMenu.strErrorText);
                     Assert.Equal("Savemans", game.dungeonMans.Name);

@@ -161,14 +161,7 @@ namespace DungeonMans.Tests
 
                 using (TestGame game = TestGame.Start())
                 {
-                    game.Frames(2);
-                    game.bNeedToShowWizardsHollowNotes = false;
-                    game.theRenderer.ui_SelectedStartMenuOption = (int)MainMenuOption.load_game;
-                    NewGame.Enter(game);
-                    game.mainMenu.iMainMenuSelect = slot;
-                    NewGame.Enter(game);
-                    game.mainMenu.fReadyToGoTimer = 0;
-                    NewGame.Press(game);
+                    NewGame.LoadGame(game, slot);
 
                     dmQuest quest = dmGazetteer.heroCurrentQuestList.Single();
                     Assert.Equal(questName, quest.questName);
