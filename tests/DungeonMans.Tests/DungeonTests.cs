@@ -171,8 +171,11 @@ namespace DungeonMans.Tests
 
                     // As the console's "finitedungeon 5" sets it: the floor left behind is the fifth, the boss floor.
                     dmFiniteDungeon.iDungeonFloor = 5;
-                    DungeonPlay.StepOnto(game, DungeonPlay.StairsDown(game).Location);
+                    LocValue stairs = DungeonPlay.StairsDown(game).Location;
+                    DungeonPlay.StepOnto(game, stairs);
+                    Assert.Equal(stairs, hero.Location);
                     DungeonPlay.Enter(game);
+                    Assert.False(game.bDialogBoxMode, game.bDialogBoxMode ? game.currentDialogBox.strDialogText : "");
 
                     Assert.Equal(6, dmFiniteDungeon.iDungeonFloor);
                     Assert.IsType<dmAcademyPitstop>(game.theCurrentLevel);
