@@ -42,7 +42,7 @@ namespace DungeonMans
                 {
                     // RemoveEmptyEntries means ",," collapses, so an empty middle field shifts
                     // every later column left by one.
-                    string[] lin = line.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] lin = line.Split(new char[] { ',' }, 5, StringSplitOptions.RemoveEmptyEntries);
                     SteakDataStruct steakData;
                     steakData.monArcehtype = lin[0];
                     steakData.dropChance = dmUtilities.GetIntValue(lin[1]);
@@ -53,16 +53,16 @@ namespace DungeonMans
                     // "none" rather than an empty list.
                     if (lin.Count() >= 5)
                     {
-                        powers = lin[4];
+                        powers = lin[4].Trim().Trim('"');
                     }
                     steakData.powerGene = new List<string>();
-                    // Powers are separated by '|', so a power entry can carry its own ",50" chance
-                    // only if the file quotes it. The comma split above would otherwise break it
-                    // into extra columns that are ignored.
+                    // Powers are separated by '|', so a power entry can carry its own ",50" chance.
+                    // The comma split above stops at five columns, so the last one keeps its commas
+                    // and any surrounding quotes are trimmed off; the gene keeps the power name only.
                     string[] st = powers.Split(new char[] { '|' });
                     foreach(string s in st)
                     {
-                        steakData.powerGene.Add(s);
+                        steakData.powerGene.Add(s.Split(',')[0].Trim());
                     }               
 
                     // A duplicate archetype name overwrites the earlier row, so the last line in
