@@ -395,6 +395,7 @@ namespace DungeonMans
 		{
 			if (!string.IsNullOrEmpty(value))
 			{
+				value = value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
 				this.stringWriter.Write(string.Concat(new string[]
 				{
 					"<",
