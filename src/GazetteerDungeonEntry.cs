@@ -110,6 +110,10 @@ namespace DungeonMans
                             dungeonArchetype = reader.ReadElementContentAsString();
                             break;
 
+                        case "menace":
+                            strMonsterMenace = reader.ReadElementContentAsString();
+                            break;
+
                         case "bossname":
                             strNameOfDungeonBoss = reader.ReadElementContentAsString();
                             break;
