@@ -21,8 +21,7 @@ namespace DungeonMans
             // ReadFromSaveGame expects them in that order.
             writer.WriteStartElement("dmGazetteerTownEntry");
             writer.WriteElementString("townArchetype", townArchetype.ToString());
-            // A missing menace is saved as "none", but the reader skips the "Menace" element, so
-            // the loaded value is always "none".
+            // A missing menace is saved as "none".
             writer.WriteElementString("Menace", strMonsterMenace == null ? "none" : strMonsterMenace);
             writer.WriteElementString("shoplevel", iShopLevel.ToString());
             writer.WriteElementString("maxshoplevel", iMaxShopLevel.ToString());
@@ -53,6 +52,9 @@ namespace DungeonMans
                     {
                         case "townarchetype":
                             townArchetype = reader.ReadElementContentAsString();
+                            break;
+                        case "menace":
+                            strMonsterMenace = reader.ReadElementContentAsString();
                             break;
                         case "shoplevel":
                             iShopLevel = reader.ReadElementContentAsInt();
