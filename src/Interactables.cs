@@ -287,7 +287,7 @@ namespace DungeonMans
             writer.WriteStartElement("dmExileChest");
             {
                 writer.WriteElementString("spawned", this.bEncounterSpawned.ToString().ToLowerInvariant());
-                writer.WriteElementString("numchamps", this.championList.Count.ToString());
+                writer.WriteElementString("numchamps", this.championList.Count(c => c != null).ToString());
 
                 for (int i = 0; i < this.championList.Count; i++)
                 {
