@@ -1709,7 +1709,7 @@ namespace DungeonMans
                 iMainMenuSelect++;
                 dmAudio.PlayUIFX("ui_increase_01");
             }
-            else if ((selectedClass != null) && theGame.theInput.ExecutedActions.Contains(ActionButton.Enter) || theGame.theInput.ExecutedActions.Contains(ActionButton.Select))
+            else if ((selectedClass != null) && (theGame.theInput.ExecutedActions.Contains(ActionButton.Enter) || theGame.theInput.ExecutedActions.Contains(ActionButton.Select)))
             {
                 if (selectedClass.bDisplayOnlyClassNotImplemented || selectedClass.bClassLocked)
                 {
