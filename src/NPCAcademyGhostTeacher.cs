@@ -62,9 +62,8 @@ namespace DungeonMans
                     // skips unknown elements for that reason.
                     while (reader.NodeType != System.Xml.XmlNodeType.EndElement)
                     {
-                        // Names are lowered before matching, so a case label containing capitals,
-                        // like "spriteName", can never be hit and its element falls to the default
-                        // skip.
+                        // Names are lowered before matching, so a case label containing capitals
+                        // can never be hit and its element falls to the default skip.
                         switch (reader.Name.ToLowerInvariant())
                         {
                             case "bindungeonafterbossvictory":
@@ -76,18 +75,19 @@ namespace DungeonMans
                                 // DidHeroLearnFromUs matches after a load.
                                 this.Name = reader.ReadElementContentAsString();
                                 break;
-                            case "spriteName":
+                            case "spritename":
                                 String strSpriteName = reader.ReadElementContentAsString();
                                 this.sprite = theGame.theRenderer.GetSpriteByName(strSpriteName);
-                                // Same 320-pixel shift as the ghost branch in
-                                // BuildFromPlayerCharacterRecord; the two must stay in step.
-                                this.sprite.xLoc = this.sprite.xLoc + 320;
                                 break;
                             case "hastaught":
                                 this.bHasTaughtKnowledge = reader.ReadElementContentAsBoolean();
                                 break;
                             case "isactuallyaghost":
                                 this.bIsGhost = reader.ReadElementContentAsBoolean();
+                                // Same 320-pixel shift as the ghost branch in
+                                // BuildFromPlayerCharacterRecord; the two must stay in step.
+                                if (this.bIsGhost)
+                                    this.sprite.xLoc = this.sprite.xLoc + 320;
                                 break;
                             default:
                                 reader.ReadElementContentAsString();
