@@ -51,7 +51,7 @@ namespace DungeonMans
                 dialog.strDialogText = "^1*gurgle*^7 gu... ya... please... p... ^1*cough*^7 Sa... save them!  ";
                 theGame.dungeonMans.dialogReason = HeroDialogReason.HERODR_JustADialog;
 
-                dialog.iNumResponses = 2;
+                dialog.iNumResponses = 3;
                 dialog.dialogResponses[0] = "I will save anyone that needs saving! Including you. I think I've got an expired healing potion in here I can spare...";
                 dialog.dialogResponses[1] = "The monsters are showing up pre-crushed now? Booooorinnnnggg.";
                 dialog.dialogResponses[2] = "You may die in a heap of leaking indignity, but leak easy knowing that I will likely kill whatever tore you up so bad.";
