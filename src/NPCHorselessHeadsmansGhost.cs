@@ -42,7 +42,7 @@ namespace DungeonMans
         /// starts the final battle. It is saved with the game.
         /// </summary>
         public int iNumPlayerCorrectAnswersThisBattle = 0;
-        HorselessHeadsmansConversationState conversationState;
+        HorselessHeadsmansConversationState conversationState = HorselessHeadsmansConversationState.FirstTimeInAcademy;
 
         public NPCHorselessHeadsmansGhost() : base()
         {
