@@ -713,11 +713,11 @@ namespace DungeonMans
             }
 
             // The scroll offset is clamped so a full page of eight fits. With fewer than eight
-            // tabs this goes negative; the later indexing then depends on the bounds check in the
+            // tabs it stays at 0; the later indexing then depends on the bounds check in the
             // loop.
             if (iFirstMasteryIdx > renderer.masteryColumnTabs.Length - 8)
             {
-                iFirstMasteryIdx = renderer.masteryColumnTabs.Length - 8;
+                iFirstMasteryIdx = Math.Max(0, renderer.masteryColumnTabs.Length - 8);
             }
 
             int iMasteryButtonIdx = 0;
