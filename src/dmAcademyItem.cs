@@ -141,8 +141,9 @@ namespace DungeonMans
 
             dmChievo.GrantAchievement(AchievementEnum.REVEAL_SPIRE);
 
-            // Returning false means the map is not added to the inventory; picking it up only
-            // reveals the spire and shows the dialog.
+            // Returning false means the map is not added to the inventory; picking it up
+            // reveals the spire, shows the dialog and removes the map.
+            RemoveMeFromGame(theGame);
             return false;
         }
     }
