@@ -187,6 +187,7 @@ namespace DungeonMans
             trackBGM = arc.trackBGM;
             trackEntryStinger = arc.trackEntryStinger;
             masterAreaTreasureTable = arc.masterAreaTreasureTable;
+            iAreaTreasureChance = arc.iAreaTreasureChance;
             strOverworldGatewaySprite = arc.strOverworldGatewaySprite;
             strNamingTable = arc.strNamingTable;
 
