@@ -156,6 +156,7 @@ namespace DungeonMans
                 dmItem newItemToLoad =
                     theGame.SpawnItemFromArchetype(archetypeOfItemHeadingForDisk, -1);
                 newItemToLoad.ReadFromSaveGame(r, theGame);
+                storedItems.Add(newItemToLoad);
             }
 
             // The ranks are reset before the versioned read, so saves older than version 1 load
@@ -338,6 +339,7 @@ namespace DungeonMans
             }
             learnedBlueprints.Add(bd);
             learnedBlueprints.Sort(dmUtilities.SortBlueprints);
+            bFilterDirty = true;
         }
 
         /// <summary>
@@ -1011,15 +1013,20 @@ namespace DungeonMans
                 {
                     return;
                 }
+                List<dmBlueprintData> shownBlueprints = GetFilteredBlueprints();
+                if (shownBlueprints == null || shownBlueprints.Count == 0)
+                {
+                    return;
+                }
                 if (iSelectedIdx < 0)
                 {
                     iSelectedIdx = 0;
                 }
-                if (iSelectedIdx >= learnedBlueprints.Count)
+                if (iSelectedIdx >= shownBlueprints.Count)
                 {
-                    iSelectedIdx = learnedBlueprints.Count - 1;
+                    iSelectedIdx = shownBlueprints.Count - 1;
                 }
-                selectedBlueprint = learnedBlueprints[iSelectedIdx];
+                selectedBlueprint = shownBlueprints[iSelectedIdx];
                 menuState = ArmoryMenuState.craft_item_mode;
             }
             else if (iColumnIdx == 1)
