@@ -106,6 +106,8 @@ namespace DungeonMans {
                     // Fewer carriers mean a slower ram: 4 alive wait 3 rounds, 1 alive waits 6.
                     // With no crew it never moves or hits.
                     iRoundsUntilNextMove = 7 - iMensAlive;
+                } else {
+                    iRoundsUntilNextMove = 0;
                 }
                 // Negative AP equal to the wait, so the ram gets no turns until the wait has
                 // passed.
