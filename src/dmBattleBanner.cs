@@ -355,7 +355,7 @@ namespace DungeonMans
                     }
                     if (strPower != null)
                     {
-                        if (strPower.friendlyFireType != PowerFriendlyFireType.enemies_only)
+                        if (strPower.friendlyFireType == PowerFriendlyFireType.enemies_only)
                         {
                             strPower.UsePowerOnTarget(bannerOwner, c, null);
                             bUsedPowerOnTarget = true;
