@@ -116,6 +116,10 @@ namespace DungeonMans {
                     case "tough_speedy":
                         this.myStatInfo.birdStats[(int)EBirdStatAxis.toughspeedy] = dmUtilities.GetIntValue(kValue);
                         break;
+
+                    case "ranged_melee":
+                        this.myStatInfo.birdStats[(int)EBirdStatAxis.rangedmelee] = dmUtilities.GetIntValue(kValue);
+                        break;
 				}
 
 				def.Advance();
