@@ -67,6 +67,7 @@ namespace DungeonMans
 
             strSprite = arc.strSprite;
             strChestStart = arc.strChestStart;
+            strShouldersStart = arc.strShouldersStart;
             strHelmStart = arc.strHelmStart;
             strLHStart = arc.strLHStart;
             strRHStart = arc.strRHStart;
@@ -78,8 +79,7 @@ namespace DungeonMans
             difficulty = arc.difficulty;
             bDisplayOnlyClassNotImplemented = arc.bDisplayOnlyClassNotImplemented;
 
-            // bClassLocked and strShouldersStart are not copied here, so instances keep their
-            // defaults for those two.
+            // bClassLocked is not copied here, so instances keep its default.
             base.InitFromArchetype(_arc);
         }
 
