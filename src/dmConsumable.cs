@@ -224,8 +224,7 @@ namespace DungeonMans
                 {
                     
                     reader.Read();
-                    // Both known cases consume their element, and other element names would stop
-                    // the reader from advancing.
+                    // Both known cases consume their element, and any other node is skipped.
                     while (reader.NodeType != XmlNodeType.EndElement)
                     {
                         switch (reader.Name.ToLowerInvariant())
@@ -237,6 +236,7 @@ namespace DungeonMans
                                 this.spriteName = reader.ReadElementContentAsString();
                                 break;
                             default:
+                                reader.Skip();
                                 break;
                         }
 
