@@ -104,16 +104,16 @@ namespace DungeonMans
                                                                    DamageTypes.DMG_ICE |
                                                                    DamageTypes.DMG_POISON |
                                                                    DamageTypes.DMG_PURPLE);
-                // Only one debuff tier ever applies. The flag tested first wins, giving -0.10
-                // rather than -0.05, and the two never stack.
+                // Only one debuff tier ever applies. The flag tested first wins, giving +0.10
+                // rather than +0.05, and the two never stack.
                 if ((enabledClassFeatures & 17179869184UL) != 0)
                 {
-                    staffDebuff.fDamageMultiplier -= .10f; //take 10% more damage from elemental sources
+                    staffDebuff.fDamageMultiplier += .10f; //take 10% more damage from elemental sources
                     flatResists.Add(staffDebuff);
                 }
                 else if ((enabledClassFeatures & 8589934592UL) != 0)
                 {
-                    staffDebuff.fDamageMultiplier -= .05f; //take 5% more damage from elemental sources
+                    staffDebuff.fDamageMultiplier += .05f; //take 5% more damage from elemental sources
                     flatResists.Add(staffDebuff);
                 }//n
 
@@ -178,7 +178,7 @@ namespace DungeonMans
                 {
                     // Flat modifiers are stored as damage multipliers, so a negative multiplier
                     // raises the resist. A multiplier of -0.10 becomes +0.10 resist, and the staff
-                    // debuff's -0.10 works out to 10% more damage taken.
+                    // debuff's +0.10 works out to 10% more damage taken.
                     cbd.fAllResistPercent -= mod.fDamageMultiplier;
                 }
                 else
