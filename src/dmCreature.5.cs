@@ -73,6 +73,15 @@ namespace DungeonMans
 
             }
 
+            // A right-hand item that must displace the left hand or the ranged slot cannot go in
+            // while the item there refuses to come off.
+            if ((slotID == ESlot.ES_RightHand) && IsDisplacedSlotLocked(equipEquipMe))
+            {
+                dmAudio.PlayUIFX("ui_failure");
+                theGame.AddStringToLog("^1You can't make room for the " + equipEquipMe.GetName() + "^1.^7", null);
+                return false;
+            }
+
             // If this item has a script_onEquippableEquip specified, then call that now.
             if (!string.IsNullOrEmpty(equipEquipMe.script_onEquippableEquip))
             {
@@ -428,6 +437,33 @@ namespace DungeonMans
             RecalculateCurrentEquippedFlag();
             RecalculateStats();
             return true;
+        }
+
+        private bool IsDisplacedSlotLocked(dmEquippable equipEquipMe)
+        {
+            dmEquippable rightHandItem = equippedItems[(int)ESlot.ES_RightHand];
+            dmEquippable leftHandItem = equippedItems[(int)ESlot.ES_LeftHand];
+            dmEquippable rangedItem = equippedItems[(int)ESlot.ES_Ranged];
+            bool bKeepsLeftHand = (((proficientEquippableTypes & 8192ul) != 0) && (leftHandItem is dmShield) && (equipEquipMe is dmPolearm)) ||
+                (((enabledClassFeatures & 17179869184ul) != 0) && (equipEquipMe is dmWizardStaff) && (leftHandItem is dmWeapon) &&
+                 (leftHandItem.requiredEquipHands == 1) && !(leftHandItem is dmFist));
+            if ((equipEquipMe.requiredEquipHands > 1) && !bKeepsLeftHand && (leftHandItem != null) && (leftHandItem != rightHandItem))
+            {
+                RemoveItemResult leftCode = CanRemoveItemFromSlot(ESlot.ES_LeftHand);
+                if (leftCode == RemoveItemResult.Cursed || leftCode == RemoveItemResult.P2LItemLockedForever)
+                {
+                    return true;
+                }
+            }
+            if ((equipEquipMe is dmWizardStaff || equipEquipMe is dmPolearm) && (rangedItem != null) && (rangedItem != rightHandItem))
+            {
+                RemoveItemResult rangedCode = CanRemoveItemFromSlot(ESlot.ES_Ranged);
+                if (rangedCode == RemoveItemResult.Cursed || rangedCode == RemoveItemResult.P2LItemLockedForever)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         public void UpdateDisguiseBasedOnItem(dmItem disguiseItem)
