@@ -247,7 +247,7 @@ namespace DungeonMans {
 				dmUtilities.AddIfNotNull(battleDataCache.strOnCalculateDamageDealt, perk.script_calculateDamageDealt);
 				dmUtilities.AddIfNotNull(battleDataCache.strOnCalculateDamageTaken, perk.script_calculateDamageTaken);
 				dmUtilities.AddIfNotNull(battleDataCache.strOnEndOfTurn, perk.script_onEndOfTurn);
-				if(!string.IsNullOrEmpty(perk.script_evaluateTakeAction))
+				if(!string.IsNullOrEmpty(perk.script_evaluateTakeAction) && !battleDataCache.strEvaluateTakeAction.ContainsKey(perk.actionScriptPriority))
 					battleDataCache.strEvaluateTakeAction.Add(perk.actionScriptPriority, perk.script_evaluateTakeAction);
 				dmUtilities.AddIfNotNull(battleDataCache.strEvaluateHitScripts, perk.script_evaluateTakeHit);
 
