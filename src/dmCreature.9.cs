@@ -23,9 +23,18 @@ namespace DungeonMans
             List<dmItem> movedItems = new List<dmItem>(inventoryList);
 
             // The loop runs over a copy because RemoveItemFromInventory changes inventoryList.
-            // Bulk items lose only one from their count, so a stack of several can stay in
-            // inventory while also being returned in this list.
-            movedItems.ForEach(stuff => RemoveItemFromInventory(stuff, false));
+            // Bulk items lose only one from their count per call, so a stack is removed once per
+            // count until it leaves the inventory, and its count is then put back for the caller.
+            movedItems.ForEach(stuff =>
+            {
+                int iBulkCount = stuff.GetBulkCount();
+                while (stuff.IsBulkItem() && stuff.GetBulkCount() > 1 && inventoryList.Contains(stuff))
+                {
+                    RemoveItemFromInventory(stuff, false);
+                }
+                RemoveItemFromInventory(stuff, false);
+                stuff.ChangeBulkCount(iBulkCount - stuff.GetBulkCount());
+            });
 
             return movedItems;
         }
