@@ -757,7 +757,7 @@ namespace DungeonMans
                     if (i.ArchetypeName == newItem.ArchetypeName)
                     {
                         // Found match! Add the count of the incoming item.
-                        i.ChangeBulkCount(1);
+                        i.ChangeBulkCount(newItem.GetBulkCount());
 
                         if (!dmUtilities.theGame.bGameNotLoadedYet)
                         {
