@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 namespace DungeonMans
 {
@@ -106,7 +107,7 @@ namespace DungeonMans
                 damageElementString = "any";
             }
 
-            return damageElementString+","+strAddedDamage+","+fDamageMultiplier.ToString();
+            return damageElementString+","+strAddedDamage+","+fDamageMultiplier.ToString(CultureInfo.InvariantCulture);
         }
 
         public DamageData GetModifiedDamage(int iBaseDamage, DamageTypes dflag)
