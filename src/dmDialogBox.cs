@@ -142,7 +142,10 @@ namespace DungeonMans
 			{
 				theGame.currentDialogBox = null;
 				theGame.bDialogBoxMode = false;
-				theGame.dungeonMans.dialogReason = HeroDialogReason.HERODR_JustADialog;
+				if ( theGame.dungeonMans != null )
+				{
+					theGame.dungeonMans.dialogReason = HeroDialogReason.HERODR_JustADialog;
+				}
 			}
 		}
 
