@@ -145,8 +145,8 @@ namespace DungeonMans
             strStairwayDownToHandcraftedFloorInsteadOfBottom = arc.strStairwayDownToHandcraftedFloorInsteadOfBottom;
             strStairwayUpToHandcraftedFloorInsteadOfOverworld = arc.strStairwayUpToHandcraftedFloorInsteadOfOverworld;
             strSpecialAreaName = arc.strSpecialAreaName;
-            // Always true on copies, whatever the archetype says.
-            bAllowBossClaiming = true;
+            // Taken from the archetype, as every other field is.
+            bAllowBossClaiming = arc.bAllowBossClaiming;
 
             overworldGatewayArchetype = arc.overworldGatewayArchetype;
             // Appends to the list created in Init, so the copy gets its own list instead of
