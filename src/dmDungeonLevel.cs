@@ -1068,7 +1068,7 @@ namespace DungeonMans
             int maxRoomID = 0;
 
             // Any open tile not yet assigned starts a new room from everything reachable from it;
-            // ids start at 1.
+            // ids start at 0, matching each room's index in the room list.
             for (int i = 0; i < iMaxTiles; i++)
             {
                 if (!TilesThatAreFinalized.Contains(i))
@@ -1080,11 +1080,11 @@ namespace DungeonMans
                     {
                         List<WorldTile> tilesInRoom = GetAllReachableTilesFromStartPoint(chkTile.Location, true, false, false);
                         dmDungeonRoom Room = new dmDungeonRoom();
-                        Room.iRoomID = (++maxRoomID);
+                        Room.iRoomID = (maxRoomID++);
                         foreach (WorldTile tile in tilesInRoom)
                         {
                             Room.tilesInRoom.Add(tile.iTileID);
-                            tile.iOwningRoom = maxRoomID;
+                            tile.iOwningRoom = Room.iRoomID;
                             TilesThatAreFinalized.Add(tile.iTileID);
                         }
                         ListOfRooms.Add(Room);
