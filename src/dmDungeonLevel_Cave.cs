@@ -303,6 +303,11 @@ namespace DungeonMans
 				// establish stepDir as a unit vector for next point, then
 				// advance the origin
 				stepDir = eastTarget.Location - stepWorker;
+				if (stepDir.Length() <= 1.0f)
+				{
+					curTileLoc = eastTarget.Location;
+					continue;
+				}
 				stepDir.Normalize();
 				stepWorker = stepWorker + stepDir;
 				// make sure we're not overwriting the tileloc with our current value, and rework the step if we are.
