@@ -54,8 +54,8 @@ namespace DungeonMans
 				worldTileData[ i ].Location.Y = i / iWorldSizeX;
 
 				// Keeps a two-tile solid wall border around the map.
-				if ( ( i % iWorldSizeX < 2 ) || ( i / iWorldSizeY < 2 ) ||
-						( i % iWorldSizeX > ( iWorldSizeX - 3 ) ) || ( i / iWorldSizeY > ( iWorldSizeY - 3 ) ) ) {
+				if ( ( i % iWorldSizeX < 2 ) || ( i / iWorldSizeX < 2 ) ||
+						( i % iWorldSizeX > ( iWorldSizeX - 3 ) ) || ( i / iWorldSizeX > ( iWorldSizeY - 3 ) ) ) {
 					ChangeTileToArchetype( i, TerrainType.TT_WALL, true );
 				}
 			}
