@@ -167,7 +167,7 @@ namespace DungeonMans
 			{
 				DoBaseGenerateWorldFunctionsForDungeon(WorldGenSeed, _theGame, strAreaName, _floorNum, strGenData, iBaseThreat);
 				// Doors from a failed attempt are removed in the retry branch; recorded obstacle
-				// tiles are not cleared between attempts.
+				// tiles are cleared there too.
 				GenerateClearDungeonBaseMap(dunData.terrainTileTypes[5], true); // walls
 				BuildConcentricWalls();
 				BuildOpenAreasInConcentricWalls();
@@ -194,6 +194,7 @@ namespace DungeonMans
 						}
 					}
 					doorsAdded.Clear();
+					ringObstacleTiles.Clear();
 				}
 			}
 			if (!dmFiniteDungeon.bInfiniteDungeonMode)
