@@ -328,16 +328,17 @@ namespace DungeonMans
 		public override void BuildPyresForEachFallenDungeonmans()
 		{
 			List<RecordOfPlayerCharacter> heroesDeadHere = dmGazetteer.GetUncollectedDungeonmansWhoDiedHere(this.myGDE, this.floorNum);
+			bool bCoinsPlaced = floorNum == 3 && AnyTileHoldsCoins();
 			foreach (RecordOfPlayerCharacter record in heroesDeadHere)
 			{
 				dmDeadDungeonmansMemorial pyre = (dmDeadDungeonmansMemorial)theGame.SpawnActorFromArchetype("hero_memorial");
 				LocValue loc = new LocValue(-1, -1);
 				// This loops until a random tile qualifies. On floor 3 a tile only qualifies if it
-				// holds coins, so the loop relies on the treasury coins having been placed.
+				// holds coins when any treasury coins were placed; otherwise any floor tile qualifies.
 				while (loc.IsValid() == false)
 				{
 					WorldTile potentialTile = GetTile(dmUtilities.RandomInt() % worldTileData.Length);
-					if (floorNum != 3)
+					if (floorNum != 3 || !bCoinsPlaced)
 					{
 						if (potentialTile.iTerrain == TerrainType.TT_FLOOR || potentialTile.iTerrain == TerrainType.TT_FLOOR2)
 						{
@@ -358,6 +359,21 @@ namespace DungeonMans
 				AddObjectToTile(pyre, loc.X, loc.Y);
 				pyre.BuildFromHeroRecord(record);
 			}
+		}
+
+		private bool AnyTileHoldsCoins()
+		{
+			foreach (WorldTile spec in worldTileData)
+			{
+				foreach (Object theObj in spec.ContainedObjects())
+				{
+					if (theObj as dmCoins != null)
+					{
+						return true;
+					}
+				}
+			}
+			return false;
 		}
 
 		void AddTree(WorldTile checkTile)
