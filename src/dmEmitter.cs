@@ -577,7 +577,7 @@ namespace DungeonMans
                 m_iTargetShotsFired++;
 
                 // Ends after iMaxShotsToFire shots or when no live targets remain.
-                if ( m_iTargetShotsFired >= iMaxShotsToFire || targetList.Count == 0 )
+                if ( ( iMaxShotsToFire >= 0 && m_iTargetShotsFired >= iMaxShotsToFire ) || targetList.Count == 0 )
                 {
                     RemoveMeFromGame( theGame );
                 }
@@ -719,7 +719,10 @@ namespace DungeonMans
                     if ( iNumPayloadsToDeliver == -1 || iNumPayloadsToDeliver > 0 )
                     {
                         particle.AddPayloadToDeliver( particlePayload );
-                        iNumPayloadsToDeliver--;
+                        if ( iNumPayloadsToDeliver > 0 )
+                        {
+                            iNumPayloadsToDeliver--;
+                        }
                     }
                 }
 
