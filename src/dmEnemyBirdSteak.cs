@@ -101,7 +101,8 @@ namespace DungeonMans
 
             // Rolling 1dN and subtracting 1 gives an index 0..N-1, one uniform pick among the
             // listed genes.
-            powerGene = steakData.powerGene[dmUtilities.RollDice("1d" + steakData.powerGene.Count) - 1];
+            if (powerGene == null)
+                powerGene = steakData.powerGene[dmUtilities.RollDice("1d" + steakData.powerGene.Count) - 1];
 
             if (!String.IsNullOrEmpty(powerGene) && powerGene != null)
             {
