@@ -221,10 +221,11 @@ namespace DungeonMans
 		{ 
 			if ( reader.NodeType == XmlNodeType.Element && reader.Name == "dmEquippable" )
 			{
+				bool bEmptyElement = reader.IsEmptyElement;
 				reader.Read();
 				// Each known child is consumed by ReadElementContentAsString. There is no default
 				// case, so an unknown child element would never be read past.
-				while ( reader.NodeType != XmlNodeType.EndElement )
+				while ( !bEmptyElement && reader.NodeType != XmlNodeType.EndElement )
 				{
 					switch ( reader.Name )
 					{
@@ -250,7 +251,8 @@ namespace DungeonMans
                             break;
 					}
 				}
-				reader.ReadEndElement();
+				if ( !bEmptyElement )
+					reader.ReadEndElement();
 			}
 
 			base.ReadItemFromSaveGame(reader, theGame);
