@@ -285,6 +285,9 @@ namespace DungeonMans
             // unregistered.
             if (bBannerTilesDirty)
             {
+                bannerNoSpawnTiles.Clear();
+                bannerNoTeleportTiles.Clear();
+                bBannerTilesDirty = false;
                 foreach (dmBattleBanner banner in registeredBannerList)
                 {
                     if (banner.bPreventSpawning)
