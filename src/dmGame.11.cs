@@ -1109,9 +1109,7 @@ namespace DungeonMans
                                             {
                                                 GazetteerDungeonEntry dngEntry = dmGazetteer.GetLocationEntry(currentActivatedGateway.locationDataID) as GazetteerDungeonEntry;
                                                 // A hero who chose "coward" at the purple tower is
-                                                // refused. The checks that follow still run, and an
-                                                // else-if branch below matching "purple" can set the
-                                                // map change again.
+                                                // refused, and the checks that follow are skipped.
                                                 if (dngEntry != null && dngEntry.dungeonArchetype == "purple_plot_tower_dungeon_data")
                                                 {
                                                     if (dungeonMans.GetScriptVar("purpletower_decision") == "coward")
@@ -1122,6 +1120,10 @@ namespace DungeonMans
                                                         dbPurple.dialogResponses[0] = "It's probably better this way.";
                                                         dbPurple.strDialogText = "You've already been here, and when challenged to face the ^9Purpleonians^7 on the third floor, you decided against it. Meh, some other Dungeonmans can handle this place one day.";
                                                         SpawnDialog(dbPurple);
+                                                        bChangeMapThisFrame = false;
+                                                        bUpdateWorldThisTick = false;
+                                                        bFakeUsingEnterAreaNextFrame = false;
+                                                        return;
                                                     }
                                                     else
                                                     {
