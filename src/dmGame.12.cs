@@ -597,9 +597,9 @@ namespace DungeonMans
                     devent.delayedStatusEffect_Victim.AddNewStatusEffect(devent.delayedStatusEffect_Effect, devent.delayedStatusEffect_Inflictor);
                 }
             }
-            // Every event that reached zero is removed here, including attacks that fizzled out
-            // through continue.
-            delayedGameEvents.RemoveAll(d => (d.fRemainingTime <= 0.0f));
+            // Every event that came due this tick is removed here, including attacks that fizzled out
+            // through continue, unless a handler gave it a new delay.
+            delayedGameEvents.RemoveAll(d => eventsDue.Contains(d) && d.fRemainingTime <= 0.0f);
 
             if (delayedGameEvents.Count > 0)
             {
