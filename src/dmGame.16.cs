@@ -809,7 +809,7 @@ namespace DungeonMans
             {
 
                 // The index may leave the list bounds here. The reads below check it against the
-                // list count.
+                // list bounds.
                 if (theInput.ExecutedActions.Contains(ActionButton.Up))
                 {
                     iCymeroInvItemIdx--;
@@ -880,7 +880,7 @@ namespace DungeonMans
                 {
                     if (!bShowMasteriesMode && theInput.ExecutedActions.Contains(ActionButton.Power_01 + powerhotkeyidx) == true)
                     {
-                        if (displayInventoryList != null && iCymeroInvItemIdx < displayInventoryList.Count)
+                        if (displayInventoryList != null && iCymeroInvItemIdx >= 0 && iCymeroInvItemIdx < displayInventoryList.Count)
                         {
                             int thehotkey = powerhotkeyidx;
 
