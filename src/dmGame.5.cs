@@ -35,9 +35,8 @@ namespace DungeonMans
                 dungeonMans.RemoveAllVanishingItems();
             }
             // This must be computed before currentActivatedGateway can be changed below; a null
-            // gateway is only reached when bTeleportingToOverworldWithNoGateway is already true,
-            // because the || short-circuits.
-            bool bGoingToOverworld = bTeleportingToOverworldWithNoGateway || !oe_LaunchNonUniqueOutdoorEncounter && currentActivatedGateway.bSendToOverworld;
+            // gateway with no outdoor encounter counts as a trip to the overworld.
+            bool bGoingToOverworld = bTeleportingToOverworldWithNoGateway || !oe_LaunchNonUniqueOutdoorEncounter && (currentActivatedGateway == null || currentActivatedGateway.bSendToOverworld);
 
             //save hero and all pets
             //save pets here - they will join hero on the new map.
