@@ -435,7 +435,9 @@ namespace DungeonMans
 
 			if (bStillInInventoryMode == false)
 			{
-				ExecuteEffectOnThisItem(null);
+				bSelectInventoryItemForEffectMode = false;
+				powerToUseOnSelectedItem = null;
+				itemBeingUsedInActiveEffect = null;
 				return;
 
 			}
