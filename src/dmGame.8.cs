@@ -741,6 +741,7 @@ namespace DungeonMans
             {
                 while(r.NodeType != XmlNodeType.EndElement)
                 {
+                    r.ReadStartElement();
                     int id = int.Parse(r.ReadElementString());
                     string archetype = r.ReadElementString();
                     retiredMonster = (dmRetiredDungeonmansMonster)SpawnActorFromArchetype(archetype, id);
@@ -756,7 +757,10 @@ namespace DungeonMans
             r.Close();
             fs.Close();
 
-            retiredMonster.PostLoadCleanup(this);
+            if (retiredMonster != null)
+            {
+                retiredMonster.PostLoadCleanup(this);
+            }
 
             return retiredMonster;
         }
@@ -805,9 +809,9 @@ namespace DungeonMans
             if (bSaveAsRetiredAdventurer)
             {
                 // we MIGHT not need to make this folder
-                if (!Directory.Exists(folderpath + "worlds\\" + strActiveWorldName + "\\wanderingheroes"))
+                if (!Directory.Exists(folderpath + "worlds\\" + strActiveWorldName + "\\wanderingheroes\\" + strPlayerName))
                 {
-                    Directory.CreateDirectory(folderpath + "worlds\\" + strActiveWorldName + "\\wanderingheroes");
+                    Directory.CreateDirectory(folderpath + "worlds\\" + strActiveWorldName + "\\wanderingheroes\\" + strPlayerName);
                 }
 
                 //retire the hero!
