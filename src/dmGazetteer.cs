@@ -321,6 +321,7 @@ namespace DungeonMans {
 		public static void BuildCleanMonsterKnowledgeRecord() {
 			System.IO.StreamReader infile = new System.IO.StreamReader( "Content/MonsterKnowledge/knowledgedata.txt");
 			academyMonsterKnowledge = new dmMonsterKnowledge[(int)MonsterKnowledgeEnum.num_monster_knowledge_enums];
+			sortedMonsterKnowledgeList = null;
 
 			monsterKnowledgeEnumToFriendlyName = new Dictionary<MonsterKnowledgeEnum, string>();
 			for (int i = 0; i < (int)MonsterKnowledgeEnum.num_monster_knowledge_enums; i++) {
@@ -429,7 +430,7 @@ namespace DungeonMans {
 		}
 
 		/// <summary>
-		/// The sorted list is cached on first call and never rebuilt, even after ClearGazetteer.
+		/// The sorted list is cached on first call and rebuilt after the knowledge record is rebuilt.
 		/// </summary>
 		public static List<dmMonsterKnowledge> SortListOfMonsterKnowledges() {
 			if( sortedMonsterKnowledgeList != null ) {
@@ -541,13 +542,14 @@ namespace DungeonMans {
 				}
 			}
 
-			// With no towns and not on the main menu, a new overworld is created, but townList
-			// stays empty and the modulo below divides by zero.
+			// With no towns and not on the main menu, a new overworld is created (on its own
+			// thread) and no doomtalker is placed this time.
 			if (townList == null || townList.Count == 0) {
 				if (theGame.bShowMainMenu) {
 					return;
 				}
 				theGame.CreateNewOverworldButKeepAcademy();
+				return;
 			}
 
 			// Tries up to 100 random towns. If no high-threat town other than the excluded one is
