@@ -22,6 +22,7 @@ namespace DungeonMans
                 if ( itemOnShelf != null )
                 {
                     itemToGive = itemOnShelf;
+                    itemOnShelf = null;
                 }
                 else if ( !string.IsNullOrEmpty( strItemToGive ) )
                 {
