@@ -431,9 +431,10 @@ namespace DungeonMans
 				fMoveAccumulator+=fVelocity;
 				bool bRefreshEmitter = false;
 				bool bDidMove = false;
+				bool bBounced = false;
 				// Moves one tile for each whole unit of velocity built up. The strict > means an
 				// accumulator of exactly 1 carries over. bRefreshEmitter forces one more pass
-				// after a bounce, so the hazard moves in its new direction in the same turn.
+				// after the first bounce, so the hazard moves in its new direction in the same turn.
 				while (fMoveAccumulator>1 || bRefreshEmitter)
 				{
 					bDidMove = true;
@@ -450,7 +451,8 @@ namespace DungeonMans
 							// The bounce direction is worked out from the tile the hazard is on
 							// now, because the move failed and Location did not change.
 							cFacingDirection = dmUtilities.GetBounceBasedOnCompassDirections(cFacingDirection, theGame.theCurrentLevel, theGame.theCurrentLevel.GetTile(Location));
-							bRefreshEmitter = true;
+							bRefreshEmitter = !bBounced;
+							bBounced = true;
 							if (anchoredEmitter!=null)
 							{
 								foreach (dmEmitter theEmitter in anchoredEmitter)
