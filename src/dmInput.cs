@@ -190,8 +190,9 @@ namespace DungeonMans
                 {
                     // Scroll-fast actions are identified by enum range. This depends on the
                     // ActionButton values between these endpoints staying contiguous.
-                    if((Action >= ActionButton.InventoryScrollDownFast && Action <= ActionButton.InventoryScrollUpFast) ||
-                       (Action >= ActionButton.CombatLogscrollDownFast && Action <= ActionButton.CombatLogScrollUpFast))
+                    if(((Action >= ActionButton.InventoryScrollDownFast && Action <= ActionButton.InventoryScrollUpFast) ||
+                       (Action >= ActionButton.CombatLogscrollDownFast && Action <= ActionButton.CombatLogScrollUpFast)) &&
+                       bind.bShifted == bRequiresShift && bind.bControl == bRequiresCtrl && bind.bAlt == bRequiresAlt)
                     {
                         bind.multiModifiersOK = true;
                     }
