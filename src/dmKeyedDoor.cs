@@ -111,7 +111,7 @@ namespace DungeonMans
                 dbox.dialogInstigator = this;
                 dbox.instigatorSprites.Add(asHero.sprite);
 
-                if(string.IsNullOrEmpty(strDoorMessage) == false)
+                if(numKeys == 0 && string.IsNullOrEmpty(strDoorMessage) == false)
                 {
                     // A custom message holds dialog text and a single reply separated by '|'; it
                     // must contain the '|' or reading the reply fails.
