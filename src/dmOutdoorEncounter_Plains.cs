@@ -143,8 +143,8 @@ namespace DungeonMans
 
         public override LocValue GetAmbushPlayerStart()
         {
-            // A fixed spot; on this 40-wide map x = 40 is one past the last column (39).
-            return (new LocValue(40, 15));
+            // A fixed spot in the last column of the map.
+            return (new LocValue(iWorldSizeX - 1, 15));
         }
 
         /// <summary>
