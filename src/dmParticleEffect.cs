@@ -1360,6 +1360,7 @@ namespace DungeonMans
                             dmAudio.PlayParticleFX(strFxOnHitTarget);
                         }
                         OnParticleEnd(theGame);
+                        return;
                     }
                 }
             }
