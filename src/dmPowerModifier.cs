@@ -127,6 +127,7 @@ namespace DungeonMans
             this.fStaminaCostModifier = arc.fStaminaCostModifier;
             this.fManaCostModifier = arc.fManaCostModifier;
             this.fIreCostModifier = arc.fIreCostModifier;
+            this.iDeadpulseDelta = arc.iDeadpulseDelta;
             this.iRangeModifier = arc.iRangeModifier;
             this.iMinRange = arc.iMinRange;
             this.iMaxRange = arc.iMaxRange;
