@@ -79,13 +79,15 @@ namespace DungeonMans
                 // colour between red and dark red.
                 Color rColor = Color.Lerp(Color.Red, Color.DarkRed, (float)Math.Sin(glowEffectTimer * 6.28f));
 
+                bool tmpUseForcedDraw = theRenderer.bUseForcedDrawSortValue;
                 theRenderer.bUseForcedDrawSortValue = true;
                 float tmpForcedDraw = theRenderer.fForcedDrawSortValue;
-                // Forces the number to sort in front, then restores the previous sort value so
-                // later draws are unaffected; bUseForcedDrawSortValue itself is left on.
+                // Forces the number to sort in front, then restores the previous sort value and
+                // flag so later draws are unaffected.
                 theRenderer.fForcedDrawSortValue = .01f;
                 theRenderer.DrawString(iRoundsToPulse.ToString(), centeringValue, rColor);
                 theRenderer.fForcedDrawSortValue = tmpForcedDraw;
+                theRenderer.bUseForcedDrawSortValue = tmpUseForcedDraw;
             }
         }
 
