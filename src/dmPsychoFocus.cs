@@ -56,7 +56,8 @@ namespace DungeonMans
             // With no psychomanser entry, TryGetValue leaves the rank at 0.
             hero.ranksPerMastery.TryGetValue("psychomanser", out iTempLastRank);
 
-            if (iTempLastRank != iLastRecordedPsychoRank)
+            bool bRankChanged = iTempLastRank != iLastRecordedPsychoRank;
+            if (bRankChanged)
             {
                 iLastRecordedPsychoRank = iTempLastRank;
                 GenerateName();
@@ -80,7 +81,7 @@ namespace DungeonMans
             // The hero recalculates only when hands or rank change, which avoids calling
             // RecalculateStats on every pass.
             if (iNumberOfEmptyHands != iLastEmptyHands ||
-                iTempLastRank != iLastRecordedPsychoRank)
+                bRankChanged)
             {
                 iLastRecordedPsychoRank = iTempLastRank;
                 iLastEmptyHands = iNumberOfEmptyHands;
