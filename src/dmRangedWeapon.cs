@@ -50,8 +50,6 @@ namespace DungeonMans
                 {
                     case "rangeddamage":
                         rangedDamageString = strValue.ToLowerInvariant();
-                        // The sprite name is taken from the raw, not lowercased, damage value.
-                        spriteName = strValue;
                         break;
                     case "rangedhitbonus":
                         rangedHitBonus = dmUtilities.GetIntValue(strValue.ToLowerInvariant());
