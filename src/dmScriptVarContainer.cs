@@ -132,12 +132,18 @@ namespace DungeonMans {
 
         public void WriteToSaveGame(EvlatroWriter_XML writer)
         {
-            // The count written here includes object variables, but their bodies are never
-            // written, so the count can exceed the number of entries saved.
-            writer.WriteElementString("scriptvars", GetVarCount().ToString());
+            // Object variables have no saved body, so they are left out of both the count and
+            // the entries written.
+            int count = 0;
+            foreach (dmScriptVar v in scriptVars.Values)
+            {
+                if (v.flagType != dmScriptVar.EVarFlags_Type.var_object) { count++; }
+            }
+            writer.WriteElementString("scriptvars", count.ToString());
             int i = 0;
             foreach (KeyValuePair<string, dmScriptVar> pair in scriptVars )
             {
+                if (pair.Value.flagType == dmScriptVar.EVarFlags_Type.var_object) { continue; }
                 writer.WriteElementString("key_" + i.ToString(), pair.Key );
                 pair.Value.WriteToSaveGame( writer );
                 i++;
