@@ -160,8 +160,7 @@ namespace DungeonMans
             if ((int)this.itemVersion >= 3 && reader.NodeType == XmlNodeType.Element && reader.Name == "dmShield")
             {
                 reader.Read();
-                // Each case consumes its element, so an unknown element name inside dmShield would
-                // stop the loop from advancing.
+                // Each case consumes its element, and any other node inside dmShield is skipped.
                 while (reader.NodeType != XmlNodeType.EndElement)
                 {
                     switch (reader.Name)
@@ -174,6 +173,7 @@ namespace DungeonMans
                             break;
 
                         default:
+                            reader.Skip();
                             break;
                     }
                 }
