@@ -45,8 +45,8 @@ namespace DungeonMans
             writer.WriteStartElement("dmSingleUseConjuringBox");
             // linkedBoxes is only created by LinkToBox, so a box that was never linked has a null
             // list here and in EncroachedBy.
-            writer.WriteElementString("num_linked", linkedBoxes.Count.ToString());
-            foreach (dmSingleUseConjuringBox box in linkedBoxes)
+            writer.WriteElementString("num_linked", (linkedBoxes != null ? linkedBoxes.Count : 0).ToString());
+            foreach (dmSingleUseConjuringBox box in linkedBoxes ?? Enumerable.Empty<dmSingleUseConjuringBox>())
             {
                 writer.WriteElementString("id_" + box.m_id.ToString(), box.m_id.ToString());
             }
@@ -192,7 +192,7 @@ namespace DungeonMans
 
                 // Linked boxes vanish with only a poof and spawn nothing, which makes the group a
                 // single choice.
-                foreach (dmSingleUseConjuringBox box in linkedBoxes)
+                foreach (dmSingleUseConjuringBox box in linkedBoxes ?? Enumerable.Empty<dmSingleUseConjuringBox>())
                 {
                     box.RemoveWithoutRevealingContents();
                 }
