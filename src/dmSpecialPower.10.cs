@@ -85,6 +85,9 @@ namespace DungeonMans
                 // The dialog is delayed 2.5 seconds so it appears after the explosion effects have
                 // played out.
                 game.PrepareDelayedDialogBox(dialogBox,2.5f);
+                sa.CancelUse();
+                bScriptSucceeded = true;
+                return null;
             }
 
             // Legendary weapons (only knife is handled here!)
