@@ -847,7 +847,7 @@ namespace DungeonMans
                 {
                     removalList.Add(effect);
                 }
-                else if (effect.ArchetypeName.Contains("shield"))      // Shields are found through an archetype name check.
+                else if (effect.ArchetypeName.Contains("shield") && effect.ArchetypeName != "shield_rush_off_balance")      // Shields are found through an archetype name check.
                 {
                     removalList.Add(effect);
                 }
