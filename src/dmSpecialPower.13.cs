@@ -420,6 +420,7 @@ namespace DungeonMans
                 bUseTargetHopping = true;
             }
             strDeadpulsesCost = d.strDeadpulsesCost; // Deadpulses
+            fMoveSpeed = d.fMoveSpeed;
             // 3-23-17 Lua functions for shapes
             strTargetingShapeFunction = d.strTargetingShapeFunction;
 
@@ -657,7 +658,10 @@ namespace DungeonMans
                 iAdjustment = (int)(fAdjustment * iValue);
                 if (fAdjustment > 0)
                 {
-                    iAdjustment = Math.Max(iAdjustment, 1); // never DECREASE - only INCREASE
+                    if (iValue != 0)
+                    {
+                        iAdjustment = Math.Max(iAdjustment, 1); // never DECREASE - only INCREASE
+                    }
                 }
                 else if (fAdjustment < 0)
                 {
