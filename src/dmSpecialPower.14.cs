@@ -317,7 +317,7 @@ namespace DungeonMans
 				}
 			}
 
-			if (iCrossSize > 0)
+			if (iCrossSize > 0 && blastOrigin != null)
 				foreach (WorldTile currentTile in GetTargetsInCross(blastOrigin, iCrossSize))
 					markedTiles.Add(currentTile.iTileID);
 
@@ -377,8 +377,8 @@ namespace DungeonMans
 		}
 
 		/// <summary>
-		/// Each repeat is a fresh archetype copy whose iRepeatOnKill is one lower than the
-		/// archetype's own value, and it reuses the locations stored by the last launch on this
+		/// Each repeat is a fresh archetype copy whose iRepeatOnKill is one lower than this
+		/// instance's own value, and it reuses the locations stored by the last launch on this
 		/// instance.
 		/// </summary>
 		public virtual void OnPowerTargetKilled(dmCreature killer, dmCreature victim)
@@ -386,7 +386,7 @@ namespace DungeonMans
 			if (iRepeatOnKill > 0)
 			{
 				dmSpecialPower newPowerToLaunch = (dmSpecialPower)dmUtilities.theGame.GetNewGenerationDataArchetype(ArchetypeName);
-        newPowerToLaunch.iRepeatOnKill--;
+        newPowerToLaunch.iRepeatOnKill = iRepeatOnKill - 1;
 				dmUtilities.theGame.AddStringToLog("^1" + killer.Name + "'s bloodlust triggers another attack!^7", null, false);
 				newPowerToLaunch.LaunchSpecialPower(killer, storedStartLocation, storedEndLocation, dmUtilities.theGame);
 			}
