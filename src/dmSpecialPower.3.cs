@@ -364,8 +364,8 @@ namespace DungeonMans
             }
             else
             {
-                // Non-heroes get the full incoming total only as log and floating text here; no
-                // damage is applied to them in this method.
+                // Non-heroes take the full incoming total back as typeless damage, capped below
+                // for bosses.
                 foreach (DamageData dd in AllDamages)
                 {
                     iDashitingDamage += dd.iAmountOfDamage;
@@ -387,6 +387,8 @@ namespace DungeonMans
                         }
                     }
                 }
+
+                attacker.TakeDamage(new DamageData(iDashitingDamage, DamageTypes.DMG_TYPELESS), defender);
 
                 if (bIsCapped)
                 {
