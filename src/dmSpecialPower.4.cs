@@ -144,7 +144,7 @@ namespace DungeonMans
 
             game.SpawnEmitterFromArchetype("refreshments_heal_burst_emitter").Location = attacker.Location;
             dmEmitter refreshmentCelebration = game.SpawnEmitterFromArchetype("refreshments_heal_burst_emitter");
-            refreshmentCelebration.Location = defender.Location;
+            refreshmentCelebration.Location = (defender != null) ? defender.Location : attacker.Location;
             // Only the second burst suspends the game, so play waits for the defender-side effect
             // to finish.
             refreshmentCelebration.bSuspendGameWhileExists = true;
