@@ -769,7 +769,7 @@ namespace DungeonMans
 
                     }
                 }
-                if (free_damage == 0)
+                if (free_damage == 0 && mods != null)
                 {
                     for (int i = 0; i < mods.Count; ++i)
                     {
