@@ -130,7 +130,7 @@ namespace DungeonMans
                 {
                     ListOfTables[j] = r.ReadElementString();
                     j++;
-                    r.Read();                   
+                    r.MoveToContent();                   
                 }
                 //after exiting, a closing tag will be there. It will be unspecified what it is, but will be </done>.
            
@@ -257,7 +257,7 @@ namespace DungeonMans
 
             // A result of the form "table name" is passed on to that table, rolling from its first
             // position.
-            if (val.Contains("table "))
+            if (val.StartsWith("table ", StringComparison.Ordinal))
             {
                 return dmUtilities.GetTableIfExists(val.Split(' ')[1]).RollOnTable(0, seedStrings);
             }
@@ -285,7 +285,7 @@ namespace DungeonMans
             //if it's a sorted list,then just grab the entry by looking up the boost value
             if (bNotRandom == true && dmUtilities.bNoTableDiving == false)
             {
-                string val = GetEntry(iBoost);
+                string val = GetEntry(iBoost, seedStrings);
                 string[] vals = val.Split(' ');
                 if (vals.Length > 1 && vals[0].ToLowerInvariant() == "table")
                 {
