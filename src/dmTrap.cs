@@ -820,15 +820,15 @@ namespace DungeonMans
         {
             Microsoft.Xna.Framework.Color drawColor = new Microsoft.Xna.Framework.Color();
             // The brightness pulses from 0.7 to 1.3 over one cycle. Channels scaled above 255
-            // overflow when cast to byte.
+            // are held at 255.
             glowEffectTimer += (float)theGame.GameUpdateFrameDeltaTime * 0.25f;
             float baseGlow = (float)Math.Sin(glowEffectTimer * 6.28);
             baseGlow *= 0.30f;
             baseGlow += 1.0f;
-            drawColor.R = (byte)(this.baseColor.R * baseGlow);
-            drawColor.G = (byte)(this.baseColor.G * baseGlow);
-            drawColor.B = (byte)(this.baseColor.B * baseGlow);
-            drawColor.A = (byte)(this.baseColor.A * baseGlow);
+            drawColor.R = (byte)Math.Min(255f, this.baseColor.R * baseGlow);
+            drawColor.G = (byte)Math.Min(255f, this.baseColor.G * baseGlow);
+            drawColor.B = (byte)Math.Min(255f, this.baseColor.B * baseGlow);
+            drawColor.A = (byte)Math.Min(255f, this.baseColor.A * baseGlow);
             theRenderer.DrawActor(this, drawColor);
 
         }
@@ -977,6 +977,7 @@ namespace DungeonMans
 
                             Vector2 push = dmUtilities.GetVectorFromCompassDirection(direction);
                             victim2 = this.Location + (push * ((float)iDistance));
+                            vDirs.Clear();
                             break;
                         }
 
