@@ -1053,8 +1053,8 @@ namespace DungeonMans
 
                 bool suitable = false;
 
-                // This steps i over consecutive tile IDs but passes i as an x coordinate to
-                // GetTile(i, j). As a result, "suitable" means a blocker was found, and a clump is
+                // This steps i over consecutive tile IDs and looks each tile up by its ID.
+                // "suitable" means a blocker was found, and a clump is
                 // built only when suitable is still false.
                 for(int i = iTileID; i < iTileID + 4 && !suitable; i++)
                 {
@@ -1064,7 +1064,7 @@ namespace DungeonMans
                         {
                             suitable = true;
                         }
-                        WorldTile tile = GetTile(i, j);
+                        WorldTile tile = suitable ? null : GetTile(i + j * iWorldSizeX);
                         if(tile == null || !tile.IsEmpty())
                         {
                             suitable = true;
