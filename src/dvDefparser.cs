@@ -443,7 +443,7 @@ namespace DungeonMans
                     }
                     else
                     {
-                        StoreToken(ref strUnderValue, strValue);
+                        strUnderValue = strValue;
                         newDefInfo.SetKey(strUnderKey, strUnderValue);
                     }
                 }
