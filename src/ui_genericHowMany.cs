@@ -38,7 +38,7 @@ public class ui_genericHowMany
 	}
 	
 	/// <summary>
-	/// iGiveAmount and iMaximumGiveable are not reset here, so a value left from an earlier
+	/// iMaximumGiveable is not reset here, so a value left from an earlier
 	/// exchange carries into the next one unless set elsewhere.
 	/// </summary>
 	public void InitDialog( dmHero _giver, dmActor _taker, string strItemArchetype  )
@@ -56,6 +56,7 @@ public class ui_genericHowMany
 		// rather than just the one whose sprite and name are shown.
 		iStartingItemInHeroInventory = giver.GetItemQuantity(strItemArchetype);
 		iCurrentItemInHeroInventory  = iStartingItemInHeroInventory;
+		iGiveAmount                  = 0;
 	}
 
 	public bool IncreaseGiveCount()
