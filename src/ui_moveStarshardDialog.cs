@@ -190,6 +190,7 @@ namespace DungeonMans
             giverHero.UI_FinishGivingItemsTo(takerActor, arcGiveItem.ArchetypeName, diff);
             takerActor.UI_ReceiveItemsFrom(giverHero, arcGiveItem.ArchetypeName, diff);
             arcGiveItem = null;
+			pstate = StarShardDialogState.moveshards;
 			return true;
 		}
 
