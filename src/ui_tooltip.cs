@@ -185,9 +185,11 @@ namespace DungeonMans
             Vector2 vCurrentDrawLineLoc = new Vector2(vTooltipStartPoint.X + 20, vTooltipStartPoint.Y + 20);
 
             dmSpecialPower referencePower = tooltipPayload.GetSpecialPowerFromData();
-            // The first call lays the text out only to find its bottom edge. That sets the box
-            // height and lets the box be moved up before the real draw.
-            Vector2 vEndLoc = DrawAllWordsInTooltipBox(vCurrentDrawLineLoc, iTextWrapXPoint, referencePower);
+            // The first call lays the text out below the visible screen only to find its bottom edge.
+            // That sets the box height and lets the box be moved up before the real draw.
+            Vector2 vMeasureLoc = new Vector2(vCurrentDrawLineLoc.X, vCurrentDrawLineLoc.Y + R.fWindowYSize);
+            Vector2 vEndLoc = DrawAllWordsInTooltipBox(vMeasureLoc, iTextWrapXPoint, referencePower);
+            vEndLoc.Y -= R.fWindowYSize;
 
             int iDrawLineCount = (int)(vEndLoc.Y - vTooltipStartPoint.Y);
 
