@@ -341,8 +341,11 @@ namespace DungeonMans
                         // The new texture gets the next ID and is appended, so existing IDs keep
                         // their numbers.
                         string text3 = this.LoadSingleTexture(fileName, num, true);
-                        num++;
-                        text = text + text3 + ",";
+                        if (!(text3 == "notexture"))
+                        {
+                            num++;
+                            text = text + text3 + ",";
+                        }
                     }
                 }
             }
@@ -366,6 +369,7 @@ namespace DungeonMans
                 return "notexture";
             }
             this.texturesByID[iTexNum] = textureInfo;
+            this.textureIDsByName[text2] = iTexNum;
             return text2;
         }
         public dmSprite GetSpriteByName(string spriteName)
@@ -397,8 +401,12 @@ namespace DungeonMans
             {
                 return result;
             }
-            // Unknown paths resolve to the missing texture's ID. This recursion relies on
-            // "textures/missing_texture" being in the index.
+            // Unknown paths resolve to the missing texture's ID, or to -1 when
+            // "textures/missing_texture" is not in the index either.
+            if (path == "textures/missing_texture")
+            {
+                return -1;
+            }
             return this.GetIDFromTexturePath("textures/missing_texture");
         }
         public void BuildSpriteFromLoadedEntityDefs(ref int iSpriteNum)
@@ -454,7 +462,7 @@ namespace DungeonMans
                                 value2.iTextureID = this.GetIDFromTexturePath(value);
                                 // Sprite defs may give the texture with or without the "textures/"
                                 // prefix. Both forms are tried.
-                                if (value2.iTextureID != -1)
+                                if (this.textureIDsByName.ContainsKey(value))
                                 {
                                     break;
                                 }
