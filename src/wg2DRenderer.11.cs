@@ -89,13 +89,15 @@ namespace DungeonMans
                         xloc += (int)(pActor.sprite.Width * 0.75f);
                         yloc -= 56;
 
-                        // Leaves bUseForcedDrawSortValue set to true after drawing the carried
-                        // actor and returns early. Only the sort value is restored.
+                        // Draws the carried actor at a forced sort value, then restores the
+                        // flag and the sort value and returns early.
+                        bool origUseForced = bUseForcedDrawSortValue;
                         bUseForcedDrawSortValue = true;
                         float origSortVal = fForcedDrawSortValue;
                         fForcedDrawSortValue = 0f;
                         DrawSpriteToScreenCoordinates(thisCreature.actorImCarrying.sprite, xloc, yloc, thisCreature.actorImCarrying.sprite.Width, thisCreature.actorImCarrying.sprite.Height, false, Color.White, 90f);
                         fForcedDrawSortValue = origSortVal;
+                        bUseForcedDrawSortValue = origUseForced;
                         return;
                     }
                 }
