@@ -126,6 +126,7 @@ namespace DungeonMans
             if (fDrawWithWaveyTiems > 0)
             {
                 int iSavedTextureHeight = textureRect.Height;
+                int iSavedTextureY = textureRect.Y;
 
                 int iSavedX = screenPosRect.X;
                 int iSavedY = screenPosRect.Y;
@@ -158,7 +159,7 @@ namespace DungeonMans
                     screenPosRect.Y = iSavedY + i;
 
                     texOffset += waveOffset;
-                    textureRect.Y = (int)(texOffset * iSavedTextureHeight);
+                    textureRect.Y = iSavedTextureY + (int)(texOffset * iSavedTextureHeight);
 
                     // In the first 3 units of a row's clock it sways through one sine cycle of up
                     // to 72 pixels. After that it flies off cubically: at 4 units the offset is
