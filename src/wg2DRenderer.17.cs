@@ -201,18 +201,18 @@ namespace DungeonMans
             Vector2 vScreenPos = new Vector2(tlX, tlY);
             int iFirst = 0;
             // The view starts scrolling once the index reaches iDisplayNum. For example, with
-            // index 12 and 10 rows, drawing starts at item 2, so the selected item is the 11th row
-            // drawn. Rows keep drawing until the list ends and are never capped at iDisplayNum.
+            // index 12 and 10 rows, drawing starts at item 3, so the selected item is the 10th row
+            // drawn. At most iDisplayNum rows are drawn.
             if (theGame.iListBoxIndex >= iDisplayNum)
             {
-                iFirst = theGame.iListBoxIndex - iDisplayNum;
+                iFirst = theGame.iListBoxIndex - iDisplayNum + 1;
             }
 
             // If the index points past the list, no row is selected and an empty description is
             // drawn.
             string descString = "";
                 
-            for (int i=iFirst; i<theGame.listBoxList.Count; i++)
+            for (int i=iFirst; i<theGame.listBoxList.Count && i<iFirst + iDisplayNum; i++)
             {
               
                 dmObject obj = theGame.listBoxList[i];
@@ -333,10 +333,9 @@ namespace DungeonMans
                                     selectedTileColor,
                                     0, origin, SpriteEffects.None, 0.9f);
                             }
-                            // The screen y only advances for tiles that exist, so a missing tile
-                            // in the middle of a column would shift every tile below it up.
-                            rightNowY += fTileSizeThisFrame;
                         }
+                        // The screen y advances for every row, including missing tiles.
+                        rightNowY += fTileSizeThisFrame;
                     }
                     // Restores the y position for the next column.
                     rightNowY = resetY;
