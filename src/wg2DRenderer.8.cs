@@ -736,7 +736,7 @@ namespace DungeonMans
 
         private void AddParchBottomRow(int length, ref int index)
         {
-            ui_renderblocks[index++] = kMaxStoredGlyphs;
+            ui_renderblocks[index++] = 10;
             for (int i = 0; i < length - 2; i++)
             {
                 ui_renderblocks[index++] = 23;
