@@ -832,16 +832,16 @@ namespace DungeonMans
                 starfield[i].vLocation += star.vDirection * star.vLocation.Z * (float)theGame.RenderUpdateFrameDeltaTime * 48 * this.fStarSpeedMultiplier;
                 if (false == screenRect.Contains(new Point((int)(starfield[i].vLocation.X), (int)(starfield[i].vLocation.Y))))
                 {
-                    // A star that leaves the region is shifted by one full width (2000) and one
-                    // full height (1400) towards the other side.
-                    if (starfield[i].vLocation.X < 0)
+                    // A star that leaves the region is shifted by one full width (2000) and/or one
+                    // full height (1400) towards the other side, on each axis it left by.
+                    if (starfield[i].vLocation.X < screenRect.Left)
                         starfield[i].vLocation.X += 1800 + 200;
-                    else
+                    else if (starfield[i].vLocation.X >= screenRect.Right)
                         starfield[i].vLocation.X -= 1800 + 200;
 
-                    if (starfield[i].vLocation.Y < 0)
+                    if (starfield[i].vLocation.Y < screenRect.Top)
                         starfield[i].vLocation.Y += 1200 + 200;
-                    else
+                    else if (starfield[i].vLocation.Y >= screenRect.Bottom)
                         starfield[i].vLocation.Y -= 1200 + 200;
                 }
             }
