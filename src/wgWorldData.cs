@@ -227,11 +227,13 @@ namespace DungeonMans
             }
             else
             {
-                wallTile.leftWallHalf = DetermineWallHalf(wallTile,
-                    CompassDirection.CD_W, CompassDirection.CD_SW);
+                wallTile.leftWallHalf = bActuallyDeterminePathData ?
+                    DeterminePathHalf(wallTile, CompassDirection.CD_W, CompassDirection.CD_SW) :
+                    DetermineWallHalf(wallTile, CompassDirection.CD_W, CompassDirection.CD_SW);
 
-                wallTile.rightWallHalf = DetermineWallHalf(wallTile,
-                    CompassDirection.CD_E, CompassDirection.CD_SE);
+                wallTile.rightWallHalf = bActuallyDeterminePathData ?
+                    DeterminePathHalf(wallTile, CompassDirection.CD_E, CompassDirection.CD_SE) :
+                    DetermineWallHalf(wallTile, CompassDirection.CD_E, CompassDirection.CD_SE);
             }
 
             // Default the rectangle (which sprite to render) to the a nothing sprite
@@ -478,7 +480,7 @@ namespace DungeonMans
             WorldTile.cymeroSolidWallHalf whichHalf = WorldTile.cymeroSolidWallHalf.none;
 
             // tiles on both sides of tile are not walls, like doorways
-            if (horizontalTile != null && horizontalTile.pathTerrain != TerrainType.TT_PLAINS)
+            if (horizontalTile != null && horizontalTile.pathTerrain == TerrainType.TT_PLAINS)
             {
                 // The only wall is behind us
                 if (southHorizontalTile == null ||
@@ -1747,7 +1749,6 @@ namespace DungeonMans
 
             for (int i = 0; i < 8; i++)
             {
-                i += 1;
                 dir += 1;
                 if (dir == CompassDirection.CD_MAX)
                     dir = CompassDirection.CD_N;
