@@ -358,9 +358,7 @@ namespace DungeonMans
 				this.stringWriter.Write("<" + strElement + " />");
 				return;
 			}
-			// Only '&' is escaped here. Other markup characters in the value pass through
-			// unchanged.
-			strValue = strValue.Replace("&", "&amp;");
+			strValue = strValue.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
 			this.stringWriter.Write(string.Concat(new string[]
 			{
 				"<",
