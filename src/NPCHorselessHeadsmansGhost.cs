@@ -627,6 +627,7 @@ namespace DungeonMans
                             iNumPlayerCorrectAnswersThisBattle = reader.ReadElementContentAsInt();
                             break;
                         default:
+                            reader.Skip();
                             break;
                     }
                 }
