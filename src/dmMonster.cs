@@ -3182,13 +3182,13 @@ namespace DungeonMans
                     // Only the first token of the data string, the damage type, is kept. The
                     // damage roll and multiplier are replaced.
                     string[] tokens = m.WriteAsDataString().Split(',');
-                    meleeAttacks[0] = new dmDamageModifier(tokens[0] + ',' + dmUtilities.UnleashMonsterDamage(iUnleashedRank, false) + ',' + fScale_AdjustDamage.ToString());
+                    meleeAttacks[0] = new dmDamageModifier(tokens[0] + ',' + dmUtilities.UnleashMonsterDamage(iUnleashedRank, false) + ',' + fScale_AdjustDamage.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
                 if (rangedAttacks.Count > 0)
                 {
                     var m = rangedAttacks[0];
                     string[] tokens = m.WriteAsDataString().Split(',');
-                    rangedAttacks[0] = new dmDamageModifier(tokens[0] + ',' + dmUtilities.UnleashMonsterDamage(iUnleashedRank, true) + ',' + fScale_AdjustDamage.ToString());
+                    rangedAttacks[0] = new dmDamageModifier(tokens[0] + ',' + dmUtilities.UnleashMonsterDamage(iUnleashedRank, true) + ',' + fScale_AdjustDamage.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 // flat health increase
