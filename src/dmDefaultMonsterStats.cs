@@ -252,14 +252,14 @@ namespace DungeonMans
                 string[] ourbasemelee = baseMelee[iLevel].Split(new Char[] { ',' });
                 // Keeps the existing attack's first field and takes the dice from the base string.
                 // The last field is replaced with the monster's damage scale.
-                string meleeattack = meleedata[0] + "," + ourbasemelee[1] + "," + monster.fScale_AdjustDamage.ToString();
+                string meleeattack = meleedata[0] + "," + ourbasemelee[1] + "," + monster.fScale_AdjustDamage.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 monster.meleeAttacks[0] = new dmDamageModifier(meleeattack);
             }
             if (monster.rangedAttacks.Count > 0)
             {
                 string[] rangeddata = monster.rangedAttacks[0].WriteAsDataString().Split(new Char[] { ',' });
                 string[] ourrangedbase = baseRanged[iLevel].Split(new Char[] { ',' });
-                string rangedattack = rangeddata[0] + "," + ourrangedbase[1] + "," + monster.fScale_AdjustDamage.ToString();
+                string rangedattack = rangeddata[0] + "," + ourrangedbase[1] + "," + monster.fScale_AdjustDamage.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 monster.rangedAttacks[0] = new dmDamageModifier(rangedattack);
             }
         }
