@@ -991,7 +991,7 @@ namespace DungeonMans
             dmDamageModifier fire_bolt = this.magicDamageToDeal[0];
             // Converts the first damage entry to ice while keeping its amount and multiplier. This
             // rewrites the power's own damage list.
-            dmDamageModifier ice_bolt = new dmDamageModifier("ice," + fire_bolt.strAddedDamage + "," + fire_bolt.fDamageMultiplier.ToString());
+            dmDamageModifier ice_bolt = new dmDamageModifier("ice," + fire_bolt.strAddedDamage + "," + fire_bolt.fDamageMultiplier.ToString(System.Globalization.CultureInfo.InvariantCulture));
             this.magicDamageToDeal[0] = ice_bolt;
             this.bLaunchEffectHasBeenPlayed = true;
 
