@@ -439,8 +439,7 @@ namespace DungeonMans
                 else
                 {
                     // The item to act on is the one under the mouse when the mouse is visible.
-                    // Otherwise, with the inventory open, it is the highlighted row. The index is
-                    // checked only against the list count.
+                    // Otherwise, with the inventory open, it is the highlighted row.
                     if (theInput.ExecutedActions.Contains(ActionButton.IdentifySelectedItem))
                     {
                         dmItem identItem = null;
@@ -448,7 +447,7 @@ namespace DungeonMans
                         {
                             identItem = theInput.GetItemInActiveFrame();
                         }
-                        else if (bInventoryMode == true && displayInventoryList != null && iCymeroInvItemIdx < displayInventoryList.Count)
+                        else if (bInventoryMode == true && displayInventoryList != null && iCymeroInvItemIdx >= 0 && iCymeroInvItemIdx < displayInventoryList.Count)
                         {
                             identItem = displayInventoryList[iCymeroInvItemIdx].myItem;
                         }
@@ -467,7 +466,7 @@ namespace DungeonMans
                         {
                             dropItem = theInput.GetItemInActiveFrame();
                         }
-                        else if (bInventoryMode == true && displayInventoryList != null && iCymeroInvItemIdx < displayInventoryList.Count)
+                        else if (bInventoryMode == true && displayInventoryList != null && iCymeroInvItemIdx >= 0 && iCymeroInvItemIdx < displayInventoryList.Count)
                         {
                             dropItem = displayInventoryList[iCymeroInvItemIdx].myItem;
                         }
