@@ -398,10 +398,17 @@ namespace DungeonMans
 
             if (this.scriptVars.Count > 0)
             {
-                writer.WriteElementString("numscriptvars", scriptVars.Count.ToString());
+                // Object variables have no saved body, so they are left out of the count and entries.
+                int iSavedVars = 0;
+                foreach (dmScriptVar v in scriptVars.Values)
+                {
+                    if (v.flagType != dmScriptVar.EVarFlags_Type.var_object) { ++iSavedVars; }
+                }
+                writer.WriteElementString("numscriptvars", iSavedVars.ToString());
                 int i = 0;
                 foreach (KeyValuePair<string, dmScriptVar> kpair in scriptVars)
                 {
+                    if (kpair.Value.flagType == dmScriptVar.EVarFlags_Type.var_object) { continue; }
                     // Each entry is written as key_i followed by its value. The reader below
                     // depends on this count-then-pairs order and reads the key by position, not by
                     // element name.
