@@ -80,6 +80,36 @@ namespace DungeonMans.Tests
             }
         }
 
+        [Fact]
+        public void TheHalloweenGhostRemindsAHeroWhoMetItBeforeAndLeaves()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    NewGame.FoundAcademyAndMakeHero(game, slot, "Spookmans");
+                    dmHero hero = game.dungeonMans;
+                    // Back from the overworld, having met the ghost in the academy before.
+                    hero.bNeverLeftAcademy = false;
+                    hero.SetScriptVar_Old("has_visited_horseless_headsman", "yes");
+                    dmAcademy academy = (dmAcademy)game.theCurrentLevel;
+                    dmTownsmans ghost = academy.SpawnTownsmans(academy.FindClearSpaceAdjacentTo(hero.Location), "npc_horseless_headsmans_ghost");
+
+                    Bump(game, ghost);
+                    Assert.NotNull(game.currentDialogBox);
+                    Assert.Same(ghost, game.currentDialogBox.dialogInstigator);
+                    Assert.StartsWith("Hello again!", game.currentDialogBox.strDialogText);
+                    game.currentDialogBox.ProcessDialogResponse(2, game); // "Won't be long before I crush you too!"
+
+                    Assert.True(ghost.bRemove);
+                }
+                finally
+                {
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
+
         /// <summary>Stands the hero on a free tile beside the actor and steps into it.</summary>
         static void Bump(TestGame game, dmActor actor)
         {
