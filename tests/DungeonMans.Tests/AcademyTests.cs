@@ -81,6 +81,38 @@ namespace DungeonMans.Tests
         }
 
         [Fact]
+        public void TheBlueprintChosenUnderTheBowFilterIsTheBowShownOnItsRow()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    NewGame.FoundAcademyAndMakeHero(game, slot, "Planmans");
+                    dmArmory.AddBlueprintData(Blueprint(game, "weapon_longsword", "A Longsword"));
+                    dmArmory.AddBlueprintData(Blueprint(game, "weapon_shortbow", "B Shortbow"));
+
+                    Bump(game, game.allActors.OfType<NPCAcademyCheater>().Single());
+                    game.Frames(1);
+                    Armory(game, 4, ActionButton.Enter); // learn new gear
+                    dmArmory.iColumnIdx = 1;
+                    dmArmory.filterSelectedIdx = dmArmory.sortFilters.IndexOf(dmArmory.ArmorBlueprintFilterFlags._Bow);
+                    Armory(game, 0, ActionButton.Enter); // the Bow filter
+                    game.Frames(1);
+                    dmArmory.iColumnIdx = 0;
+                    Armory(game, 0, ActionButton.Enter); // the first row shown
+
+                    Assert.Equal(dmArmory.ArmoryMenuState.craft_item_mode, dmArmory.menuState);
+                    Assert.Equal("weapon_shortbow", dmArmory.selectedBlueprint.strBaseGearRequired);
+                }
+                finally
+                {
+                    dmArmory.ToggleBlueprintSortFlag(0);
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
+
+        [Fact]
         public void TheHalloweenGhostRemindsAHeroWhoMetItBeforeAndLeaves()
         {
             using (TestGame game = TestGame.Start())
@@ -108,6 +140,16 @@ namespace DungeonMans.Tests
                     NewGame.DeleteSlot(slot);
                 }
             }
+        }
+
+        static dmBlueprintData Blueprint(TestGame game, string baseGear, string name)
+        {
+            dmBlueprintData blueprint = new dmBlueprintData();
+            blueprint.GenerateBrandNewBlueprintData(1);
+            blueprint.strBaseGearRequired = baseGear;
+            blueprint.strNameOfCraftedItem = name;
+            blueprint.itemInfoFlags = game.GetItemArchetype(baseGear).itemInfoFlags;
+            return blueprint;
         }
 
         /// <summary>Stands the hero on a free tile beside the actor and steps into it.</summary>
