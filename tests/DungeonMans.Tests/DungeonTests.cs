@@ -135,6 +135,44 @@ namespace DungeonMans.Tests
                 }
             }
         }
+
+        [Fact]
+        public void APotionStackAKilledMonsterDropsIsPickedUpWhole()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    dmHero hero = HeroInput.StartPlaying(game, slot, "Looter");
+                    hero.AddItemToInventoryList(game.SpawnItemFromArchetype("potion_health_small"));
+                    int held = hero.GetItemInInventoryOfThisArchetype("potion_health_small").GetBulkCount();
+
+                    WorldTile next = DungeonPlay.FreeNeighbour(game, hero.Location, out _);
+                    dmMonster monster = (dmMonster)game.SpawnActorFromArchetype("scrobold");
+                    monster.Location = next.Location;
+                    game.theCurrentLevel.AddObjectToTile(monster, next.Location.X, next.Location.Y);
+                    dmItem potions = game.SpawnItemFromArchetype("potion_health_small");
+                    potions.ChangeBulkCount(2);
+                    monster.AddItemToInventoryList(potions);
+                    monster.health = 1;
+                    for (int i = 0; i < 20 && monster.health > 0; i++)
+                        DungeonPlay.StepOnto(game, monster.Location);
+                    // The stack may be tossed onto the hero's own tile, which picks it up at once.
+                    dmTreasure pile = null;
+                    DungeonPlay.Until(game, () => (pile = game.allActors.OfType<dmTreasure>().FirstOrDefault(t => t.containedItem == potions)) != null
+                        || hero.GetItemInInventoryOfThisArchetype("potion_health_small").GetBulkCount() > held);
+                    DungeonPlay.AnswerDialogs(game);
+                    if (pile != null)
+                        DungeonPlay.StepOnto(game, pile.Location);
+
+                    Assert.Equal(held + 3, hero.GetItemInInventoryOfThisArchetype("potion_health_small").GetBulkCount());
+                }
+                finally
+                {
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
     }
 
     public class EndlessDungeonTests
