@@ -88,6 +88,34 @@ namespace DungeonMans.Tests
         }
 
         [Fact]
+        public void UpAtTheTopOfTheListThenAPowerHotkeySetsNoHotkeyAndDoesNotCrash()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    HeroInput.StartPlaying(game, slot, "Hotkeymans");
+                    game.OpenInventoryPanel();
+                    game.SetFocusToInventoryPanel();
+                    game.FillAndSortCurrentInventoryTab();
+                    game.iCymeroInvItemIdx = 0;
+                    string hotkey = dmGazetteer.GetActiveHotkey(0);
+
+                    HeroInput.Press(game, ActionButton.Up);
+                    HeroInput.Press(game, ActionButton.Power_01);
+                    game.Frames(1);
+
+                    Assert.Equal(hotkey, dmGazetteer.GetActiveHotkey(0));
+                    Assert.Equal(0, game.iCymeroInvItemIdx);
+                }
+                finally
+                {
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
+
+        [Fact]
         public void AnIdentifyScrollFromTheContextMenuRevealsAMagicItem()
         {
             using (TestGame game = TestGame.Start())
