@@ -173,6 +173,42 @@ namespace DungeonMans.Tests
                 }
             }
         }
+
+        [Fact]
+        public void AFoeKnockedBackByShieldBashLandsSeenAndFree()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    NewGame.FoundAcademyAndMakeHero(game, slot, "Basher");
+                    DungeonPlay.AnswerDialogs(game);
+                    DungeonPlay.HerosTurn(game);
+                    dmHero hero = game.dungeonMans;
+                    game.ParseConsoleCommand("addperk perk_mastery_shieldcraft_1");
+                    game.ParseConsoleCommand("wargod");
+
+                    WorldTile next = DungeonPlay.FreeNeighbour(game, hero.Location, out _);
+                    dmMonster monster = (dmMonster)game.SpawnActorFromArchetype("scrobold_berserker");
+                    monster.Location = next.Location;
+                    game.theCurrentLevel.AddObjectToTile(monster, next.Location.X, next.Location.Y);
+                    hero.PrepareSpecialAttack(game, "sp_shield_bash");
+                    Assert.Equal("sp_shield_bash", hero.chamberedSpecialPower.ArchetypeName);
+                    hero.ProcessSelectedActor(monster, monster.Location, game);
+                    DungeonPlay.HerosTurn(game);
+
+                    Assert.Equal(2, monster.Location.FlatTileDistanceFrom(hero.Location));
+                    Assert.Contains(monster, game.theCurrentLevel.GetTile(monster.Location).ContainedObjects());
+                    Assert.False(monster.bDontDrawMe, "the foe stays hidden");
+                    Assert.False(monster.bInForcedMovement, "the foe stays in forced movement");
+                    Assert.Null(monster.objectConsumingMe);
+                }
+                finally
+                {
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
     }
 
     public class EndlessDungeonTests
