@@ -45,6 +45,24 @@ namespace DungeonMans.Tests
                 }
             }
         }
+
+        [Fact]
+        public void ReloadingTexturesFindsEveryTextureByItsNameAgain()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                game.Frames(2);
+                int grass = game.theRenderer.GetIDFromTexturePath("textures/forest_grass");
+                Assert.NotEqual(game.theRenderer.GetIDFromTexturePath("textures/missing_texture"), grass);
+
+                // The second load reads the texture map the first one wrote.
+                game.ParseConsoleCommand("reloadtextures");
+
+                Assert.Equal(grass, game.theRenderer.GetIDFromTexturePath("textures/forest_grass"));
+                Assert.Equal("textures/forest_grass", game.theRenderer.GetTextureByName("textures/forest_grass").Name);
+                game.Frames(3);
+            }
+        }
     }
 
     public class LevelEditorTests
