@@ -30,7 +30,7 @@ namespace DungeonMans
 
     public enum DungeonmansGazetteerVersions
     {
-        // dmGame.18 LoadGazetteerData gates on the plain numbers 3 to 30.
+        // dmGame.Gazetteer LoadGazetteerData gates on the plain numbers 3 to 30.
         v10_Rival = 10,                         // retired flag in the record of a hero
         Version_0_968_Final = 11,               // friendly name and sort rank of monster knowledge
         v15_Retirement = 15,                    // career status in the record of a hero
