@@ -683,12 +683,12 @@ namespace DungeonMans
 			}
 
 
-			bool bShieldUp1_example = false;
-			bool bReinforcePainShield = false;
-			CastShieldPower(caster, "light_armor_flux_shield_enemy_self", ref bShieldUp1_example, ref bReinforcePainShield);
-			// A shield that went up or was reinforced is reported as a failed script, and only a
-			// no-op falls through as success.
-			if (bShieldUp1_example || bReinforcePainShield)
+			bool bCannotCastDueToBlowout = false;
+			bool bCannotCastBecauseShieldAlreadyExists = false;
+			CastShieldPower(caster, "light_armor_flux_shield_enemy_self", ref bCannotCastDueToBlowout, ref bCannotCastBecauseShieldAlreadyExists);
+			// A blowout or a shield that is already up stops the cast and fails the script;
+			// otherwise the shield was added and the script succeeds.
+			if (bCannotCastDueToBlowout || bCannotCastBecauseShieldAlreadyExists)
 			{
 				this.bScriptSucceeded = false;
 				return false;
