@@ -110,11 +110,10 @@ namespace DungeonMans
             bool bForwardToDM = false;
             WorldTile twtDM = level.GetTile(theGame.dungeonMans.Location);
             List<WorldTile> tilesInfectedByMightyBanners = null;
-            List<WorldTile> tilesAffectedBySupportBanners = null;
-            theGame.GetTilesUnderSpecialBannerEffects(ref tilesInfectedByMightyBanners, ref tilesAffectedBySupportBanners);
-            // A hero under a support banner is left out of the push but still counted in the log
-            // message.
-            if (tilesAffectedBySupportBanners.Contains(twtDM))
+            List<WorldTile> tilesBlockingTeleport = null;
+            theGame.GetTilesUnderSpecialBannerEffects(ref tilesInfectedByMightyBanners, ref tilesBlockingTeleport);
+            // A hero standing where a banner prevents teleporting is left out of the push.
+            if (tilesBlockingTeleport.Contains(twtDM))
             {
                 bForwardToDM = true;
             }
@@ -291,8 +290,8 @@ namespace DungeonMans
             WorldTile targetTile = null;
 
             List<WorldTile> tilesInfectedByMightyBanners = null;
-            List<WorldTile> tilesAffectedBySupportBanners = null;
-            theGame.GetTilesUnderSpecialBannerEffects(ref tilesInfectedByMightyBanners, ref tilesAffectedBySupportBanners);
+            List<WorldTile> tilesBlockingTeleport = null;
+            theGame.GetTilesUnderSpecialBannerEffects(ref tilesInfectedByMightyBanners, ref tilesBlockingTeleport);
 
 
             for (int i = 0; i < 8; i++)
@@ -344,10 +343,11 @@ namespace DungeonMans
         public bool IsTileBlockedForSpecialMovement(WorldTile wt)
         {
             List<WorldTile> tilesInfectedByMightyBanners = null;
-            List<WorldTile> tilesAffectedBySupportBanners = null;
-            dmUtilities.theGame.GetTilesUnderSpecialBannerEffects(ref tilesInfectedByMightyBanners, ref tilesAffectedBySupportBanners);
-            // Only support banner tiles block forced movement; Mighty Banner tiles do not.
-            return tilesAffectedBySupportBanners.Contains(wt);
+            List<WorldTile> tilesBlockingTeleport = null;
+            dmUtilities.theGame.GetTilesUnderSpecialBannerEffects(ref tilesInfectedByMightyBanners, ref tilesBlockingTeleport);
+            // Only tiles where a banner prevents teleporting block special movement; tiles where a
+            // banner only prevents spawning do not.
+            return tilesBlockingTeleport.Contains(wt);
         }
 
         public object dmscript_toss_behind(dmActor invoker, LocValue startLoc, LocValue endLoc)
