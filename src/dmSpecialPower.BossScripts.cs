@@ -27,8 +27,8 @@ namespace DungeonMans
                 return false;
             }
             List<WorldTile> bannerTiles = null;
-            List<WorldTile> monstarTiles = null;
-            game.GetTilesUnderSpecialBannerEffects(ref bannerTiles, ref monstarTiles);
+            List<WorldTile> tilesBlockingTeleport = null;
+            game.GetTilesUnderSpecialBannerEffects(ref bannerTiles, ref tilesBlockingTeleport);
             int numberOfAttempts = 0;
             int numberOfSpawns = 0;
             // The attempt cap keeps a crowded arena from looping forever. Fewer than five decoys,
@@ -78,12 +78,12 @@ namespace DungeonMans
             var player = game.dungeonMans;
             // A banner under the boss blocks the teleport entirely. The invisibility below is
             // still applied in that case.
-            if (!monstarTiles.Contains(world.GetTile(theBoss.Location)))
+            if (!tilesBlockingTeleport.Contains(world.GetTile(theBoss.Location)))
             {
                 WorldTile temporaryBestTile = null;
                 // temporaryBestTile is the fallback if no escape tile is found. If both are empty,
                 // the power fails before invisibility is applied.
-                var escapeTiles = dmUtilities.GetTilesForEscapingFromTarget(theBoss, 5, player, ref temporaryBestTile, monstarTiles, true);
+                var escapeTiles = dmUtilities.GetTilesForEscapingFromTarget(theBoss, 5, player, ref temporaryBestTile, tilesBlockingTeleport, true);
                 WorldTile bestDestTile = temporaryBestTile;
                 if (escapeTiles.Count > 0)
                 {

@@ -360,12 +360,12 @@ namespace DungeonMans
                 WorldTile tileAtk = theGame.theCurrentLevel.GetTile(attacker.Location);
                 WorldTile tileDef = theGame.theCurrentLevel.GetTile(victim.Location);
 
-                List<WorldTile> tilesUnderPositiveBannerEffects = null;
-                List<WorldTile> tilesUnderNegativeBannerEffects = null;
-                theGame.GetTilesUnderSpecialBannerEffects(ref tilesUnderPositiveBannerEffects, ref tilesUnderNegativeBannerEffects);
-                // A negative banner on either tile blocks the swap for both creatures, so one can
-                // never move without the other.
-                if (tilesUnderNegativeBannerEffects.Contains(tileAtk) || tilesUnderNegativeBannerEffects.Contains(tileDef))
+                List<WorldTile> tilesBlockingSpawn = null;
+                List<WorldTile> tilesBlockingTeleport = null;
+                theGame.GetTilesUnderSpecialBannerEffects(ref tilesBlockingSpawn, ref tilesBlockingTeleport);
+                // A banner that prevents teleporting on either tile blocks the swap for both
+                // creatures, so one can never move without the other.
+                if (tilesBlockingTeleport.Contains(tileAtk) || tilesBlockingTeleport.Contains(tileDef))
                 {
                     theGame.AddStringToLog("^3 " + victim.Name + " can't be moved out from under [his] stalwart banner!^7", victim);
                 }
