@@ -453,21 +453,21 @@ namespace DungeonMans
             dmGazetteer.GenerateDungeonEntryForLocation(null, 15, "space_lair", "Amaranth Paradox", 66666, null);
 
             LocValue dspireLoc = new LocValue(72, 72);
-            dmGateway dsblah = PlaceAreaEntranceForDataType(GetTile(dspireLoc).iTileID, "dread_purple_dungeon");
-            dsblah.iDestinationFloor = 1;
-            dsblah.levelName = "Dread Spire - Cathedral";
-            dsblah.saveName = "dread_spire_-_cathedral";
-            dsblah.areaGenerationData = "dread_purple_dungeon";
-            dsblah.nextAreaThreat = 15;
-            dsblah.direction = GatewayDirection.down;
-            dsblah.Location = dspireLoc;
-            dsblah.strHandmadeMapToLoad = "dreadspire_lobby";
-            dsblah.strHandmadeEntryObject = "dreadspire_stairs_to_overworld_from_lobby";
-            dsblah.bDreadSpireOverworldGateway = true;
+            dmGateway dreadSpireGateway = PlaceAreaEntranceForDataType(GetTile(dspireLoc).iTileID, "dread_purple_dungeon");
+            dreadSpireGateway.iDestinationFloor = 1;
+            dreadSpireGateway.levelName = "Dread Spire - Cathedral";
+            dreadSpireGateway.saveName = "dread_spire_-_cathedral";
+            dreadSpireGateway.areaGenerationData = "dread_purple_dungeon";
+            dreadSpireGateway.nextAreaThreat = 15;
+            dreadSpireGateway.direction = GatewayDirection.down;
+            dreadSpireGateway.Location = dspireLoc;
+            dreadSpireGateway.strHandmadeMapToLoad = "dreadspire_lobby";
+            dreadSpireGateway.strHandmadeEntryObject = "dreadspire_stairs_to_overworld_from_lobby";
+            dreadSpireGateway.bDreadSpireOverworldGateway = true;
             int cathedralDataEntryID = dmGazetteer.GenerateDungeonEntryForLocation
-                (this.GetTile(dsblah.Location), 15, "dread_purple_dungeon", "Dread Spire - Cathedral", 10001);
-            dsblah.locationDataID = cathedralDataEntryID;
-            AddObjectToTile(dsblah, dsblah.Location.X, dsblah.Location.Y);
+                (this.GetTile(dreadSpireGateway.Location), 15, "dread_purple_dungeon", "Dread Spire - Cathedral", 10001);
+            dreadSpireGateway.locationDataID = cathedralDataEntryID;
+            AddObjectToTile(dreadSpireGateway, dreadSpireGateway.Location.X, dreadSpireGateway.Location.Y);
 
             //Go around the fort and clear out all land around it
             LocValue mtFortressLoc = new LocValue(49, 49);
