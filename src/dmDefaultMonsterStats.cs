@@ -189,17 +189,17 @@ namespace DungeonMans
                 if (count > 6) randomportion = 0.22f;
                 if (count > 9) randomportion = 0.25f;
                 if (count > 13) randomportion = 0.28f;
-                // Example: index 0 has highest 21 and portion 0.20, so junk is 4, lowest is 1 and
-                // sides is 3. Melee is then "1d2+3" and ranged "1d2+1".
-                int junk = (int)(randomportion * highest);
-                int lowest = ((int)(0.1f * junk)) + 1;
-                int sides = (int)(0.9f * junk);
+                // Example: index 0 has highest 21 and portion 0.20, so randomPart is 4, dieSides is 1
+                // and bonus is 3. Melee is then "1d2+3" and ranged "1d2+1".
+                int randomPart = (int)(randomportion * highest);
+                int dieSides = ((int)(0.1f * randomPart)) + 1;
+                int bonus = (int)(0.9f * randomPart);
 
                 // Dice sides are kept at least 2. Ranged uses half of both parts.
-                int newlowest = Math.Max(lowest, 2);
-                int newlowestranged = Math.Max(lowest / 2, 2);
-                baseMelee[count] = "melee,1d" + newlowest.ToString() + "+" + sides.ToString() + ",0";
-                baseRanged[count] = "ranged,1d" + newlowestranged.ToString() + "+" + (sides / 2).ToString() + ",0";
+                int newDieSides = Math.Max(dieSides, 2);
+                int newDieSidesRanged = Math.Max(dieSides / 2, 2);
+                baseMelee[count] = "melee,1d" + newDieSides.ToString() + "+" + bonus.ToString() + ",0";
+                baseRanged[count] = "ranged,1d" + newDieSidesRanged.ToString() + "+" + (bonus / 2).ToString() + ",0";
             }
         }
 
