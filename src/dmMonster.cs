@@ -90,13 +90,13 @@ namespace DungeonMans
                 }
             }
 
-            List<dmCreature> tilesInRangeOfMe = dmUtilities.GetAllCreaturesInLOSAndRange(this.Location, squareFork); // get candidates to defend the castle against.
+            List<dmCreature> creaturesInRangeOfMe = dmUtilities.GetAllCreaturesInLOSAndRange(this.Location, squareFork); // get candidates to defend the castle against.
             dmCreature bestTarget = null;
             int distance = int.MaxValue;
             float healthRatio = 1.0f;
             LocValue bestTargetSoFar = new LocValue(200, 0);
 
-            foreach (dmCreature thing in tilesInRangeOfMe)
+            foreach (dmCreature thing in creaturesInRangeOfMe)
             {
                 if (thing != null && thing != this && IsEnemyOf(thing.strMyAllegiance))
                 {
@@ -2136,17 +2136,17 @@ namespace DungeonMans
 
                         // is there something for this power to aim at?
                         {
-                            List<dmCreature> candidateTiles = new List<dmCreature>();
+                            List<dmCreature> candidateCreatures = new List<dmCreature>();
                             var squareFarRange = power.GetSelectRange(this);
                             if (power.iBurstRadius > 0 || power.iBlastRadius > 0 || power.iLineDistance > 0 || power.iSweepRange > 0)
                             {
-                                candidateTiles = dmUtilities.GetAllCreaturesInLOSAndRange(Location, squareFarRange);
+                                candidateCreatures = dmUtilities.GetAllCreaturesInLOSAndRange(Location, squareFarRange);
                             }
                             else if (power.friendlyFireType != PowerFriendlyFireType.only_target_friendlies)
                             {
                                 if (power.bRequiresLOS == false)
                                 {
-                                    candidateTiles = dmUtilities.GetAllCreaturesInRange(Location, squareFarRange);
+                                    candidateCreatures = dmUtilities.GetAllCreaturesInRange(Location, squareFarRange);
                                 }
                                 else
                                 {
@@ -2154,18 +2154,18 @@ namespace DungeonMans
                                     // select the closest enemy in range
                                     dmCreature target = dmUtilities.GetClosestEnemyInLOSAndRange(this, squareFarRange, true);
                                     if (target != null)
-                                        candidateTiles.Add(target);
+                                        candidateCreatures.Add(target);
                                 }
                             }
                             else
                             {
-                                candidateTiles = dmUtilities.GetAllCreaturesInLOSAndRange(Location, squareFarRange);
+                                candidateCreatures = dmUtilities.GetAllCreaturesInLOSAndRange(Location, squareFarRange);
                             }
 
       
 
                             bool bPowerSucceeded = false;
-                            foreach (dmCreature thing in candidateTiles)
+                            foreach (dmCreature thing in candidateCreatures)
                             {
                                 if (thing.bInanimateObject == false && thing.iTurnsToForceCreatureToSkipTurnForScripts <= 0)
                                 {
