@@ -883,9 +883,9 @@ namespace DungeonMans
         public static string pinomizer_description()
         {
             dmHero theHero = dmUtilities.theGame.dungeonMans;
-            int strResult = theHero.GetRangedDamageBonus();
-            strResult *= 2;
-            string strOver = "Launch a quartet of arrows that deal around ^3" + strResult + "^7 total damage and ^3Pin^7 the target in place for about ^35^7 rounds. " +
+            int iTotalDamage = theHero.GetRangedDamageBonus();
+            iTotalDamage *= 2;
+            string strOver = "Launch a quartet of arrows that deal around ^3" + iTotalDamage + "^7 total damage and ^3Pin^7 the target in place for about ^35^7 rounds. " +
                 "The first time you use this power in a turn, ^3it costs 0 AP^7.";
             if (theHero.HasStatusEffect("effect_bow_fired_up"))
             {
