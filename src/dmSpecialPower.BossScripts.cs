@@ -131,11 +131,11 @@ namespace DungeonMans
         {
             wgWorldData world = dmUtilities.theGame.theCurrentLevel;
 
-            bool bIsExistingShield = false;
-            // bIsExistingShield set here means nothing else should happen this turn. A returned
-            // effect means a shield is already up and may be popped.
-            dmStatusEffect existingEffect = CheckShieldCastable(caster, strLightShieldArc, ref bIsExistingShield, false);
-            if (bIsExistingShield)
+            bool bCannotCastDueToBlowout = false;
+            // bCannotCastDueToBlowout set here means nothing else should happen this turn. A
+            // returned effect means a shield is already up and may be popped.
+            dmStatusEffect existingEffect = CheckShieldCastable(caster, strLightShieldArc, ref bCannotCastDueToBlowout, false);
+            if (bCannotCastDueToBlowout)
             {
                 // Nothing more to do
                 return false;
