@@ -272,14 +272,14 @@ namespace DungeonMans
 				lavaObjemanStyle.Location = caster.Location;
 				lavaObjemanStyle.SetStartDelay(delay);
 
-				LocValue tempStartLoc, tempEndLoc;
+				LocValue knockbackDestination, knockbackCollision;
 				// Adding 4 and wrapping at 8 turns one of the eight compass directions into its
 				// opposite, so the caster is knocked back away from the blocked tile.
 				CompassDirection flippedOverDir = (CompassDirection)(((int)lanceDir + 4) % 8);
-				dmUtilities.CalculateLineMovement(caster, dmUtilities.GetVectorFromCompassDirection(flippedOverDir), iLineDistance, out tempStartLoc, out tempEndLoc, true, true);
+				dmUtilities.CalculateLineMovement(caster, dmUtilities.GetVectorFromCompassDirection(flippedOverDir), iLineDistance, out knockbackDestination, out knockbackCollision, true, true);
 				caster.BoopTowards(lanceDir);
 
-				theGame.PrepareDelayedMoveActorEvent(delay, (dmActor)caster, SpecialMovementType.Knockback, 16, tempStartLoc);
+				theGame.PrepareDelayedMoveActorEvent(delay, (dmActor)caster, SpecialMovementType.Knockback, 16, knockbackDestination);
 				this.bScriptSucceeded = true;
 				return true;
 			}
