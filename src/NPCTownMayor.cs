@@ -18,8 +18,8 @@ namespace DungeonMans
             if (strTownName == null)
             {
                 strTownName = theGame.theCurrentLevel.levelName;
-                int iFoo = 0;
-                myTown = dmGazetteer.GetGTEForTown(strTownName, ref iFoo);
+                int iTownID = 0;
+                myTown = dmGazetteer.GetGTEForTown(strTownName, ref iTownID);
             }
 
             if (questToGive == null && bCanGiveQuest)

@@ -474,8 +474,8 @@ namespace DungeonMans
             dmDungeonLevel dungeonLevel = (dmDungeonLevel)theGame.theCurrentLevel;
             if ((dungeonLevel is dmTown))
             {
-                int iCount = 0;
-                myGTE = dmGazetteer.GetGTEForTown(theGame.theCurrentLevel.levelName, ref iCount);
+                int iTownID = 0;
+                myGTE = dmGazetteer.GetGTEForTown(theGame.theCurrentLevel.levelName, ref iTownID);
                 if(myGTE != null)
                 {
                     iShopPrestige = Math.Max(iShopPrestige, myGTE.iShopLevel);
@@ -542,8 +542,8 @@ namespace DungeonMans
                     strShopCategory = parts[0];
                     if (theGame.theCurrentLevel != null)
                     {
-                        int iCount = 0;
-                        GazetteerTownEntry gte = dmGazetteer.GetGTEForTown(theGame.theCurrentLevel.levelName, ref iCount);
+                        int iTownID = 0;
+                        GazetteerTownEntry gte = dmGazetteer.GetGTEForTown(theGame.theCurrentLevel.levelName, ref iTownID);
                         if (gte != null)
                         {
                             gte.AddMapNote(strShopName);

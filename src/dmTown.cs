@@ -126,8 +126,8 @@ namespace DungeonMans
       
             // The mayor stands 2 tiles east of the fountain; a range of 2 keeps him near it.
             NPCTownMayor mayor = (NPCTownMayor) SpawnCreature(new LocValue(townCenter.X + 2, townCenter.Y), "npc_town_mayor", 2);
-            int iFoo = 0;
-            mayor.myTown = dmGazetteer.GetGTEForTown(levelName, ref iFoo);
+            int iTownID = 0;
+            mayor.myTown = dmGazetteer.GetGTEForTown(levelName, ref iTownID);
             mayor.strTownName = levelName;
 
             // Cleanup runs for new towns too, so the road and floor terrain changes, statue and
@@ -1374,8 +1374,8 @@ namespace DungeonMans
         private void CheckDoomtalkerSpawn()
         {
             dmGame theGame = dmUtilities.theGame;
-            int iFoo = 0;
-            GazetteerTownEntry gte = dmGazetteer.GetGTEForTown(levelName, ref iFoo);
+            int iTownID = 0;
+            GazetteerTownEntry gte = dmGazetteer.GetGTEForTown(levelName, ref iTownID);
 
             // check for him being here
             if (gte != null && gte.bHasDoomtalker)
@@ -1419,7 +1419,7 @@ namespace DungeonMans
 
                 // The visitor is moved elsewhere on every load of this town, so it appears here
                 // only once.
-                dmGazetteer.ShuffleDoomtalkerLocation(iFoo);
+                dmGazetteer.ShuffleDoomtalkerLocation(iTownID);
             }
         }
 
@@ -1434,8 +1434,8 @@ namespace DungeonMans
 
 
             dmGame theGame = dmUtilities.theGame;
-            int iFoo = 0;
-            GazetteerTownEntry gte = dmGazetteer.GetGTEForTown(levelName, ref iFoo);
+            int iTownID = 0;
+            GazetteerTownEntry gte = dmGazetteer.GetGTEForTown(levelName, ref iTownID);
 
             if (gte == null)
             {
@@ -1480,8 +1480,8 @@ namespace DungeonMans
         {
             RecordOfPlayerCharacter roopc = dmGazetteer.GetRecordOfPlayerCharacter(victim.Name, false);
             dmGame theGame = dmUtilities.theGame;
-            int iFoo = 0;
-            GazetteerTownEntry gte = dmGazetteer.GetGTEForTown(levelName, ref iFoo);
+            int iTownID = 0;
+            GazetteerTownEntry gte = dmGazetteer.GetGTEForTown(levelName, ref iTownID);
 
             // Floor 0 marks a death in town; gte and roopc are used without null checks.
             roopc.iDeathLocation_Floor = 0;
