@@ -235,13 +235,13 @@ namespace DungeonMans
 
             for (int i = 0; i < 4; i++)
             {
-                int currentTier = 0;
-                int nextTier = 0;
+                int iCostQuantity = 0;
+                int iCostTier = 0;
 
-                // currentTier and nextTier are filled by the call but not used here; only the
+                // iCostQuantity and iCostTier are filled by the call but not used here; only the
                 // returned cost string is drawn.
                 strInfo[i][1] = dmArmory.GetUpgradeCostToNextTier((dmArmory.ArmoryUpgradeItems)i,
-                    ref currentTier, ref nextTier);
+                    ref iCostQuantity, ref iCostTier);
 
                 DrawString(strInfo[i][0], new Vector2(origin.X, origin.Y + 30 * i), Color.White);
                 int upgradeValue = dmArmory.GetUpgradeValueForGearType((dmArmory.ArmoryUpgradeItems)i);
