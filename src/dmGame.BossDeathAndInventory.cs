@@ -970,11 +970,11 @@ namespace DungeonMans
 
             }
 
-            bool bEquipOrUnequipOccured = false;
+            bool bSelectPressed = false;
 
             // A false result means the equipment manager closed. Any chambered item power is
             // fizzled when leaving effect-select mode.
-            if (!GetEquipmentManagerKeyPresses(ref bEquipOrUnequipOccured))
+            if (!GetEquipmentManagerKeyPresses(ref bSelectPressed))
             {
                 bInventoryMode = false;
                 this.ClearInventoryNewItemState();
@@ -1016,7 +1016,7 @@ namespace DungeonMans
                     }
                 }
 
-                if (bEquipOrUnequipOccured)
+                if (bSelectPressed)
                 {
                     if (DoesInventoryPanelHaveFocus())
                     {
