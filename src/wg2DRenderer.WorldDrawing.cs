@@ -618,9 +618,9 @@ namespace DungeonMans
             {
                 // do fix
                 Vector2 deltaSinceStart = theGame.dungeonMans.smoothMovement.vDestinationPosition - theGame.vCameraAnchor;
-                bool bDidIt = true;
-                Vector2 result = theGame.GetNewCamAnchorPositionBasedOnDelta(deltaSinceStart, ref bDidIt );
-                if( bDidIt )
+                bool bCameraWillMove = true;
+                Vector2 result = theGame.GetNewCamAnchorPositionBasedOnDelta(deltaSinceStart, ref bCameraWillMove );
+                if( bCameraWillMove )
                 {
                     if( result.X < 0 )
                     {
