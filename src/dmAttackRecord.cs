@@ -235,8 +235,8 @@ namespace DungeonMans
 					{
 						// A proc fires when a uniform roll exceeds 1 minus its chance. For
 						// example, a chance of 0.25 fires on rolls above 0.75.
-						float num7 = 1f - label.fChanceToProc;
-						if (dmUtilities.RandomDouble() > num7)
+						float fProcThreshold = 1f - label.fChanceToProc;
+						if (dmUtilities.RandomDouble() > fProcThreshold)
 						{
 							dmUtilities.FireProc(label, attackerCreature, defenderCreature, this.attackerWeapon, this);
 						}
@@ -244,8 +244,8 @@ namespace DungeonMans
 
 					foreach (Proc label2 in defenderCreature.GetProcsOnTakeDamage())
 					{
-						float num8 = 1f - label2.fChanceToProc;
-						if (dmUtilities.RandomDouble() > num8)
+						float fProcThreshold = 1f - label2.fChanceToProc;
+						if (dmUtilities.RandomDouble() > fProcThreshold)
 						{
 							dmUtilities.FireProc(label2, attackerCreature, defenderCreature, this.attackerWeapon, this);
 						}
