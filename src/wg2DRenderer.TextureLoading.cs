@@ -250,46 +250,46 @@ namespace DungeonMans
                 array[num++] = list2[i];
             }
 
-            int num2 = 0;
+            int iTexNum = 0;
             string text = "";
             for (int i = iStartIndex; i < array.Length; i++)
             {
-                string text2 = array[i];
-                text2 = text2.ToLowerInvariant();
-                int num3 = 0;
-                if (text2.Contains("modcontent"))
+                string texturePath = array[i];
+                texturePath = texturePath.ToLowerInvariant();
+                int iNameStart = 0;
+                if (texturePath.Contains("modcontent"))
                 {
                     // Mod paths are rewritten from ".../content/name" to "textures/name" so they
                     // share the base naming scheme.
-                    num3 = text2.IndexOf("/content");
-                    text2 = text2.Substring(num3).Replace("/content", "textures");
+                    iNameStart = texturePath.IndexOf("/content");
+                    texturePath = texturePath.Substring(iNameStart).Replace("/content", "textures");
                 }
-                num3 = text2.IndexOf("textures");
-                string text3 = text2.Substring(num3);
+                iNameStart = texturePath.IndexOf("textures");
+                string textureName = texturePath.Substring(iNameStart);
                 // Drops a four-character extension such as ".xnb" or ".png".
-                text3 = text3.Remove(text3.Length - 4);
+                textureName = textureName.Remove(textureName.Length - 4);
                 // The ID is the position in the list even when the texture failed to load, so
                 // texturesByID may hold entries with a null Texture.
-                this.texturesByID[num2] = this.CreateTextureInfo(text3);
-                text3 = text3.ToLowerInvariant();
-                this.textureIDsByName[text3] = num2;
+                this.texturesByID[iTexNum] = this.CreateTextureInfo(textureName);
+                textureName = textureName.ToLowerInvariant();
+                this.textureIDsByName[textureName] = iTexNum;
                 // Names are joined with commas and the last one gets no trailing comma. That
                 // differs from LoadTexturesFromDataFile, which ends every name with a comma; empty
                 // entries are skipped on read.
                 if (i + 1 < array.Length)
                 {
-                    text = text + text3 + ",";
+                    text = text + textureName + ",";
                 }
                 else
                 {
-                    text += text3;
+                    text += textureName;
                 }
-                num2++;
+                iTexNum++;
             }
             string path = dmUtilities.GetBaseDirectory() + "texmap.dat";
             this.theGame.defCompiler.currentStringToEncode = text;
             this.theGame.defCompiler.WriteEncodedString(path);
-            return num2;
+            return iTexNum;
         }
         private int LoadTexturesFromDataFile()
         {
@@ -307,11 +307,11 @@ namespace DungeonMans
                 {
                     // IDs are handed out only to textures that load, so a missing file shifts
                     // every later ID down by one.
-                    string text2 = this.LoadSingleTexture(list[i], num, false);
-                    if (!(text2 == "notexture"))
+                    string textureName = this.LoadSingleTexture(list[i], num, false);
+                    if (!(textureName == "notexture"))
                     {
                         num++;
-                        text = text + text2 + ",";
+                        text = text + textureName + ",";
                     }
                 }
             }
@@ -327,24 +327,24 @@ namespace DungeonMans
                 for (int j = 0; j < array.Length; j++)
                 {
                     string fileName = array[j];
-                    string[] array2 = fileName.ToLowerInvariant().Split(new char[]
+                    string[] nameParts = fileName.ToLowerInvariant().Split(new char[]
                     {
                         '.'
                     });
-                    int num2 = 0;
+                    int iNameStart = 0;
                     // Takes the name from "textures" up to the first dot, matching how names are
                     // stored in the index.
-                    num2 = array2[0].IndexOf("textures");
-                    array2[0] = array2[0].Substring(num2);
-                    if (!list.Contains(array2[0]))
+                    iNameStart = nameParts[0].IndexOf("textures");
+                    nameParts[0] = nameParts[0].Substring(iNameStart);
+                    if (!list.Contains(nameParts[0]))
                     {
                         // The new texture gets the next ID and is appended, so existing IDs keep
                         // their numbers.
-                        string text3 = this.LoadSingleTexture(fileName, num, true);
-                        if (!(text3 == "notexture"))
+                        string textureName = this.LoadSingleTexture(fileName, num, true);
+                        if (!(textureName == "notexture"))
                         {
                             num++;
-                            text = text + text3 + ",";
+                            text = text + textureName + ",";
                         }
                     }
                 }
@@ -358,19 +358,19 @@ namespace DungeonMans
             string text = fileName.ToLowerInvariant();
             int num = 0;
             num = text.IndexOf("textures");
-            string text2 = text.Substring(num);
+            string textureName = text.Substring(num);
             if (bEndsWithFileType)
             {
-                text2 = text2.Remove(text2.Length - 4);
+                textureName = textureName.Remove(textureName.Length - 4);
             }
-            wg2DRenderer.TextureInfo textureInfo = this.CreateTextureInfo(text2);
+            wg2DRenderer.TextureInfo textureInfo = this.CreateTextureInfo(textureName);
             if (textureInfo.Texture == null)
             {
                 return "notexture";
             }
             this.texturesByID[iTexNum] = textureInfo;
-            this.textureIDsByName[text2] = iTexNum;
-            return text2;
+            this.textureIDsByName[textureName] = iTexNum;
+            return textureName;
         }
         public dmSprite GetSpriteByName(string spriteName)
         {
@@ -674,11 +674,11 @@ namespace DungeonMans
             this.fTileSizeThisFrame = fSize;
             // Half the window size in tiles (pixels / 128 = pixels / 64 / 2), so chase mode
             // centres the anchor on screen.
-            int num3 = (int)fWindowXSize / 128;
-            int num4 = (int)fWindowYSize / 128;
+            int iHalfWindowTilesX = (int)fWindowXSize / 128;
+            int iHalfWindowTilesY = (int)fWindowYSize / 128;
             if (this.bCameraInChaseMode)
             {
-                Vector2 vector = this.theGame.vCameraAnchor - new Vector2(num3, num4);
+                Vector2 vector = this.theGame.vCameraAnchor - new Vector2(iHalfWindowTilesX, iHalfWindowTilesY);
                 fCameraXPosition = vector.X;
                 fCameraYPosition = vector.Y;
             }
