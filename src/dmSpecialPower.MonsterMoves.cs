@@ -568,13 +568,13 @@ namespace DungeonMans
 
                 // Starts at a random direction and walks all 8, so the landing tile is spread
                 // evenly around the target. Wrapping at 8 assumes the eight directions are 0 to 7.
-                CompassDirection random = (CompassDirection)((int)dmUtilities.RandomInt() % (int)8);
+                CompassDirection random = (CompassDirection)(dmUtilities.RandomInt() % 8);
 
                 for (int i = 0; i < 8; i++)
                 {
                     random++;
 
-                    if ((int)random >= (int)8)
+                    if ((int)random >= 8)
                     {
                         random = CompassDirection.CD_N;
                     }

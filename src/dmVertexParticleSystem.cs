@@ -541,7 +541,7 @@ namespace DungeonMans
 			
 			settings.Gravity = new Vector3(0, 1200, 0);
 			
-			settings.MinColor = new Color(255, 255, 255, (int)(255));
+			settings.MinColor = new Color(255, 255, 255, 255);
 			settings.MaxColor = new Color(255, 255, 255, 255);
 
 			settings.MinRotateSpeed = 0.0f;
@@ -553,7 +553,7 @@ namespace DungeonMans
 			settings.MinEndSize = 48 * 1;
 			settings.MaxEndSize = 128 * 1;
 			
-			settings.ParticlesPerSecond = (int)(150);
+			settings.ParticlesPerSecond = 150;
 			settings.BlendState = BlendState.NonPremultiplied;
 			defaultLifespan = 4.0f;
 			
@@ -583,7 +583,7 @@ namespace DungeonMans
 			
 			settings.Gravity = new Vector3(0, (80), 0);
 			
-			settings.MinColor = new Color(255, 255, 255, (int)(220));
+			settings.MinColor = new Color(255, 255, 255, 220);
 			settings.MaxColor = new Color(255, 255, 255, 255);
 
 			settings.MinRotateSpeed = 0.0f;
@@ -595,7 +595,7 @@ namespace DungeonMans
 			settings.MinEndSize = 8 * 1;
 			settings.MaxEndSize = 10 * 1;
 			
-			settings.ParticlesPerSecond = (int)(40);
+			settings.ParticlesPerSecond = 40;
 			settings.BlendState = BlendState.NonPremultiplied;
 			defaultLifespan = 0.5f;
 			
@@ -636,7 +636,7 @@ namespace DungeonMans
 			settings.MinEndSize = 10 * 1;
 			settings.MaxEndSize = 12 * 1;
 			
-			settings.ParticlesPerSecond = (int)(240);
+			settings.ParticlesPerSecond = 240;
 			
 			settings.MinRotateSpeed = -6.28f;
 			settings.MaxRotateSpeed = +6.28f;
@@ -681,7 +681,7 @@ namespace DungeonMans
 			settings.MinEndSize = 14 * 1;
 			settings.MaxEndSize = 16 * 1;
 			
-			settings.ParticlesPerSecond = (int)(2400);
+			settings.ParticlesPerSecond = 2400;
 			
 			settings.MinRotateSpeed = -360.0f;
 			settings.MaxRotateSpeed = +360.0f;
@@ -717,7 +717,7 @@ namespace DungeonMans
 			settings.Gravity = new Vector3(0, (0), 0);
 			
 			settings.MinColor = new Color(0, 164, 0,((int)(255*170.0f/255.0f)));
-			settings.MaxColor = new Color((int)(32), 255, (int)(32), (int)(255*220.0f/255.0f));
+			settings.MaxColor = new Color(32, 255, 32, (int)(255*220.0f/255.0f));
 			
 			settings.MinStartSize = 12 * 1;
 			settings.MaxStartSize = 14 * 1;
@@ -725,7 +725,7 @@ namespace DungeonMans
 			settings.MinEndSize = 24 * 1;
 			settings.MaxEndSize = 28 * 1;
 			
-			settings.ParticlesPerSecond = (int)(2400);
+			settings.ParticlesPerSecond = 2400;
 			
 			settings.BlendState = BlendState.Additive;
 			defaultLifespan = 3.0f;
@@ -767,7 +767,7 @@ namespace DungeonMans
 			settings.MinEndSize = 10 * 1;
 			settings.MaxEndSize = 15 * 1;
 			
-			settings.ParticlesPerSecond = (int)(2400);
+			settings.ParticlesPerSecond = 2400;
 			
 			settings.BlendState = BlendState.Additive;
 			defaultLifespan = 4.0f;

@@ -190,7 +190,7 @@ namespace DungeonMans
                 graphics.GraphicsDevice.SamplerStates[0] = SamplerState.LinearClamp;
                 graphics.ApplyChanges();
 
-                Rectangle scribbleRect = new Rectangle( (int)0, (int)0, 64, 64 );
+                Rectangle scribbleRect = new Rectangle( 0, 0, 64, 64 );
 
                 // A Z of 0 means the tile's drawn layer was 0. It gets the plain alpha carving
                 // texture instead of a scribble.

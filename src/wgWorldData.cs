@@ -751,31 +751,31 @@ namespace DungeonMans
 
             switch (iData)
             {
-                case (int)14: // Inner Top Right Corner
+                case 14: // Inner Top Right Corner
                     vTopLeftSourceCorner.X += 64;
                     break;
-                case (int)12: // Inner Top Left Corner
+                case 12: // Inner Top Left Corner
                     vTopLeftSourceCorner.X += 128;
                     break;
-                case (int)13: // Inner Bottom Right Corner
+                case 13: // Inner Bottom Right Corner
                     vTopLeftSourceCorner.X += 128;
                     vTopLeftSourceCorner.Y += 64;
                     break;
-                case (int)9: // Inner Bottom Left Corner
+                case 9: // Inner Bottom Left Corner
                     vTopLeftSourceCorner.X += 128;
                     vTopLeftSourceCorner.Y += 128;
                     break;
-                case (int)11: // Outer Bottom Right Corner
+                case 11: // Outer Bottom Right Corner
                     vTopLeftSourceCorner.X += 64;
                     vTopLeftSourceCorner.Y += 128;
                     break;
-                case (int)3: // Outer Top Right Corner
+                case 3: // Outer Top Right Corner
                     vTopLeftSourceCorner.Y += 128;
                     break;
-                case (int)7: // Bottom Outer Link
+                case 7: // Bottom Outer Link
                     vTopLeftSourceCorner.Y += 64;
                     break;
-                case (int)6: // No neighbors of the same Material
+                case 6: // No neighbors of the same Material
                     break;
                 default: // Just anything else we do this
                     vTopLeftSourceCorner.X += 64;
