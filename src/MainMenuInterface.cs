@@ -1782,7 +1782,7 @@ namespace DungeonMans
                 // confirm the sprite screen.
                 if (iPerksLeft == 0)
                 {
-                    iMainMenuSelect = (int)(dmUtilities.RandomInt() % theGame.usableHeroSpriteData.Count);
+                    iMainMenuSelect = dmUtilities.RandomInt() % theGame.usableHeroSpriteData.Count;
                     theGame.bEnterForRenderFrame = false;
                     theGame.dungeonMans.sprite = theGame.theRenderer.GetSpriteByName(theGame.usableHeroSpriteData[iMainMenuSelect].strSpriteName);
                     eMainMenuState = MainMenuState.MMS_ChooseSprite;

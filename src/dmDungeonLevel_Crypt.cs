@@ -210,8 +210,8 @@ namespace DungeonMans
 			// Tries up to 1000 random tiles inside the chosen 7x7 block; if none is empty floor,
 			// no down stairs are built.
 			for ( int i = 0; i < 1000; i++ ) {
-				int rx = (int)(dmUtilities.RandomInt() % 7);
-				int ry = (int)(dmUtilities.RandomInt() % 7);
+				int rx = dmUtilities.RandomInt() % 7;
+				int ry = dmUtilities.RandomInt() % 7;
 
 				LocValue pos = new LocValue( bossArenaNWCorner.X + rx, bossArenaNWCorner.Y + ry );
 
@@ -253,7 +253,7 @@ namespace DungeonMans
 				}
 			}
 
-			return theGame.cryptAreaBlocks[ PossibleIndexes[ (int)( dmUtilities.RandomInt() % ( PossibleIndexes.Count ) ) ] ];
+			return theGame.cryptAreaBlocks[ PossibleIndexes[ dmUtilities.RandomInt() % ( PossibleIndexes.Count ) ] ];
 		}
 
 		/// <summary>

@@ -68,8 +68,8 @@ namespace DungeonMans
 
 			// Keeps the 10x10 first room's corner far enough from the east and south edges for the
 			// full room to fit.
-			int firstRoomX = (int)(dmUtilities.RandomInt() % availableWidth);
-			int firstRoomY = (int)(dmUtilities.RandomInt() % availableHeight);
+			int firstRoomX = dmUtilities.RandomInt() % availableWidth;
+			int firstRoomY = dmUtilities.RandomInt() % availableHeight;
 
 			dmDungeonRoom firstRoom = new dmDungeonRoom();
 			firstRoom.iRoomDepthFromEntrance = 0;
@@ -161,7 +161,7 @@ namespace DungeonMans
 
 			//Choose a treasure room out of the deepest rooms
 			if ( DeepestRooms.Count > 0 ) {
-				dmDungeonRoom chosenTreasureRoom = (dmDungeonRoom)( DeepestRooms[ (int)dmUtilities.RandomInt() % DeepestRooms.Count ] );
+				dmDungeonRoom chosenTreasureRoom = (dmDungeonRoom)( DeepestRooms[ dmUtilities.RandomInt() % DeepestRooms.Count ] );
 				if ( chosenTreasureRoom != null ) {
 					CreateTreasureChestInRoom( chosenTreasureRoom );
 				}
@@ -219,14 +219,14 @@ namespace DungeonMans
 			for ( int x = iXCorner + 1; x < maxX; x++ ) {
 				// Runs can start up to two tiles before x and end up to two tiles past maxX, so
 				// the floor may spill outside the nominal rectangle.
-				int xMin = x - (int)( dmUtilities.RandomInt() % 4 ) + 2;
-				int xMax = maxX - (int)( dmUtilities.RandomInt() % 4 ) + 2;
+				int xMin = x - ( dmUtilities.RandomInt() % 4 ) + 2;
+				int xMax = maxX - ( dmUtilities.RandomInt() % 4 ) + 2;
 
 				for ( int xRun = xMin; xRun < xMax; xRun++ ) {
 
 					for ( int y = iYCorner + 1; y < maxY; y++ ) {
-						int yMin = y - (int)( dmUtilities.RandomInt() % 4 ) + 2;
-						int yMax = maxY - (int)( dmUtilities.RandomInt() % 4 ) + 2;
+						int yMin = y - ( dmUtilities.RandomInt() % 4 ) + 2;
+						int yMax = maxY - ( dmUtilities.RandomInt() % 4 ) + 2;
 
 						for ( int yRun = yMin; yRun < yMax; yRun++ ) {
 							WorldTile thisTile = GetTile( xRun, yRun );
@@ -274,19 +274,19 @@ namespace DungeonMans
 		{
 			// Any seed tile may be chosen; its owning room index must be a valid ListOfRooms
 			// entry.
-			WorldTile chosenSeedTile = SeedTiles[(int)( dmUtilities.RandomInt() % SeedTiles.Count )];
+			WorldTile chosenSeedTile = SeedTiles[dmUtilities.RandomInt() % SeedTiles.Count];
 			WorldTile newSeedTile = GetTile( chosenSeedTile.Location );
 
 			dmDungeonRoom chosenRoom = (dmDungeonRoom)ListOfRooms[ newSeedTile.iOwningRoom ];
 
-			CompassDirection dir = (CompassDirection)( ( int )( dmUtilities.RandomInt() % 4 ) * 2 );
+			CompassDirection dir = (CompassDirection)( ( dmUtilities.RandomInt() % 4 ) * 2 );
 
 			LocValue doorLocation = newSeedTile.Location;
 
-			int hallwayLength = 15 + (int)( dmUtilities.RandomInt() % 90 );
+			int hallwayLength = 15 + ( dmUtilities.RandomInt() % 90 );
 
 			// 20% of expansions try a 4d6 by 4d6 room; the rest carve a 15 to 104 tile hallway.
-			if ( (int)( dmUtilities.RandomInt() % 10 ) < 2 ) {
+			if ( ( dmUtilities.RandomInt() % 10 ) < 2 ) {
 				int width = dmUtilities.RollDice(  "4d6" );
 				int height = dmUtilities.RollDice( "4d6" );
 				return TryToBuildRoom( dir, doorLocation, width, height, ref chosenRoom, false );
@@ -302,23 +302,23 @@ namespace DungeonMans
 			if ( dir == CompassDirection.CD_N ) {
 				// Slides the new room sideways so the door tile lands on one of its inner edge
 				// cells.
-				offsetForCorner.X = (int)-( dmUtilities.RandomInt() % ( iWidth-2 ) + 1 );
+				offsetForCorner.X = -( dmUtilities.RandomInt() % ( iWidth-2 ) + 1 );
 				offsetForCorner.Y = ( iHeight - 1 ) * -1;
 			}
 
 			if ( dir == CompassDirection.CD_S ) {
-				offsetForCorner.X = (int)-( dmUtilities.RandomInt() % ( iWidth - 2 ) + 1 );
+				offsetForCorner.X = -( dmUtilities.RandomInt() % ( iWidth - 2 ) + 1 );
 				offsetForCorner.Y = 0;
 			}
 
 			if ( dir == CompassDirection.CD_E ) {
 				offsetForCorner.X = 0;
-				offsetForCorner.Y = (int)-( dmUtilities.RandomInt() % ( iHeight-2 ) + 1 );
+				offsetForCorner.Y = -( dmUtilities.RandomInt() % ( iHeight-2 ) + 1 );
 			}
 
 			if ( dir == CompassDirection.CD_W ) {
 				offsetForCorner.X = ( iWidth - 1 ) * -1;
-				offsetForCorner.Y = (int)-( dmUtilities.RandomInt() % ( iHeight-2 ) + 1 );
+				offsetForCorner.Y = -( dmUtilities.RandomInt() % ( iHeight-2 ) + 1 );
 			}
 
 			LocValue newRoomCorner = doorLocation + offsetForCorner;
@@ -373,7 +373,7 @@ namespace DungeonMans
 					}
 
 					// Each step widens the hallway by 1 to 3 tiles on each side.
-					int halllength = 1 + ( int )( dmUtilities.RandomInt() % 3 );
+					int halllength = 1 + ( dmUtilities.RandomInt() % 3 );
 					while ( halllength > 0 ) {
 						LocValue curPlusRight = currentLocation + right * halllength;
 						WorldTile chosenTile = GetTile( curPlusRight );
@@ -389,7 +389,7 @@ namespace DungeonMans
 						halllength--;
 					}
 
-					halllength = 1 + (int)(dmUtilities.RandomInt() % 3);
+					halllength = 1 + (dmUtilities.RandomInt() % 3);
 					while ( halllength > 0 ) {
 						LocValue curMinusRight = currentLocation - right * halllength;
 						WorldTile chosenTile = GetTile( curMinusRight );

@@ -765,7 +765,7 @@ namespace DungeonMans
 			checkTile.iSpecialSnowflakeTexture = dmUtilities.theGame.theRenderer.GetIDFromTexturePath("textures/town_tileset");
 
 			// A random one of four 64-pixel columns in row 4 of the town tileset.
-			checkTile.rectCymeroFloor = new Rectangle((((int)dmUtilities.RandomInt() % 4) * 64), (4 * 64), 64, 64);
+			checkTile.rectCymeroFloor = new Rectangle(((dmUtilities.RandomInt() % 4) * 64), (4 * 64), 64, 64);
 		}
 
 		/// <summary>

@@ -390,7 +390,7 @@ public class dmDungeonLevel_Temple : dmDungeonLevel_Structured
             while ((ctDoors < desiredDoors) && (iSanityCheck > 0))
             {
                 iSanityCheck--;
-                WorldTile candidate = doorCandidates[(int)(dmUtilities.RandomInt() % doorCandidates.Count)];
+                WorldTile candidate = doorCandidates[dmUtilities.RandomInt() % doorCandidates.Count];
                 int A, B;
                 IsTileNeighboredByMoreThanOneRoom(candidate, true, true, out A, out B);
 

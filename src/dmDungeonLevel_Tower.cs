@@ -314,7 +314,7 @@ namespace DungeonMans
 			{
 				// This assumes PlaceEncounterInArea returned at least one creature; an empty list
 				// would divide by zero here.
-				dmCreature promotedToChamp = encounters[(int)dmUtilities.RandomInt() % encounters.Count];
+				dmCreature promotedToChamp = encounters[dmUtilities.RandomInt() % encounters.Count];
 				promotedToChamp.PromoteToChampion(this.theGame, true, Math.Max(promotedToChamp.iLevel, this.theGame.dungeonMans.iLevel), this);
 				iNumChamps++;
 				dmUtilities.Halloween_AddHeadsmans(promotedToChamp.Location, promotedToChamp.iLevel);
@@ -452,7 +452,7 @@ namespace DungeonMans
 						this.DetermineCymeroFloorData(spec);
 						spec.iSpecialSnowflakeTexture = this.theGame.theRenderer.GetIDFromTexturePath("textures/town_grass_64");
 						spec.rectCymeroFloor.Y = 0;
-						spec.rectCymeroFloor.X = 64 * (int)(dmUtilities.RandomInt() % 4);
+						spec.rectCymeroFloor.X = 64 * (dmUtilities.RandomInt() % 4);
 						spec.rectCymeroFloor.Width = 64;
 						spec.rectCymeroFloor.Height = 64;
 					}
@@ -469,7 +469,7 @@ namespace DungeonMans
 					this.DetermineCymeroFloorData(spec);
 					spec.iSpecialSnowflakeTexture = this.theGame.theRenderer.GetIDFromTexturePath("textures/town_grass_64");
 					spec.rectCymeroFloor.Y = 0;
-					spec.rectCymeroFloor.X = 64 * (int)(dmUtilities.RandomInt() % 4);
+					spec.rectCymeroFloor.X = 64 * (dmUtilities.RandomInt() % 4);
 					spec.rectCymeroFloor.Width = 64;
 					spec.rectCymeroFloor.Height = 64;
 				}

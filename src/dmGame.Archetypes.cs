@@ -496,7 +496,7 @@ namespace DungeonMans
                     {
                         // A variance of N picks one of N+1 frames laid out side by side. With N=2
                         // the offset is 0, 64 or 128 pixels.
-                        newTile.texCoords.X += 64 * ( (int)(rand.Next() % (newTile.iXVariance + 1)) );
+                        newTile.texCoords.X += 64 * ( rand.Next() % (newTile.iXVariance + 1) );
                     }
                     return newTile;
                 }

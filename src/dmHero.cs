@@ -954,7 +954,7 @@ namespace DungeonMans
             dmGame theGame = dmUtilities.theGame;
 
             // Pick a random man from our list to save the day.
-            string strRandomSavior = listMensWhoOweMeAFavor[(int)(dmUtilities.RandomInt() % listMensWhoOweMeAFavor.Count)];
+            string strRandomSavior = listMensWhoOweMeAFavor[dmUtilities.RandomInt() % listMensWhoOweMeAFavor.Count];
             listMensWhoOweMeAFavor.Remove(strRandomSavior);
 
             dmRetiredDungeonmansMonster ourSaviourSprite = theGame.ReadRetiredDungeonmansAdventurerActor(strRandomSavior);

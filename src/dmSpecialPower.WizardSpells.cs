@@ -195,7 +195,7 @@ namespace DungeonMans
 					// The modulo keeps the index inside the list; up to 100 random draws are
 					// tried, so if every creature in range is an ally or the caster, no bolt fires
 					// this turn but the countdown below still runs.
-					int rand = (int)(dmUtilities.RandomInt() % allTargetsInRange.Count);
+					int rand = dmUtilities.RandomInt() % allTargetsInRange.Count;
 					dmCreature thisCandidate = allTargetsInRange[rand];
 					if (thisCandidate != caster && thisCandidate.IsEnemyOf(caster.strMyAllegiance))
 					{

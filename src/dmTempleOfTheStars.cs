@@ -114,7 +114,7 @@ namespace DungeonMans
             {
                 // This picks random tile indices rather than a fixed count of trees, so the number
                 // of trees varies. Plaza tiles and tiles that already hold something are skipped.
-                int iTrees = (int)(dmUtilities.RandomInt() % iMaxTiles);
+                int iTrees = dmUtilities.RandomInt() % iMaxTiles;
                 WorldTile checkTile = GetTile(iTrees);
 
                 if (checkTile.iTerrain == TerrainType.TT_PLAINS && checkTile.IsEmpty()) //only in grass
@@ -227,7 +227,7 @@ namespace DungeonMans
                     worldTileData[i].iSpecialSnowflakeTexture = iTextureToUse;
                     // Picks a random 64-pixel column: 0..5 for grass, 0..3 for the plaza, and 0..7
                     // for the edge.
-                    worldTileData[i].rectCymeroFloor.X = (int)(dmUtilities.RandomInt() % iMaxX) * 64;
+                    worldTileData[i].rectCymeroFloor.X = (dmUtilities.RandomInt() % iMaxX) * 64;
                     worldTileData[i].bMirrorFloorTile = false;
                     worldTileData[i].rectCymeroFloor.Width = 64;
                     worldTileData[i].rectCymeroFloor.Height = 64;

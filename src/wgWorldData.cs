@@ -3110,7 +3110,7 @@ namespace DungeonMans
                     break;
                 case WorldTile.cymeroTileShadow.none:
                     checkTile.rectCymeroFloor.Y = 256;
-                    checkTile.rectCymeroFloor.X = (int)(dmUtilities.RandomInt() % 5 * 64);
+                    checkTile.rectCymeroFloor.X = dmUtilities.RandomInt() % 5 * 64;
                     break;
             }
         }
@@ -3274,8 +3274,8 @@ namespace DungeonMans
                     int xCheck = origin.X;
                     int yCheck = origin.Y;
 
-                    xCheck += (int)(dmUtilities.RandomInt() % (r + 1))   * (dmUtilities.RandomDouble() < 0.5 ? 1 : -1);
-                    yCheck += (int)(dmUtilities.RandomInt() % (r + 1)) * (dmUtilities.RandomDouble() < 0.5 ? 1 : -1);
+                    xCheck += (dmUtilities.RandomInt() % (r + 1))   * (dmUtilities.RandomDouble() < 0.5 ? 1 : -1);
+                    yCheck += (dmUtilities.RandomInt() % (r + 1)) * (dmUtilities.RandomDouble() < 0.5 ? 1 : -1);
 
                     WorldTile checkMe = GetTile(xCheck, yCheck);
                     if (checkMe != null)
