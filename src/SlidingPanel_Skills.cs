@@ -311,7 +311,7 @@ namespace DungeonMans
                 // With useMaxSlideValue, every button sits at the fully slid-out spot and ignores
                 // its own animation state.
                 int x_loc = (int)vDrawLoc.X + (useMaxSlideValue ? sideButtons[0].iMaxSlideValue : sideButtons[i].iSlideoutValue);
-                x_loc += (int)(columnIndex * spriteHotbarButtonCore.Width);
+                x_loc += columnIndex * spriteHotbarButtonCore.Width;
                 ui_mouseFrame_DragAndDrop mouseFrame = sideButtons[i].myButton;
                 DrawHotbarButton(new Vector2(x_loc, vDrawLoc.Y), mouseFrame, i);
 

@@ -344,12 +344,12 @@ namespace DungeonMans {
 			}
 			GetBasicHitScore(ref iMeleeHit, ref iRangedHit, ref iSpellHit);
 			if(this is dmHero) {
-				iSpellPower += (int)(currentStats[3]);
+				iSpellPower += currentStats[3];
 				// Spell power gets the stat once, plus the stat times the level scaled by 0.75 and
 				// truncated. Example: stat 10 at level 5 gives 10 + 10*3 = 40.
-				iSpellPower += (int)currentStats[3] * (int)(iLevel * 0.75f);
+				iSpellPower += currentStats[3] * (int)(iLevel * 0.75f);
 			} else {
-				iSpellPower += 60 + (5 * (int)iLevel);
+				iSpellPower += 60 + (5 * iLevel);
 				//The AI needs a boost.
 			}
 			if(equippedItems[(int)ESlot.ES_Mainhand] is dmWizardStaff) {
@@ -420,8 +420,8 @@ namespace DungeonMans {
 			}
 			iBlock = Math.Min(50, iBlock);
 			CacheCurrentElementalResists(battleDataCache);
-			iCyriroAndStremStatAverage = (int)(currentStats[3] / 2);
-			iCyriroAndStremStatAverage += (int)(currentStats[0] / 2);
+			iCyriroAndStremStatAverage = currentStats[3] / 2;
+			iCyriroAndStremStatAverage += currentStats[0] / 2;
 			// Crit chance above 100 turns into extra crit damage. Example: 130 chance adds 0.3 to
 			// the multiplier. The chance itself stays at 130.
 			if(iCritChance > 100) {
@@ -456,7 +456,7 @@ namespace DungeonMans {
 			battleDataCache.iManaChangePerTurn = iManaChangePerTurn;
 			// The percentage applies only to flat bonus health from gear and perks. Example: 50
 			// with 0.2 gives 50+10 = 60.
-			battleDataCache.iBaseHealthBonus = (int)(iHealthMax) + (int)(iHealthMax * fPercentHealthMod);
+			battleDataCache.iBaseHealthBonus = iHealthMax + (int)(iHealthMax * fPercentHealthMod);
 			battleDataCache.fStamCostReduction = fStamCostReduction;
 			battleDataCache.fBaseHealthIncrease = fBaseHealthIncrease;
 			battleDataCache.fManaCostReduction = fManaCostReduction;
@@ -498,13 +498,13 @@ namespace DungeonMans {
 			iParry = battleDataCache.iParry;
 		}
 		public virtual int GetBaseDodgeValue() {
-			return (int)(40 + this.currentStats[1]);
+			return 40 + this.currentStats[1];
 		}
 		public virtual int GetBaseBlockValue() {
 			return 0;
 		}
 		public virtual int GetBaseParryValue() {
-			return 0 + (int)(this.currentStats[1] / 4);
+			return 0 + (this.currentStats[1] / 4);
 		}
 		public virtual void GetAttackRollModifiers(dmWeapon attackWeapon, DamageTypes MeleeRangedOrSpell, ref int iHitBonus, ref int iDefeatBlock, ref int iDefeatParry, ref int iDefeatArmor) {
 			if(battleDataCache == null) {

@@ -146,7 +146,7 @@ namespace DungeonMans
 
             // Always adds 1 more, so at least 1 mana is given unless the modifier pushes the
             // amount negative. With 7 and a modifier of 0.5: 8, then 12, so 13 mana is given.
-            GiveMana(1+(int)(manaToRegain));
+            GiveMana(1+manaToRegain);
             ResetManaRegen(false);
         }
         #endregion

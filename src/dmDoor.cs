@@ -467,7 +467,7 @@ namespace DungeonMans
                 Vector2 drawLoc = theRenderer.GetScreenSpaceFromWorldLocation(Location);
                 // Lowers the sort value only for the outline, then restores it.
                 theRenderer.fForcedDrawSortValue -= 0.05f;
-                theRenderer.DrawRectangle(new Rectangle((int)drawLoc.X, (int)drawLoc.Y, (int)dmTextureTileSize.x, (int)dmTextureTileSize.y), drawColor, 1);
+                theRenderer.DrawRectangle(new Rectangle((int)drawLoc.X, (int)drawLoc.Y, dmTextureTileSize.x, dmTextureTileSize.y), drawColor, 1);
                 theRenderer.fForcedDrawSortValue += 0.05f;
             }
 
@@ -475,8 +475,8 @@ namespace DungeonMans
             {
                 dmSprite theOpenSprite = theRenderer.GetSpriteByName("ui_lock");
                 // The lock icon shifts a quarter tile down for n_s doors and up for e_w doors.
-                int iYOffset = myOrientation == DoorOrientation.n_s ? ((int)dmTextureTileSize.y / 4) : (-(int)dmTextureTileSize.y / 4);
-                theRenderer.DrawSpriteToGameCoordinates(theOpenSprite, Location.X, Location.Y, (int)dmTextureTileSize.x / 2, (int)dmTextureTileSize.y / 2, false, Color.White, (int)dmTextureTileSize.y / 4, iYOffset);
+                int iYOffset = myOrientation == DoorOrientation.n_s ? (dmTextureTileSize.y / 4) : (-dmTextureTileSize.y / 4);
+                theRenderer.DrawSpriteToGameCoordinates(theOpenSprite, Location.X, Location.Y, dmTextureTileSize.x / 2, dmTextureTileSize.y / 2, false, Color.White, dmTextureTileSize.y / 4, iYOffset);
             }
         }
 

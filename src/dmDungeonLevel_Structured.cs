@@ -1570,7 +1570,7 @@ namespace DungeonMans
 			SeedTiles.Remove(GetTile(startLocation));
 			CreateDoorAtLocation(GetTile(startLocation), theGame);
 
-			for (int iCountForward = 0; iCountForward < (int)iDesiredLength; ++iCountForward)
+			for (int iCountForward = 0; iCountForward < iDesiredLength; ++iCountForward)
 			{
 				// Update the check tiles.
 

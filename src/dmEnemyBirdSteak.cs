@@ -150,11 +150,11 @@ namespace DungeonMans
                             break;
 
                         case "tvs":
-                            statAdjustments[(int)EBirdStatAxis.tough_vs_swift] = (int)reader.ReadElementContentAsInt();
+                            statAdjustments[(int)EBirdStatAxis.tough_vs_swift] = reader.ReadElementContentAsInt();
                             break;
 
                         case "mvr":
-                            statAdjustments[(int)EBirdStatAxis.ranged_vs_melee] = (int)reader.ReadElementContentAsInt();
+                            statAdjustments[(int)EBirdStatAxis.ranged_vs_melee] = reader.ReadElementContentAsInt();
                             break;
 
                         case "gene":

@@ -1022,7 +1022,7 @@ namespace DungeonMans
                     {
                         // Clamps to 0 to Count - 1. An empty list gives 0, and the check below
                         // then skips it.
-                        iCymeroInvItemIdx = (int)(Math.Max(0, Math.Min(iCymeroInvItemIdx, (displayInventoryList.Count - 1))));
+                        iCymeroInvItemIdx = Math.Max(0, Math.Min(iCymeroInvItemIdx, (displayInventoryList.Count - 1)));
                         if (iCymeroInvItemIdx < displayInventoryList.Count)
                         {
                             dmItem theItem = displayInventoryList[iCymeroInvItemIdx].myItem;

@@ -228,7 +228,7 @@ namespace DungeonMans
                 percInto = (float)(dSongAndDanceTimer - 5f) * .5f;
                 percInto = MathHelper.Clamp(percInto, 0, 1.0f);
                 Color colorRegret = new Color(percInto, percInto, percInto, percInto);
-                theRenderer.DrawSpriteToScreenCoordinates(deadTitleSprite, (int)deadSpritePosition.X, (int)deadSpritePosition.Y, (int)deadTitleSprite.Width, (int)deadTitleSprite.Height, false, colorRegret);
+                theRenderer.DrawSpriteToScreenCoordinates(deadTitleSprite, (int)deadSpritePosition.X, (int)deadSpritePosition.Y, deadTitleSprite.Width, deadTitleSprite.Height, false, colorRegret);
             }
 
             //draw the player walk off the screen
@@ -249,7 +249,7 @@ namespace DungeonMans
 
                 Color greyFade = new Color(opacity, opacity, opacity, opacity);
 
-                theRenderer.DrawSpriteToScreenCoordinates(dungeonMans.sprite, (int)playerSpriteInPixelSpace.X, (int)playerSpriteInPixelSpace.Y, (int)dungeonMans.sprite.Width, (int)dungeonMans.sprite.Height, true, greyFade);
+                theRenderer.DrawSpriteToScreenCoordinates(dungeonMans.sprite, (int)playerSpriteInPixelSpace.X, (int)playerSpriteInPixelSpace.Y, dungeonMans.sprite.Width, dungeonMans.sprite.Height, true, greyFade);
 
                 int playerWidth = dungeonMans.sprite.Width;
 
@@ -260,7 +260,7 @@ namespace DungeonMans
                 // cross-faded against the first; it must be undone right after so the sprite's
                 // stored frame is unchanged.
                 dungeonMans.sprite.xLoc += playerWidth * 3;
-                theRenderer.DrawSpriteToScreenCoordinates(dungeonMans.sprite, (int)playerSpriteInPixelSpace.X, (int)playerSpriteInPixelSpace.Y, (int)dungeonMans.sprite.Width, (int)dungeonMans.sprite.Height, true, greyFade);
+                theRenderer.DrawSpriteToScreenCoordinates(dungeonMans.sprite, (int)playerSpriteInPixelSpace.X, (int)playerSpriteInPixelSpace.Y, dungeonMans.sprite.Width, dungeonMans.sprite.Height, true, greyFade);
 
                 //reset the sprite to move elsewhere or die again and cause this to always happen.
                 dungeonMans.sprite.xLoc -= playerWidth * 3;

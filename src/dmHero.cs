@@ -4594,7 +4594,7 @@ namespace DungeonMans
             {
                 return false;
             }
-            int iBonusDrop = 10 + (int)( ((int)ireValue - 50) / 5);
+            int iBonusDrop = 10 + ( ((int)ireValue - 50) / 5);
             return (dmUtilities.RollDice("1d100") < iBonusDrop);
         }
 

@@ -761,7 +761,7 @@ namespace DungeonMans
 
                                     dmEchoOfStremfPickup echoofstremf_engery = (dmEchoOfStremfPickup)theGame.SpawnActorFromArchetype("echo_essence_pickup");
                                     echoofstremf_engery.iVerticalOffsetFromBottomOfSprite = echoofstremf_engery.iVerticalOffsetFromBottomOfSprite - 16;
-                                    theGame.theCurrentLevel.AddObjectToTile(echoofstremf_engery, (int)Location.X, (int)Location.Y);
+                                    theGame.theCurrentLevel.AddObjectToTile(echoofstremf_engery, Location.X, Location.Y);
                                     echoofstremf_engery.OnCreate();
                                 }
                             }
@@ -1180,7 +1180,7 @@ namespace DungeonMans
 
                             coin.Location = this.Location;
                             coin.sprite.PlayAnim("anim_coins_shine", theGame.theRenderer);
-                            level.AddObjectToTile(coin, (int)coin.Location.X, (int)coin.Location.Y);
+                            level.AddObjectToTile(coin, coin.Location.X, coin.Location.Y);
                         }
 
                         // unleashed gear
@@ -1234,7 +1234,7 @@ namespace DungeonMans
                             {
                                 dmDeadpulse dpulse = (dmDeadpulse)theGame.SpawnActorFromArchetype("deadpulse");
                                 dpulse.iVerticalOffsetFromBottomOfSprite = dpulse.iVerticalOffsetFromBottomOfSprite - 16;
-                                theGame.theCurrentLevel.AddObjectToTile(dpulse, (int)Location.X, (int)Location.Y);
+                                theGame.theCurrentLevel.AddObjectToTile(dpulse, Location.X, Location.Y);
                                 dpulse.OnCreate();
                             }
 
@@ -2653,7 +2653,7 @@ namespace DungeonMans
                 new_enemy.bNoDropNoXP = true;
                 
                 new_enemy.iCurrentAP = 0;
-                dmUtilities.theGame.theCurrentLevel.AddObjectToTile(new_enemy, (int)Location.X, (int)Location.Y);
+                dmUtilities.theGame.theCurrentLevel.AddObjectToTile(new_enemy, Location.X, Location.Y);
 
 
                 dmEmitter emitter = dmUtilities.theGame.SpawnEmitterFromArchetype("power_up_emitter");

@@ -1102,7 +1102,7 @@ namespace DungeonMans
                         iTotalDamage += dd.iAmountOfDamage;
                     }
 
-                    strReturn = strReturn.Replace("[recurringdamage]", ((int)iTotalDamage).ToString());
+                    strReturn = strReturn.Replace("[recurringdamage]", iTotalDamage.ToString());
                 }
             }
             else

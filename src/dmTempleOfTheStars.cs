@@ -36,8 +36,8 @@ namespace DungeonMans
                 worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[0]); //create grass everywhere
                 worldTileData[i].iTileID = i;
                 // Tiles are row-major: index 85 in a 40-wide world is X 5, Y 2.
-                worldTileData[i].Location.X = (i % (int)this.iWorldSizeX);
-                worldTileData[i].Location.Y = (i / (int)this.iWorldSizeX);
+                worldTileData[i].Location.X = (i % this.iWorldSizeX);
+                worldTileData[i].Location.Y = (i / this.iWorldSizeX);
                 worldTileData[i].bExplored = true;
                 worldTileData[i].bHasHeroLOS = true;
                 worldTileData[i].bIsLit = true;

@@ -1143,7 +1143,7 @@ namespace DungeonMans
                 }
             }
             dmSprite mtnClump = this.theGame.theRenderer.GetSpriteByName(strSpriteName);
-            currentTile.iTextureID = (int)mtnClump.iTextureID;
+            currentTile.iTextureID = mtnClump.iTextureID;
             currentTile.texCoords.X = mtnClump.xLoc + x * 64 + xOffset;
             currentTile.texCoords.Y = mtnClump.yLoc + y * 64 + yOffset;
             currentTile.iTerrain = TerrainType.TT_MOUNTAIN;
@@ -1593,7 +1593,7 @@ namespace DungeonMans
 
                 if (worldTileData[i].iTerrain == TerrainType.TT_MOUNTAIN || worldTileData[i].iTerrain == TerrainType.TT_FORESTMOUNTAIN)
                 {
-                    worldTileData[i].iTextureID = (int)snowSprite.iTextureID;
+                    worldTileData[i].iTextureID = snowSprite.iTextureID;
                 }
             }
         }

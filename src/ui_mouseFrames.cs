@@ -314,7 +314,7 @@ public class ui_mouseFrame
 
 		if( iResponse >= 0 )
 		if( iResponse <  (int)MAction.max )
-			theGame.currentDialogBox.ProcessDialogResponse( (int)iResponse, theGame);
+			theGame.currentDialogBox.ProcessDialogResponse( iResponse, theGame);
 	}
 	
 	public virtual void Clear()

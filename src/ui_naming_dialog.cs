@@ -35,7 +35,7 @@ namespace DungeonMans
 
             drawRect = new Rectangle();
 
-            drawRect.Width = (int)(128 + ((int)textMeasurement.X / 32) * 32);
+            drawRect.Width = 128 + ((int)textMeasurement.X / 32) * 32;
             drawRect.Height = 192;
 
             // bHasSprite is only set by the sprite overload, which must assign it before calling

@@ -223,7 +223,7 @@ namespace DungeonMans
                 Rectangle dest = new Rectangle(x + 16 + 4, y + 20, 48, 48);
 
                 R.DrawSpriteToScreenCoordinates(tooltipPayload.GetTooltipSprite(), dest, Color.White, false, 0);
-                R.DrawString(this.strTitleText, new Vector2((int)x + 16 + 8 + 48, (int)y + 20), Color.White);
+                R.DrawString(this.strTitleText, new Vector2(x + 16 + 8 + 48, y + 20), Color.White);
                 
                 bTitleDrawn = true;
             }

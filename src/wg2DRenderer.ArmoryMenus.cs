@@ -212,7 +212,7 @@ namespace DungeonMans
             DrawString("Current Bonus", new Vector2(origin.X + 200, origin.Y), Color.White, false);
             DrawString("Upgrade Cost", new Vector2(origin.X + 400, origin.Y), Color.White, false);
 
-            DrawLine((int)origin.X, (int)origin.Y + 30, (int)menuBackdropRect.Right - 20, (int)origin.Y + 30, 2, Color.White);
+            DrawLine((int)origin.X, (int)origin.Y + 30, menuBackdropRect.Right - 20, (int)origin.Y + 30, 2, Color.White);
 
             origin.Y += 64;
 

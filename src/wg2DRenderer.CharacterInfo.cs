@@ -85,7 +85,7 @@ namespace DungeonMans
             SetActiveFont(fontNyala48);
             bForceDropShadows = true;
             string strHeroName = theHero.GetHeroNameAndTitle(false);
-            Vector2 vRightColumnStart = new Vector2((int)(xCorner+(40*14)), yCorner);
+            Vector2 vRightColumnStart = new Vector2(xCorner+(40*14), yCorner);
 
             if(false == bSkinny)
             {
@@ -857,7 +857,7 @@ namespace DungeonMans
                 // capped at 4.
                 int size = 1 + (int)(star.vLocation.Z / 5f);
                 if (size > 4) size = 4;       //Let's not go too nuts
-                DrawDebugTexture(new Rectangle((int)(p.X), (int)(p.Y), size, size), Color.White);
+                DrawDebugTexture(new Rectangle(p.X, p.Y, size, size), Color.White);
             }
         }
 

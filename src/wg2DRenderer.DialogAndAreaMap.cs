@@ -32,7 +32,7 @@ namespace DungeonMans {
 
             int heightInPixels = dialogTextHeightInPixels + optionsHeightInPixels + 128;
 
-            int halfHeight = (int)(heightInPixels / 2);
+            int halfHeight = heightInPixels / 2;
 
             // The box is centred on 40% of the window height, but a tall box is pushed down so its
             // top never rises above 15% of the window height.
@@ -53,7 +53,7 @@ namespace DungeonMans {
             // 32 + 2 = 7 rows.
             DrawParchmentBox(left, boxYCoord, 28, (halfHeight / 32) + 2);
 
-            int underBoxYCoord = boxYCoord + (int)(halfHeight) + 16;
+            int underBoxYCoord = boxYCoord + halfHeight + 16;
 
             // Starts at 2 to pad the reply box; each reply adds one row plus one row for every
             // full wrap width its text spans.
@@ -676,7 +676,7 @@ namespace DungeonMans {
 
         public void SetDollPosition(int iPos) {
             // Out-of-range positions are ignored and leave the current position unchanged.
-            if (iPos < 0 || iPos >= (int)PaperDollPosition.NumPositions) {
+            if (iPos < 0 || iPos >= PaperDollPosition.NumPositions) {
                 return;
             }
             currentDollPosition = dollPositions[iPos];

@@ -763,17 +763,17 @@ namespace DungeonMans
 			DrawBorderedBox(questListBorder.X, questListBorder.Y, 0.5f, 0.65f);
 
 			// We need to clamp iSelectedQuestInQuestLog
-			if (theGame.iSelectedQuestInQuestLog >= (int)(dmGazetteer.heroCurrentQuestList.Count))
+			if (theGame.iSelectedQuestInQuestLog >= dmGazetteer.heroCurrentQuestList.Count)
 			{
 				theGame.iSelectedQuestInQuestLog = 0;
 			}
 			if (theGame.iSelectedQuestInQuestLog < 0)
 			{
-				theGame.iSelectedQuestInQuestLog = (int)(dmGazetteer.heroCurrentQuestList.Count - 1);
+				theGame.iSelectedQuestInQuestLog = dmGazetteer.heroCurrentQuestList.Count - 1;
 			}
 
 			// Draw titles of each quest
-			Vector2 QuestLocation = new Vector2((int)(questListBorder.X + 64), (int)(questListBorder.Y + 32));
+			Vector2 QuestLocation = new Vector2(questListBorder.X + 64, questListBorder.Y + 32);
 			foreach (dmQuest quest in dmGazetteer.heroCurrentQuestList)
 			{
 				// The selected quest is found by reference, so it is the entry at the selected
@@ -911,7 +911,7 @@ namespace DungeonMans
 			DrawString(rewardStr, txtLoc, Color.White);
 
 			//Quest Name:
-			txtLoc = new Vector2((int)(textBorder.X + 112), (int)(textBorder.Y + 32));
+			txtLoc = new Vector2(textBorder.X + 112, textBorder.Y + 32);
 			currentLineDrawColor = Color.White;
 			DrawWordWrappedString(questToDraw.questName, txtLoc, (int)(txtLoc.X + (fWindowXSize * 0.29f)), false);
 

@@ -29,7 +29,7 @@ namespace DungeonMans
             DrawParchmentBox((int)drawPos.X, (int)drawPos.Y, 16, 10);
 
             // draw icons 
-            int iSelected = (int)dialog.iSelectedItemRank;
+            int iSelected = dialog.iSelectedItemRank;
             // When the mouse is visible, the stored keyboard selection is dropped. Only a hovered
             // icon can then set iSelected inside the loop.
             if (!theGame.theInput.IsMouseHidden())// then ignore keyboard controls 
@@ -68,7 +68,7 @@ namespace DungeonMans
                 Vector2 imgPos = new Vector2(drawPos.X + 32 + (iSelected) * 96, drawPos.Y + 150f);
                 imgPos.X -= 8;
                 imgPos.Y -= 8;
-                DrawSpriteToScreenCoordinates(dialog.itemIcons[(int)iSelected], (int)imgPos.X, (int)imgPos.Y, 80, 80);
+                DrawSpriteToScreenCoordinates(dialog.itemIcons[iSelected], (int)imgPos.X, (int)imgPos.Y, 80, 80);
                 int count = dialog.GetMuseumItemCount(iSelected + 1);
                 var countColor = (count > 0) ? Color.White : Color.Gray;
                 DrawStringCentered(count.ToString(), new Vector2((int)imgPos.X + 40, (int)imgPos.Y + 70), Color.Yellow, -1);

@@ -155,7 +155,7 @@ namespace DungeonMans
            }
            if (main_menu.iMainMenuSelect == 1)
            {
-               DrawSpriteToScreenCoordinates(GetSpriteByName("ui_sword"), (int)(iEndOfBox + 8 + (int)(8 * time)), 250, 64, 20, true);  
+               DrawSpriteToScreenCoordinates(GetSpriteByName("ui_sword"), iEndOfBox + 8 + (int)(8 * time), 250, 64, 20, true);  
            }
        }
 

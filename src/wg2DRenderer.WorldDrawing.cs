@@ -78,11 +78,11 @@ namespace DungeonMans
                 {
                     if (bDrawHangingWallEdges && theGame.bCymeroMode)
                     {
-                        DrawCymeroHangingEdgeTile((int)index, (int)xScreenPos, (int)yScreenPos);
+                        DrawCymeroHangingEdgeTile(index, (int)xScreenPos, (int)yScreenPos);
                     }
                     else
                     {
-                        DrawIndividualTerrainTile((int)index, theWorld, (int)xScreenPos, (int)yScreenPos);
+                        DrawIndividualTerrainTile(index, theWorld, (int)xScreenPos, (int)yScreenPos);
                     }
 
                     // ugly hack city, but args
