@@ -207,7 +207,7 @@ namespace DungeonMans
             this.Exhaust( user, theGame );
             if ( strEmitterOnOpen != null )
             {
-                dmEmitter emitter = ( dmEmitter )( theGame.SpawnEmitterFromArchetype( strEmitterOnOpen ) );
+                dmEmitter emitter = theGame.SpawnEmitterFromArchetype( strEmitterOnOpen );
                 emitter.Location = Location;
             }
             if ( iBookstandID != 0 )

@@ -361,7 +361,7 @@ namespace DungeonMans {
 				// dmWeapon or null, or this throws.
 				dmWeapon mainhandWep = (dmWeapon)equippedItems[(int)ESlot.ES_Mainhand];
 				dmWeapon rangedWep = (dmWeapon)equippedItems[(int)ESlot.ES_Ranged];
-				dmEquippable shield = equippedItems[(int)ESlot.ES_Offhand] as dmEquippable;
+				dmEquippable shield = equippedItems[(int)ESlot.ES_Offhand];
 				List<DamageData> allDamages = new List<DamageData>();
 				if(mainhandWep != null) {
 					allDamages = mainhandWep.GetDamage(false, true, this);

@@ -180,7 +180,7 @@ namespace DungeonMans
                             {
                                 // A two-hander takes both hands by putting the same reference in
                                 // the left slot.
-                                equippedItems[(int)ESlot.ES_LeftHand] = (dmEquippable)equipEquipMe;
+                                equippedItems[(int)ESlot.ES_LeftHand] = equipEquipMe;
                             }
                         }
 
@@ -273,14 +273,14 @@ namespace DungeonMans
                             // Same as right hand. Can't wear a shield if we've got a 2-handed weappon
                             if (equipEquipMe.requiredEquipHands > 1)
                             {
-                                equippedItems[(int)ESlot.ES_RightHand] = (dmEquippable)equipEquipMe;
+                                equippedItems[(int)ESlot.ES_RightHand] = equipEquipMe;
                             }
 
                             // A polearm or wizard staff takes over the ranged slot as well
                             if (equipEquipMe is dmWizardStaff || equipEquipMe is dmPolearm)
                             {
                                 tempItem = RemoveItemFromSlot(ESlot.ES_Ranged, theGame);
-                                equippedItems[(int)ESlot.ES_Ranged] = (dmEquippable)equipEquipMe;
+                                equippedItems[(int)ESlot.ES_Ranged] = equipEquipMe;
                                 if ((tempItem != null) && (tempItem != swappedOutItem) && !inventoryList.Contains(tempItem))
                                 {
                                     AddItemToInventoryList(tempItem);
@@ -329,7 +329,7 @@ namespace DungeonMans
                                     {
                                         AddItemToInventoryList(tempItem);
                                     }
-                                    equippedItems[8] = (dmEquippable)equipEquipMe;
+                                    equippedItems[8] = equipEquipMe;
                                 }
                             }
                             if (equippedItems[7] != null)

@@ -235,7 +235,7 @@ namespace DungeonMans
 			bossArena.strClassNameForSaving = strSpecialRoomClass;
 			bossArena.CreateSpecialRoomType( iWorldSizeX, iWorldSizeY, this );
 			ListOfRooms = new List<dmDungeonRoom>();
-			((List<dmDungeonRoom>)ListOfRooms).Add( (dmDungeonRoom)bossArena );
+			ListOfRooms.Add( bossArena );
 			iRoomCount = 1;
 		}
 

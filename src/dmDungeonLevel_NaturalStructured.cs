@@ -161,7 +161,7 @@ namespace DungeonMans
 
 			//Choose a treasure room out of the deepest rooms
 			if ( DeepestRooms.Count > 0 ) {
-				dmDungeonRoom chosenTreasureRoom = (dmDungeonRoom)( DeepestRooms[ dmUtilities.RandomInt() % DeepestRooms.Count ] );
+				dmDungeonRoom chosenTreasureRoom = DeepestRooms[ dmUtilities.RandomInt() % DeepestRooms.Count ];
 				if ( chosenTreasureRoom != null ) {
 					CreateTreasureChestInRoom( chosenTreasureRoom );
 				}
@@ -277,7 +277,7 @@ namespace DungeonMans
 			WorldTile chosenSeedTile = SeedTiles[dmUtilities.RandomInt() % SeedTiles.Count];
 			WorldTile newSeedTile = GetTile( chosenSeedTile.Location );
 
-			dmDungeonRoom chosenRoom = (dmDungeonRoom)ListOfRooms[ newSeedTile.iOwningRoom ];
+			dmDungeonRoom chosenRoom = ListOfRooms[ newSeedTile.iOwningRoom ];
 
 			CompassDirection dir = (CompassDirection)( ( dmUtilities.RandomInt() % 4 ) * 2 );
 

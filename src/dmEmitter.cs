@@ -670,7 +670,7 @@ namespace DungeonMans
                 {
                     if ( anchorActor != null )
                     {
-                        dmActor actorGiveMeVFX = (dmActor)anchorActor;
+                        dmActor actorGiveMeVFX = anchorActor;
 
                         particle.AssignSprite( actorGiveMeVFX.sprite );
                     }
@@ -813,7 +813,7 @@ namespace DungeonMans
             {
                 anchorActor = anchor;
 
-                dmActor a = (dmActor)anchor;
+                dmActor a = anchor;
 
                 if ( a.anchoredEmitter == null )
                 {

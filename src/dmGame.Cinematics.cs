@@ -400,7 +400,7 @@ namespace DungeonMans
             else if (theCurrentLevel != null)
             {
                 theRenderer.BeginSpriteBatch();
-                dmDungeonData ddd = theCurrentLevel.GetAreaDungeonData() as dmDungeonData;
+                dmDungeonData ddd = theCurrentLevel.GetAreaDungeonData();
 
                 // Name fades in over the first 2 s and, from 8 s, fades out to zero at 10 s; e.g.
                 // at 9 s fPerc = 0.5.

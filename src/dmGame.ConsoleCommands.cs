@@ -2283,7 +2283,7 @@ namespace DungeonMans
 					AddStringToConsole("unleash [lh|rh|rw] : Unleashes [left hand | right hand | ranged ] weapon to rank [rank]");
 					return;
 				}
-				dmEquippable unslot = dungeonMans.equippedItems[(int)ESlot.ES_RightHand] as dmEquippable;
+				dmEquippable unslot = dungeonMans.equippedItems[(int)ESlot.ES_RightHand];
 				int newrank = 0;
 				ESlot currentSlot = ESlot.ES_RightHand;
 				// With a slot word the rank is the third token; with one argument that token is
@@ -2340,7 +2340,7 @@ namespace DungeonMans
 							AddStringToConsole("unleash [chest|hat|pants|gloves|shoulders|boots|lring|rring|neck] : Unleashes [armor in that slot] to rank [rank]");
 						return;
 					}
-					unslot = dungeonMans.equippedItems[(int)currentSlot] as dmEquippable;
+					unslot = dungeonMans.equippedItems[(int)currentSlot];
 					newrank = dmUtilities.GetIntValue(strInput[2]);
 				}
 				else

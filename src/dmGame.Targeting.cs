@@ -371,7 +371,7 @@ namespace DungeonMans
                     // The LOS gradient is only built on dungeon levels that enforce line of sight.
                     if (dLevel.enforceLOS())
                     {
-                        (dLevel as dmDungeonLevel).CreateLOSGradientFromOriginToDest(starting.Location, ending.Location);
+                        dLevel.CreateLOSGradientFromOriginToDest(starting.Location, ending.Location);
                     }
                 }
 

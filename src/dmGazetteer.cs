@@ -1533,7 +1533,7 @@ namespace DungeonMans {
 						}
 
 						if (gateway != null) {
-							dungeonTile.RemoveObjectFromContainedList((dmGateway)gateway);
+							dungeonTile.RemoveObjectFromContainedList(gateway);
 							gateway.RemoveMeFromGame(theGame);
 						}
 					}

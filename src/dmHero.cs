@@ -1466,7 +1466,7 @@ namespace DungeonMans
                             theGame.currentActivatedGateway = null;
                         }
 
-                        if ((bool)(theGame?.theCurrentLevel != null))
+                        if (theGame?.theCurrentLevel != null)
                         {
                             WorldTile currenTile = theGame.theCurrentLevel.GetTile(Location);
                             if (currenTile != null)

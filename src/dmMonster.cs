@@ -509,7 +509,7 @@ namespace DungeonMans
                     WorldTile deathTile = level.GetTile(this.Location);
                     int monsterThreat = level.DetermineThreatFromLocation(this.Location);
                     GazetteerDungeonEntry gde = level.myGDE;
-                    bool dungeonModded = gde != null ? (bool)gde.bDungeonHasBeenModdedByAdventureMap : false;
+                    bool dungeonModded = gde != null ? gde.bDungeonHasBeenModdedByAdventureMap : false;
 
                     bool ezbossloot = dmPay2Lose.GetModifier(EPay2LoseModifiers.boss_loot_down) > 0;
                     bool ezchampoop = dmPay2Lose.GetModifier(EPay2LoseModifiers.champ_loot_down) > 0;

@@ -482,7 +482,7 @@ namespace DungeonMans
                         continue;
                     // Placement is decided by strModifiedConjureActor, but the spawned archetype
                     // is strConjureActor.
-                    dmActor conjured = (dmActor)theGame.SpawnActorFromArchetype(this.strConjureActor);
+                    dmActor conjured = theGame.SpawnActorFromArchetype(this.strConjureActor);
                     conjured.Location = tile.Location;
                     tile.AddObjectToContainedList(conjured);
 

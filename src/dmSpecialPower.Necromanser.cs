@@ -15,7 +15,7 @@ namespace DungeonMans
             }
             // With no inflictor, the hero is treated as the killer for the poison burst and the
             // summon's level.
-            dmUtilities.AttackAreaWithNecropoisons((dmCreature)inflictor, victim.Location, 1, 0);
+            dmUtilities.AttackAreaWithNecropoisons(inflictor, victim.Location, 1, 0);
             dmCreature newMostly = theGame.SpawnActorFromArchetype("undead_mostly") as dmCreature;
             dmUtilities.AdjustMonsterStatsForLevel(newMostly as dmMonster, inflictor.iLevel);
             newMostly.Location = victim.Location;
@@ -26,7 +26,7 @@ namespace DungeonMans
             newMostly.Name = "Barely Mostly";
             newMostly.iSelfDecayTimer = 5;
             newMostly.strSelfDecay = "5";
-            newMostly.AddNewStatusEffect("mostly_battle_effect", (dmCreature)newMostly);
+            newMostly.AddNewStatusEffect("mostly_battle_effect", newMostly);
             dmEmitter theEmitter = theGame.SpawnEmitterFromArchetype("emitter_volatile_liquidity_kill");
             theEmitter.Location = victim.Location;
             theEmitter.endLocation = (Vector2)victim.Location;
@@ -83,9 +83,9 @@ namespace DungeonMans
                 }
             }
             dmMonster mostly = ((dmMonster)((dmDungeonLevel)dmGame.theCurrentLevel).SpawnCreature(endLoc, "undead_mostly", 2));
-            dmUtilities.AdjustMonsterStatsForLevel(mostly as dmMonster, (invoker as dmCreature).iLevel);
+            dmUtilities.AdjustMonsterStatsForLevel(mostly, (invoker as dmCreature).iLevel);
             // The Mostly is anchored to the invoker with a range of 2.
-            mostly.SetAnchorLocation((dmActor)invoker, 2);
+            mostly.SetAnchorLocation(invoker, 2);
             mostly.AddNewStatusEffect("mostly_battle_effect", (dmCreature)mostly);
             dmGame.SpawnEmitterFromArchetype("necro_poof_emitter").Location = mostly.Location;
             Vector2 GibLoc = (Vector2)mostly.Location;
@@ -798,7 +798,7 @@ namespace DungeonMans
                 gameInstance.SpawnEmitterFromArchetype("emitter_charmed").SetAnchorActor((dmActor)newGravemook, true);
                 newGravemook.iSelfDecayTimer = iTurnCountdown;
                 newGravemook.strSelfDecay = iTurnCountdown.ToString();
-                gameInstance.dungeonMans.RegisterNewPet((dmCreature)newGravemook);
+                gameInstance.dungeonMans.RegisterNewPet(newGravemook);
             }
             // All deadpulses are spent, including those whose summon found no free spot.
             wizardSelf.ChangeDeadpulses(iDeadpulseCount * -1);
@@ -875,7 +875,7 @@ namespace DungeonMans
 
             for (int i = 0; i < 10; ++i)
             {
-                dmParticleEffect particles = (dmParticleEffect)gameInstance.SpawnParticleEffectFromArchetype("particle_homing_purplebolt");
+                dmParticleEffect particles = gameInstance.SpawnParticleEffectFromArchetype("particle_homing_purplebolt");
                 particles.destination = (Vector2)victim.Location;
                 particles.destination.Y--;
                 particles.Location = caster.Location;

@@ -109,7 +109,7 @@ namespace DungeonMans
             wgWorldData CurrentLevel = theGame.theCurrentLevel;
 
             // fire off an emitter
-            dmEmitter emitter = (dmEmitter)dmUtilities.theGame.SpawnEmitterFromArchetype("emitter_light_shield_blowout");
+            dmEmitter emitter = dmUtilities.theGame.SpawnEmitterFromArchetype("emitter_light_shield_blowout");
             emitter.Location = caster.Location;
 
             // push each target away from the caster, as long as there isn't a wall or something in the way
@@ -162,10 +162,10 @@ namespace DungeonMans
             int iBonus = (int)(0.15 * caster.DetermineMagicScore());
             dmge.strAddedDamage = "1d8+" + iBonus;
 
-            dmEmitter emitter = (dmEmitter)theGame.SpawnEmitterFromArchetype("emitter_flux_shield_blowout");
+            dmEmitter emitter = theGame.SpawnEmitterFromArchetype("emitter_flux_shield_blowout");
             emitter.Location = caster.Location;
             // The variable is reused; the first emitter keeps running after it is overwritten.
-            emitter = (dmEmitter)theGame.SpawnEmitterFromArchetype("random_element_blast_emitter");
+            emitter = theGame.SpawnEmitterFromArchetype("random_element_blast_emitter");
             emitter.Location = caster.Location;
             foreach (dmCreature target in targets)
             {
@@ -196,7 +196,7 @@ namespace DungeonMans
                     effect.iDuration = 5;
                     effect.iDurationRemaining = 500;
 
-                    emitter = (dmEmitter)theGame.SpawnEmitterFromArchetype("random_element_impact_emitter");
+                    emitter = theGame.SpawnEmitterFromArchetype("random_element_impact_emitter");
                     emitter.Location = target.Location;
                 }
             }

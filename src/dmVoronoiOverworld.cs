@@ -70,7 +70,7 @@ namespace DungeonMans
 
             for (int i = 0; i < iMaxTiles; i++)
             {
-                this.worldTileData[i] =  (WorldTile)theGame.CreateTileFromArchetype("grass_tile");
+                this.worldTileData[i] =  theGame.CreateTileFromArchetype("grass_tile");
                 worldTileData[i].iTileID = i;
                 worldTileData[i].Location.X = i % this.iWorldSizeX;
                 worldTileData[i].Location.Y = i / this.iWorldSizeX;

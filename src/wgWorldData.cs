@@ -2564,7 +2564,7 @@ namespace DungeonMans
                 LocValue locToCheck = originLocation + (traceOut * (float)iDistanceOut);
                 for (int i = 0; i <= iDistanceOut; i++)
                 {
-                    WorldTile tileToCheck = GetTile((LocValue)(locToCheck + (orthoCheck * (float)i)));
+                    WorldTile tileToCheck = GetTile(locToCheck + (orthoCheck * (float)i));
                     if (tileToCheck != null)
                     {
                         // Dungeon base tiles are skipped entirely. They neither become visible nor
