@@ -444,7 +444,7 @@ namespace DungeonMans
 				// stay frozen at their last update.
 				this.dyingBoss.iVerticalOffsetFromBottomOfSprite = (int)(16f + 8f * timer) * -1;
 				this.dyingBoss.fActorShake = 0.1f;
-				this.dyingBoss.fActorDrawScale = (float)timer * 0.2f;
+				this.dyingBoss.fActorDrawScale = timer * 0.2f;
 			}
 			// Converts the pixel offset into world units (64 per tile), scaled by the draw scale.
 			// At offset -32 and scale 0.4 this gives -0.2. Emitters and beams use it so they

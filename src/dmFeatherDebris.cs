@@ -94,7 +94,7 @@ namespace DungeonMans
                     vWorldBounceLocation.Y = fallOrigin.Y;
                     // Sway is ±0.5 tiles around the fall origin with a period of 2 seconds of
                     // timer.
-                    vWorldBounceLocation.X = fallOrigin.X + 0.5f*(float)Math.Sin((float)featherFloatyTimeyTimer * 6.28f * 0.5f);
+                    vWorldBounceLocation.X = fallOrigin.X + 0.5f*(float)Math.Sin(featherFloatyTimeyTimer * 6.28f * 0.5f);
 
                     LocValue headingTo = new LocValue((int)vWorldBounceLocation.X, (int)vWorldBounceLocation.Y);
                     if (headingTo != Location)

@@ -101,7 +101,7 @@ namespace DungeonMans
                 // Fades from full at 3.5 s to zero at 5.5 s; e.g. at 4.5 s fPerc = (5.5 - 4.5) / 2
                 // * 255 = 127.5, cast to byte 127. All four channels are set because the colour is
                 // used premultiplied.
-                float fPerc = ((float)5.5f - (float)dSongAndDanceTimer) / 2f;
+                float fPerc = (5.5f - (float)dSongAndDanceTimer) / 2f;
                 fPerc *= 255f;
                 colorForBanner.R = (byte)fPerc;
                 colorForBanner.G = (byte)fPerc;
@@ -125,7 +125,7 @@ namespace DungeonMans
             {
                 // After the slide-in, the banner drifts up 40 px per 4 s; e.g. at 4.25 s fPerc = 1
                 // and yPos = 160, and at 5.5 s yPos is about 147.
-                float fPerc = ((float)dSongAndDanceTimer - .25f) / (float)4f;
+                float fPerc = ((float)dSongAndDanceTimer - .25f) / 4f;
 
 
                 yPos = 200 - (int)(40 * fPerc);

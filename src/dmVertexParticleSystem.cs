@@ -175,7 +175,7 @@ namespace DungeonMans
 		{
 			EffectParameterCollection parameters = vertexParticleFX.Parameters;
             
-	        parameters["Duration"].SetValue((float)settings.MaxLifetime);
+	        parameters["Duration"].SetValue(settings.MaxLifetime);
 	        parameters["DurationRandomness"].SetValue(settings.DurationRandomness);
 	        parameters["Gravity"].SetValue(settings.Gravity);
 	        parameters["EndVelocity"].SetValue(settings.EndVelocity);

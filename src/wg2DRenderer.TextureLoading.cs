@@ -696,10 +696,10 @@ namespace DungeonMans
             // Clamp the camera so the view never runs past the level edge. Width in tiles is
             // window pixels / 64, so a 1280-wide window on a 100-tile level caps X at 100 - 20 =
             // 80.
-            fCameraXPosition = (float)Math.Min(fCameraXPosition, theGame.theCurrentLevel.WorldSizeX - (int)fWindowXSize / 64);
+            fCameraXPosition = Math.Min(fCameraXPosition, theGame.theCurrentLevel.WorldSizeX - (int)fWindowXSize / 64);
             // Y keeps one extra tile of margin, so a 720-high window on a 100-tile level caps Y at
             // 100 - 11 - 1 = 88.
-            fCameraYPosition = (float)Math.Min(fCameraYPosition, theGame.theCurrentLevel.WorldSizeY - (int)fWindowYSize / 64 - 1);
+            fCameraYPosition = Math.Min(fCameraYPosition, theGame.theCurrentLevel.WorldSizeY - (int)fWindowYSize / 64 - 1);
             // Shake is added after clamping, so a shaking camera can briefly show past the level
             // edge.
             fXScreenPosThisFrame = fCameraXPosition + (float)fShakeX;

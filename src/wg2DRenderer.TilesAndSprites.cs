@@ -328,7 +328,7 @@ namespace DungeonMans
         public void DrawSpriteToScreenCoordinates(dmSprite sprite, int xLoc, int yLoc, int width, int height, bool bReversed, Color drawColor, float fRotationDegrees)
         {
             // Degrees to radians using 6.28 for 2π. For example, 90 degrees gives 1.57.
-            float fRotationRadians = (float)fRotationDegrees / 360.0f * 6.28f;
+            float fRotationRadians = fRotationDegrees / 360.0f * 6.28f;
             float drawDepth;
             Vector2 origin = new Vector2(0, 0);
 
