@@ -344,10 +344,10 @@ namespace DungeonMans {
 			}
 			GetBasicHitScore(ref iMeleeHit, ref iRangedHit, ref iSpellHit);
 			if(this is dmHero) {
-				iSpellPower += currentStats[3];
+				iSpellPower += currentStats[(int)CharacterStat.STAT_Cyriro];
 				// Spell power gets the stat once, plus the stat times the level scaled by 0.75 and
 				// truncated. Example: stat 10 at level 5 gives 10 + 10*3 = 40.
-				iSpellPower += currentStats[3] * (int)(iLevel * 0.75f);
+				iSpellPower += currentStats[(int)CharacterStat.STAT_Cyriro] * (int)(iLevel * 0.75f);
 			} else {
 				iSpellPower += 60 + (5 * iLevel);
 				//The AI needs a boost.
@@ -420,8 +420,8 @@ namespace DungeonMans {
 			}
 			iBlock = Math.Min(50, iBlock);
 			CacheCurrentElementalResists(battleDataCache);
-			iCyriroAndStremStatAverage = currentStats[3] / 2;
-			iCyriroAndStremStatAverage += currentStats[0] / 2;
+			iCyriroAndStremStatAverage = currentStats[(int)CharacterStat.STAT_Cyriro] / 2;
+			iCyriroAndStremStatAverage += currentStats[(int)CharacterStat.STAT_Stremf] / 2;
 			// Crit chance above 100 turns into extra crit damage. Example: 130 chance adds 0.3 to
 			// the multiplier. The chance itself stays at 130.
 			if(iCritChance > 100) {
@@ -498,13 +498,13 @@ namespace DungeonMans {
 			iParry = battleDataCache.iParry;
 		}
 		public virtual int GetBaseDodgeValue() {
-			return 40 + this.currentStats[1];
+			return 40 + this.currentStats[(int)CharacterStat.STAT_Skills];
 		}
 		public virtual int GetBaseBlockValue() {
 			return 0;
 		}
 		public virtual int GetBaseParryValue() {
-			return 0 + (this.currentStats[1] / 4);
+			return 0 + (this.currentStats[(int)CharacterStat.STAT_Skills] / 4);
 		}
 		public virtual void GetAttackRollModifiers(dmWeapon attackWeapon, DamageTypes MeleeRangedOrSpell, ref int iHitBonus, ref int iDefeatBlock, ref int iDefeatParry, ref int iDefeatArmor) {
 			if(battleDataCache == null) {

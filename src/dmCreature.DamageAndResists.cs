@@ -913,7 +913,7 @@ namespace DungeonMans
         {
             // Stat 0 and stat 3 shorten the wait. For example, values 20 and 10 give 8 + 2 = 10
             // turns. The wait is floored at 5, but the class feature can take it down to 3.
-            int iNumTurns = (int)(this.currentStats[0] * 0.4f) + (int)(this.currentStats[3] * 0.2f);
+            int iNumTurns = (int)(this.currentStats[(int)CharacterStat.STAT_Stremf] * 0.4f) + (int)(this.currentStats[(int)CharacterStat.STAT_Cyriro] * 0.2f);
             this.iTurnsUntilNaturalStamRegen = 20 - iNumTurns;
             if (this.iTurnsUntilNaturalStamRegen < 5)
             {
@@ -942,10 +942,10 @@ namespace DungeonMans
             // Stat 3 above 10, and stat 2 above 14, each shorten the wait by half their excess.
             // For example, 16 and 18 give 3 + 2, so 20 - 5 = 15 turns. A stat 3 below 10 lengthens
             // the wait instead.
-            int adjusted = currentStats[3] - 10;
+            int adjusted = currentStats[(int)CharacterStat.STAT_Cyriro] - 10;
             adjusted /= 2;
 
-            int iMLGain = this.currentStats[2] - 14;
+            int iMLGain = this.currentStats[(int)CharacterStat.STAT_Science] - 14;
             iMLGain /= 2;
             if (iMLGain < 0)
             {

@@ -91,7 +91,7 @@ namespace DungeonMans
             }
             // The interval shrinks as the first stat grows. A stat of 10 gives 12 turns, and any
             // stat of 18 or more is clamped to 4 turns.
-            iTurnsUntilNaturalHPRegen = 22 - currentStats[0];
+            iTurnsUntilNaturalHPRegen = 22 - currentStats[(int)CharacterStat.STAT_Stremf];
             if (iTurnsUntilNaturalHPRegen < 4)     //max speed is once every 4 turns
             {
                 iTurnsUntilNaturalHPRegen = 4;

@@ -564,10 +564,10 @@ namespace DungeonMans
         public virtual void DebugMadstremf()
         {
             // you know what to debug!!
-            baseStats[0] = 100;
-            baseStats[1] = 100;
-            baseStats[2] = 100;
-            baseStats[3] = 100;
+            baseStats[(int)CharacterStat.STAT_Stremf] = 100;
+            baseStats[(int)CharacterStat.STAT_Skills] = 100;
+            baseStats[(int)CharacterStat.STAT_Science] = 100;
+            baseStats[(int)CharacterStat.STAT_Cyriro] = 100;
 
             RecalculateAndCacheCombatStats();
         }

@@ -385,7 +385,7 @@ namespace DungeonMans
 			// calculate max Health
 			int healthIncrement = 0;
 			// Max health comes from stat 0 in three tiers that use up the stat as they go.
-			int statValAdjustedForMath = currentStats[0];
+			int statValAdjustedForMath = currentStats[(int)CharacterStat.STAT_Stremf];
 
 			// Eight point gain
 			if(statValAdjustedForMath > 8)
@@ -431,7 +431,7 @@ namespace DungeonMans
 				float currentMod = 1.1f;
 				for(int i = 1; i <= iLevel; i++)
 				{
-					maxHealth += (int)((currentStats[0] * 0.4f) * currentMod);
+					maxHealth += (int)((currentStats[(int)CharacterStat.STAT_Stremf] * 0.4f) * currentMod);
 					currentMod += 0.2f;
 				}
 			}
@@ -483,7 +483,7 @@ namespace DungeonMans
 				health = maxHealth;
 
 			// calculate stamina
-			maxStamina = (int)GetStaminaValueForLevelAndStats(currentStats[3], currentStats[0], iLevel);
+			maxStamina = (int)GetStaminaValueForLevelAndStats(currentStats[(int)CharacterStat.STAT_Cyriro], currentStats[(int)CharacterStat.STAT_Stremf], iLevel);
 			// Slot 8 is read here as the chest piece. A chest item with flag bit 8192 cuts stamina
 			// by 20%, and this is applied before the percentage bonus.
 			dmEquippable chest = equippedItems[8];
@@ -641,7 +641,7 @@ namespace DungeonMans
 		{
 			// Stat 2 at 10 is neutral. Each point above or below moves the duration by about a
 			// third of a round, and the result can be negative.
-			return ((currentStats[2] - 10f) * 0.333f);
+			return ((currentStats[(int)CharacterStat.STAT_Science] - 10f) * 0.333f);
 		}
 
 		//=========================================================================================================
@@ -653,7 +653,7 @@ namespace DungeonMans
 		{
 			// Each point of stat 2 away from 10 moves the duration by a quarter round, so 14 gives
 			// +1.
-			return ((currentStats[2] - 10f) * 0.25f);
+			return ((currentStats[(int)CharacterStat.STAT_Science] - 10f) * 0.25f);
 		}
 
 		//=========================================================================================================
@@ -663,7 +663,7 @@ namespace DungeonMans
 		//---------------------------------------------------------------------------------------------------------
 		public virtual float GetScienceEffectIncrease()
 		{
-			return (currentStats[2] - 10f) * 0.25f;
+			return (currentStats[(int)CharacterStat.STAT_Science] - 10f) * 0.25f;
 		}
 
 		//=========================================================================================================
@@ -673,7 +673,7 @@ namespace DungeonMans
 		//---------------------------------------------------------------------------------------------------------
 		public virtual float GetScienceEffectDecrease()
 		{
-			return (currentStats[2] - 10f) * 0.25f;
+			return (currentStats[(int)CharacterStat.STAT_Science] - 10f) * 0.25f;
 		}
 
 		//=========================================================================================================
@@ -684,7 +684,7 @@ namespace DungeonMans
 		{
 			// This is stat 2 above 12, but never less than 1, so callers can multiply or divide by
 			// it safely.
-			return System.Math.Max(1, currentStats[2] - 12);
+			return System.Math.Max(1, currentStats[(int)CharacterStat.STAT_Science] - 12);
 		}
 
 		//=========================================================================================================
@@ -1356,7 +1356,7 @@ namespace DungeonMans
 		public int GetDungeonSenseScore()
 		{
 			int iReturn = 0;
-			iReturn += currentStats[2];
+			iReturn += currentStats[(int)CharacterStat.STAT_Science];
 
 			// Class feature bonus
 			if((enabledClassFeatures & 256ul) != 0)

@@ -1035,7 +1035,7 @@ namespace DungeonMans
             sprite.xLoc += fullSheetCostume;
 
             // A first stat above 9000 gives a gold glow and full draw scale.
-            if (currentStats[0] > 9000)
+            if (currentStats[(int)CharacterStat.STAT_Stremf] > 9000)
             {
                 glowEffectColor = Color.Gold;
                 fActorDrawScale = 1.0f;
@@ -2763,7 +2763,7 @@ namespace DungeonMans
         /// </summary>
         protected override float GetBaseCritDamageMultiplier()
         {
-            return (currentStats[3] * 2) * 0.01f;
+            return (currentStats[(int)CharacterStat.STAT_Cyriro] * 2) * 0.01f;
         }
 
 
@@ -2802,7 +2802,7 @@ namespace DungeonMans
                 }
             }
 
-            iRangedHit += currentStats[3] / 4;
+            iRangedHit += currentStats[(int)CharacterStat.STAT_Cyriro] / 4;
             iRangedHit += currentStats[(int)CharacterStat.STAT_Skills] / 4;
 
             int iGeneralBonusForLevel = 48 + (9 * iLevel);
@@ -2810,9 +2810,9 @@ namespace DungeonMans
             iRangedHit += iGeneralBonusForLevel;
             iSpellHit += iGeneralBonusForLevel;
 
-            int iGeneralSpellHandicap = (int)(currentStats[1] * 0.1f);
-            iGeneralSpellHandicap += (int)(currentStats[2] * 0.1f);
-            iGeneralSpellHandicap += (int)(currentStats[3] * 0.3f);
+            int iGeneralSpellHandicap = (int)(currentStats[(int)CharacterStat.STAT_Skills] * 0.1f);
+            iGeneralSpellHandicap += (int)(currentStats[(int)CharacterStat.STAT_Science] * 0.1f);
+            iGeneralSpellHandicap += (int)(currentStats[(int)CharacterStat.STAT_Cyriro] * 0.3f);
             iSpellHit += iGeneralSpellHandicap;
         }
 

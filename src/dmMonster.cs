@@ -2524,10 +2524,10 @@ namespace DungeonMans
                                     if (enemy.bInvisible == true)
                                     {
                                         // An invisible enemy is noticed only when the roll is at
-                                        // most 30 minus its currentStats[1]. For example, a stat
+                                        // most 30 minus its Skills stat. For example, a stat
                                         // of 10 gives detection on 0–20 of 0–99, which is 21%. A
                                         // stat of 30 or more means it is never noticed.
-                                        if ((dmUtilities.RandomInt() % 100) > (30 - enemy.currentStats[1]))
+                                        if ((dmUtilities.RandomInt() % 100) > (30 - enemy.currentStats[(int)CharacterStat.STAT_Skills]))
                                         {
                                             continue;
                                         }
@@ -2715,10 +2715,10 @@ namespace DungeonMans
         public override void RecalculateStats()
         {
             // set defaults for monsters first.
-            baseStats[0] = 0;
-            baseStats[1] = 0;
-            baseStats[2] = 12;
-            baseStats[3] = 16;
+            baseStats[(int)CharacterStat.STAT_Stremf] = 0;
+            baseStats[(int)CharacterStat.STAT_Skills] = 0;
+            baseStats[(int)CharacterStat.STAT_Science] = 12;
+            baseStats[(int)CharacterStat.STAT_Cyriro] = 16;
 
             RecalculateAndCacheCombatStats(); // do this before we handle equipment bonuses.
         }

@@ -1031,7 +1031,7 @@ namespace DungeonMans
 		{
 			string[] descriptor = new string[1];
 
-			int iStat = dmUtilities.theGame.dungeonMans.currentStats[1];
+			int iStat = dmUtilities.theGame.dungeonMans.currentStats[(int)CharacterStat.STAT_Skills];
 
 			// Integer division. Example: Skills 23 gives 2 + 23/5 = 2 + 4 = 6%.
 			int iCritChance = 2 + iStat/5;
@@ -1046,7 +1046,7 @@ namespace DungeonMans
 		{
 			string[] descriptor = new string[1];
 
-			int iStat = dmUtilities.theGame.dungeonMans.currentStats[2];
+			int iStat = dmUtilities.theGame.dungeonMans.currentStats[(int)CharacterStat.STAT_Science];
 			float fRankFrom;
 			// A rating of 0 is passed so the out value holds only the stat-derived contribution,
 			// which is shown as its own number.
