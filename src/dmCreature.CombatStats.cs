@@ -519,7 +519,7 @@ namespace DungeonMans {
 					// Slot 7 is treated as the mainhand and slot 8 as the offhand. The offhand
 					// score applies only when the weapon is in slot 8 and not also in slot 7, so a
 					// two-hander uses the mainhand score.
-					if(this.equippedItems[7] != attackWeapon && this.equippedItems[8] == attackWeapon)
+					if(this.equippedItems[(int)ESlot.ES_RightHand] != attackWeapon && this.equippedItems[(int)ESlot.ES_LeftHand] == attackWeapon)
 						iHitBonus = battleDataCache.iOffhandMeleeHit;
 				} else if((MeleeRangedOrSpell & DamageTypes.DMG_RANGED) != 0) {
 					iHitBonus = battleDataCache.iRangedHit;

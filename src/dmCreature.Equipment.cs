@@ -214,7 +214,7 @@ namespace DungeonMans
                             (equipEquipMe is dmShield))
                         {
                             // Remove what the left hand holds unless it is the polearm itself
-                            if (equippedItems[8] != equippedItems[7])
+                            if (equippedItems[(int)ESlot.ES_LeftHand] != equippedItems[(int)ESlot.ES_RightHand])
                             {
                                 tempItem = RemoveItemFromSlot(ESlot.ES_LeftHand, theGame);
                                 if ((tempItem != null) && !inventoryList.Contains(tempItem))
@@ -231,7 +231,7 @@ namespace DungeonMans
                             !(equipEquipMe is dmFist))
                         {
                             // Remove what the left hand holds unless it is the staff itself
-                            if (equippedItems[8] != equippedItems[7])
+                            if (equippedItems[(int)ESlot.ES_LeftHand] != equippedItems[(int)ESlot.ES_RightHand])
                             {
                                 tempItem = RemoveItemFromSlot(ESlot.ES_LeftHand, theGame);
                                 if ((tempItem != null) && !inventoryList.Contains(tempItem))
@@ -313,7 +313,7 @@ namespace DungeonMans
                         // unless a wizard staff may keep a one-handed offhand weapon.
                         if (equipMe is dmWizardStaff || equipMe is dmPolearm)
                         {
-                            if (equippedItems[8] != null)
+                            if (equippedItems[(int)ESlot.ES_LeftHand] != null)
                             {
                                 // A wizard staff keeps a one-handed, non-fist offhand weapon when
                                 // the feature is enabled. In every other case the left hand is
@@ -329,10 +329,10 @@ namespace DungeonMans
                                     {
                                         AddItemToInventoryList(tempItem);
                                     }
-                                    equippedItems[8] = equipEquipMe;
+                                    equippedItems[(int)ESlot.ES_LeftHand] = equipEquipMe;
                                 }
                             }
-                            if (equippedItems[7] != null)
+                            if (equippedItems[(int)ESlot.ES_RightHand] != null)
                             {
                                 tempItem = RemoveItemFromSlot(ESlot.ES_RightHand, theGame);
                                 if ((tempItem != null) && !inventoryList.Contains(tempItem))
@@ -342,7 +342,7 @@ namespace DungeonMans
                             }
                             // The right hand always ends up holding the staff or polearm equipped
                             // into the ranged slot.
-                            equippedItems[7] = (dmEquippable)equipMe;
+                            equippedItems[(int)ESlot.ES_RightHand] = (dmEquippable)equipMe;
                         }
 
                         // That does it, we're good to go..
@@ -534,14 +534,14 @@ namespace DungeonMans
         ////////////////////////
         public void RemoveTrigerStyleRangedWeaponIfNecessary()
         {
-            if (equippedItems[7] == null ||
-                    ((equippedItems[7].itemInfoFlags & 0x20) == 0) ||
-                equippedItems[8] == null ||
-                    ((equippedItems[8].itemInfoFlags & 0x20) == 0))
+            if (equippedItems[(int)ESlot.ES_RightHand] == null ||
+                    ((equippedItems[(int)ESlot.ES_RightHand].itemInfoFlags & 0x20) == 0) ||
+                equippedItems[(int)ESlot.ES_LeftHand] == null ||
+                    ((equippedItems[(int)ESlot.ES_LeftHand].itemInfoFlags & 0x20) == 0))
             {
-                if (equippedItems[9] != null)
+                if (equippedItems[(int)ESlot.ES_Ranged] != null)
                 {
-                    if ((equippedItems[9].itemInfoFlags & 0x20) != 0)
+                    if ((equippedItems[(int)ESlot.ES_Ranged].itemInfoFlags & 0x20) != 0)
                     {
                         RemoveItemFromSlot(ESlot.ES_Ranged, dmUtilities.theGame, true, false);
                     }
@@ -648,9 +648,9 @@ namespace DungeonMans
             // =================================================
             // If Polearm is the right hand, and shield was in left but i've unequipped the left, 
             // put the polearm (which is in my right hand) in my left hand as well.
-            if (slotID == ESlot.ES_LeftHand && equippedItems[7] != null && equippedItems[7] is dmPolearm)
+            if (slotID == ESlot.ES_LeftHand && equippedItems[(int)ESlot.ES_RightHand] != null && equippedItems[(int)ESlot.ES_RightHand] is dmPolearm)
             {
-                equippedItems[8] = equippedItems[7];
+                equippedItems[(int)ESlot.ES_LeftHand] = equippedItems[(int)ESlot.ES_RightHand];
             }
 
             #endregion

@@ -1047,8 +1047,8 @@ namespace DungeonMans
 				// carrying flag bit 2.
 				if((power.requiredWeapon & 4098ul) != 0)
 				{
-					dmWeapon primaryWeapon = equippedItems[7] as dmWeapon;
-					dmWeapon offhandWeapon = equippedItems[8] as dmWeapon;
+					dmWeapon primaryWeapon = equippedItems[(int)ESlot.ES_RightHand] as dmWeapon;
+					dmWeapon offhandWeapon = equippedItems[(int)ESlot.ES_LeftHand] as dmWeapon;
 
 					if(offhandWeapon == null || primaryWeapon == null ||
 					   (primaryWeapon.itemInfoFlags & 2ul) == 0 ||
@@ -1122,9 +1122,9 @@ namespace DungeonMans
 			}
 
 			// detect dual wielding, but not on two-handed weapons
-			if(equippedItems[7] != null && equippedItems[7] is dmWeapon &&
-			   equippedItems[8] != null && equippedItems[8] is dmWeapon &&
-			   equippedItems[7] != equippedItems[8])
+			if(equippedItems[(int)ESlot.ES_RightHand] != null && equippedItems[(int)ESlot.ES_RightHand] is dmWeapon &&
+			   equippedItems[(int)ESlot.ES_LeftHand] != null && equippedItems[(int)ESlot.ES_LeftHand] is dmWeapon &&
+			   equippedItems[(int)ESlot.ES_RightHand] != equippedItems[(int)ESlot.ES_LeftHand])
 			{
 				currentEquipped |= 4096ul;
 			}

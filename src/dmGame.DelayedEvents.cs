@@ -435,8 +435,8 @@ namespace DungeonMans
                     }
                     else if (devent.delayedAttack_isMelee)
                     {
-                        dmWeapon primaryWeapon = devent.delayedAttack_attacker.equippedItems[7] as dmWeapon;
-                        dmWeapon secondaryWeapon = devent.delayedAttack_attacker.equippedItems[8] as dmWeapon;
+                        dmWeapon primaryWeapon = devent.delayedAttack_attacker.equippedItems[(int)ESlot.ES_RightHand] as dmWeapon;
+                        dmWeapon secondaryWeapon = devent.delayedAttack_attacker.equippedItems[(int)ESlot.ES_LeftHand] as dmWeapon;
 
                         // The secondary attack is dropped when both slots hold the same weapon
                         // object. It is also dropped when the secondary is a fist and the attacker
@@ -473,7 +473,7 @@ namespace DungeonMans
                     }
                     else if (devent.delayedAttack_isRanged)
                     {
-                        dmWeapon rangedWeapon = (dmWeapon)devent.delayedAttack_attacker.equippedItems[9];
+                        dmWeapon rangedWeapon = (dmWeapon)devent.delayedAttack_attacker.equippedItems[(int)ESlot.ES_Ranged];
                         int numAttacks = devent.delayedAttack_attacker.GetNumRangedAttacks();
                         // numAttacks is passed by ref, so RangedAttack may change it.
                         dmUtilities.RangedAttack(devent.delayedAttack_attacker, devent.delayedAttack_defender, this, devent.power, rangedWeapon, ref numAttacks);

@@ -819,23 +819,23 @@ namespace DungeonMans
 
                         string dialogResponsePicker = "";
                         // Slot 7 is offered as the right hand and slot 8 as the left.
-                        if (dungeonMans.equippedItems[7] == null)
+                        if (dungeonMans.equippedItems[(int)ESlot.ES_RightHand] == null)
                         {
                             dialogResponsePicker = "Right hand";
                         }
                         else
                         {
-                            dialogResponsePicker = "Replace " + dungeonMans.equippedItems[7].GetName();
+                            dialogResponsePicker = "Replace " + dungeonMans.equippedItems[(int)ESlot.ES_RightHand].GetName();
                         }
                         testDia.dialogResponses[0] = dialogResponsePicker;
 
-                        if (dungeonMans.equippedItems[8] == null)
+                        if (dungeonMans.equippedItems[(int)ESlot.ES_LeftHand] == null)
                         {
                             dialogResponsePicker = "Left hand";
                         }
                         else
                         {
-                            dialogResponsePicker = "Replace " + dungeonMans.equippedItems[8].GetName();
+                            dialogResponsePicker = "Replace " + dungeonMans.equippedItems[(int)ESlot.ES_LeftHand].GetName();
                         }
                         testDia.dialogResponses[1] = dialogResponsePicker;
                         testDia.bUseInventoryEquipmentDialogBox = true;

@@ -3407,12 +3407,12 @@ namespace DungeonMans
                                     dmUtilities.MeleeAttack(us, tileEntry, theGame, null, equippedItems[(int)ESlot.ES_LeftHand] as dmWeapon);
                                     bCausedDungeonmansHarm = true;
                                 }
-                                else if (equippedItems[8] is dmFist && (proficientEquippableTypes & 1048576ul) != 0)
+                                else if (equippedItems[(int)ESlot.ES_LeftHand] is dmFist && (proficientEquippableTypes & 1048576ul) != 0)
                                 {
                                     oldAttack = GetScriptVar_Int("atr");
                                     SetScriptVar_Int("atr", oldAttack + 1, dmScriptVar.EVarFlags_Action.action_clearatendofturn);
 
-                                    dmUtilities.MeleeAttack(us, tileEntry, theGame, null, equippedItems[8] as dmWeapon);
+                                    dmUtilities.MeleeAttack(us, tileEntry, theGame, null, equippedItems[(int)ESlot.ES_LeftHand] as dmWeapon);
                                     bCausedDungeonmansHarm = true;
                                 }
 

@@ -66,11 +66,11 @@ namespace DungeonMans
             iNumberOfEmptyHands = 0;
 
             // A dmFist in equipped slot 7 or 8 counts as an empty hand, so the count is 0-2.
-            if (hero.equippedItems[7] is dmFist)
+            if (hero.equippedItems[(int)ESlot.ES_RightHand] is dmFist)
             {
                 iNumberOfEmptyHands++;
             }
-            if (hero.equippedItems[8] is dmFist)
+            if (hero.equippedItems[(int)ESlot.ES_LeftHand] is dmFist)
             {
                 iNumberOfEmptyHands++;
             }

@@ -628,9 +628,9 @@ namespace DungeonMans
 			Color drawColor = Color.White;
 			// The slots map as follows: equippedItems 7 is the right hand, 8 the left hand, 0 the
 			// helm and 3 the chest.
-			if (theHero.equippedItems[7] != null)
+			if (theHero.equippedItems[(int)ESlot.ES_RightHand] != null)
 			{
-				namestring = theHero.equippedItems[7].Name;
+				namestring = theHero.equippedItems[(int)ESlot.ES_RightHand].Name;
 			}
 			else
 				namestring = "";
@@ -647,17 +647,17 @@ namespace DungeonMans
 			DrawEquipmentManagerLine("Right Hand", namestring, EquipmentSelectLoc.Y, drawColor);
 			EquipmentSelectLoc.Y += 18;
 
-			if (theHero.equippedItems[8] != null)
+			if (theHero.equippedItems[(int)ESlot.ES_LeftHand] != null)
 			{
-				namestring = theHero.equippedItems[8].Name;
+				namestring = theHero.equippedItems[(int)ESlot.ES_LeftHand].Name;
 			}
 			else
 			{
 				// A weapon that needs more than one hand is also shown in the empty left-hand
 				// slot.
-				if (theHero.equippedItems[7] != null && theHero.equippedItems[7] is dmWeapon && ((dmWeapon)theHero.equippedItems[7]).requiredEquipHands > 1)
+				if (theHero.equippedItems[(int)ESlot.ES_RightHand] != null && theHero.equippedItems[(int)ESlot.ES_RightHand] is dmWeapon && ((dmWeapon)theHero.equippedItems[(int)ESlot.ES_RightHand]).requiredEquipHands > 1)
 				{
-					namestring = theHero.equippedItems[7].Name;
+					namestring = theHero.equippedItems[(int)ESlot.ES_RightHand].Name;
 				}
 				else
 					namestring = "";
@@ -675,9 +675,9 @@ namespace DungeonMans
 			DrawEquipmentManagerLine("Left Hand", namestring, EquipmentSelectLoc.Y, drawColor);
 			EquipmentSelectLoc.Y += 18;
 
-			if (theHero.equippedItems[0] != null)
+			if (theHero.equippedItems[(int)ESlot.ES_Head] != null)
 			{
-				namestring = theHero.equippedItems[0].Name;
+				namestring = theHero.equippedItems[(int)ESlot.ES_Head].Name;
 			}
 			else
 				namestring = "";
@@ -693,9 +693,9 @@ namespace DungeonMans
 			DrawEquipmentManagerLine("Helm", namestring, EquipmentSelectLoc.Y, drawColor);
 			EquipmentSelectLoc.Y += 18;
 
-			if (theHero.equippedItems[3] != null)
+			if (theHero.equippedItems[(int)ESlot.ES_Chest] != null)
 			{
-				namestring = theHero.equippedItems[3].Name;
+				namestring = theHero.equippedItems[(int)ESlot.ES_Chest].Name;
 			}
 			else
 				namestring = "";
