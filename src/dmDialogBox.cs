@@ -152,7 +152,6 @@ namespace DungeonMans
 		public void CleanUpResponses()
 		{
 			int i = 0;
-			i = 0;
 			// Trims the count at the first null or empty response, e.g. {"Yes","",...} becomes 1.
 			while ( i < this.dialogResponses.Length && i < this.iNumResponses )
 			{

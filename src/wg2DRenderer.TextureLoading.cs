@@ -331,10 +331,9 @@ namespace DungeonMans
                     {
                         '.'
                     });
-                    int iNameStart = 0;
                     // Takes the name from "textures" up to the first dot, matching how names are
                     // stored in the index.
-                    iNameStart = nameParts[0].IndexOf("textures");
+                    int iNameStart = nameParts[0].IndexOf("textures");
                     nameParts[0] = nameParts[0].Substring(iNameStart);
                     if (!list.Contains(nameParts[0]))
                     {
@@ -356,8 +355,7 @@ namespace DungeonMans
         private string LoadSingleTexture(string fileName, int iTexNum, bool bEndsWithFileType)
         {
             string text = fileName.ToLowerInvariant();
-            int num = 0;
-            num = text.IndexOf("textures");
+            int num = text.IndexOf("textures");
             string textureName = text.Substring(num);
             if (bEndsWithFileType)
             {
