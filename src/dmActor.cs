@@ -3,6 +3,7 @@ namespace DungeonMans
     using Microsoft.Xna.Framework;
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Reflection;
     using System.Xml;
 
@@ -399,11 +400,7 @@ namespace DungeonMans
             if (this.scriptVars.Count > 0)
             {
                 // Object variables have no saved body, so they are left out of the count and entries.
-                int iSavedVars = 0;
-                foreach (dmScriptVar v in scriptVars.Values)
-                {
-                    if (v.flagType != dmScriptVar.EVarFlags_Type.var_object) { ++iSavedVars; }
-                }
+                int iSavedVars = scriptVars.Values.Count(v => v.flagType != dmScriptVar.EVarFlags_Type.var_object);
                 writer.WriteElementString("numscriptvars", iSavedVars.ToString());
                 int i = 0;
                 foreach (KeyValuePair<string, dmScriptVar> kpair in scriptVars)

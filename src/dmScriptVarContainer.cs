@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 
 namespace DungeonMans {
@@ -134,11 +135,7 @@ namespace DungeonMans {
         {
             // Object variables have no saved body, so they are left out of both the count and
             // the entries written.
-            int count = 0;
-            foreach (dmScriptVar v in scriptVars.Values)
-            {
-                if (v.flagType != dmScriptVar.EVarFlags_Type.var_object) { count++; }
-            }
+            int count = scriptVars.Values.Count(v => v.flagType != dmScriptVar.EVarFlags_Type.var_object);
             writer.WriteElementString("scriptvars", count.ToString());
             int i = 0;
             foreach (KeyValuePair<string, dmScriptVar> pair in scriptVars )
