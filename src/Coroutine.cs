@@ -50,6 +50,7 @@ namespace DungeonMans
 			if(!_coroutine.MoveNext())
 			{
 				_state = ECoroutineState.finished;
+				_actionOnFinished?.Invoke(this);
 				return;
 			}
 		}
@@ -70,7 +71,7 @@ namespace DungeonMans
 			_state = ECoroutineState.finished;
 			if(bRunOnFinishedAction)
 			{
-				// Update never runs this action, so it only runs here when asked.
+				// A stopped coroutine never reaches its natural end, so the action only runs here when asked.
 				_actionOnFinished?.Invoke(this);
 			}
 		}

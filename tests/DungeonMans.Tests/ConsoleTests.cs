@@ -36,6 +36,11 @@ namespace DungeonMans.Tests
                     game.ParseConsoleCommand("tp 10 12");
                     Assert.Equal(new LocValue(10, 12), hero.Location);
 
+                    // The test coroutine runs half a second, then its finish action writes to the console.
+                    game.ParseConsoleCommand("coroutinetest");
+                    game.Frames(60);
+                    Assert.Contains(game.consoleMessages, m => m?.strMessage == "A coroutine has finished!");
+
                     game.ParseConsoleCommand("frobnicate");
                     Assert.Equal("No command 'frobnicate'", game.consoleMessages[0].strMessage);
                 }
