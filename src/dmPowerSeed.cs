@@ -111,9 +111,9 @@ namespace DungeonMans
         public override void EndOfTurnRecovery()
         {
             dmGame theGame = dmUtilities.theGame;
-            // A countdown seed fires only on the round its counter reaches 0; per-round and
-            // forever seeds fire every round.
-            if (bPulseEveryRound || bStayActiveForever || iRoundsToPulse == 0)
+            // A countdown seed fires only on the round its counter reaches 0; per-round seeds
+            // fire every round. A forever seed is only kept, to be pulsed by something else.
+            if (bPulseEveryRound || iRoundsToPulse == 0)
             {
                 if (seedPlanter != null)
                 {
@@ -129,8 +129,9 @@ namespace DungeonMans
             }
 
             // The counter is decremented after the pulse check, so roundsToPulse = 2 fires on the
-            // third end of turn, then the seed is removed on that same call.
-            if (iRoundsToPulse > 0)
+            // third end of turn, then the seed is removed on that same call. A forever seed counts
+            // on below 0 instead, so its countdown fires once.
+            if (iRoundsToPulse > 0 || bStayActiveForever)
             {
                 iRoundsToPulse--;
             }
