@@ -62,10 +62,9 @@ namespace DungeonMans
             // keeps at least one tile of margin. Example: width 100 gives an upper-left X of
             // 10..74 and a right edge of at most 98.
             int upperLeftX = 10 + ((dmUtilities.RandomInt() % (iWorldSizeX - 35)));
-            // The Y origin is also reduced modulo the world width, not the height, so it falls in
-            // [5, iWorldSizeX - 26]. A level that is shorter than it is wide can place the
-            // 11-tile-tall arena past the bottom edge.
-            int upperLeftY = 5 + ((dmUtilities.RandomInt() % (iWorldSizeX - 30)));
+            // The Y origin falls in [5, iWorldSizeY - 26], so the 11-tile-tall arena stays above
+            // the bottom edge.
+            int upperLeftY = 5 + ((dmUtilities.RandomInt() % (iWorldSizeY - 30)));
             // The room spans 25 x 11 tiles inclusive. The outer ring is wall and the interior is
             // 23 x 9 floor.
             int lowerRightX = upperLeftX + 24;
@@ -673,10 +672,9 @@ namespace DungeonMans
         /// <param name="owningLevel"></param>
         public override void CreateSpecialRoomType(int iWorldSizeX, int iWorldSizeY, dmDungeonLevel owningLevel )
         {
-            // The room is 15 x 10 tiles. Both origins are reduced modulo the world width, so its Y
-            // extent assumes a level at least as tall as it is wide.
+            // The room is 15 x 10 tiles. Each origin is reduced modulo its own world size.
             int nwX = 5 + dmUtilities.RandomInt() % (iWorldSizeX - 30);
-            int nwY = 5 + dmUtilities.RandomInt() % (iWorldSizeX - 30);
+            int nwY = 5 + dmUtilities.RandomInt() % (iWorldSizeY - 30);
 
             int seY = nwY + 9;
             int seX = nwX + 14;

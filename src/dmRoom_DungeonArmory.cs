@@ -39,9 +39,9 @@ namespace DungeonMans {
 
             //so we're going to put a 10x10 block somewhere on the map (in the +5 -5 inset)
             this.xCorner = 5 + (dmUtilities.RandomInt() % (iWorldSizeX - 30));
-            // Both corners are drawn from the world width, so this assumes the level is at least
-            // as tall as it is wide; the world width must exceed 30 or the modulo fails.
-            this.yCorner = 5 + (dmUtilities.RandomInt() % (iWorldSizeX - 30));
+            // Each corner is drawn from its own world size, which must exceed 30 or the modulo
+            // fails.
+            this.yCorner = 5 + (dmUtilities.RandomInt() % (iWorldSizeY - 30));
 
             this.level = owningLevel;
 
@@ -61,10 +61,10 @@ namespace DungeonMans {
                     {
                         theType = TerrainType.TT_WALL;
                     }
-                    // The tile is fetched before the terrain change and is still the object
-                    // recorded as owned after it.
+                    // The terrain change puts a new tile in the grid; that new tile is the one
+                    // recorded as owned.
                     WorldTile thatTile = owningLevel.GetTile(x, y);
-                    owningLevel.ChangeTileToArchetype(x, y, theType, false);
+                    thatTile = owningLevel.ChangeTileToArchetype(x, y, theType, false);
 
                     this.tilesInRoom.Add(thatTile.iTileID);
                     thatTile.iOwningRoom = iRoomID; //set this tile up as belonging to us
