@@ -22,8 +22,8 @@ namespace DungeonMans {
             dmGame game = dmUtilities.theGame;
             dmParticleEffect effect = game.SpawnParticleEffectFromArchetype("particle_time_ghost");
 
-            // The effect takes the victim's sprite object itself, so the +240 shift for heroes is
-            // applied to that shared sprite.
+            // dmSprite is a struct, so the effect gets a copy of the victim's sprite and the +240
+            // shift for heroes moves only the ghost's frame.
             effect.sprite = anchorMe.sprite;
             if (anchorMe is dmHero) {
                 effect.sprite.xLoc += 240;
