@@ -63,8 +63,7 @@ namespace DungeonMans {
                     }
                     // The terrain change puts a new tile in the grid; that new tile is the one
                     // recorded as owned.
-                    WorldTile thatTile = owningLevel.GetTile(x, y);
-                    thatTile = owningLevel.ChangeTileToArchetype(x, y, theType, false);
+                    WorldTile thatTile = owningLevel.ChangeTileToArchetype(x, y, theType, false);
 
                     this.tilesInRoom.Add(thatTile.iTileID);
                     thatTile.iOwningRoom = iRoomID; //set this tile up as belonging to us
