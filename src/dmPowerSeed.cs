@@ -112,7 +112,8 @@ namespace DungeonMans
         {
             dmGame theGame = dmUtilities.theGame;
             // A countdown seed fires only on the round its counter reaches 0; per-round seeds
-            // fire every round. A forever seed is only kept, to be pulsed by something else.
+            // fire every round. A forever seed fires the same way, and is kept afterwards to be
+            // pulsed by something else.
             if (bPulseEveryRound || iRoundsToPulse == 0)
             {
                 if (seedPlanter != null)
