@@ -155,6 +155,7 @@ namespace DungeonMans.Tests
                     potions.ChangeBulkCount(2);
                     monster.AddItemToInventoryList(potions);
                     monster.health = 1;
+                    monster.strTreasureDropRolls = "0"; // no random loot, which may be one more such potion
                     for (int i = 0; i < 20 && monster.health > 0; i++)
                         DungeonPlay.StepOnto(game, monster.Location);
                     // The stack may be tossed onto the hero's own tile, which picks it up at once.
