@@ -24,12 +24,14 @@ namespace DungeonMans.Tests
 
         public static void HerosTurn(TestGame game)
         {
-            Until(game, () => game.gamePhase == GameTurnPhase.WaitForHeroAction && game.dungeonMans.iCurrentAP >= 100 && game.dungeonMans.DoneSmoothMoving());
+            Until(game, () => game.gamePhase == GameTurnPhase.WaitForHeroAction && game.dungeonMans.iCurrentAP >= 100 && game.dungeonMans.DoneSmoothMoving()
+                && game.NoDelayingEventsOrCoroutines()); // else the game drops the queued step
         }
 
         public static void Step(TestGame game, ActionButton direction)
         {
             HerosTurn(game);
+            AnswerDialogs(game); // an open dialog would swallow the step
             game.theInput.MovementQueue.Enqueue(direction);
             game.Frames(1);
             HerosTurn(game);
@@ -66,10 +68,12 @@ namespace DungeonMans.Tests
             for (int d = 0; d < 4; d++)
             {
                 WorldTile from = game.theCurrentLevel.GetTile(target.X - dx[d], target.Y - dy[d]);
-                if (from == null || from.IsWall() || !from.IsEmpty())
+                if (from == null || from.IsWall() || from.ContainedObjects().Any(o => o.bBlockTileEntry || o is dmCreature && o != game.dungeonMans))
                     continue;
                 game.TeleportHeroToLocation(from.Location);
                 Step(game, directions[d]);
+                if (game.bDialogBoxMode && game.dungeonMans.Location == from.Location)
+                    Step(game, directions[d]); // a dialog that opened as the hero came swallowed the step
                 return;
             }
         }
@@ -146,6 +150,9 @@ namespace DungeonMans.Tests
                     dmHero hero = HeroInput.StartPlaying(game, slot, "Looter");
                     hero.AddItemToInventoryList(game.SpawnItemFromArchetype("potion_health_small"));
                     int held = hero.GetItemInInventoryOfThisArchetype("potion_health_small").GetBulkCount();
+                    // In the yard, away from the headmaster beside the hero, so the stack can't land under him.
+                    game.TeleportHeroToLocation(new LocValue(89, 178));
+                    game.ParseConsoleCommand("freezemonsters");
 
                     WorldTile next = DungeonPlay.FreeNeighbour(game, hero.Location, out _);
                     dmMonster monster = (dmMonster)game.SpawnActorFromArchetype("scrobold");
@@ -239,6 +246,7 @@ namespace DungeonMans.Tests
 
                     Assert.True(dmFiniteDungeon.bInfiniteDungeonMode);
                     Assert.Equal(1, dmFiniteDungeon.iDungeonFloor);
+                    game.ParseConsoleCommand("freezemonsters"); // none walks onto the stairs
 
                     DungeonPlay.StepOnto(game, DungeonPlay.StairsDown(game).Location);
                     DungeonPlay.Enter(game);
