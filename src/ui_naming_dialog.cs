@@ -18,8 +18,9 @@ namespace DungeonMans
         /// pixels of margin. For example, a 200-pixel title gives 128 + 6*32 = 320. The box is
         /// drawn in 32-pixel tiles.
         /// </summary>
-        public void InitDialog(string _titleString, int _maxCharacters)
+        public void InitDialog(string _titleString, int _maxCharacters, bool _bHasSprite = false)
         {
+            bHasSprite = _bHasSprite;
             strTitleText = _titleString;
             iMaxCharacters = _maxCharacters;
 
@@ -38,8 +39,8 @@ namespace DungeonMans
             drawRect.Width = 128 + ((int)textMeasurement.X / 32) * 32;
             drawRect.Height = 192;
 
-            // bHasSprite is only set by the sprite overload, which must assign it before calling
-            // here. It is never cleared, so later calls still add the height of the old sprite.
+            // bHasSprite is only true when the sprite overload passes it in; any other call clears
+            // it, so the height of an old sprite is not added again.
             if (bHasSprite)
             {
                 drawRect.Height += titleSprite.Height;
@@ -55,8 +56,7 @@ namespace DungeonMans
         public void InitDialog(string _titleString, dmSprite sprite, int _maxCharacters)
         {
             titleSprite = sprite;
-            bHasSprite = true;
-            InitDialog(_titleString, _maxCharacters);
+            InitDialog(_titleString, _maxCharacters, true);
         }
 
         public void Draw()
