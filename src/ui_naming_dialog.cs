@@ -69,7 +69,7 @@ namespace DungeonMans
 
             tr.SetActiveFont(tr.fontNyala30);
 
-            tr.DrawStringCentered(strTitleText, new Vector2(tr.fWindowXSize, drawRect.Y + 32), Color.White);
+            tr.DrawStringCentered(strTitleText, new Vector2(tr.fWindowXSize / 2, drawRect.Y + 32), Color.White);
 
             if (bHasSprite)
             {
@@ -78,7 +78,7 @@ namespace DungeonMans
 
             tr.DrawLine(drawRect.X + 32, drawRect.Bottom - 32, drawRect.Right - 32, drawRect.Bottom - 32, 2, Color.White);
 
-            tr.DrawStringCentered(theGame.mainMenu.strCurrentInputText, new Vector2(tr.fWindowXSize, drawRect.Bottom - 72), Color.White);
+            tr.DrawStringCentered(theGame.mainMenu.strCurrentInputText, new Vector2(tr.fWindowXSize / 2, drawRect.Bottom - 72), Color.White);
 
             tr.DrawBackButton(drawRect.X + 16, drawRect.Y + 16, 2, dmUICallbacks.GameInDialogMode);
             tr.EndSpriteBatch();
