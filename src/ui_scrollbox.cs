@@ -105,9 +105,9 @@ namespace DungeonMans
             // 10, the top becomes 4, showing entries 4 to 11.
             if (this.idxCurrentBox >= iTopBoxIdx + (maxBoxesToDisplay - 2)) { this.iTopBoxIdx = this.idxCurrentBox - maxBoxesToDisplay + 2; }
             if (this.iTopBoxIdx < 0) { this.iTopBoxIdx = 0; }
-            // With no entries this sets the top to -1; entry 0 is then past the end and the loop
+            // With no entries this keeps the top at 0; entry 0 is then past the end and the loop
             // stops right away.
-            if (this.iTopBoxIdx >= this.dataObjects.Count) { this.iTopBoxIdx = this.dataObjects.Count - 1; }
+            if (this.iTopBoxIdx >= this.dataObjects.Count) { this.iTopBoxIdx = Math.Max(0, this.dataObjects.Count - 1); }
 
             int idxTopDataObject = this.iTopBoxIdx;
 

@@ -16,5 +16,16 @@ namespace DungeonMans.Tests
                 Assert.NotEmpty(game.itemArchetypes);
             }
         }
+
+        [Fact]
+        public void AScrollBoxWithNoEntriesIsDrawnWithoutCrashing()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                ui_scrollbox box = new ui_scrollbox { maxBoxesToDisplay = 8 };
+                box.Draw(game.theRenderer);
+                Assert.Equal(0, box.iTopBoxIdx);
+            }
+        }
     }
 }
