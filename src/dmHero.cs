@@ -1676,7 +1676,7 @@ namespace DungeonMans
             writer.WriteElementString("name", Name);
             writer.WriteElementString("neverLeftAcademy", bNeverLeftAcademy.ToString().ToLowerInvariant());
             writer.WriteElementString("introtalk", bHeardIntroductoryTalk.ToString().ToLowerInvariant());
-            writer.WriteElementString("enagagedwithbosses", engagedWithBosses.ToString());
+            writer.WriteElementString("engagedwithbosses", engagedWithBosses.ToString());
             writer.WriteElementString("encounterticks", iTicksTillEncounterChance.ToString());
 
             for (int i = 0; i < 4; ++i)

@@ -51,6 +51,7 @@ namespace DungeonMans.Tests
                     Step(game, next.X - game.dungeonMans.Location.X, next.Y - game.dungeonMans.Location.Y);
                     Assert.Equal(swords + 1, game.dungeonMans.GetInventoryList().Count(i => i.ArchetypeName == "weapon_longsword"));
 
+                    game.dungeonMans.engagedWithBosses = 2;
                     game.SaveAllGameData();
                     where = game.dungeonMans.Location;
                     level = game.theCurrentLevel.saveName;
@@ -67,6 +68,7 @@ namespace DungeonMans.Tests
                     Assert.IsAssignableFrom<dmDungeonLevel>(game.theCurrentLevel);
                     Assert.Equal(where, game.dungeonMans.Location);
                     Assert.Equal(xpToNextLevel, game.dungeonMans.iXPToNextLevel);
+                    Assert.Equal(2, game.dungeonMans.engagedWithBosses);
                     Assert.Equal(swords + 1, game.dungeonMans.GetInventoryList().Count(i => i.ArchetypeName == "weapon_longsword"));
                     game.Frames(3);
                 }
