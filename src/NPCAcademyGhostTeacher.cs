@@ -70,10 +70,12 @@ namespace DungeonMans
                                 this.bInDungeonAfterBossVictory = reader.ReadElementContentAsBoolean();
                                 break;
                             case "recordname":
-                                // The stored name already carries the "Professor " prefix from
-                                // BuildFromPlayerCharacterRecord, so the script variable key in
-                                // DidHeroLearnFromUs matches after a load.
+                                // The stored name is the record's own name, without the
+                                // "Professor " prefix; the base class's saved name, read after
+                                // this, restores that prefix for the script variable key in
+                                // DidHeroLearnFromUs. The record is looked up again by this name.
                                 this.Name = reader.ReadElementContentAsString();
+                                this.myRecord = dmGazetteer.GetRecordOfPlayerCharacter(this.Name);
                                 break;
                             case "spritename":
                                 String strSpriteName = reader.ReadElementContentAsString();
