@@ -81,9 +81,9 @@ namespace DungeonMans
             w.WriteElementString("nummembers",members.Count.ToString());
             foreach (var x in members)             
             {
-                // Each member is written as an element named after its value, so values must be
-                // valid XML names for the save to load.
-                w.WriteElementString(x.value, x.weight.ToString());
+                // Each member is written as an element named after its value, encoded so that
+                // values that are not valid XML names (spaces, commas...) still load.
+                w.WriteElementString(XmlConvert.EncodeLocalName(x.value), x.weight.ToString());
             }
          
             int i;
@@ -115,7 +115,7 @@ namespace DungeonMans
                 {
                     // The reader is positioned on the member's start tag; the Read calls step to
                     // its text, then past the end tag to the next element.
-                    tableEnter.value = r.Name;
+                    tableEnter.value = XmlConvert.DecodeName(r.Name);
                     r.Read();
                     tableEnter.weight = int.Parse(r.Value);
                     members.Add(tableEnter);
