@@ -329,9 +329,9 @@ namespace DungeonMans
                 // one handed weapons only show up in the second hand with the matching proficiency.
                 if( ( itemInfoFlags & (ulong)ItemInformation.INFO_1H ) > 0 )
                 {
-                    // A one-handed weapon appears in this slot only for a creature with polearm
-                    // proficiency.
-                    if( ( checkCreature.proficientEquippableTypes & (ulong)ItemInformation.INFO_POLEARM ) == 0 )
+                    // A one-handed weapon appears in this slot only for a creature with the
+                    // dual-wield (off-hand) proficiency, bit 4096.
+                    if( ( checkCreature.proficientEquippableTypes & 4096ul ) == 0 )
                         return true;
                 }
             }

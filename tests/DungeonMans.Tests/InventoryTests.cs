@@ -79,6 +79,9 @@ namespace DungeonMans.Tests
 
                     Assert.Same(sword, hero.GetItemForSlot(ESlot.ES_RightHand));
                     Assert.Equal(swordDamage, hero.GetBattleData().iMainHandAverageDamage);
+
+                    hero.proficientEquippableTypes |= 4096ul;  // the off-hand (dual-wield) proficiency
+                    Assert.False(sword.SpecialDisallowFromInventoryList((int)ESlot.ES_LeftHand, hero));
                 }
                 finally
                 {
