@@ -138,13 +138,13 @@ namespace DungeonMans
 			this.saveName = this.levelName.Replace(' ', '_');
 			this.saveName = this.saveName + "_F_" + this.floorNum.ToString();
 
-			// Every tile starts as wall; only doors, obstacles and stairs are added afterwards, so
-			// the carved chambers are marked out by their wall sections on a solid background.
+			// Every tile starts as floor; the rim and the wall sections added afterwards mark out
+			// the chambers, and doors, obstacles and stairs go in between.
 			for (int i = 0; i < iMaxTiles; i++)
 			{
 
-				// fill every tile with wall
-				worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[(int)TerrainType.TT_WALL]);
+				// fill every tile with floor
+				worldTileData[i] = theGame.CreateTileFromArchetype(genData.terrainTileTypes[(int)TerrainType.TT_FLOOR]);
 
 				worldTileData[i].iTileID = i;
 				worldTileData[i].Location.X = i % iWorldSizeX;
