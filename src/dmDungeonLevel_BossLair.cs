@@ -124,7 +124,7 @@ namespace DungeonMans
 			// Load in the gorebox sanctum
 			dmUtilities.SeedWorldGenerator(WorldGenSeed);
 			// instance the best-known level data
-			dunData = (dmDungeonData)_theGame.GetNewGenerationDataArchetype(strGenData); 
+			genData = dunData = (dmDungeonData)_theGame.GetNewGenerationDataArchetype(strGenData); 
 
 			// save all variables the InitializeWorld function would be okay having already filled.
 			theGame = _theGame;
