@@ -1057,7 +1057,7 @@ namespace DungeonMans
                         }
                         if (iChampionTier == 1)
                             renownPoints += 01;
-                        else if (iChampionTier > 1)
+                        else if (iChampionTier == 2)
                             renownPoints += 10;
                         else if (iChampionTier == 3)
                             renownPoints += 30;

@@ -183,6 +183,39 @@ namespace DungeonMans.Tests
         }
 
         [Fact]
+        public void AnOmegaChampionKilledGivesTheRenownedSword30Renown()
+        {
+            using (TestGame game = TestGame.Start())
+            {
+                try
+                {
+                    dmHero hero = HeroInput.StartPlaying(game, slot, "Renowner");
+                    dmEquippable sword = (dmEquippable)hero.GetItemForSlot(ESlot.ES_RightHand);
+                    sword.RenownRankUp();
+                    sword.RenownRankUp(); // rank 2: the next rank needs 60, more than one kill gives
+                    WorldTile next = DungeonPlay.FreeNeighbour(game, hero.Location, out _);
+                    dmMonster monster = (dmMonster)game.SpawnActorFromArchetype("scrobold");
+                    monster.Location = next.Location;
+                    game.theCurrentLevel.AddObjectToTile(monster, next.Location.X, next.Location.Y);
+                    monster.PromoteToOmegaChampion(game, false, 0, (dmDungeonLevel)game.theCurrentLevel);
+                    monster.health = 1;
+                    for (int i = 0; i < 20 && monster.health > 0; i++)
+                    {
+                        DungeonPlay.StepOnto(game, monster.Location);
+                        DungeonPlay.AnswerDialogs(game); // the omega champion greets the hero that sees it
+                    }
+
+                    DungeonPlay.Until(game, () => monster.bRemove, 1200); // after its death cinema
+                    Assert.Equal(30, sword.CurrentRenownXp);
+                }
+                finally
+                {
+                    NewGame.DeleteSlot(slot);
+                }
+            }
+        }
+
+        [Fact]
         public void AFoeKnockedBackByShieldBashLandsSeenAndFree()
         {
             using (TestGame game = TestGame.Start())
